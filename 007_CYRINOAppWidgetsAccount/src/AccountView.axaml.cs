@@ -1,0 +1,3 @@
+namespace CYRINO.App.Widgets.Account;
+using Avalonia.Controls;
+public partial class AccountView : UserControl { public AccountView() { InitializeComponent(); } }

@@ -1,0 +1,7 @@
+using CYRINO.App.Controls;
+
+namespace CYRINO.App.Widgets.Calendar;
+
+public partial class EconomicHistoryWindow : AppWindow
+{
+}

@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace CYRINO.App.Widgets.Chart;
+
+public partial class ChartView : UserControl
+{
+    public ChartView()
+    {
+        // Loads the row's markup, whose bindings all read from the DataContext.
+        this.InitializeComponent();
+    }
+}

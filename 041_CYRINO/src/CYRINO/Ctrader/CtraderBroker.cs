@@ -1,0 +1,33 @@
+using System.Diagnostics.CodeAnalysis;
+
+using CYRINO.Contracts.Dtos.Brokers;
+using CYRINO.Contracts.Enums;
+
+namespace CYRINO.Ctrader;
+
+/// <summary>Broker constants the client can answer without talking to cTrader.</summary>
+public static class CtraderBroker
+{
+    /// <summary>Counts by cTrader's second-based window: 45 msg/s.</summary>
+    public static BrokerLimitsDto Limits { get; } = new()
+    {
+        MaxQuoteLines = 100,
+        MaxTickByTick = 0,
+        MaxConcurrentSnapshots = 0,
+        MaxDepthSubscriptions = 5,
+        MaxMessagesPerSecond = 45,
+    };
+
+    /// <summary>Everything a hedged account offers.</summary>
+    public const BrokerCapabilities Capabilities =
+        BrokerCapabilities.Bid | BrokerCapabilities.Ask | BrokerCapabilities.Depth |
+        BrokerCapabilities.Trading | BrokerCapabilities.Hedging | BrokerCapabilities.History |
+        BrokerCapabilities.AccountData | BrokerCapabilities.GuaranteedStops |
+        BrokerCapabilities.HedgedPositionProtection | BrokerCapabilities.PartialClose;
+
+    /// <summary>
+    /// Netting accounts aggregate positions by symbol, so they can't hedge; everything else is the same.
+    /// </summary>
+    public static BrokerCapabilities GetCapabilities(bool isNetting) =>
+        isNetting ? Capabilities & ~BrokerCapabilities.Hedging : Capabilities;
+}
