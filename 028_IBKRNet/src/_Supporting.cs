@@ -43,6 +43,7 @@ public enum NewsArticleType
 {
     Text = 0,
     Binary = 1,
+    HtmlCiteRef = 2,
 }
 
 /// <summary>

@@ -284,19 +284,21 @@ public sealed partial class IbkrClient : IAsyncDisposable
                 OnPositionMessage(fields);
                 break;
             case "5":
-                // Status messages settle a pending modification and also feed a running
-                // open-orders request.
+                // Open-order descriptions are handled like status messages: they settle a pending
+                // modification and feed a running open-orders request.
                 OnModificationAnswer(fields);
                 _openOrders?.OnMessage(fields);
+                OnOrderMessage(fields);
                 break;
             case "53":
                 _openOrders?.OnMessage(fields);
                 break;
             case "3":
-                // Open-order descriptions are handled like status messages: they settle a pending
-                // modification and feed a running open-orders request.
+                // Status messages settle a pending modification, feed a running open-orders
+                // request and reach the placed order's status stream.
                 OnModificationAnswer(fields);
                 _openOrders?.OnMessage(fields);
+                OnOrderMessage(fields);
                 break;
             case "59":
                 // Execution answers are broadcast to every live executions request rather than
@@ -813,7 +815,7 @@ public sealed partial class IbkrClient : IAsyncDisposable
 
     /// <summary>
     /// Places an order for <paramref name="contract"/> under a new id. The returned
-    /// <see cref="PlacedOrder.Updates"/> stream delivers what TWS reports for it; use
+    /// <see cref="PlacedOrder.Statuses"/> stream delivers what TWS reports for it; use
     /// <see cref="CancelOrderAsync"/> to cancel it.
     /// </summary>
     public async Task<PlacedOrder> PlaceOrderAsync(
@@ -951,7 +953,7 @@ public sealed partial class IbkrClient : IAsyncDisposable
 
     // TWS answers a modification with the order's status and then its description, or with
     // an error. Only the first answer to a request settles it; later ones are updates on
-    // PlacedOrder.Updates.
+    // PlacedOrder.Statuses.
     private void OnModificationAnswer(string[] fields)
     {
         // The order id is field 1 of both message types handled here; an unparsable or unmatched
@@ -961,6 +963,16 @@ public sealed partial class IbkrClient : IAsyncDisposable
             && _modifications.TryRemove(orderId, out var answer))
         {
             answer.TrySetResult();
+        }
+    }
+
+    private void OnOrderMessage(string[] fields)
+    {
+        if (fields.Length > 1
+            && int.TryParse(fields[1], System.Globalization.CultureInfo.InvariantCulture, out var orderId)
+            && _requests.TryGetValue(orderId, out var handler) && handler is OrderHandler)
+        {
+            handler.OnMessage(fields);
         }
     }
 
