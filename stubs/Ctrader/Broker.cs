@@ -131,18 +131,20 @@ public sealed class Broker(Market market, string appsFile)
             s.Send(message, s == requester ? id : null);
     }
 
-    /// <summary>What one unit of the asset is worth in the account's deposit currency, from current mid prices.</summary>
-    public double Rate(long asset, long deposit)
+    /// <summary>What one unit of the asset is worth in the account's deposit currency, from current mid prices, directly or through one other asset.</summary>
+    public double Rate(long asset, long deposit) =>
+        Direct(asset, deposit) ?? market.Assets.Select(m => Direct(asset, m.Id) * Direct(m.Id, deposit)).FirstOrDefault(r => r is not null) ?? 1;
+
+    private double? Direct(long from, long to)
     {
-        if (asset == deposit) return 1;
-        foreach (var x in market.Symbols)
+        if (from == to) return 1;
+        foreach (var x in market.Symbols.Where(x => (x.Base, x.Quote) == (from, to) || (x.Base, x.Quote) == (to, from)))
         {
             var (bid, ask) = Market.Now(x);
             double mid = (bid + ask) / 200000.0;
-            if (x.Base == asset && x.Quote == deposit) return mid;
-            if (x.Base == deposit && x.Quote == asset) return 1 / mid;
+            return x.Base == from ? mid : 1 / mid;
         }
-        return 1;
+        return null;
     }
 
     private IMessage MarketData(Session s, Account acc, IMessage message)
