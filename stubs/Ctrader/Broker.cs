@@ -104,7 +104,7 @@ public sealed class Broker(Market market, string appsFile)
         long ctid = Convert.ToInt64(message.Descriptor.FindFieldByName("ctidTraderAccountId")?.Accessor.GetValue(message) ?? 0L);
         if (!s.Accounts.Contains(ctid)) throw new Refusal("ACCOUNT_NOT_AUTHORIZED", "Authorize the account first.");
         var acc = _accounts[ctid];
-        return Trading.Answer(this, s, acc, message, id, out var reply) ? reply : MarketData(s, acc, message);
+        return Trading.Answer(this, s, acc, message, id, out var reply) ? reply : MarketData(s, acc, message, id);
     }
 
     private void Open(AccountInfo info)
@@ -147,7 +147,7 @@ public sealed class Broker(Market market, string appsFile)
         return null;
     }
 
-    private IMessage MarketData(Session s, Account acc, IMessage message)
+    private IMessage? MarketData(Session s, Account acc, IMessage message, string? id)
     {
         long ctid = acc.Info.CtidTraderAccountId;
         switch (message)
@@ -189,6 +189,7 @@ public sealed class Broker(Market market, string appsFile)
                     Symbol(x);
                     if (s.Spots.Contains((ctid, x))) throw new Refusal("ALREADY_SUBSCRIBED", $"Already subscribed to {x}.");
                 }
+                s.Send(new ProtoOASubscribeSpotsRes { CtidTraderAccountId = ctid }, id);
                 foreach (long x in r.SymbolId)
                 {
                     s.Spots.Add((ctid, x));
@@ -196,7 +197,7 @@ public sealed class Broker(Market market, string appsFile)
                     spot.SessionClose = (ulong)Market.Quote(Symbol(x), DateTimeOffset.UtcNow.Date.ToUnixSeconds() - 1).Bid;
                     s.Send(spot);
                 }
-                return new ProtoOASubscribeSpotsRes { CtidTraderAccountId = ctid };
+                return null;
             case ProtoOAUnsubscribeSpotsReq r:
                 foreach (long x in r.SymbolId)
                 {
