@@ -21,7 +21,7 @@ public sealed record Report(Company Company, DateOnly QuarterEnd, DateOnly Day, 
             var r = Seed.For(company.Ticker, q);
             var day = q.AddDays(r.Next(18, 42));
             while (!day.IsWeekday()) day = day.AddDays(1);
-            var estimate = Math.Round(r.Between(-0.5, 4), 2);
+            var estimate = Math.Round(Seed.For(company.Ticker, "eps").Between(0.2, 4) * r.Between(0.85, 1.2), 2);
             yield return new(company, q, day, r.Next(2) == 0, estimate, Math.Round(estimate + r.Between(-0.25, 0.35) * Math.Max(0.2, Math.Abs(estimate)), 2), Math.Round(r.Between(-9, 9), 2));
         }
     }

@@ -9,6 +9,7 @@ var root = AppContext.BaseDirectory;
 while (root is not null && !File.Exists(Path.Combine(root, "WebServices.csproj"))) root = Path.GetDirectoryName(root);
 var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { Args = args, ContentRootPath = root ?? Directory.GetCurrentDirectory() });
 builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 builder.Services.AddSignalR();
 builder.Services.AddSingleton<Site>();
 builder.Services.AddSingleton<Microsoft.AspNetCore.SignalR.IUserIdProvider, MemberIdProvider>();
