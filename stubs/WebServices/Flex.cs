@@ -25,7 +25,7 @@ public static class Flex
     static IResult Fail(int code, string message) => Xml(new XElement("FlexStatementResponse", new XAttribute("timestamp", Stamp(DateTimeOffset.UtcNow)),
         new XElement("Status", "Fail"), new XElement("ErrorCode", code), new XElement("ErrorMessage", message)));
 
-    static string Stamp(DateTimeOffset t) => TimeZoneInfo.ConvertTime(t, Seed.NewYork).ToString("dd MMMM, yyyy hh:mm tt 'EDT'", CultureInfo.InvariantCulture);
+    static string Stamp(DateTimeOffset t) => TimeZoneInfo.ConvertTime(t, Seed.NewYork).ToString("dd MMMM, yyyy hh:mm tt ", CultureInfo.InvariantCulture) + (Seed.NewYork.IsDaylightSavingTime(t) ? "EDT" : "EST");
 
     static IResult? Refuse(string token)
     {
@@ -81,7 +81,7 @@ public static class Flex
     static IEnumerable<XElement> Trades(string account, DateOnly day, string element)
     {
         var r = Seed.For(account, day, "trades");
-        for (var i = 0; i < r.Next(0, 4); i++)
+        for (int i = 0, n = r.Next(0, 4); i < n; i++)
         {
             var c = Company.All[r.Next(Company.All.Count)];
             var at = Seed.At(day, 9 + r.Next(0, 6), r.Next(60)).AddSeconds(r.Next(60));

@@ -39,7 +39,7 @@ public static class X
     static IResult Home(HttpContext c)
     {
         if (c.Request.Cookies["auth_token"] is { } token && IsToken(token) && c.Request.Cookies["ct0"] != Csrf(token))
-            c.Response.Cookies.Append("ct0", Csrf(token), new CookieOptions { Path = "/", Domain = ".x.com", Secure = true, SameSite = SameSiteMode.Lax, Expires = DateTimeOffset.UtcNow.AddDays(5) });
+            c.Response.Cookies.Append("ct0", Csrf(token), new CookieOptions { Path = "/", Secure = true, SameSite = SameSiteMode.Lax, Expires = DateTimeOffset.UtcNow.AddDays(5) });
         return Results.Content($"""
             <!DOCTYPE html><html dir="ltr" lang="en"><head><meta charset="utf-8"><title>X</title>
             <link rel="preload" as="script" crossorigin="anonymous" href="https://abs.twimg.com/responsive-web/client-web/vendor.{Deploy}.js">
@@ -128,7 +128,6 @@ public static class X
             {
                 entryType = "TimelineTimelineCursor", __typename = "TimelineTimelineCursor", value = Convert.ToBase64String(Encoding.UTF8.GetBytes(tweets[^1].Slot.ToString(CultureInfo.InvariantCulture))), cursorType = "Bottom",
             } });
-        var user = User(handle);
         return Results.Json(new { data = new { user = new { result = new { __typename = "User", timeline = new { timeline = new { instructions = new object[]
         {
             new { type = "TimelineClearCache" }, new { type = "TimelineAddEntries", entries },
