@@ -12,7 +12,7 @@ public static class Community
     {
         var site = app.Services.GetRequiredService<Site>();
         var hub = app.Services.GetRequiredService<IHubContext<CommunityHub>>();
-        app.MapHub<CommunityHub>("/community.example/community/api/hubs/community");
+        app.MapHub<CommunityHub>(Api + "/hubs/community");
 
         IResult With(HttpRequest r, Func<Member, IResult> work)
         {

@@ -22,7 +22,7 @@ public static class X
 
     public static void Map(WebApplication app)
     {
-        foreach (var page in new[] { "/x.com/", "/x.com/home", "/x.com/i/flow/login" })
+        foreach (var page in new[] { "/x.com", "/x.com/home", "/x.com/i/flow/login" })
             app.MapGet(page, Home);
         app.MapGet("/abs.twimg.com/responsive-web/client-web/{file}", (string file) =>
             file == $"main.{Deploy}.js" ? Results.Content(Bundle(), "application/javascript")
