@@ -221,7 +221,7 @@ public static class Program
 
         // Convention-based registrations scanned from the app's assemblies.
         AssemblyScan.AddConventionServices(
-            builder.Services, typeof(Program).Assembly, AppContext.BaseDirectory, "LT");
+            builder.Services, typeof(Program).Assembly, AppContext.BaseDirectory, "CYRINO");
 
         // One shared TimeProvider is injected into the API clients and the automation server,
         // which lets tests substitute the clock.
