@@ -379,7 +379,7 @@ namespace CYRINO.Domain.Managers
             (SiteApiResponseDto? response, AccountAccessTokenDto accessTokenResult) = await AppAccountHelpers
                 .SendAuthorizedAsync(
                     GetAccessTokenAsync,
-                    (accessToken, ct) => _accountsApiClient.GetLicensesAsync(accessToken, ct),
+                    (accessToken, ct) => _accountsApiClient.GetMyLicensesAsync(accessToken, ct),
                     cancellationToken);
 
             // A null response means no access token could be obtained, so the token result's

@@ -83,7 +83,7 @@ public class IbkrNewsSource : INewsSource
         // on every call.
         if (_broadTapes.ContainsKey(providerCode)) return true;
 
-        var contract = await _ibkrApiClient.GetFirstContractAsync(new() { SecType = "BZ", Exchange = "IBKRNEWS", SecIdType = "ISIN", SecId = providerCode }, cancellationToken);
+        var contract = (await _ibkrApiClient.GetBroadTapeContractsAsync(providerCode, cancellationToken)).FirstOrDefault();
         if (contract is null) return false;
 
         // Concurrent callers may both resolve the same code; the later write replaces the earlier
@@ -95,18 +95,9 @@ public class IbkrNewsSource : INewsSource
 
     public async IAsyncEnumerable<NewsHeadlineDto> SubscribeHeadlinesAsync(SubscribeNewsRequest request, [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
-        // The subscription is started here but only awaited when IncludeStocks is set, where it
-        // supplies the contract to stream.
-        var marketData = _marketDataManager.SubscribeAsync(new()
-        {
-            Symbol = request.Symbol,
-            DataTypes = [MarketDataType.News],
+        var marketData = Task.FromResult<ContractDto?>(request.Contract);
 
-        }, isDelayed: request.DelayedAllowed, cancellationToken);
-
-        // A set passed in is used directly; any other collection is copied once for fast Contains
-        // checks.
-        var providerSet = request.Providers as IReadOnlySet<string> ?? request.Providers.ToHashSet();
+        var providerSet = request.Providers.Select(x => x.Code).ToHashSet();
 
         // Merge per-stock streaming (filtered by requested providers) with broad tape feeds.
         var headlines = Channel.CreateUnbounded<NewsHeadlineDto>(new() { SingleReader = true });
@@ -117,7 +108,7 @@ public class IbkrNewsSource : INewsSource
         try
         {
             // Per-stock feed
-            if (request.IncludeStocks)
+            if (request.Contract is not null)
             {
                 // Captured before the subscription is awaited, so only headlines stamped at or
                 // after subscribe time pass the check below; older items the stream delivers are
@@ -127,7 +118,7 @@ public class IbkrNewsSource : INewsSource
                 var contract = await marketData;
                 if (contract is not null)
                 {
-                    var stream = _ibkrApiClient.StreamNewsAsync(contract.ConId, feedsToken);
+                    var stream = _ibkrApiClient.SubscribeNewsAsync(contract, null, feedsToken);
                     var producer = Task.Run(async () =>
                     {
                         try
@@ -155,16 +146,16 @@ public class IbkrNewsSource : INewsSource
             }
 
             // Broad tape feeds
-            if (request.IncludeTapes)
+            if (request.Contract is null)
             {
                 // Only tapes already cached by HasBroadTapeAsync are streamed. Requested codes
                 // that were never resolved there are skipped without error.
-                var candidates = request.Providers.Where(providerCode => _broadTapes.ContainsKey(providerCode))
+                var candidates = providerSet.Where(providerCode => _broadTapes.ContainsKey(providerCode))
                     .ToDictionary(providerCode => providerCode, providerCode => _broadTapes[providerCode]);
 
                 foreach (var (providerCode, contract) in candidates)
                 {
-                    var stream = _ibkrApiClient.StreamNewsAsync(contract.ConId, feedsToken);
+                    var stream = _ibkrApiClient.SubscribeNewsAsync(contract, null, feedsToken);
                     var producer = Task.Run(async () =>
                     {
                         try

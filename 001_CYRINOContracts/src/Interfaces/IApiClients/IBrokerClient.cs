@@ -1,0 +1,5 @@
+namespace CYRINO.Contracts.Interfaces.IApiClients;
+
+public interface IBrokerClient : IBrokerSession, IInstrumentClient, IQuoteClient, IDepthClient, IHistoryClient, IAccountClient, ITradingClient
+{
+}

@@ -1,0 +1,11 @@
+using CYRINO.Contracts.Dtos.PriceAlerts;
+
+namespace CYRINO.Contracts.Interfaces.IManagers;
+
+public interface IPriceAlertAlarmManager
+{
+    event Action? Changed;
+    IReadOnlyList<PriceAlertDto> GetPending();
+    void Dismiss(string id);
+    void DismissAll();
+}

@@ -1,0 +1,10 @@
+using CYRINO.Contracts.Entities;
+
+namespace CYRINO.Contracts.Interfaces.IRepositories;
+
+public interface IAccountSessionRepository
+{
+    AccountSessionEntity? Get();
+    void Save(AccountSessionEntity session);
+    void Delete();
+}

@@ -1,0 +1,9 @@
+using CYRINO.Contracts.Entities;
+
+namespace CYRINO.Contracts.Interfaces.IRepositories;
+
+public interface IChartDrawingRepository
+{
+    ChartDrawingFileEntity Get();
+    void Save(ChartDrawingFileEntity file);
+}

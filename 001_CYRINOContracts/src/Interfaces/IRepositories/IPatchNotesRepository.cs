@@ -1,0 +1,9 @@
+using CYRINO.Contracts.Entities;
+
+namespace CYRINO.Contracts.Interfaces.IRepositories;
+
+public interface IPatchNotesRepository
+{
+    PatchNotesStateEntity Get();
+    void Save(PatchNotesStateEntity state);
+}
