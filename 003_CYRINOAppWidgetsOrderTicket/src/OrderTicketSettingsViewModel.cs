@@ -52,7 +52,7 @@ public partial class OrderTicketSettingsViewModel : ObservableObject
     /// The null entry stands for leaving time-in-force to the broker; it is also the fallback in
     /// Load and is saved as null.
     /// </summary>
-    public IReadOnlyList<Choice<TimeInForce?>> TimeInForces { get; } = [new(null, "Broker default"), new(TimeInForce.Day, "DAY"), new(TimeInForce.GTC, "GTC"), new(TimeInForce.IOC, "IOC")];
+    public IReadOnlyList<Choice<TimeInForce?>> TimeInForces { get; } = [new(null, "Broker default"), new(TimeInForce.Day, "DAY"), new(TimeInForce.Gtc, "GTC"), new(TimeInForce.Ioc, "IOC")];
 
     public void Load(OrderTicketSettingsDto settings)
     {

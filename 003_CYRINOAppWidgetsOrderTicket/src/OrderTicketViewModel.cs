@@ -140,9 +140,9 @@ public partial class OrderTicketViewModel : ConnectedViewModelBase, ILinkable
     public event Action? ModifySent;
 
     public bool CanUseAmount => SelectedOrderType?.Value == OrderType.Market
-        && Supports(BrokerCapabilities.MarketOrderCashQuantity) && !IsClosingByPosition && !IsModifying;
-    public bool SupportsProtection => Supports(BrokerCapabilities.BracketOrders) && !IsClosingByPosition && !IsModifying;
-    public bool IsClosingByPosition => _closePosition is not null && Supports(BrokerCapabilities.ClosePosition);
+        && Supports(BrokerCapabilities.CashQuantity) && !IsClosingByPosition && !IsModifying;
+    public bool SupportsProtection => Supports(BrokerCapabilities.StopLossTakeProfit) && !IsClosingByPosition && !IsModifying;
+    public bool IsClosingByPosition => _closePosition is not null && Supports(BrokerCapabilities.PositionId);
     public bool CanEditOrder => !IsClosingByPosition && !IsModifying;
 
     [ObservableProperty][NotifyPropertyChangedFor(nameof(SizeLabel))] private bool _isAmount;
@@ -156,7 +156,7 @@ public partial class OrderTicketViewModel : ConnectedViewModelBase, ILinkable
     [ObservableProperty] private string? _takeProfitText = string.Empty;
     [ObservableProperty] private bool _trailingStopLoss;
     [ObservableProperty][NotifyPropertyChangedFor(nameof(IsGoodTillDate))] private Choice<TimeInForce>? _selectedTimeInForce;
-    public bool IsGoodTillDate => SelectedTimeInForce?.Value == TimeInForce.GoodTillDate && !IsModifying;
+    public bool IsGoodTillDate => SelectedTimeInForce?.Value == TimeInForce.Gtd && !IsModifying;
     [ObservableProperty] private string? _expiresText = string.Empty;
 
     [ObservableProperty] private string? _quoteText = string.Empty;

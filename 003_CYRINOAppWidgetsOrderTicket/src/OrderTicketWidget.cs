@@ -10,9 +10,9 @@ namespace CYRINO.App.Widgets.OrderTicket;
 
 public class OrderTicketWidget : IWidgetDefinition
 {
-    public WorkspaceTool Tool => WorkspaceTool.Order;
-    public WidgetCategory Category => WidgetCategory.Actions;
-    public WidgetSourceMode SourceMode => WidgetSourceMode.Dynamic;
+    public WorkspaceTool Tool => WorkspaceTool.OrderTicket;
+    public WidgetCategory Category => WidgetCategory.Ibkr;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
     public string Title => "Order ticket";
     /// <summary>
     /// Avalonia path geometry data for the panel icon.

@@ -238,7 +238,7 @@ public partial class HeatmapViewModel : ConnectedViewModelBase, ILinkable, IWidg
 
 	public void LoadState(WidgetPlacementDto placement)
 	{
-		var on = WidgetSourceHelpers.LoadSelection(Sources, placement.Sources, WidgetSourceMode.OnOff, AllSourceIds).Contains("sec");
+		var on = WidgetSourceHelpers.LoadSelection(Sources, placement.Sources, WidgetSourceMode.Multiple, AllSourceIds).Contains("sec");
 		if (on != _secOn)
 			SetSourceSelected("sec", on);
 	}

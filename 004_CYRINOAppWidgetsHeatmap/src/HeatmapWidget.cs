@@ -10,12 +10,12 @@ namespace CYRINO.App.Widgets.Heatmap;
 public class HeatmapWidget : IWidgetDefinition
 {
 	public WorkspaceTool Tool => WorkspaceTool.Heatmap;
-	public WidgetCategory Category => WidgetCategory.Markets;
-	public WidgetSourceMode SourceMode => WidgetSourceMode.OnOff;
+	public WidgetCategory Category => WidgetCategory.Ibkr;
+	public WidgetSourceMode SourceMode => WidgetSourceMode.Multiple;
 	/// <summary>
 	/// Each tile needs a snapshot quote, so the widget requires a broker that can provide one.
 	/// </summary>
-	public BrokerCapabilities RequiredCapabilities => BrokerCapabilities.SnapshotQuote;
+	public BrokerCapabilities RequiredCapabilities => BrokerCapabilities.Snapshots;
 
 	public string Title => "Heatmap";
 	/// <summary>

@@ -14,13 +14,13 @@ public class DepthWidget : IWidgetDefinition
     public WorkspaceTool Tool => WorkspaceTool.Depth;
 
     /// <inheritdoc />
-    public WidgetCategory Category => WidgetCategory.Symbology;
+    public WidgetCategory Category => WidgetCategory.Ibkr;
 
     /// <inheritdoc />
-    public WidgetSourceMode SourceMode => WidgetSourceMode.SingleContract;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
 
     /// <inheritdoc />
-    public BrokerCapabilities RequiredCapabilities => BrokerCapabilities.Depth;
+    public BrokerCapabilities RequiredCapabilities => BrokerCapabilities.MarketDepth;
 
     /// <inheritdoc />
     public string Title => "Depth";

@@ -123,7 +123,7 @@ public partial class OrdersViewModel : ConnectedViewModelBase, ILinkable, ITicke
 	/// <summary>
 	/// Gets a value that indicates whether the connected broker supports account protection.
 	/// </summary>
-	public bool SupportsProtection => Supports(BrokerCapabilities.ProtectAccount);
+	public bool SupportsProtection => Supports(BrokerCapabilities.StopLossTakeProfit);
 
 	/// <inheritdoc />
 	protected override void OnCapabilitiesChanged()
@@ -162,7 +162,7 @@ public partial class OrdersViewModel : ConnectedViewModelBase, ILinkable, ITicke
 		try
 		{
 			await _orderManager.CancelOrderAsync(order.OrderId);
-			_messageLogManager.Add(MessageSeverity.Info, "Orders", $"Cancel requested for order {order.OrderId} ({order.Action} {order.Quantity:#,0.####} {order.Symbol})");
+			_messageLogManager.Add(MessageSeverity.Information, "Orders", $"Cancel requested for order {order.OrderId} ({order.Action} {order.Quantity:#,0.####} {order.Symbol})");
 
 			// Reloads right away instead of waiting for the next periodic refresh.
 			RestartSession();

@@ -12,13 +12,13 @@ namespace CYRINO.App.Widgets.Orders;
 public class OrdersWidget : IWidgetDefinition
 {
 	/// <inheritdoc />
-	public WorkspaceTool Tool => WorkspaceTool.Trading;
+	public WorkspaceTool Tool => WorkspaceTool.Orders;
 
 	/// <inheritdoc />
-	public WidgetCategory Category => WidgetCategory.Orders;
+	public WidgetCategory Category => WidgetCategory.Ibkr;
 
 	/// <inheritdoc />
-	public WidgetSourceMode SourceMode => WidgetSourceMode.Link;
+	public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
 
 	/// <inheritdoc />
 	public string Title => "Orders";

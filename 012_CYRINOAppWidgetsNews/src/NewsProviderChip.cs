@@ -65,8 +65,8 @@ public partial class NewsProviderChip : ObservableObject {
     /// those without search; any other mode never dims.
     /// </summary>
     public bool IsDimmed => Mode switch {
-        NewsMode.Linked => HasBroadTape == false || !Provider.Capabilities.HasFlag(NewsSourceCapabilities.RealtimeAllSource),
-        NewsMode.Search => !Provider.Capabilities.HasFlag(NewsSourceCapabilities.Search),
+        NewsMode.Linked => HasBroadTape == false || !Provider.Capabilities.HasFlag(NewsSourceCapabilities.Live),
+        NewsMode.Search => !Provider.Capabilities.HasFlag(NewsSourceCapabilities.History),
         _ => false
     };
 }

@@ -230,7 +230,7 @@ public partial class NewsViewModel : ConnectedViewModelBase, ILinkable, IWidgetS
     public void LoadState(WidgetPlacementDto placement)
     {
         _savedProviders = placement.NewsProviders?.ToList();
-        _sourcesOn = WidgetSourceHelpers.LoadSelection(Sources, placement.Sources, WidgetSourceMode.Additive, SourceIds);
+        _sourcesOn = WidgetSourceHelpers.LoadSelection(Sources, placement.Sources, WidgetSourceMode.Multiple, SourceIds);
         ApplySources();
         if (Providers.Count > 0)
         {
@@ -909,7 +909,7 @@ public partial class NewsViewModel : ConnectedViewModelBase, ILinkable, IWidgetS
 
         if (_contract is { } contract)
         {
-            var linked = providers.Where(x => x.Capabilities.HasFlag(NewsSourceCapabilities.Ticker)).ToList();
+            var linked = providers.Where(x => x.Capabilities.HasFlag(NewsSourceCapabilities.BySymbol)).ToList();
             if (linked.Count == 0)
             {
                 InfoText = "None of the selected providers has news per symbol; pick SEC, PRN, YF … or use All news.";

@@ -18,10 +18,10 @@ public class NewsWidget : IWidgetDefinition
     public WorkspaceTool Tool => WorkspaceTool.News;
 
     /// <inheritdoc />
-    public WidgetCategory Category => WidgetCategory.News;
+    public WidgetCategory Category => WidgetCategory.Mixed;
 
     /// <inheritdoc />
-    public WidgetSourceMode SourceMode => WidgetSourceMode.GlobalStream;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.Multiple;
 
     /// <inheritdoc />
     public string Title => "News";

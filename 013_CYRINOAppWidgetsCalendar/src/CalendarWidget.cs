@@ -14,9 +14,9 @@ public class CalendarWidget : IWidgetDefinition
 {
    public WorkspaceTool Tool => WorkspaceTool.Calendar;
 
-   public WidgetCategory Category => WidgetCategory.Macro;
+   public WidgetCategory Category => WidgetCategory.Mixed;
 
-   public WidgetSourceMode SourceMode => WidgetSourceMode.Periodic;
+   public WidgetSourceMode SourceMode => WidgetSourceMode.Multiple;
 
    public string Title => "Calendar";
 

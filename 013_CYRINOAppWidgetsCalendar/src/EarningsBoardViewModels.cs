@@ -117,9 +117,9 @@ public sealed partial class EarningsBoardSessionViewModel : ObservableObject
 
    public IReadOnlyList<CalendarEventRowViewModel> Rows { get; }
 
-   public bool IsBeforeOpen => Time == CalendarEventTime.BeforeMarketOpen;
+   public bool IsBeforeOpen => Time == CalendarEventTime.BeforeOpen;
 
-   public bool IsAfterClose => Time == CalendarEventTime.AfterMarketClose;
+   public bool IsAfterClose => Time == CalendarEventTime.AfterClose;
 
    public string CountText => Rows.Count.ToString(CultureInfo.InvariantCulture);
 

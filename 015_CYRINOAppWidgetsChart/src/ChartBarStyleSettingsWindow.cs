@@ -86,10 +86,10 @@ public sealed class ChartBarStyleSettingsWindow : AppWindow
 			row.IsVisible = mode == ChartBoxSizeMode.Atr;
 
 		foreach (var row in _fixedRow)
-			row.IsVisible = mode == ChartBoxSizeMode.FixedValue;
+			row.IsVisible = mode == ChartBoxSizeMode.Fixed;
 
 		foreach (var row in _percentRow)
-			row.IsVisible = mode == ChartBoxSizeMode.FixedPercent;
+			row.IsVisible = mode == ChartBoxSizeMode.Percent;
 	}
 
 	private Control BuildButtons()

@@ -106,7 +106,7 @@ public partial class ChartTitleView : UserControl
 
         // The group order sets the menu order: full history first, then rolling, then calendar
         // periods; periods in none of the groups are never listed.
-        var groups = new[] { [ChartPeriod.FullHistory], ChartPeriodHelpers.RollingPeriods, ChartPeriodHelpers.CalendarPeriods };
+        var groups = new[] { [ChartPeriod.Auto], ChartPeriodHelpers.RollingPeriods, ChartPeriodHelpers.CalendarPeriods };
 
         for (var index = 0; index < groups.Length; index++)
         {
@@ -160,7 +160,7 @@ public partial class ChartTitleView : UserControl
 
         foreach (var item in PeriodMenu.Items.OfType<MenuItem>())
         {
-            var isFullHistory = item.Tag is PeriodOption { Value: ChartPeriod.FullHistory };
+            var isFullHistory = item.Tag is PeriodOption { Value: ChartPeriod.Auto };
 
             // The full-history entry stays selectable even when periods are locked: it is exactly what a lock implies.
             item.IsEnabled = supportsPeriods || isFullHistory;

@@ -77,7 +77,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
         var savedTimeframe = layout.ChartTimeframe;
         // A saved timeframe that no longer exists in the list falls back to Daily; First throws if
         // Daily is ever removed from ChartTimeframeHelpers.All.
-        SelectedTimeframe = Timeframes.FirstOrDefault(x => x.Value == savedTimeframe) ?? Timeframes.First(x => x.Value == ChartTimeframe.Daily);
+        SelectedTimeframe = Timeframes.FirstOrDefault(x => x.Value == savedTimeframe) ?? Timeframes.First(x => x.Value == ChartTimeframe.OneDay);
         var def = chartTemplateManager.GetDefault();
         if (def is not null) {
             ApplyTemplateSettings(def.Settings);
@@ -184,7 +184,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
         KeepDrawingTool = placement.ChartKeepDrawingTool ?? false;
         LoadQuickTradeState(placement);
         LoadBarStyleSettings(placement);
-        BarStyle = placement.ChartBarStyle ?? ChartBarStyle.Candle;
+        BarStyle = placement.ChartBarStyle ?? ChartBarStyle.Candles;
         // Layouts saved before the migration flag get a volume indicator added once; SaveState
         // always writes the flag as true, so it is never added twice.
         _indicators = placement.ChartVolumeMigrated ?? false ? [.. placement.ChartIndicators ?? []] : [.. (placement.ChartIndicators ?? []).AddVolume()];
@@ -223,7 +223,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
         placement.ChartDrawingMagnet = DrawingMagnet ? true : null;
         placement.ChartKeepDrawingTool = KeepDrawingTool ? true : null;
         SaveQuickTradeState(placement);
-        placement.ChartBarStyle = BarStyle == ChartBarStyle.Candle ? null : BarStyle;
+        placement.ChartBarStyle = BarStyle == ChartBarStyle.Candles ? null : BarStyle;
         SaveBarStyleSettings(placement);
     }
 
@@ -289,7 +289,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
     /// <summary>
     /// None means the chosen period cannot be fitted to the chosen timeframe.
     /// </summary>
-    public bool FitsPeriod => EffectivePeriod != ChartPeriod.None;
+    public bool FitsPeriod => EffectivePeriod != ChartPeriod.Auto;
 
     public bool SupportsPeriods => SelectedTimeframe.Value.SupportsPeriods();
 

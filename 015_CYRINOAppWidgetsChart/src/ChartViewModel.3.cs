@@ -86,9 +86,9 @@ public partial class ChartViewModel
     /// <summary>
     /// Gets whether sessions are switchable: intraday and the connection supports regular hours.
     /// </summary>
-    public bool HasTradingHoursToggle => ChartTimeframeHelpers.IsIntraday(SelectedTimeframe.Value) && Supports(BrokerCapabilities.RegularTradingHoursOnly);
+    public bool HasTradingHoursToggle => ChartTimeframeHelpers.IsIntraday(SelectedTimeframe.Value) && Supports(BrokerCapabilities.RegularTradingHours);
 
-    private bool UsesRegularHours => UseRegularTradingHours && Supports(BrokerCapabilities.RegularTradingHoursOnly); // What changing the setting means for the loaded bars at hand
+    private bool UsesRegularHours => UseRegularTradingHours && Supports(BrokerCapabilities.RegularTradingHours); // What changing the setting means for the loaded bars at hand
 
     protected override void OnCapabilitiesChanged() => OnPropertyChanged(nameof(HasTradingHoursToggle));
 

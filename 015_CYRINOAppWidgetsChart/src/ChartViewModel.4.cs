@@ -382,7 +382,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
 
         live.FilterBadPrints = FilterBadPrints;
         // Without real-time bars from the broker, the bars are built from live prices.
-        live.AppliesPricesWithoutRealtimeBars = !Supports(BrokerCapabilities.RealtimeBars);
+        live.AppliesPricesWithoutRealtimeBars = !Supports(BrokerCapabilities.RealtimeBars5s);
         _live = live;
         // The bar or price streams get their own linked source. The finally block then stops them
         // when the real-time bar stream ends for any reason, not only on cancellation.

@@ -370,7 +370,7 @@ public partial class ChartViewModel
 		new([Tool("Cursor", "Cursor: select a drawing, drag it or its points to edit (Esc)", "M7,3 L7,19 L11,15 L14,21 L16,20 L13,14 L18,14 Z", null)]),
 		new(
 		[
-			Tool("Trend line", "Trend line: click two points (or drag)", "M7.4,16.6 L16.6,7.4 M4,18 A2,2 0 1,0 8,18 A2,2 0 1,0 4,18 M16,6 A2,2 0 1,0 20,6 A2,2 0 1,0 16,6", ChartDrawingKind.Line),
+			Tool("Trend line", "Trend line: click two points (or drag)", "M7.4,16.6 L16.6,7.4 M4,18 A2,2 0 1,0 8,18 A2,2 0 1,0 4,18 M16,6 A2,2 0 1,0 20,6 A2,2 0 1,0 16,6", ChartDrawingKind.TrendLine),
 			Tool("Ray", "Ray: from the first point through the second, on to the edge", "M7.4,16.6 L22,2 M4,18 A2,2 0 1,0 8,18 A2,2 0 1,0 4,18 M13,11 A2,2 0 1,0 17,11 A2,2 0 1,0 13,11", ChartDrawingKind.Ray),
 			Tool("Extended line", "Extended line: through two points, to both edges", "M2,22 L22,2 M6,16 A2,2 0 1,0 10,16 A2,2 0 1,0 6,16 M14,8 A2,2 0 1,0 18,8 A2,2 0 1,0 14,8", ChartDrawingKind.ExtendedLine),
 			Tool("Horizontal line", "Horizontal line: click a price", "M2,12 L10,12 M14,12 L22,12 M10,12 A2,2 0 1,0 14,12 A2,2 0 1,0 10,12", ChartDrawingKind.HorizontalLine),

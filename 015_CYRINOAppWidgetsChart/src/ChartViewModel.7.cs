@@ -46,7 +46,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ITic
 		// two loads feeding the same chart.
 		StopFootprint();
 
-		if (!FootprintHelpers.UsesTrades(BarStyle) || !Supports(BrokerCapabilities.HistoricalTrades) || loadToken.IsCancellationRequested)
+		if (!FootprintHelpers.UsesTrades(BarStyle) || !Supports(BrokerCapabilities.TradeTape) || loadToken.IsCancellationRequested)
 		{
 			return;
 		}

@@ -82,19 +82,19 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
   }
 
   /// <summary>True when the current broker/account can stream trades, which footprint and profile candles need.</summary>
-  public bool IsBarStyleAvailable(ChartBarStyle style) => !style.UsesTrades() || Supports(BrokerCapabilities.TickByTickData);
+  public bool IsBarStyleAvailable(ChartBarStyle style) => !style.UsesTrades() || Supports(BrokerCapabilities.TickByTick);
 
   /// <summary>Abbreviated style name.</summary>
   public string BarStyleLabel => BarStyle switch
   {
     ChartBarStyle.Footprint => "Footprint",
-    ChartBarStyle.ProfileCandles => "Profile",
+    ChartBarStyle.VolumeProfile => "Profile",
     ChartBarStyle.HollowCandles => "Hollow",
     ChartBarStyle.HeikinAshi => "Heikin Ashi",
     ChartBarStyle.VolumeCandles => "Vol candles",
-    ChartBarStyle.Bars => "OHLC",
+    ChartBarStyle.OhlcBars => "OHLC",
     ChartBarStyle.HlcBars => "HLC",
-    ChartBarStyle.HighLowBars => "High-low",
+    ChartBarStyle.HighLow => "High-low",
     ChartBarStyle.Columns => "Columns",
     ChartBarStyle.Line => "Line",
     ChartBarStyle.LineWithMarkers => "Line ·",
@@ -105,7 +105,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
     ChartBarStyle.LineBreak => "Line break",
     ChartBarStyle.Kagi => "Kagi",
     ChartBarStyle.PointAndFigure => "P&F",
-    ChartBarStyle.Range => "Range",
+    ChartBarStyle.RangeBars => "Range",
     _ => "Candles",
   };
 
@@ -114,7 +114,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
   {
     ChartBarStyle.Footprint =>
       "Footprint: volume at the bid × at the ask per price, imbalances, the bar's busiest price boxed. Bars still loading their trades show what is in so far. Click to change the bar style",
-    ChartBarStyle.ProfileCandles =>
+    ChartBarStyle.VolumeProfile =>
       "Profile candles: each bar's volume per price beside its candle, blue where buyers dominated, red sellers, grey balanced; the busiest price yellow, the value area (70 % of the volume) teal / blue. Click to change the bar style",
     ChartBarStyle.HollowCandles =>
       "Hollow candles: hollow when the close is above the open, filled when below; green when the close is above the previous close, red below. Click to change the bar style",
@@ -122,11 +122,11 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
       "Heikin Ashi: averaged candles (close = the bar's OHLC average, open = the previous candle's mid-body) that smooth the trend; one per bar. The readout and indicators show the averaged values, the price line the real last price. Click to change the bar style",
     ChartBarStyle.VolumeCandles =>
       "Volume candles: each candle as wide as its volume against the busiest bar in view. Click to change the bar style",
-    ChartBarStyle.Bars =>
+    ChartBarStyle.OhlcBars =>
       "OHLC bars: open ticked left, close right. Click to change the bar style",
     ChartBarStyle.HlcBars =>
       "HLC bars: high to low, close ticked right. Click to change the bar style",
-    ChartBarStyle.HighLowBars =>
+    ChartBarStyle.HighLow =>
       "High-low: each bar's range as a box. Click to change the bar style",
     ChartBarStyle.Columns =>
       "Columns: a column up to each close, green above the previous close, red below. Click to change the bar style",
@@ -155,7 +155,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
       + "reversal (3 boxes by default). "
       + "Built from the loaded bars' closes, one per box move, not per bar: the x axis counts them, the times are the bars they formed in. "
       + "Indicators compute on them; drawings stay at their time and price. Box size: the menu's Box size & reversal…",
-    ChartBarStyle.Range =>
+    ChartBarStyle.RangeBars =>
       "Range bars: a new bar each time the price covers the box (the bars' open, low, high, "
       + "close in turn). "
       + "Built from the loaded bars' closes, one per box move, not per bar: the x axis counts them, the times are the bars they formed in. "
@@ -172,13 +172,13 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
   public static string GetBarStyleName(ChartBarStyle style) => style switch
   {
     ChartBarStyle.Footprint => "Footprint",
-    ChartBarStyle.ProfileCandles => "Profile candles",
+    ChartBarStyle.VolumeProfile => "Profile candles",
     ChartBarStyle.HollowCandles => "Hollow candles",
     ChartBarStyle.HeikinAshi => "Heikin Ashi",
     ChartBarStyle.VolumeCandles => "Volume candles",
-    ChartBarStyle.Bars => "Bars (OHLC)",
+    ChartBarStyle.OhlcBars => "Bars (OHLC)",
     ChartBarStyle.HlcBars => "HLC bars",
-    ChartBarStyle.HighLowBars => "High-low",
+    ChartBarStyle.HighLow => "High-low",
     ChartBarStyle.Columns => "Columns",
     ChartBarStyle.Line => "Line",
     ChartBarStyle.LineWithMarkers => "Line with markers",
@@ -189,7 +189,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
     ChartBarStyle.LineBreak => "Line break",
     ChartBarStyle.Kagi => "Kagi",
     ChartBarStyle.PointAndFigure => "Point & figure",
-    ChartBarStyle.Range => "Range bars",
+    ChartBarStyle.RangeBars => "Range bars",
     _ => "Candles",
   };
 
@@ -287,7 +287,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
     };
     // Kagi's box is its reversal amount and Range's its bar range, so the wording follows the
     // style; for all others it is a box.
-    var role = BarStyle == ChartBarStyle.Kagi ? "reversal" : BarStyle == ChartBarStyle.Range ? "range" : "box";
+    var role = BarStyle == ChartBarStyle.Kagi ? "reversal" : BarStyle == ChartBarStyle.RangeBars ? "range" : "box";
     var reversal = BarStyle == ChartBarStyle.PointAndFigure ? $", {BarStyleSettings.Reversal}-box reversal" : "";
     // Example for a percent point and figure box: " · point & figure box 0.5 (1 %), 3-box
     // reversal".

@@ -13,9 +13,9 @@ public class ChartWidget : IWidgetDefinition
 {
     public WorkspaceTool Tool => WorkspaceTool.Chart;
 
-    public WidgetCategory Category => WidgetCategory.Charts;
+    public WidgetCategory Category => WidgetCategory.Ibkr;
 
-    public WidgetSourceMode SourceMode => WidgetSourceMode.Ticker;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
 
     public string Title => "Chart";
 

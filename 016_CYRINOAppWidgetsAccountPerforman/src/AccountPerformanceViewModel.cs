@@ -96,10 +96,10 @@ public partial class AccountPerformanceViewModel : ConnectedViewModelBase, IWidg
 
         public bool IsYearToDateRange
         {
-            get => Range == PerformanceRange.Ytd;
+            get => Range == PerformanceRange.YearToDate;
             set
             {
-                if (value) Range = PerformanceRange.Ytd;
+                if (value) Range = PerformanceRange.YearToDate;
                 else OnPropertyChanged();
             }
         }
@@ -345,7 +345,7 @@ public partial class AccountPerformanceViewModel : ConnectedViewModelBase, IWidg
         {
             // Brokers without NavHistory have no Flex import, so its banner and hint are cleared
             // and the note is built from the broker's own day records instead.
-            if (!Supports(BrokerCapabilities.NavHistory))
+            if (!Supports(BrokerCapabilities.AccountHistory))
             {
                 FlexBanner = null;
                 FlexBannerIsWarning = false;
@@ -358,7 +358,7 @@ public partial class AccountPerformanceViewModel : ConnectedViewModelBase, IWidg
                     ? $"From the broker's deals and cash flows since {FormatDate(recordedByBroker.Date)}: each day's closing balance (open positions not valued), deposits and withdrawals left out of P&L. Today is live."
                     : _history.Count > 0
                         ? $"Recorded while the app was running, since {FormatDate(_history[0].Date)}."
-                        : Supports(BrokerCapabilities.TransferHistory)
+                        : Supports(BrokerCapabilities.AccountHistory)
                             ? "The broker's history is read when connected."
                             : string.Empty;
 

@@ -13,9 +13,9 @@ public class AccountPerformanceWidget : IWidgetDefinition
 {
     public WorkspaceTool Tool => WorkspaceTool.AccountPerformance;
 
-    public WidgetCategory Category => WidgetCategory.Data;
+    public WidgetCategory Category => WidgetCategory.Ibkr;
 
-    public WidgetSourceMode SourceMode => WidgetSourceMode.Account;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
 
     public string Title => "Account performance";
 

@@ -459,14 +459,14 @@ public partial class DayTradePerformanceViewModel : ConnectedViewModelBase
 	private void LoadNote()
 	{
 		//With no personal token there is nothing to import, so nothing to chase
-		if (!Supports(BrokerCapabilities.TradeSheetImport))
+		if (!Supports(BrokerCapabilities.HistoryImport))
 		{
 			FlexBanner = null;
 			FlexBannerIsWarning = false;
 			//Another client's shared sheet isn't handed on, but there can be no
 			//files for this client anyway, so its own read error is the note now.
 			//A pointed-at folder names its own dialect so the note explains itself.
-			TradesNote = _journal.ExecutionsError ?? (Supports(BrokerCapabilities.ExecutionSource) ? "Trades come from the broker's deals, read on connect and every few seconds." : null);
+			TradesNote = _journal.ExecutionsError ?? (Supports(BrokerCapabilities.ExecutionsHistory) ? "Trades come from the broker's deals, read on connect and every few seconds." : null);
 			return;
 		}
 		FlexImportStatusDto s = _flexImport.GetStatus();

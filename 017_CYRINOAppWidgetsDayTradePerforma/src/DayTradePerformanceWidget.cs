@@ -13,9 +13,9 @@ public class DayTradePerformanceWidget : IWidgetDefinition
 {
 	public WorkspaceTool Tool => WorkspaceTool.DayTradePerformance;
 
-	public WidgetCategory Category => WidgetCategory.Analytics;
+	public WidgetCategory Category => WidgetCategory.Ibkr;
 
-	public WidgetSourceMode SourceMode => WidgetSourceMode.Connection;
+	public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
 
 	public string Title => "Day trade performance";
 

@@ -126,7 +126,7 @@ public partial class GammaExposureViewModel : ViewReady, ILinkable, ITickerTitle
 		intervals.AddRange(GammaExposureHelpers.RefreshIntervals.Select(x => new RefreshIntervalOption(x)));
 
 		RefreshIntervals		= intervals.AsReadOnly();
-		SelectedRefreshInterval	= RefreshIntervals.First(x => x.Interval == GammaExposureRefreshInterval.oneMinute);
+		SelectedRefreshInterval	= RefreshIntervals.First(x => x.Interval == GammaExposureRefreshInterval.OneMinute);
 
 		_schedule = new RefreshSchedule(timeProvider, OnRefreshDue)
 		{
@@ -447,7 +447,7 @@ public partial class GammaExposureViewModel : ViewReady, ILinkable, ITickerTitle
 		// A null selection always falls back to one minute, so SaveState can rely on the value
 		// being set.
 		if (value is null)
-			SelectedRefreshInterval = RefreshIntervals.First(x => x.Interval == GammaExposureRefreshInterval.oneMinute);
+			SelectedRefreshInterval = RefreshIntervals.First(x => x.Interval == GammaExposureRefreshInterval.OneMinute);
 		else if (_schedule is not null)
 			_schedule.Interval = GammaExposureHelpers.GetRefreshInterval(value.Interval);
 	}

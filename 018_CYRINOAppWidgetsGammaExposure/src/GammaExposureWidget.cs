@@ -12,11 +12,11 @@ namespace CYRINO.App.Widgets.GammaExposure;
 public class GammaExposureWidget : IWidgetDefinition
 {
     public WorkspaceTool Tool => WorkspaceTool.GammaExposure;
-    public WidgetCategory Category => WidgetCategory.Options;
+    public WidgetCategory Category => WidgetCategory.Ibkr;
     /// <summary>
     /// Follows the workspace's selected symbol rather than holding its own fixed source.
     /// </summary>
-    public WidgetSourceMode SourceMode => WidgetSourceMode.Selected;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
 
     /// <summary>
     /// Available only when the broker provides market data.

@@ -101,7 +101,7 @@ public partial class PositionsViewModel : ConnectedViewModelBase, ILinkable, ITi
     public bool IsStale => StaleText != null;
 
     public bool SupportsProtection
-        => Supports(BrokerCapabilities.PositionProtection);
+        => Supports(BrokerCapabilities.StopLossTakeProfit);
 
     public bool ShowsPositionIds
         => Supports(BrokerCapabilities.PositionId);
@@ -208,7 +208,7 @@ public partial class PositionsViewModel : ConnectedViewModelBase, ILinkable, ITi
                 TakeProfit = takeProfit
             }, _session);
             ErrorMessage = null;
-            Log(MessageSeverity.Info, $"Sent: {description}");
+            Log(MessageSeverity.Information, $"Sent: {description}");
             // The edit panel closes only on success; on failure the typed values stay so the user
             // can correct them.
             CancelProtection();
@@ -271,7 +271,7 @@ public partial class PositionsViewModel : ConnectedViewModelBase, ILinkable, ITi
         {
             var placed = await _orderManager.ExitPositionAsync(position, _session);
             ErrorMessage = null;
-            Log(MessageSeverity.Info, $"Order {placed.OrderId} sent (quick exit): {description}");
+            Log(MessageSeverity.Information, $"Order {placed.OrderId} sent (quick exit): {description}");
             // Not awaited, so the command finishes once the order is placed; the fill is reported
             // later by FollowExitAsync.
             _ = FollowExitAsync(row, placed, _session);
@@ -434,7 +434,7 @@ public partial class PositionsViewModel : ConnectedViewModelBase, ILinkable, ITi
             {
                 if (!status.IsDone) continue;
                 var text = $"Order {placed.OrderId} {status.Status}: {FormatHelpers.Quantity(status.Filled)} filled @ {FormatHelpers.Price(status.AverageFillPrice)}";
-                Log(MessageSeverity.Info, text);
+                Log(MessageSeverity.Information, text);
                 // A Cancelled final status leaves IsExiting set, so the row's quick exit stays
                 // blocked; other final statuses re-enable it and show the result.
                 if (status.Kind != OrderStatusKind.Cancelled) Dispatcher.UIThread.Post(() => { row.IsExiting = false; ErrorMessage = $"{row.Symbol}: {text}"; });

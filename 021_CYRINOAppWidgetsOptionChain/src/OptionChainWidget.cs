@@ -18,10 +18,10 @@ public class OptionChainWidget : IWidgetDefinition
     public WorkspaceTool Tool => WorkspaceTool.OptionChain;
 
     /// <inheritdoc />
-    public WidgetCategory Category => WidgetCategory.Options;
+    public WidgetCategory Category => WidgetCategory.Ibkr;
 
     /// <inheritdoc />
-    public WidgetSourceMode SourceMode => WidgetSourceMode.Ticker;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
 
     /// <inheritdoc />
     public BrokerCapabilities RequiredCapabilities => BrokerCapabilities.Options;

@@ -61,13 +61,13 @@ public partial class OptionRowViewModel(
 
     public string PutTicketTip => BuildTicketTip(Strike.Put, "put");
 
-    public bool IsWithinOneSigma => SigmaBand == SigmaBand.WithinOneSigma;
+    public bool IsWithinOneSigma => SigmaBand == SigmaBand.WithinOne;
 
-    public bool IsWithinTwoSigma => SigmaBand == SigmaBand.WithinTwoSigma;
+    public bool IsWithinTwoSigma => SigmaBand == SigmaBand.WithinTwo;
 
-    public bool IsWithinThreeSigma => SigmaBand == SigmaBand.WithinThreeSigma;
+    public bool IsWithinThreeSigma => SigmaBand == SigmaBand.WithinThree;
 
-    public bool IsBeyondThreeSigma => SigmaBand == SigmaBand.BeyondThreeSigma;
+    public bool IsBeyondThreeSigma => SigmaBand == SigmaBand.BeyondThree;
 
     [ObservableProperty]
     public partial bool IsCallInTheMoney { get; set; }

@@ -70,11 +70,11 @@ public class IbkrApiClient : IIbkrApiClient
         _historical = new HistoricalPacing(logger: logger);
     }
 
-    public BrokerKind Broker => BrokerKind.Ibkr;
+    public BrokerKind Broker => BrokerKind.InteractiveBrokers;
 
     public BrokerCapabilities Capabilities => BrokerCapabilities.Account | BrokerCapabilities.AccountHistory | BrokerCapabilities.Charts
-        | BrokerCapabilities.Depth | BrokerCapabilities.Executions | BrokerCapabilities.InstrumentSearch | BrokerCapabilities.MarketData | BrokerCapabilities.News
-        | BrokerCapabilities.OptionChains | BrokerCapabilities.Orders | BrokerCapabilities.Positions | BrokerCapabilities.RealtimeBars | BrokerCapabilities.TickByTick
+        | BrokerCapabilities.MarketDepth | BrokerCapabilities.ExecutionsHistory | BrokerCapabilities.SymbolSearch | BrokerCapabilities.MarketData | BrokerCapabilities.News
+        | BrokerCapabilities.Options | BrokerCapabilities.Orders | BrokerCapabilities.Positions | BrokerCapabilities.RealtimeBars5s | BrokerCapabilities.TickByTick
         | BrokerCapabilities.Wsh;
 
     public BrokerLimitsDto Limits => IbkrBroker.Limits;

@@ -10,7 +10,7 @@ public class CommunityWidget : IWidgetDefinition
 {
     public WorkspaceTool Tool => WorkspaceTool.Community;
 
-    public WidgetCategory Category => WidgetCategory.WorkspaceTool;
+    public WidgetCategory Category => WidgetCategory.Tools;
 
     public WidgetSourceMode SourceMode => WidgetSourceMode.Single;
 

@@ -11,7 +11,7 @@ namespace CYRINO.App.Widgets.FearGreed
 		/// <summary>
 		/// Dashes and the None brush show until Show is first called.
 		/// </summary>
-		public FearGreedComponentRow(FearGreedComponent component, FearGreedSource source = FearGreedSource.Model)
+		public FearGreedComponentRow(FearGreedComponent component, FearGreedSource source = FearGreedSource.Broker)
 		{
 			Component = component;
 			Source = source;

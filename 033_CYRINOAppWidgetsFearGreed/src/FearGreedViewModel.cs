@@ -293,7 +293,7 @@ public partial class FearGreedViewModel : ConnectedViewModelBase, IWidgetState, 
             ? null
             : IsCnn
                 ? (IsShown ? FearGreedSource.Cnn : null)
-                : (IsStreaming ? FearGreedSource.Ib : null);
+                : (IsStreaming ? FearGreedSource.Broker : null);
 
         if (source == _runSource)
         {

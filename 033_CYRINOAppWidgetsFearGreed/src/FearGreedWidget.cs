@@ -7,13 +7,13 @@ public class FearGreedWidget : IWidgetDefinition
 {
     public WorkspaceTool Tool => WorkspaceTool.FearGreed;
 
-    public WidgetCategory Category => WidgetCategory.Broker;
+    public WidgetCategory Category => WidgetCategory.Mixed;
 
     /// <summary>
     /// Multi lets the panel present both CNN and IB as sources. Only one of them is active at a
     /// time.
     /// </summary>
-    public WidgetSourceMode SourceMode => WidgetSourceMode.Multi;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.Multiple;
 
     /// <summary>
     /// None is required here because the CNN source needs no broker. The view model reports

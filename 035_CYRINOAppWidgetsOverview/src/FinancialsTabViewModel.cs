@@ -255,14 +255,14 @@ public partial class FinancialsTabViewModel : OverviewTabViewModel
 		UpdateValuation();
 		IsLoading = false;
 		StatusText = GetStatusText(financials, contract);
-		SourceText = financials.Status == FinancialsStatus.Read
+		SourceText = financials.Status == FinancialsStatus.Available
 			? string.Join(" · ",
 				new[] { financials.EntityName, "SEC 10-K / 10-Q filings", "USD" }.Where(x =>
 					!string.IsNullOrWhiteSpace(x)))
 			: null;
 		// Statements appear only for a read result; every other status leaves just the status
 		// text.
-		HasStatements = financials.Status == FinancialsStatus.Read;
+		HasStatements = financials.Status == FinancialsStatus.Available;
 	}
 
 	private static string GetStatusText(FinancialsDto financials, ContractDto contract)
@@ -270,10 +270,10 @@ public partial class FinancialsTabViewModel : OverviewTabViewModel
 		// The Read branch yields null so the status line is hidden when the statements show.
 		return financials.Status switch
 		{
-			FinancialsStatus.Read => null!,
+			FinancialsStatus.Available => null!,
 			FinancialsStatus.Unavailable => "No financial statements for " + contract.Symbol + ": they come " +
 				"from SEC filings (10-K / 10-Q), which only US stocks traded in USD have.",
-			FinancialsStatus.Missing => "The SEC has no 10-K / 10-Q statements for " + contract.Symbol +
+			FinancialsStatus.NotFiled => "The SEC has no 10-K / 10-Q statements for " + contract.Symbol +
 				". ETFs and funds (like SPY) don't file them, and foreign companies file 20-F / 40-F reports " +
 				"(IFRS), which aren't read here.",
 			_ => "The SEC couldn't be reached, so there are no statements to show (see Messages). They are " +
@@ -287,7 +287,7 @@ public partial class FinancialsTabViewModel : OverviewTabViewModel
 		Sections.Clear();
 		// Unread results leave the table empty, which also covers a toggle before any data
 		// arrives.
-		if (_financials is not { Status: FinancialsStatus.Read } financials)
+		if (_financials is not { Status: FinancialsStatus.Available } financials)
 			return;
 
 		var periods = IsQuarterly ? financials.Quarterly : financials.Annual;
@@ -311,7 +311,7 @@ public partial class FinancialsTabViewModel : OverviewTabViewModel
 		AddRatio(ratios, periods, FinancialRatio.NetMargin, "Net margin", true, "Net income / revenue",
 			"How much of each sale ends up as profit after everything.");
 
-		AddRatio(ratios, periods, FinancialRatio.FcfMargin, "FCF margin", true, "Free cash flow / revenue",
+		AddRatio(ratios, periods, FinancialRatio.FreeCashFlowMargin, "FCF margin", true, "Free cash flow / revenue",
 			"How much of each sale turns into cash free for debt, dividends and buybacks.");
 
 		AddRatio(ratios, periods, FinancialRatio.ReturnOnEquity, "Return on equity", true,

@@ -393,7 +393,7 @@ public partial class NewsTabViewModel : OverviewTabViewModel
 
       // The provider may know a canonical URL.
       ArticleUrl = article.Url ?? row.Headline.Url;
-      ArticleText = article.Kind == NewsArticleKind.Document
+      ArticleText = article.Kind == NewsArticleKind.Binary
         ? "This article is a document; open it from the News widget to read it."
         : article.ToPlainText();
 

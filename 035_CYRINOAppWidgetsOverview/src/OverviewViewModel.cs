@@ -231,7 +231,7 @@ public partial class OverviewViewModel : ConnectedViewModelBase, ILinkable, ITic
 
     public void LoadState(WidgetPlacementDto placement)
     {
-        List<string> sources = WidgetSourceHelpers.LoadSelection(Sources, placement.Sources, WidgetSourceMode.Exclusive, AllSourceIds);
+        List<string> sources = WidgetSourceHelpers.LoadSelection(Sources, placement.Sources, WidgetSourceMode.Single, AllSourceIds);
         // Tabs are notified only when the restored selection differs, which avoids needless
         // reloads at startup.
         if (!sources.SequenceEqual(_sourcesOn))

@@ -9,8 +9,8 @@ namespace CYRINO.App.Widgets.Overview;
 public class OverviewWidget : IWidgetDefinition
 {
     public WorkspaceTool Tool => WorkspaceTool.Overview;
-    public WidgetCategory Category => WidgetCategory.General;
-    public WidgetSourceMode SourceMode => WidgetSourceMode.Live;
+    public WidgetCategory Category => WidgetCategory.Mixed;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.Single;
     public string Title => "Overview";
     /// <summary>
     /// Vector path data for the icon; its coordinates assume a 24-unit box.

@@ -125,7 +125,7 @@ public partial class WatchlistViewModel : ConnectedViewModelBase, ILinkable, ITi
         var changed = false;
         var now = _time.GetUtcNow();
         // Sparkline prices are merged only while the Day column is shown.
-        var showSparkline = IsColumnShown(WatchlistSortColumn.Day, null);
+        var showSparkline = IsColumnShown(WatchlistSortColumn.Sparkline, null);
 
         foreach (var row in Rows)
             if (row.Flush())
@@ -316,10 +316,10 @@ public partial class WatchlistViewModel : ConnectedViewModelBase, ILinkable, ITi
         WatchlistSortColumn.BidAsk => "Bid / Ask",
         WatchlistSortColumn.Volume => "Vol",
         WatchlistSortColumn.AverageVolume => "Avg Vol",
-        WatchlistSortColumn.Rate => "Vol/Min",
-        WatchlistSortColumn.AverageRate => "Avg Vol/Min",
+        WatchlistSortColumn.VolumeRate => "Vol/Min",
+        WatchlistSortColumn.AverageVolumeRate => "Avg Vol/Min",
         WatchlistSortColumn.MarketCap => "Mkt Cap",
-        WatchlistSortColumn.Day => "Day",
+        WatchlistSortColumn.Sparkline => "Day",
         _ => column.ToString()
     };
 
@@ -383,7 +383,7 @@ public partial class WatchlistViewModel : ConnectedViewModelBase, ILinkable, ITi
                 _hiddenColumns.Add(column);
             ColumnVisibilityChanged?.Invoke();
             // A newly shown Day column has no sparklines loaded yet.
-            if (column == WatchlistSortColumn.Day && shown)
+            if (column == WatchlistSortColumn.Sparkline && shown)
                 RefreshSparklines();
         }
         UpdateColumnOptions();
@@ -1059,7 +1059,7 @@ public partial class WatchlistViewModel : ConnectedViewModelBase, ILinkable, ITi
     /// <summary>
     /// Without broker snapshot quotes, every row that has a quote must stream.
     /// </summary>
-    private bool StreamsEveryRow => !Supports(BrokerCapabilities.SnapshotQuotes);
+    private bool StreamsEveryRow => !Supports(BrokerCapabilities.Snapshots);
 
     public override void Dispose()
     {
@@ -1483,7 +1483,7 @@ public partial class WatchlistViewModel : ConnectedViewModelBase, ILinkable, ITi
     public void RefreshSparklines()
     {
         if (!IsConnected || _shown is null || _shown.Count == 0 ||
-            !IsColumnShown(WatchlistSortColumn.Day, null))
+            !IsColumnShown(WatchlistSortColumn.Sparkline, null))
             return;
 
         // At most two sparkline loads run at a time. With one already loading, only one more

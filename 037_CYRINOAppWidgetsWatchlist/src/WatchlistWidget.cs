@@ -9,8 +9,8 @@ namespace CYRINO.App.Widgets.Watchlist;
 public class WatchlistWidget : IWidgetDefinition
 {
     public WorkspaceTool Tool => WorkspaceTool.Chart;
-    public WidgetCategory Category => WidgetCategory.Watchlist;
-    public WidgetSourceMode SourceMode => WidgetSourceMode.TickerSelectable;
+    public WidgetCategory Category => WidgetCategory.Ibkr;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
     public string Title => "Watchlist";
 
     /// <summary>

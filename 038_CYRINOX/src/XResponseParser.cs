@@ -116,7 +116,7 @@ public static partial class XResponseParser
 		{
 			if ( data.ValueKind == JsonValueKind.Object )
 			{
-				throw new XServiceException( XErrorKind.UserUnavailable,
+				throw new XServiceException( XErrorKind.NotFound,
 					XValidationCodes.XUserUnavailable.GetValidationMessage( screenName ) );
 			}
 			throw ApiChanged( "no user in the answer" );
@@ -127,7 +127,7 @@ public static partial class XResponseParser
 		// user.
 		if ( typename is not null && typename.Contains( "Unavailable" ) )
 		{
-			throw new XServiceException( XErrorKind.UserUnavailable,
+			throw new XServiceException( XErrorKind.NotFound,
 				XValidationCodes.XUserUnavailable.GetValidationMessage( screenName ) );
 		}
 
@@ -182,19 +182,19 @@ public static partial class XResponseParser
 			// object every check fails and the answer counts as changed.
 			if ( data.ValueKind == JsonValueKind.Object && user.ValueKind != JsonValueKind.Object )
 			{
-				throw new XServiceException( XErrorKind.UserUnavailable,
+				throw new XServiceException( XErrorKind.NotFound,
 					XValidationCodes.XUserUnavailable.GetValidationMessage( ownerScreenName ) );
 			}
 			var typename = Text( user, "__typename" );
 			if ( typename is not null && typename.Contains( "Unavailable" ) )
 			{
-				throw new XServiceException( XErrorKind.UserUnavailable,
+				throw new XServiceException( XErrorKind.NotFound,
 					XValidationCodes.XUserUnavailable.GetValidationMessage( ownerScreenName ) );
 			}
 			if ( user.ValueKind == JsonValueKind.Object &&
 				user.EnumerateObject().Any( x => x.Name.Contains( "timeline", StringComparison.Ordinal ) ) )
 			{
-				throw new XServiceException( XErrorKind.SensitiveProfile,
+				throw new XServiceException( XErrorKind.Protected,
 					XValidationCodes.XSensitiveProfile.GetValidationMessage( ownerScreenName ) );
 			}
 			throw ApiChanged( "no timeline instructions in the answer" );

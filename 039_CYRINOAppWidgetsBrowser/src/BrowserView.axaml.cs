@@ -169,7 +169,7 @@ namespace CYRINO.App.Widgets.Browser
 
 			// Picking or an active focus area polls at FocusPollInterval; otherwise the slower
 			// location interval is used.
-			_locationTimer.Interval = viewModel.IsPicking || viewModel.FocusState == BrowserFocusState.Active
+			_locationTimer.Interval = viewModel.IsPicking || viewModel.FocusState == BrowserFocusState.Applied
 				? BrowserConstants.FocusPollInterval
 				: BrowserConstants.LocationPollInterval;
 			// Polling runs only while attached, shown and with a ready adapter, because status is

@@ -327,8 +327,8 @@ public partial class BrowserViewModel : ViewModelBase, IWidgetState, IWidgetVisi
         // selector; a stale selector from an earlier page shows as Off.
         var applied = desired != null && status.Installed && status.Selector == desired;
 
-        FocusState = applied ? status.State : BrowserFocusState.Off;
-        FocusNotice = applied && status.State == BrowserFocusState.NotFound
+        FocusState = applied ? status.State : BrowserFocusState.None;
+        FocusNotice = applied && status.State == BrowserFocusState.Missing
             ? "Focus area not found on this page; the whole page shows. Pick it again, or wait for the page."
             : null;
 

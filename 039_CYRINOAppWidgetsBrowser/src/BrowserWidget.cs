@@ -22,10 +22,10 @@ public class BrowserWidget : IWidgetDefinition
         + "M9.8,12A2.2,8 0 1 0 14.2,12A2.2,8 0 1 0 9.8,12Z M4,11H20V13H4Z";
 
     /// <inheritdoc />
-    public WidgetCategory Category => WidgetCategory.Browsers;
+    public WidgetCategory Category => WidgetCategory.Tools;
 
     /// <inheritdoc />
-    public WidgetSourceMode SourceMode => WidgetSourceMode.None;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
 
     /// <inheritdoc />
     public Key? FocusKey => Key.U;

@@ -89,7 +89,7 @@ public partial class PropAccountRowViewModel : ObservableObject
         var floors = status.Floors;
         DailyFloor = Money(floors?.DailyFloor, currency);
         MaxFloor = Money(floors?.MaxFloor, currency);
-        DailyBinds = floors is not null && floors.Binding == PropFloorKind.Daily;
+        DailyBinds = floors is not null && floors.Binding == PropFloorKind.Day;
         MaxBinds = floors is not null && floors.Binding == PropFloorKind.Max;
         Headroom = Money(floors?.Headroom, currency);
 

@@ -13,8 +13,8 @@ namespace CYRINO.App.Widgets.PropRules;
 public class PropRulesWidget : IWidgetDefinition
 {
     public WorkspaceTool Tool => WorkspaceTool.PropRules;
-    public WidgetCategory Category => WidgetCategory.Risk;
-    public WidgetSourceMode SourceMode => WidgetSourceMode.Hybrid;
+    public WidgetCategory Category => WidgetCategory.Tools;
+    public WidgetSourceMode SourceMode => WidgetSourceMode.Multiple;
     public string Title => "Prop rules";
     /// <summary>
     /// SVG path data for the panel's icon.

@@ -358,7 +358,7 @@ public static class FootprintHelpers
 
     public static bool UsesTrades(ChartBarStyle style)
     {
-        return style is ChartBarStyle.Footprint or ChartBarStyle.Volumes;
+        return style is ChartBarStyle.Footprint or ChartBarStyle.VolumeProfile;
     }
 
     public static FootprintSide GetDominantSide(FootprintRowDto row, double balancedShare)

@@ -21,8 +21,8 @@ public static class OrderTicketHelpers
         // 60% step becomes 0.5%, not 50%.
         OrderTicketSettingsDto copy = new()
         {
-            DefaultSide = Enum.IsDefined(settings.DefaultSide) ? settings.DefaultSide : OrderAction.BUY,
-            DefaultOrderType = IsDefaultOrderType(settings.DefaultOrderType) ? settings.DefaultOrderType : OrderType.MKT,
+            DefaultSide = Enum.IsDefined(settings.DefaultSide) ? settings.DefaultSide : OrderAction.Buy,
+            DefaultOrderType = IsDefaultOrderType(settings.DefaultOrderType) ? settings.DefaultOrderType : OrderType.Market,
             DefaultQuantity = IsDefaultQuantity(settings.DefaultQuantity) ? settings.DefaultQuantity : null,
             DefaultTimeInForce = settings.DefaultTimeInForce is { } tif && Enum.IsDefined(tif) ? tif : null,
             DefaultInAmount = settings.DefaultInAmount,
@@ -39,7 +39,7 @@ public static class OrderTicketHelpers
     /// <summary>Whether <paramref name="type"/> can be used as a session default — market or limit.</summary>
     public static bool IsDefaultOrderType(OrderType type)
     {
-        return type is OrderType.MKT or OrderType.LMT;
+        return type is OrderType.Market or OrderType.Limit;
     }
 
     /// <summary>A positive, sane unit count, or null meaning "leave the field empty".</summary>

@@ -120,7 +120,7 @@ public static class AppLogging
     {
         switch (result)
         {
-            case AppDataMigrationResult.Migrated:
+            case AppDataMigrationResult.Moved:
                 Startup.Information("Moved the app data from {Legacy} to {Directory} (renamed to Limitless Workstation)",
                     AppPathHelpers.GetLegacyAppDataDirectory(), AppPathHelpers.GetRenamedAppDataDirectory());
                 break;

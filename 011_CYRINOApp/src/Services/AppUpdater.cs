@@ -446,7 +446,7 @@ public class AppUpdater : IAppUpdater
             return ValidationExtensions.GetValidationMessage(UpdateValidationCodes.UpdateDevVersion);
         }
 
-        if (_installKind == AppInstallKind.Distribution)
+        if (_installKind == AppInstallKind.Package)
         {
             return UpdateHelpers.IsAptRepositoryConfigured(ReadAptSources())
                 ? ValidationExtensions.GetValidationMessage(UpdateValidationCodes.UpdateDistributionNoReleasePackage)

@@ -263,7 +263,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
     /// <summary>True when the cTrader broker is in use now or chosen for the next start.</summary>
     private bool UsesCtrader
         => (ViewModel?.ConnectionBar.IsCtrader ?? false)
-           || (ViewModel?.Onboarding.Status is { Stage: OnboardingStage.Complete, Broker: BrokerKind.Ctrader });
+           || (ViewModel?.Onboarding.Status is { Stage: OnboardingStage.Completed, Broker: BrokerKind.CTrader });
 
     /// <summary>
     /// Attaches to a Gateway that is already running, or opens the log in window if there is none.
@@ -333,7 +333,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
     {
         switch (broker)
         {
-            case BrokerKind.Ibkr:
+            case BrokerKind.InteractiveBrokers:
                 var connectionBar = ViewModel?.ConnectionBar;
                 // For IBKR this is the same attach-first order as AttachOrLogInAsync, falling back
                 // to the Gateway window.
@@ -343,7 +343,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
                 }
                 await GatewayWindow.ShowAsync(this);
                 break;
-            case BrokerKind.Ctrader:
+            case BrokerKind.CTrader:
                 await CtraderLoginWindow.ShowAsync(this);
                 break;
         }
@@ -358,7 +358,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
     /// <summary>Opens the chosen broker's login, or the broker choice when none is chosen.</summary>
     private Task AskForBrokerAsync()
     {
-        if (ViewModel?.Onboarding.Status is { Stage: OnboardingStage.Complete, Broker: { } broker })
+        if (ViewModel?.Onboarding.Status is { Stage: OnboardingStage.Completed, Broker: { } broker })
         {
             return LogInAsync(broker);
         }

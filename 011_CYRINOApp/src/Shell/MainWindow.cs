@@ -103,7 +103,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         AutomationProperties.SetAutomationId(button, "Main.Menu");
         button.Classes.Add("tool");
         ToolTip.SetTip(button, "Menu");
-        TutorialAnchors.SetAnchor(button, TutorialAnchor.MainMenu);
+        TutorialAnchors.SetAnchor(button, TutorialAnchor.Menu);
         return button;
     }
 
@@ -216,7 +216,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         ToolTip.SetTip(uiScale, "UI scale: make everything in the app bigger or smaller");
 
         var connection = new ConnectionBarView { VerticalAlignment = VerticalAlignment.Center };
-        TutorialAnchors.SetAnchor(connection, TutorialAnchor.ConnectionBar);
+        TutorialAnchors.SetAnchor(connection, TutorialAnchor.Connection);
         connection.Bind(DataContextProperty, new Binding("ConnectionBar"));
 
         // SensitiveTextBlock is used for the accounts summary so it takes part in privacy hiding.

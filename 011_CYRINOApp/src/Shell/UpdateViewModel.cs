@@ -57,7 +57,7 @@ namespace CYRINO.App.Shell
             await _updateManager.CheckAsync();
             // Reads Status after the check completes; only the up-to-date outcome is logged here.
             if (_updateManager.Status.State == UpdateState.UpToDate)
-                _messageLogManager.Add(MessageSeverity.Info, "Updates", $"You're on the latest version ({_updateManager.Status.CurrentVersion}).");
+                _messageLogManager.Add(MessageSeverity.Information, "Updates", $"You're on the latest version ({_updateManager.Status.CurrentVersion}).");
         }
 
         public bool TakeIsNewVersion()
@@ -87,7 +87,7 @@ namespace CYRINO.App.Shell
             // Install is offered only for an available or failed update with no blocking reason,
             // so a failed attempt can be retried.
             CanInstall = status.CannotInstallReason == null
-                && status.State is UpdateState.Available or UpdateState.Failed;
+                && status.State is UpdateState.UpdateAvailable or UpdateState.Failed;
 
             // Fires every time a Restarting status is applied, so a repeated status raises the
             // event again.

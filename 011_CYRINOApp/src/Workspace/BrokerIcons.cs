@@ -15,7 +15,7 @@ public static class BrokerIcons
 	{
 		// Every broker other than the cTrader desktop one falls back to the IBKR icon, so a new
 		// broker kind shows that icon until it gets its own key.
-		return broker == BrokerKind.CTraderLimitlessDesktop ? "SourceCtraderIcon" : "SourceIbkrIcon";
+		return broker == BrokerKind.CTrader ? "SourceCtraderIcon" : "SourceIbkrIcon";
 	}
 
 	public static Geometry? Get(BrokerKind broker)

@@ -44,7 +44,7 @@ public partial class WorkspaceView : UserControl
       }
 
       // Dropping back onto this window's own floating band.
-      if (dropTarget.Dock == WidgetDock.Float)
+      if (dropTarget.Dock == WidgetDock.Floating)
       {
          // Pin the window that already owns the widget — moving it to where the pointer actually is. Rebuilding
          // it instead would close its padding out from under a pointer that is still down, and that close reads
@@ -74,7 +74,7 @@ public partial class WorkspaceView : UserControl
 
       // Re-dock it in this window. A widget that still has a floating window gets that window's bounds
       // recorded and the window closed before it is dropped here.
-      if (dropTarget.Dock != WidgetDock.Float && _windows.Remove(widget.Id, out FloatingWidgetWindow? previous))
+      if (dropTarget.Dock != WidgetDock.Floating && _windows.Remove(widget.Id, out FloatingWidgetWindow? previous))
       {
          StoreBounds(widget, previous);
 
@@ -135,7 +135,7 @@ public partial class WorkspaceView : UserControl
       DropTarget own = GetDropTarget(widget, screen);
       // Any non-float hit on this workspace takes priority over the other windows. Only a float
       // result sends the search elsewhere.
-      if (own.Dock != WidgetDock.Float)
+      if (own.Dock != WidgetDock.Floating)
       {
          return (this, own);
       }
@@ -153,7 +153,7 @@ public partial class WorkspaceView : UserControl
          DropTarget theirs = other.GetDropTarget(widget, screen);
          // When the pointer is over another window but outside its docks, the target falls back to
          // that window's center rather than to floating.
-         return (other, theirs.Dock != WidgetDock.Float ? theirs : other.GetWindowDropTarget(widget));
+         return (other, theirs.Dock != WidgetDock.Floating ? theirs : other.GetWindowDropTarget(widget));
       }
 
       // Over no window at all, this view's float target is kept, which detaches the widget into
@@ -169,7 +169,7 @@ public partial class WorkspaceView : UserControl
       Rect windowBounds = CenterHost.TranslatePoint(new Point(), this) is { } origin
          ? new Rect(origin, CenterHost.Bounds.Size)
          : CenterHost.Bounds;
-      return new DropTarget(WidgetDock.Root, null, windowBounds, $"Move {widget.Title} to this window", null, null);
+      return new DropTarget(WidgetDock.Center, null, windowBounds, $"Move {widget.Title} to this window", null, null);
    }
 
    DropTarget GetDropTarget(WidgetItem widget, PixelPoint screen)
@@ -183,7 +183,7 @@ public partial class WorkspaceView : UserControl
       {
          // This is a banner centered near the top edge, drawn in this view even though the pointer
          // is outside it.
-         return new DropTarget(WidgetDock.Float, null, new Rect((size.Width - FloatBannerWidth) / 2, 8, FloatBannerWidth, 40), "Release to float in its own window", null, null);
+         return new DropTarget(WidgetDock.Floating, null, new Rect((size.Width - FloatBannerWidth) / 2, 8, FloatBannerWidth, 40), "Release to float in its own window", null, null);
       }
 
       // A collapsed side still counts a slim band beside its strip as its drop zone.
@@ -223,7 +223,7 @@ public partial class WorkspaceView : UserControl
          // change.
          if (target == widget)
          {
-            return new DropTarget(WidgetDock.Root, null, bounds, "Keep here", null, target.Id, DropEdge.Right);
+            return new DropTarget(WidgetDock.Center, null, bounds, "Keep here", null, target.Id, DropEdge.Right);
          }
 
          // The pointer's position within the frame is normalized to 0..1 on each axis, and the
@@ -240,12 +240,12 @@ public partial class WorkspaceView : UserControl
             DropEdge.Top => (bounds.WithHeight(bounds.Height / 2), $"Above {target.Title}"),
             _ => (new Rect(bounds.X, bounds.Center.Y, bounds.Width, bounds.Height / 2), $"Below {target.Title}")
          };
-         return new DropTarget(WidgetDock.Root, null, highlight, label, null, target.Id, edge);
+         return new DropTarget(WidgetDock.Center, null, highlight, label, null, target.Id, edge);
       }
 
       // When the pointer hits no widget frame, the target is the whole center area.
       Rect center = CenterHost.TranslatePoint(new Point(), this) is { } origin2 ? new Rect(origin2, CenterHost.Bounds.Size) : CenterHost.Bounds;
-      return new DropTarget(WidgetDock.Root, null, center, "Dock in center", null, null);
+      return new DropTarget(WidgetDock.Center, null, center, "Dock in center", null, null);
    }
 
    DropTarget? GetViewTabTarget(Point point)
@@ -263,7 +263,7 @@ public partial class WorkspaceView : UserControl
          {
             // The label is empty so the feedback shows only the tab highlight. The view carries
             // the target through to Drop.
-            return new DropTarget(WidgetDock.Root, null, bounds, string.Empty, null, null, DropEdge.Right, view);
+            return new DropTarget(WidgetDock.Center, null, bounds, string.Empty, null, null, DropEdge.Right, view);
          }
       }
 

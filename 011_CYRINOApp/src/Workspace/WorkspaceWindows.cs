@@ -222,7 +222,7 @@ public class WorkspaceWindows : IWorkspaceHost
         WidgetDock dock,
         int? index = null,
         string? targetId = null,
-        DropEdge edge = DropEdge.Side,
+        DropEdge edge = DropEdge.Center,
         string? viewId = null)
     {
         var from = widget.Workspace;

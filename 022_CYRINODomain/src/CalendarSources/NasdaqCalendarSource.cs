@@ -72,7 +72,7 @@ public class NasdaqCalendarSource : ICalendarSource
                     // Every calendar kind is removed for each prune day, since a stored day may
                     // have come from any filter.
                     foreach (var calendar in Enum.GetValues<NasdaqCalendar>())
-                        cacheManager.Remove(CacheType.Events, CalendarHelpers.GetCacheKey(Id, calendar.ToString(), expired));
+                        cacheManager.Remove(CacheType.CalendarEvents, CalendarHelpers.GetCacheKey(Id, calendar.ToString(), expired));
                 }
             }
 
@@ -102,12 +102,12 @@ public class NasdaqCalendarSource : ICalendarSource
                     logger.LogCaught(ex, LogLevel.Warning, nameof(GetEventsAsync));
                     // One failed request fails the whole query, discarding events already
                     // gathered; answers stored before the failure stay remembered.
-                    return CalendarSourceResultDto.Failure(CalendarStatus.Error, ex.Message);
+                    return CalendarSourceResultDto.Failure(CalendarStatus.Failure, ex.Message);
                 }
 
                 // Stamped after the call returns, so the TTL counts from when the answer arrived.
                 _answers[(calendar, date)] = (events, timeProvider.GetUtcNow());
-                cacheManager.Save(CacheType.Events, CalendarHelpers.GetCacheKey(Id, calendar.ToString(), date), events.ToList());
+                cacheManager.Save(CacheType.CalendarEvents, CalendarHelpers.GetCacheKey(Id, calendar.ToString(), date), events.ToList());
                 fetched.AddRange(events.Where(x => days.Contains(x.Date)));
             }
 
@@ -129,7 +129,7 @@ public class NasdaqCalendarSource : ICalendarSource
     /// </summary>
     public CalendarSourceResultDto? GetCachedEvents(CalendarSourceQueryDto query)
     {
-        if (!cacheManager.IsEnabled(CacheType.Events))
+        if (!cacheManager.IsEnabled(CacheType.CalendarEvents))
             return null;
 
         var days = query.Days.ToHashSet();
@@ -138,7 +138,7 @@ public class NasdaqCalendarSource : ICalendarSource
 
         foreach (var (calendar, date) in CalendarHelpers.GetNasdaqRequests(query.Days, query.Filter))
         {
-            var cached = cacheManager.Get<List<CalendarEventDto>>(CacheType.Events, CalendarHelpers.GetCacheKey(Id, calendar.ToString(), date));
+            var cached = cacheManager.Get<List<CalendarEventDto>>(CacheType.CalendarEvents, CalendarHelpers.GetCacheKey(Id, calendar.ToString(), date));
             if (cached is null)
                 return null;
 

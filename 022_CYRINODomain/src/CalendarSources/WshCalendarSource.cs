@@ -63,7 +63,7 @@ public class WshCalendarSource : ICalendarSource
     }
 
     /// <summary>The stable identifier this source reports.</summary>
-    public CalendarSource Id => CalendarSource.Ibkr;
+    public CalendarSource Id => CalendarSource.WallStreetHorizon;
 
     /// <summary>The friendly name this source reports.</summary>
     public string Name => "IB Wall Street Horizon";
@@ -89,7 +89,7 @@ public class WshCalendarSource : ICalendarSource
         // before the gate is taken, so no broker call is made.
         if (!query.Filter.HasCorporateEvents() || query.Days.Count == 0)
         {
-            return new CalendarSourceResultDto { Status = CalendarStatus.Ok };
+            return new CalendarSourceResultDto { Status = CalendarStatus.Success };
         }
 
         // Waiting here can throw on cancellation before the try, so Release in the finally never
@@ -134,7 +134,7 @@ public class WshCalendarSource : ICalendarSource
                     // embeds the filter and any selection may have been saved on an evicted day.
                     foreach (var eventFilter in Enum.GetValues<CalendarEventFilter>())
                     {
-                        _cacheManager.Remove(CacheType.CorporateCalendar, CalendarHelpers.GetCacheKey(Id, eventFilter.ToString(), evictedWeek));
+                        _cacheManager.Remove(CacheType.CalendarEvents, CalendarHelpers.GetCacheKey(Id, eventFilter.ToString(), evictedWeek));
                     }
                 }
             }
@@ -159,7 +159,7 @@ public class WshCalendarSource : ICalendarSource
                     if (parsed is null)
                     {
                         // An unreadable body is surfaced instead of a silent empty success.
-                        return CalendarSourceResultDto.Failure(CalendarStatus.Failed, ValidationCodes.CalendarValidationCodes.IbkrProviderResponseUnreadable.GetValidationMessage(CalendarHelpers.GetSnippet(json)));
+                        return CalendarSourceResultDto.Failure(CalendarStatus.Failure, ValidationCodes.CalendarValidationCodes.IbkrProviderResponseUnreadable.GetValidationMessage(CalendarHelpers.GetSnippet(json)));
                     }
 
                     held = (parsed, now);
@@ -170,7 +170,7 @@ public class WshCalendarSource : ICalendarSource
 
                     // A copy is saved as a List so GetCachedEvents can read it back as
                     // List<CalendarEventDto>.
-                    _cacheManager.Save(CacheType.CorporateCalendar, CalendarHelpers.GetCacheKey(Id, query.Filter.ToString(), day), parsed.ToList());
+                    _cacheManager.Save(CacheType.CalendarEvents, CalendarHelpers.GetCacheKey(Id, query.Filter.ToString(), day), parsed.ToList());
                 }
 
                 events.AddRange(held.Item1);
@@ -188,7 +188,7 @@ public class WshCalendarSource : ICalendarSource
             // include/exclude semantics stay in the neutral Kind filter.
             return new CalendarSourceResultDto
             {
-                Status = CalendarStatus.Ok,
+                Status = CalendarStatus.Success,
                 Events = [.. events.Where(heldEvent => heldEvent.Kind.Matches(query.Filter))],
                 TruncatedDays = truncatedDays
             };
@@ -225,7 +225,7 @@ public class WshCalendarSource : ICalendarSource
     {
         // With caching off, null sends the caller to GetEventsAsync rather than reporting an empty
         // result.
-        if (!_cacheManager.IsEnabled(CacheType.CorporateCalendar))
+        if (!_cacheManager.IsEnabled(CacheType.CalendarEvents))
         {
             return null;
         }
@@ -234,7 +234,7 @@ public class WshCalendarSource : ICalendarSource
         // touching the cache.
         if (!query.Filter.HasCorporateEvents() || query.Days.Count == 0)
         {
-            return new CalendarSourceResultDto { Status = CalendarStatus.Ok };
+            return new CalendarSourceResultDto { Status = CalendarStatus.Success };
         }
 
         var events = new List<CalendarEventDto>();
@@ -243,7 +243,7 @@ public class WshCalendarSource : ICalendarSource
 
         foreach (var day in query.Days)
         {
-            var cached = _cacheManager.Get<List<CalendarEventDto>>(CacheType.CorporateCalendar, CalendarHelpers.GetCacheKey(Id, query.Filter.ToString(), day));
+            var cached = _cacheManager.Get<List<CalendarEventDto>>(CacheType.CalendarEvents, CalendarHelpers.GetCacheKey(Id, query.Filter.ToString(), day));
 
             if (cached is null)
             {
@@ -270,7 +270,7 @@ public class WshCalendarSource : ICalendarSource
 
         return new CalendarSourceResultDto
         {
-            Status = CalendarStatus.Ok,
+            Status = CalendarStatus.Success,
             Events = [.. events.Where(cachedEvent => cachedEvent.Kind.Matches(query.Filter))],
             TruncatedDays = truncatedDays,
             FetchedAt = fetchedAt

@@ -19,7 +19,7 @@ namespace CYRINO.Domain.EarningsResultSources
         }
 
         public string Name => "Nasdaq";
-        public EarningsDataSource Source => EarningsDataSource.Exchange;
+        public EarningsDataSource Source => EarningsDataSource.NasdaqResults;
 
         public TimeSpan GetRefreshInterval(DateTimeOffset now) => EarningsResultConstants.NasdaqInterval;
 

@@ -18,7 +18,7 @@ namespace CYRINO.Domain.EarningsResultSources
         }
 
         public string Name => "SEC EDGAR";
-        public EarningsDataSource Source => EarningsDataSource.Official;
+        public EarningsDataSource Source => EarningsDataSource.SecResults;
 
         public TimeSpan GetRefreshInterval(DateTimeOffset now) => EarningsResultHelpers.GetSecInterval(now, _zone);
 

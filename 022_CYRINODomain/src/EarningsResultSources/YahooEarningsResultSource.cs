@@ -30,7 +30,7 @@ public class YahooEarningsResultSource : IEarningsResultSource
 
     public string Name => "Yahoo Finance";
 
-    public EarningsDataSource Source => EarningsDataSource.Yahoo;
+    public EarningsDataSource Source => EarningsDataSource.YahooResults;
 
     public TimeSpan GetRefreshInterval(DateTimeOffset now)
     {

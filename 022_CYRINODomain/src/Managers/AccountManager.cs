@@ -38,7 +38,7 @@ public class AccountManager(IBrokerClient brokerClient, ISnapshotCacheManager sn
                 if (!matched) continue;
 
                 var summary = AccountHelpers.BuildSummary(account, values.Values, DateTimeOffset.Now);
-                snapshotCacheManager.Save(CacheType.Informative, key, summary);
+                snapshotCacheManager.Save(CacheType.Snapshots, key, summary);
                 yield return summary;
             }
         }
@@ -46,7 +46,7 @@ public class AccountManager(IBrokerClient brokerClient, ISnapshotCacheManager sn
         {
             // Runs on completion, cancellation or a stream failure, so the snapshot never outlives
             // the subscription that keeps it current.
-            snapshotCacheManager.Flush(CacheType.Informative, key);
+            snapshotCacheManager.Flush(CacheType.Snapshots, key);
         }
     }
 
@@ -59,7 +59,7 @@ public class AccountManager(IBrokerClient brokerClient, ISnapshotCacheManager sn
     }
 
     public CachedDto<AccountSummaryDto?> GetSummarySnapshot(string account)
-        => snapshotCacheManager.GetStale<AccountSummaryDto>(CacheType.Informative, CacheHelpers.GetAccountKey("summary", account));
+        => snapshotCacheManager.GetStale<AccountSummaryDto>(CacheType.Snapshots, CacheHelpers.GetAccountKey("summary", account));
 
     public async IAsyncEnumerable<AccountPnlDto> SubscribePnlAsync(string account, [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {

@@ -55,7 +55,7 @@ public class ContractManager : IContractManager
 
         // Only non-empty results should persist.
         var results = await this.cacheManager.GetOrFetchAsync<List<ContractDetailsDto>>(
-            CacheType.ContractSearch,
+            CacheType.Contracts,
             ContractHelpers.GetSearchCacheKey(query),
             CacheConstants.ContractTtl,
             async ct => (await this.brokerClient.SearchContractsAsync(query, ct))
@@ -74,7 +74,7 @@ public class ContractManager : IContractManager
         if (!this.brokerClient.Capabilities.HasFlag(BrokerCapabilities.SymbolSearch))
         {
             return (await this.cacheManager.GetOrFetchAsync(
-                CacheType.ContractSearch,
+                CacheType.Contracts,
                 ContractHelpers.GetSymbolSearchCacheKey(symbol, this.brokerClient.Broker),
                 CacheConstants.ContractTtl,
                 async ct => (await this.brokerClient.SearchInstrumentsAsync(
@@ -82,12 +82,12 @@ public class ContractManager : IContractManager
                 cancellationToken,
                 x => x.Count > 0)).Value;
         }
-        // Brokers with SymbolSearch share one cache entry keyed under BrokerKind.Fix. Brokers
+        // Brokers with SymbolSearch share one cache entry keyed under BrokerKind.None. Brokers
         // without it get a per-broker key, because their free-text instrument search can return
         // different rows for the same text.
         return (await this.cacheManager.GetOrFetchAsync(
-            CacheType.ContractSearch,
-            ContractHelpers.GetSymbolSearchCacheKey(symbol, BrokerKind.Fix),
+            CacheType.Contracts,
+            ContractHelpers.GetSymbolSearchCacheKey(symbol, BrokerKind.None),
             CacheConstants.ContractTtl,
             async ct =>
             {
@@ -145,7 +145,7 @@ public class ContractManager : IContractManager
         }
 
         var results = await this.cacheManager.GetOrFetchAsync(
-            CacheType.ContractSearch,
+            CacheType.Contracts,
             ContractHelpers.GetFindCacheKey(query),
             CacheConstants.ContractTtl,
             async ct => (await this.brokerClient.SearchContractsAsync(query, ct)).ToList(),
@@ -169,7 +169,7 @@ public class ContractManager : IContractManager
         // result fails the predicate, so misses are fetched again next time instead of being
         // stored.
         return (await this.cacheManager.GetOrFetchAsync(
-            CacheType.ContractSearch,
+            CacheType.Contracts,
             ContractHelpers.GetDetailsCacheKey(contract.GetInstrumentId()),
             CacheConstants.TradingHoursTtl,
             async ct =>

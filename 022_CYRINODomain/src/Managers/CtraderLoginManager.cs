@@ -108,7 +108,7 @@ public class CtraderLoginManager(
 
         // Requests for other brokers, or cTrader requests without cTrader details, pass through
         // unchanged.
-        if (request.Broker != BrokerKind.Ctrader || request.CTrader is not { } ctrader) {
+        if (request.Broker != BrokerKind.CTrader || request.CTrader is not { } ctrader) {
             return request;
         }
 
@@ -122,7 +122,7 @@ public class CtraderLoginManager(
 
         // the access token and the app go into the connect request
         return new BrokerConnectRequest {
-            Broker = BrokerKind.Ctrader,
+            Broker = BrokerKind.CTrader,
             CTrader = new CTraderConnectRequest {
                 AccountId = ctrader.AccountId,
                 IsLive = ctrader.IsLive,

@@ -155,7 +155,7 @@ public class EconomicEventManager : IEconomicEventManager
         if (!settled)
             return null;
 
-        var cached = _cacheManager.Get<List<EconomicReleaseDto>>(CacheType.ChartEconomicEvents,
+        var cached = _cacheManager.Get<List<EconomicReleaseDto>>(CacheType.EconomicCalendar,
             EconomicHistoryHelpers.GetCacheKey(day));
         if (cached == null || EconomicHistoryHelpers.NeedsRefetch(cached.FetchedAt, now))
             return null;
@@ -200,7 +200,7 @@ public class EconomicEventManager : IEconomicEventManager
             // The settled check uses the fetch time, so a day that settles after this point stays
             // memory-only until fetched again.
             if (EconomicHistoryHelpers.IsSettled(day, CalendarHelpers.GetToday(now)))
-                _cacheManager.Save(CacheType.ChartEconomicEvents, EconomicHistoryHelpers.GetCacheKey(day), releases);
+                _cacheManager.Save(CacheType.EconomicCalendar, EconomicHistoryHelpers.GetCacheKey(day), releases);
             return releases;
         }
         finally

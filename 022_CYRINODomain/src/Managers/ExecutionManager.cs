@@ -36,7 +36,7 @@ public class ExecutionManager(
             var offline = cacheKey is null
                 ? null
                 : _cacheManager.GetStale<IReadOnlyList<ExecutionDto>>(
-                    CacheType.ExecutionCache,
+                    CacheType.Executions,
                     cacheKey);
             // When offline and nothing is cached, an empty list stamped with the current time is
             // returned rather than null.
@@ -59,7 +59,7 @@ public class ExecutionManager(
         }
 
         return await _cacheManager.GetOrFetchAsync(
-            CacheType.ExecutionCache,
+            CacheType.Executions,
             cacheKey,
             CacheConstants.ExecutionsTtl,
             FetchExecutionsAsync,

@@ -72,7 +72,7 @@ public class FearGreedManager(
                     // The predicate caches only non-empty bar lists, so an empty response is not
                     // kept.
                     CachedDto<List<BarEntity>> cached = await cacheManager.GetOrFetchAsync(
-                        CacheType.FearGreed,
+                        CacheType.ChartBars,
                         BarHelpers.GetCacheKey(
                             ContractHelpers.GetInstrumentId(contract),
                             ChartTimeframe.FiveMinutes,

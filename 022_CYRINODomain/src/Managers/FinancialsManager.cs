@@ -170,7 +170,7 @@ namespace CYRINO.Domain.Managers
 
         private static TimeSpan GetTtl(FinancialsDto financials)
         {
-            return financials.Status == FinancialsStatus.Found
+            return financials.Status == FinancialsStatus.Available
                     ? FinancialsConstants.FoundTtl
                     : FinancialsConstants.NotFiledTtl;
         }

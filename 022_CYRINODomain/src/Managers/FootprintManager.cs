@@ -36,7 +36,7 @@ public class FootprintManager(IBrokerClient brokerClient, ICacheManager cacheMan
             throw new DrabeTiaBadRequestException(Contracts.Enums.ValidationCodes.ContractValidationCodes.ValidationContractNotResolved.GetValidationMessage());
 
         var details = await cacheManager.GetOrFetchAsync<ContractDetailsDto>(
-            CacheType.General,
+            CacheType.Contracts,
             ContractHelpers.GetTradingHoursCacheKey(contract.GetInstrumentId()),
             CacheConstants.TradingHoursTtl,
             async ct => (await brokerClient.SearchContractsAsync(contract, ct)).FirstOrDefault(x => x.Contract.GetInstrumentId() == contract.GetInstrumentId()),
@@ -53,7 +53,7 @@ public class FootprintManager(IBrokerClient brokerClient, ICacheManager cacheMan
         if (!request.Contract.IsResolved())
             throw new DrabeTiaBadRequestException(Contracts.Enums.ValidationCodes.ContractValidationCodes.ValidationContractNotResolved.GetValidationMessage());
 
-        var trades = await brokerClient.GetHistoricalTicksAsync(request.Contract, HistoricalTickType.Last, 1000, request.Before, false, cancellationToken).ConfigureAwait(false);
+        var trades = await brokerClient.GetHistoricalTicksAsync(request.Contract, HistoricalTickType.Trades, 1000, request.Before, false, cancellationToken).ConfigureAwait(false);
         // Every tape row is stored as a buy; only trades before the cutoff with a positive price
         // are kept, while the unfiltered trades are returned.
         var rows = trades.Where(x => x.Time < request.Before && x.Price > 0).OrderBy(x => x.Time).Select(x => new FootprintTapeTradeDto(x.Time.ToUnixTimeSeconds(), x.Price, (double)x.Size, FootprintSide.Buy)).ToList();

@@ -59,7 +59,7 @@ namespace CYRINO.Domain.Managers
                 _logger.LogWarning("IB Gateway exited after login (code {ExitCode}): closing the connection", exitCode);
                 Status = new GatewayStatusDto
                 {
-                    State = GatewayState.Error,
+                    State = GatewayState.Failed,
                     Error = ValidationCodes.GatewayValidationCodes.ExitedAfterLogin.GetValidationMessage(exitCode)
                 };
 
@@ -82,7 +82,7 @@ namespace CYRINO.Domain.Managers
             // through this property and never through the field.
             private set
             {
-                _logger.Log(value.State == GatewayState.Error ? LogLevel.Warning : LogLevel.Information,
+                _logger.Log(value.State == GatewayState.Failed ? LogLevel.Warning : LogLevel.Information,
                     "Gateway {State} (was {Previous}){Mode}{Port}{External}{Error}",
                     value.State, _status?.State,
                     value.TradingMode is { } mode ? $", {mode}" : "",
@@ -147,12 +147,12 @@ namespace CYRINO.Domain.Managers
             try
             {
                 _gatewayProcess.Start(launcher);
-                Status = new GatewayStatusDto { State = GatewayState.WaitingForLogin };
+                Status = new GatewayStatusDto { State = GatewayState.AwaitingLogin };
 
                 var deadline = _timeProvider.GetUtcNow() + GatewayConstants.StartTimeout;
                 // The loop also ends when Status leaves WaitingForLogin, which is how a concurrent
                 // StopAsync interrupts the wait.
-                while (exitCode is null && Status.State == GatewayState.WaitingForLogin)
+                while (exitCode is null && Status.State == GatewayState.AwaitingLogin)
                 {
                     foreach (var port in ports)
                         if (await _gatewayProcess.IsPortOpenAsync(port.Port, cancellationToken))
@@ -208,7 +208,7 @@ namespace CYRINO.Domain.Managers
                 // none) gives Stopped with no message; a non-zero exit gives ExitedBeforeLogin.
                 Status = new GatewayStatusDto
                 {
-                    State = error is not null ? GatewayState.Error : GatewayState.Stopped,
+                    State = error is not null ? GatewayState.Failed : GatewayState.Stopped,
                     Error = error ?? (cancelled || exitCode is null or 0
                         ? null
                         : ValidationCodes.GatewayValidationCodes.ExitedBeforeLogin.GetValidationMessage(exitCode))

@@ -170,7 +170,7 @@ public class IndicatorManager : IIndicatorManager
                 DefinitionId = instance.DefinitionId,
                 Label = definition is null ? IndicatorHelpers.GetMissingLabel(instance.DefinitionId)
                     : IndicatorHelpers.GetLabel(definition, inputs),
-                Pane = definition?.Pane ?? IndicatorPane.Overlay,
+                Pane = definition?.Pane ?? IndicatorPane.Chart,
                 IsVisible = instance.IsVisible,
                 BarCount = request.Bars.Count,
                 Error = definition is null

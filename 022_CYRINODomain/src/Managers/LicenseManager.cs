@@ -178,7 +178,7 @@ public class LicenseManager : ILicenseManager
                     stored.AccountUsername = username;
                     Store(stored);
 
-                    if (check.Outcome == LicenseCheckOutcome.Valid)
+                    if (check.Outcome == LicenseCheckOutcome.Granted)
                     {
                         // Only a Valid outcome marks the run as started. Unreachable and refused
                         // outcomes still store and publish the check but leave the gate shut.
@@ -189,7 +189,7 @@ public class LicenseManager : ILicenseManager
 
                     _logger.LogInformation("Start: the account's key validated: {Outcome}", check.Outcome);
 
-                    if (check.Outcome == LicenseCheckOutcome.Valid)
+                    if (check.Outcome == LicenseCheckOutcome.Granted)
                     {
                         return new LicenseStartResultDto { Step = LicenseStartStep.Ready, Email = username, Status = status };
                     }
@@ -307,7 +307,7 @@ public class LicenseManager : ILicenseManager
             Store(license);
             var status = Publish();
 
-            if (check.Outcome == LicenseCheckOutcome.Valid)
+            if (check.Outcome == LicenseCheckOutcome.Granted)
             {
                 _logger.LogInformation("License: validated, {State}", status.State);
             }
@@ -352,7 +352,7 @@ public class LicenseManager : ILicenseManager
                 // Valid or NotActivated both mean this computer holds no activation on the server,
                 // so local removal goes ahead. Any other outcome keeps the local license and
                 // returns an error message.
-                if (result.Outcome is not LicenseCheckOutcome.Valid and not LicenseCheckOutcome.NotActivated)
+                if (result.Outcome is not LicenseCheckOutcome.Granted and not LicenseCheckOutcome.NotActivated)
                 {
                     _logger.LogWarning("License: deactivating failed: {Outcome} {Detail}", result.Outcome, result.Detail);
                     return LicenseValidationCodes.NotDeactivated.GetValidationMessage(result.Detail ?? "no answer");
@@ -400,7 +400,7 @@ public class LicenseManager : ILicenseManager
                 },
             }, cancellationToken));
 
-        if (activation.Outcome != LicenseCheckOutcome.Valid)
+        if (activation.Outcome != LicenseCheckOutcome.Granted)
         {
             _logger.LogWarning("License: activation refused: {Outcome} {Detail}", activation.Outcome, activation.Detail);
 
@@ -425,16 +425,16 @@ public class LicenseManager : ILicenseManager
         // An activation that got no answer on its follow-up check is accepted as valid, using the
         // expiry the activation returned, so a network hiccup does not undo a successful
         // activation.
-        if (check.Outcome != LicenseCheckOutcome.Valid && !LicenseHelpers.IsDefinitive(check.Outcome))
+        if (check.Outcome != LicenseCheckOutcome.Granted && !LicenseHelpers.IsDefinitive(check.Outcome))
         {
             _logger.LogWarning("License: the check after activating got no answer ({Detail}); activated anyway", check.Detail);
 
             check = new LicenseCheckResultDto {
-                Outcome = LicenseCheckOutcome.Valid, ExpiresAt = activation.ExpiresAt
+                Outcome = LicenseCheckOutcome.Granted, ExpiresAt = activation.ExpiresAt
             };
         }
 
-        if (check.Outcome != LicenseCheckOutcome.Valid)
+        if (check.Outcome != LicenseCheckOutcome.Granted)
         {
             _logger.LogWarning("License: activated, but the check refused it: {Outcome} {Detail}", check.Outcome, check.Detail);
 

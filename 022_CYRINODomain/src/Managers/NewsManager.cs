@@ -89,12 +89,12 @@ public class NewsManager : INewsManager
         request.Validate();
         // Without a contract the request is market-wide, so sources need ArchiveInstrument. With a
         // contract they need LiveInstrument. Both checks also require Archive.
-        var needed =  request.Contract == null ? NewsSourceCapabilities.ArchiveInstrument : NewsSourceCapabilities.LiveInstrument;
+        var needed =  request.Contract == null ? NewsSourceCapabilities.BroadTape : NewsSourceCapabilities.BySymbol;
         var providers = request.Providers
-                               .Where(x => x.Capabilities.HasFlag(NewsSourceCapabilities.Archive | needed))
+                               .Where(x => x.Capabilities.HasFlag(NewsSourceCapabilities.History | needed))
                                .ToList();
         List<INewsSource> sources = _sources.Where(x => x.IsAvailable
-                                                     && x.Capabilities.HasFlag(NewsSourceCapabilities.Archive  | needed)
+                                                     && x.Capabilities.HasFlag(NewsSourceCapabilities.History  | needed)
                                                      && providers.Any(p => p.SourceId == x.Id)
                                                   )
                                             .ToList();
@@ -182,9 +182,9 @@ public class NewsManager : INewsManager
         // This is an async iterator, so validation and the no-stream check below run on the first
         // MoveNextAsync, not when the method is called.
         request.Validate();
-        var needed = NewsSourceCapabilities.LiveFeed | (request.Contract == null
-                                                            ? NewsSourceCapabilities.ArchiveInstrument
-                                                            : NewsSourceCapabilities.LiveInstrument);
+        var needed = NewsSourceCapabilities.Live | (request.Contract == null
+                                                            ? NewsSourceCapabilities.BroadTape
+                                                            : NewsSourceCapabilities.BySymbol);
         var providers = request.Providers.Where(x => x.Capabilities.HasFlag(needed))
                                .ToList();
         var sources = _sources.Where(x => x.IsAvailable
@@ -236,11 +236,11 @@ public class NewsManager : INewsManager
         foreach (NewsProviderDto provider in providers)
         {
             // Only market-wide providers qualify, and their source must also offer a live feed.
-            if (provider.Capabilities.HasFlag(NewsSourceCapabilities.ArchiveInstrument))
+            if (provider.Capabilities.HasFlag(NewsSourceCapabilities.BroadTape))
             {
                 // Resolve owning source
                 INewsSource? source = _sources.FirstOrDefault(x => x.Id == provider.SourceId);
-                if (source is not null && source.IsAvailable && source.Capabilities.HasFlag(NewsSourceCapabilities.LiveFeed | NewsSourceCapabilities.ArchiveInstrument))
+                if (source is not null && source.IsAvailable && source.Capabilities.HasFlag(NewsSourceCapabilities.Live | NewsSourceCapabilities.BroadTape))
                 {
                     if (await source.HasBroadTapeAsync(provider.Code, cancellationToken))
                     {
@@ -277,7 +277,7 @@ public class NewsManager : INewsManager
             INewsSource? source = _sources.FirstOrDefault(x => x.Id == headline.SourceId);
             // An unknown, unavailable or article-less source fails as a bad request, not a null
             // result.
-            if (source is null || !source.IsAvailable || !source.Capabilities.HasFlag(NewsSourceCapabilities.Article))
+            if (source is null || !source.IsAvailable || !source.Capabilities.HasFlag(NewsSourceCapabilities.Articles))
             {
                 throw new DrabeTiaBadRequestException(NewsValidationCodes.FullArticleUnavailable.GetValidationMessage());
             }

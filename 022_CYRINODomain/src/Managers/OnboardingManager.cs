@@ -141,7 +141,7 @@ public class OnboardingManager : IOnboardingManager
     {
         // Only an available connection counts; the helper returns false after the first one, so
         // the tutorial starts only once.
-        if (status.State == ConnectionState.Available && Change(x => OnboardingHelpers.Connected(x, status.Broker)))
+        if (status.State == ConnectionState.Connected && Change(x => OnboardingHelpers.Connected(x, status.Broker)))
         {
             _logger.LogInformation("Onboarding: first broker connection, the tutorial starts");
         }

@@ -34,7 +34,7 @@ public class OptionChainManager(IIbkrApiClient ibkrApiClient, IMarketDataManager
             throw new DrabeTiaBadRequestException(ContractValidationCodes.ConIdRequired.GetValidationMessage());
         }
         // Results are cached with a TTL based on the current time; empty lists fail the predicate.
-        var expirations = (await cacheManager.GetOrFetchAsync(CacheType.OptionChain, OptionChainHelpers.GetExpirationsCacheKey(underlying),
+        var expirations = (await cacheManager.GetOrFetchAsync(CacheType.OptionChains, OptionChainHelpers.GetExpirationsCacheKey(underlying),
                 OptionChainHelpers.GetCacheTtl(timeProvider.GetUtcNow()), async ct =>
                 {
                     var symbol = underlying.Symbol;
@@ -59,7 +59,7 @@ public class OptionChainManager(IIbkrApiClient ibkrApiClient, IMarketDataManager
     {
         request.Validate();
         // Strikes are cached per request key; an empty result fails the predicate.
-        var stat = await cacheManager.GetOrFetchAsync(CacheType.OptionChain, OptionChainHelpers.GetStrikesCacheKey(request),
+        var stat = await cacheManager.GetOrFetchAsync(CacheType.OptionChains, OptionChainHelpers.GetStrikesCacheKey(request),
             OptionChainHelpers.GetCacheTtl(timeProvider.GetUtcNow()), async ct =>
             {
                 // The strikes come from searching option contracts for this expiry and trading

@@ -116,7 +116,7 @@ namespace CYRINO.Domain.Managers
             // has no account key.
             if (!string.IsNullOrEmpty(account))
             {
-                _cacheManager.Save(CacheType.Infinity, CacheHelpers.GetAccountKey("orders", account), (IReadOnlyList<OpenOrderDto>)result);
+                _cacheManager.Save(CacheType.Snapshots, CacheHelpers.GetAccountKey("orders", account), (IReadOnlyList<OpenOrderDto>)result);
             }
 
             return result;
@@ -134,7 +134,7 @@ namespace CYRINO.Domain.Managers
         {
             // This may return null when nothing was ever cached for the account, and the null is
             // returned unchanged.
-            var snapshot = _cacheManager.GetStale<IReadOnlyList<OpenOrderDto>>(CacheType.Infinity, CacheHelpers.GetAccountKey("orders", account));
+            var snapshot = _cacheManager.GetStale<IReadOnlyList<OpenOrderDto>>(CacheType.Snapshots, CacheHelpers.GetAccountKey("orders", account));
 
             // A null snapshot or a null value makes this loop run over an empty array instead of
             // throwing.
@@ -359,7 +359,7 @@ namespace CYRINO.Domain.Managers
             request.Validate();
 
             // Checked before the position itself.
-            if (!_brokerClient.Capabilities.HasFlag(BrokerCapabilities.OrderProtection))
+            if (!_brokerClient.Capabilities.HasFlag(BrokerCapabilities.StopLossTakeProfit))
             {
                 throw new DrabeTiaBadRequestException(OrderValidationCodes.OrderProtectionUnavailable.GetValidationMessage());
             }

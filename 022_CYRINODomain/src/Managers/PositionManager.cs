@@ -64,7 +64,7 @@ public class PositionManager : IPositionManager
                 // Only the updated position's account is re-saved. Other accounts' snapshots stay
                 // as they were.
                 _snapshotCacheManager.Save(
-                    CacheType.Position,
+                    CacheType.Snapshots,
                     CacheHelpers.GetAccountKey("positions", position.Account),
                     map.Values.Where(x => x.Account == position.Account).ToList());
 
@@ -76,7 +76,7 @@ public class PositionManager : IPositionManager
             // Drop account-scoped entries when the subscription ends so stale
             // rows from an old session can never leak into the new one.
             foreach (var account in touchedAccounts)
-                _snapshotCacheManager.Flush(CacheType.Position, CacheHelpers.GetAccountKey("positions", account));
+                _snapshotCacheManager.Flush(CacheType.Snapshots, CacheHelpers.GetAccountKey("positions", account));
         }
     }
 
@@ -85,7 +85,7 @@ public class PositionManager : IPositionManager
     /// subscription has flushed it.
     /// </summary>
     public CachedDto<IReadOnlyList<PositionDto>> GetPositionsSnapshot(string account) =>
-        _snapshotCacheManager.GetStale<IReadOnlyList<PositionDto>>(CacheType.Position, CacheHelpers.GetAccountKey("positions", account));
+        _snapshotCacheManager.GetStale<IReadOnlyList<PositionDto>>(CacheType.Snapshots, CacheHelpers.GetAccountKey("positions", account));
 
     public async IAsyncEnumerable<PositionPnlDto> SubscribePnlAsync(
         PositionDto position,

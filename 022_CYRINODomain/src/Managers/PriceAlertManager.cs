@@ -196,7 +196,7 @@ public class PriceAlertManager : IPriceAlertManager
       // this manager can't deadlock on it.
       foreach (PriceAlertDto alert in triggered)
       {
-         _messageLogManager.Add(MessageSeverity.Info, "Alerts", PriceAlertHelpers.GetTriggeredText(alert));
+         _messageLogManager.Add(MessageSeverity.Information, "Alerts", PriceAlertHelpers.GetTriggeredText(alert));
          AlertTriggered?.Invoke(alert);
       }
       AlertsChanged?.Invoke();

@@ -496,7 +496,7 @@ public class PropRuleManager : IPropRuleManager
 
                     var start = PropRuleHelpers.GetDayStartFromCurrent(balance, deals, PropRuleTimeHelpers.GetDayStart(today, this.Zone));
 
-                    changed |= this.SetDayStart(entity, today, start, PropDayStartSource.SeedFromCurrent);
+                    changed |= this.SetDayStart(entity, today, start, PropDayStartSource.BalanceFallback);
 
                     // Stored per account and compared with each deal's time. Only deals stamped
                     // before this moment are subtracted from a SeedFromCurrent start.
@@ -746,7 +746,7 @@ public class PropRuleManager : IPropRuleManager
                     if (dealDay == today &&
                         this._fromCurrentAt.TryGetValue(entity.Account, out var readAt) && deal.Time < readAt &&
                         state.DayStarts.TryGetValue(today, out var start) &&
-                        state.DayStartSources.GetValueOrDefault(today) == PropDayStartSource.SeedFromCurrent)
+                        state.DayStartSources.GetValueOrDefault(today) == PropDayStartSource.BalanceFallback)
                     {
                         state.DayStarts[today] = start - deal.NetAmount;
                     }
@@ -979,13 +979,13 @@ public class PropRuleManager : IPropRuleManager
             baseline = PropRuleHelpers.GetDayStartFromHistory(start, deals,
                                                               PropRuleTimeHelpers.GetDayStart(today, this.Zone),
                                                               entity.PhaseStart is { } phaseStart ? PropRuleTimeHelpers.GetDayStart(phaseStart, this.Zone) : null);
-            source = PropDayStartSource.ReconstructedFromHistory;
+            source = PropDayStartSource.DailyGain;
         }
         else if (state.LastBalance is { } last)
         {
             // no history: the last balance seen stands until the day's own first moment is known
             baseline = last;
-            source = PropDayStartSource.ReconstructedFromHistory;
+            source = PropDayStartSource.DailyGain;
         }
         else
         {

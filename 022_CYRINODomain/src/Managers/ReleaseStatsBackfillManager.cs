@@ -327,7 +327,7 @@ public class ReleaseStatsBackfillManager(IReleaseStatsManager releaseStatsManage
     }
 
     /// <summary>One of this feature's own entries in the diagnostics log.</summary>
-    private void Log(string text) => _messageLogManager.Add(MessageSeverity.Info, "Calendar", text, null);
+    private void Log(string text) => _messageLogManager.Add(MessageSeverity.Information, "Calendar", text, null);
 
     /// <summary>
     /// Bumps the generation the pass checks between releases, wakes a waiting pass, and replaces the wake source so the next wait sleeps.

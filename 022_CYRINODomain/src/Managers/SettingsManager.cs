@@ -170,18 +170,18 @@ public class SettingsManager : ISettingsManager
         var settings = _settingsRepository.Get();
         switch (request.Source)
         {
-            case EarningsDataSource.SecFilings:
+            case EarningsDataSource.SecResults:
                 settings.General.EarningsResultsSec = request.Enabled;
                 break;
-            case EarningsDataSource.Yahoo:
+            case EarningsDataSource.YahooResults:
                 settings.General.EarningsResultsYahoo = request.Enabled;
                 break;
-            case EarningsDataSource.Nasdaq:
+            case EarningsDataSource.NasdaqResults:
                 settings.General.EarningsResultsNasdaq = request.Enabled;
                 break;
             // The consensus source is stored in the Yahoo earnings history field; the other cases
             // follow their own names.
-            case EarningsDataSource.Consensus:
+            case EarningsDataSource.YahooHistory:
                 settings.General.EarningsHistoryYahoo = request.Enabled;
                 break;
         }

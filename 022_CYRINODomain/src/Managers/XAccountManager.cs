@@ -37,7 +37,7 @@ namespace CYRINO.Domain.Managers
             _screenName = entity.ScreenName;
             _accounts = entity.Accounts.Select(XHelpers.ToAccount).ToList();
             // A stored session counts as connected until a source reports otherwise.
-            _state = _session == null ? XConnectionState.Disconnected : XConnectionState.Connected;
+            _state = _session == null ? XConnectionState.NotConnected : XConnectionState.Connected;
 
             // Keeps the stored ct0 in step when the client renews it, so a restart reuses the
             // newer token.
@@ -56,7 +56,7 @@ namespace CYRINO.Domain.Managers
             lock (_lock)
                 return new XStatusDto
                 {
-                    State = _session == null ? XConnectionState.Disconnected : _state,
+                    State = _session == null ? XConnectionState.NotConnected : _state,
                     ScreenName = _screenName,
                     Message = _session == null ? null : _message,
                     RetryAt = _retryAt
@@ -111,7 +111,7 @@ namespace CYRINO.Domain.Managers
             {
                 screenName = await _xApiClient.GetViewerScreenNameAsync(session, cancellationToken);
             }
-            catch (XServiceException e) when (e.Kind is XServiceErrorKind.NotFound or XServiceErrorKind.Malformed)
+            catch (XServiceException e) when (e.Kind is XErrorKind.NotFound or XErrorKind.ApiChanged)
             {
                 _logger.LogCaught(e, LogLevel.Warning);
                 screenName = null;
@@ -144,7 +144,7 @@ namespace CYRINO.Domain.Managers
             {
                 _session = null;
                 _screenName = null;
-                _state = XConnectionState.Disconnected;
+                _state = XConnectionState.NotConnected;
                 _message = null;
                 _retryAt = null;
 
@@ -324,7 +324,7 @@ namespace CYRINO.Domain.Managers
             {
                 // Sources cannot disconnect the manager; only Disconnect clears the session.
                 // Reports without a session are ignored.
-                if (_session == null || state == XConnectionState.Disconnected)
+                if (_session == null || state == XConnectionState.NotConnected)
                     return;
 
                 // Identical reports are ignored so listeners are not woken repeatedly.
@@ -367,7 +367,7 @@ namespace CYRINO.Domain.Managers
 
         private static void ResetAccount(XAccountDto account)
         {
-            account.State = XAccountState.Unknown;
+            account.State = XAccountState.New;
             account.Message = null;
             account.RetryAt = null;
         }

@@ -39,10 +39,10 @@ public class FeedNewsSource : INewsSource
     public string Name => "Limitless Workstation";
 
     public NewsSourceCapabilities Capabilities =>
-        NewsSourceCapabilities.Providers |
-        NewsSourceCapabilities.HeadlinesSnapshot |
-        NewsSourceCapabilities.HeadlinesStreaming |
-        NewsSourceCapabilities.ArticleBody |
+        NewsSourceCapabilities.BySymbol |
+        NewsSourceCapabilities.History |
+        NewsSourceCapabilities.Live |
+        NewsSourceCapabilities.Articles |
         NewsSourceCapabilities.BroadTape;
 
     public bool IsAvailable => _settingsManager.GetAppSettings().NewsFeeds;
@@ -144,7 +144,7 @@ public class FeedNewsSource : INewsSource
         // Filing index → the filing document itself, with the exhibit (the press release)
         // appended when one is listed
         var feed = NewsFeedHelpers.FindFeed(headline.ProviderCode);
-        if (feed?.Kind == NewsFeedKind.ArticleScrape && headline.Url is { } indexUrl)
+        if (feed?.Kind == NewsFeedKind.Sec && headline.Url is { } indexUrl)
         {
             var (document, exhibit1) = NewsFeedHelpers.ParseSecFilingIndex(await _feedClient.GetTextAsync(indexUrl, cancellationToken), indexUrl);
             if (exhibit1 != null)

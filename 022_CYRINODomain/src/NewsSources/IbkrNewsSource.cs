@@ -34,8 +34,8 @@ public class IbkrNewsSource : INewsSource
     public string Name => "Interactive Brokers";
 
     public NewsSourceCapabilities Capabilities =>
-        NewsSourceCapabilities.Historical | NewsSourceCapabilities.Live |
-        NewsSourceCapabilities.FullArticle | NewsSourceCapabilities.HeadlinesOnly | NewsSourceCapabilities.BroadTape;
+        NewsSourceCapabilities.History | NewsSourceCapabilities.Live |
+        NewsSourceCapabilities.Articles | NewsSourceCapabilities.BySymbol | NewsSourceCapabilities.BroadTape;
 
     public bool IsAvailable => _ibkrApiClient.IsConnected;
 

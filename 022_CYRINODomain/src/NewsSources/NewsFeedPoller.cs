@@ -49,7 +49,7 @@ public class NewsFeedPoller(IFeedClient feedClient, ISecApiClient secApiClient, 
       }
       else
       {
-         int? cik = (feed.Kind is NewsFeedKind.SecCompany) ? await GetCikAsync(symbol, cancellationToken) : null;
+         int? cik = (feed.Kind is NewsFeedKind.Sec) ? await GetCikAsync(symbol, cancellationToken) : null;
          urls = (NewsFeedHelpers.BuildSymbolUrl(feed, symbol, cik, null) is { } symbolUrl) ? [symbolUrl] : [];
       }
 
@@ -92,7 +92,7 @@ public class NewsFeedPoller(IFeedClient feedClient, ISecApiClient secApiClient, 
 
       // Only a feed with a symbol page reaches this line, and an SEC company page needs a symbol
       // to find its number.
-      int? cik = (feed.Kind is NewsFeedKind.SecCompany) ? await GetCikAsync(symbol!, cancellationToken) : null;
+      int? cik = (feed.Kind is NewsFeedKind.Sec) ? await GetCikAsync(symbol!, cancellationToken) : null;
       if (NewsFeedHelpers.BuildSymbolUrl(feed, symbol, cik, before) is not { } url)
       {
          return new NewsHeadlinesPageDto();
@@ -117,7 +117,7 @@ public class NewsFeedPoller(IFeedClient feedClient, ISecApiClient secApiClient, 
          archiveManager.Add(headlines);
 
          // The fetched page being short of a full page of filings says the company's releases have been reached; a full one means there may be more.
-         bool hasMore = feed.Kind is NewsFeedKind.SecCompany && rootCount >= 40;
+         bool hasMore = feed.Kind is NewsFeedKind.Sec && rootCount >= 40;
          using (_lock.EnterScope())
          {
             // Only a claim that still stands is updated, and it keeps its own time, so the TTL
@@ -257,7 +257,7 @@ public class NewsFeedPoller(IFeedClient feedClient, ISecApiClient secApiClient, 
       }
 
       // The ticker map is needed only to tag SEC company filings. Other feeds never wait on it.
-      IReadOnlyDictionary<int, IReadOnlyList<string>>? cikTickers = (feed.Kind is NewsFeedKind.SecCompany) ? await GetCikTickersAsync(cancellationToken) : null;
+      IReadOnlyDictionary<int, IReadOnlyList<string>>? cikTickers = (feed.Kind is NewsFeedKind.Sec) ? await GetCikTickersAsync(cancellationToken) : null;
       DateTimeOffset now = timeProvider.GetUtcNow();
       AppSettingsDto settings = settingsManager.GetAppSettings();
 

@@ -28,10 +28,10 @@ public class XNewsSource(
     public string Id => "x";
     public string Name => "X";
     public NewsSourceCapabilities Capabilities =>
-        NewsSourceCapabilities.LiveStream
-        | NewsSourceCapabilities.Headlines
-        | NewsSourceCapabilities.PagedHeadlines
-        | NewsSourceCapabilities.SymbolFilter
+        NewsSourceCapabilities.Live
+        | NewsSourceCapabilities.History
+        | NewsSourceCapabilities.History
+        | NewsSourceCapabilities.BySymbol
         | NewsSourceCapabilities.BroadTape;
     /// <summary>
     /// Availability follows the account manager's connection status alone, not whether any account

@@ -115,7 +115,7 @@ public class XTimelinePoller : IXTimelinePoller
                 
                 if (session == null)
                 {
-                    throw new XServiceException(XErrorKind.Transient, XValidationCodes.NotAuthenticated.GetValidationMessage());
+                    throw new XServiceException(XErrorKind.Network, XValidationCodes.NotAuthenticated.GetValidationMessage());
                 }
                 
                 var cursor = history.Cursor;
@@ -348,8 +348,8 @@ public class XTimelinePoller : IXTimelinePoller
                 }
             }
                 
-            _accountManager.ReportAccount(screenName, XAccountState.Healthy);
-            _accountManager.ReportSource(XConnectionState.Healthy);
+            _accountManager.ReportAccount(screenName, XAccountState.Active);
+            _accountManager.ReportSource(XConnectionState.Connected);
 
             var reference = page.Tweets.FirstOrDefault(x => x.AuthorName.Length > 0 
                                                             && x.AuthorScreenName.IsSameHandle(screenName));
@@ -410,7 +410,7 @@ public class XTimelinePoller : IXTimelinePoller
         var (account, source, wait) = XHelpers.ClassifyFailure(ex.Kind, ex.RetryAt, now);
         // Only throttling sets a shared until-time, passed to both the account and the source;
         // otherwise the account gets now plus wait only when the failure is the account's own.
-        var until = ex.Kind == XErrorKind.Throttled ? now + wait : (DateTimeOffset?)null;
+        var until = ex.Kind == XErrorKind.RateLimited ? now + wait : (DateTimeOffset?)null;
 
         _accountManager.ReportAccount(screenName, account, ex.Message,
             until ?? (source == null ? now + wait : (DateTimeOffset?)null));
@@ -484,7 +484,7 @@ public class XTimelinePoller : IXTimelinePoller
 
         if (account || source)
         {
-            _messageLogManager.Add(MessageSeverity.Info, "X",
+            _messageLogManager.Add(MessageSeverity.Information, "X",
                 source ? "X answers again." : $"@{screenName} reads again.", null);
         }
     }

@@ -29,9 +29,9 @@ public class IndicatorPlotDtoMapper : ILSCoreMapper<PlotOutput, IndicatorPlotDto
         Kind = source.Kind switch
         {
             SdkPlotKind.Band => IndicatorPlotKind.Band,
-            SdkPlotKind.Bar => IndicatorPlotKind.Bar,
+            SdkPlotKind.Bar => IndicatorPlotKind.Histogram,
             SdkPlotKind.Histogram => IndicatorPlotKind.Histogram,
-            SdkPlotKind.Marker => IndicatorPlotKind.Marker,
+            SdkPlotKind.Marker => IndicatorPlotKind.Markers,
             _ => IndicatorPlotKind.Line
         },
         Color = source.Color.ToArgb(),

@@ -13,7 +13,7 @@ public static class MarketDataErrorHelpers
     /// </summary>
     public static bool IsNoFreeLine(Exception exception, int maxLines) => exception switch
     {
-        BrokerRequestException e => e.Kind == BrokerErrorKind.NoFreeMarketDataLine,
+        BrokerRequestException e => e.Kind == BrokerErrorKind.NoFreeLine,
         DrabeTiaBadRequestException => exception.Message == ValidationCodes.MarketDataValidationCodes.NoFreeMarketDataLine.GetValidationMessage(maxLines),
         _ => false
     };

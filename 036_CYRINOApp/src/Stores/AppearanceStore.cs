@@ -12,7 +12,7 @@ public partial class AppearanceStore : ObservableObject
     /// Recomputed and raised whenever LayoutStyle changes, through the NotifyPropertyChangedFor
     /// attribute.
     /// </summary>
-    public bool IsFlush => LayoutStyle == LayoutStyle.FlushLayout;
+    public bool IsFlush => LayoutStyle == LayoutStyle.Flush;
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsFlush))]

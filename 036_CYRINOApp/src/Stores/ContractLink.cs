@@ -27,7 +27,7 @@ public partial class ContractLink : ObservableObject, IDisposable
     }
 
     /// <summary>The group this widget is linked to.</summary>
-    [ObservableProperty] public partial LinkGroup Group { get; set; } = LinkGroup.Group1;
+    [ObservableProperty] public partial LinkGroup Group { get; set; } = LinkGroup.Red;
 
     /// <summary>Raised when the linked group shows a new underlying, including immediately on joining.</summary>
     public event Action<ContractDto>? ContractReceived;

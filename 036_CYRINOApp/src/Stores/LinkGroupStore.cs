@@ -20,17 +20,17 @@ public class LinkGroupStore(ILogger<LinkGroupStore> logger)
     public event Action<LinkGroup, ContractDto>? ContractChanged;
 
     /// <summary>The ETF underlying the group is currently following, or null when no member has reported one.</summary>
-    /// <param name="group">The group to read. <see cref="LinkGroup.Unlinked"/> has no underlying and returns null.</param>
+    /// <param name="group">The group to read. <see cref="LinkGroup.None"/> has no underlying and returns null.</param>
     public ContractDto? Get(LinkGroup group) => _contracts.GetValueOrDefault(group);
 
     /// <summary>
     /// Tells the group to follow <paramref name="contract"/>, notifying its members.
     /// </summary>
-    /// <param name="group">The group to update. <see cref="LinkGroup.Unlinked"/> never shares, so the call is ignored.</param>
+    /// <param name="group">The group to update. <see cref="LinkGroup.None"/> never shares, so the call is ignored.</param>
     /// <param name="contract">The ETF underlying to follow.</param>
     public void Set(LinkGroup group, ContractDto contract)
     {
-        if (group == LinkGroup.Unlinked)
+        if (group == LinkGroup.None)
         {
             // Unlinked is logged but never stored, so Get(Unlinked) always stays null.
             logger.Log(ReportLevel, "Unlinked widget -> {Symbol} ({SecurityType}, conId {ConId})", contract.GetDisplayName(), contract.SecurityType, contract.ConId);

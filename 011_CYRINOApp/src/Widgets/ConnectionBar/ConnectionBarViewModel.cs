@@ -61,7 +61,7 @@ public partial class ConnectionBarViewModel : ViewModelBase
         var conn = _connectionManager.Status;
         // Re-evaluated on every event, so switching broker flips the bar source without
         // resubscribing.
-        IsCtrader = _connectionManager.ActiveBroker == BrokerKind.Ctrader;
+        IsCtrader = _connectionManager.ActiveBroker == BrokerKind.CTrader;
         if (IsCtrader) { ApplyCtrader(conn); return; }
         // With IB, the link counts as up only when the gateway is running and the connection
         // behind it is connected.

@@ -151,7 +151,7 @@ public partial class GatewayViewModel : ViewModelBase
 
     public bool IsRunning => State == GatewayState.Running;
 
-    public bool IsBusy => State is GatewayState.Starting or GatewayState.LoginRequired or GatewayState.Stopping;
+    public bool IsBusy => State is GatewayState.Starting or GatewayState.AwaitingLogin or GatewayState.Stopping;
 
     public bool IsFailed => State == GatewayState.Failed;
 
@@ -159,7 +159,7 @@ public partial class GatewayViewModel : ViewModelBase
     /// stopped or failed — start consumes them.</summary>
     public bool CanEdit => State is GatewayState.Stopped or GatewayState.Failed;
 
-    public bool CanStop => State is GatewayState.Starting or GatewayState.LoginRequired or GatewayState.Running;
+    public bool CanStop => State is GatewayState.Starting or GatewayState.AwaitingLogin or GatewayState.Running;
 
     public string StopText => State == GatewayState.Running ? "Log out" : "Cancel";
 
@@ -197,7 +197,7 @@ public partial class GatewayViewModel : ViewModelBase
         StateText = status.State switch
         {
             GatewayState.Starting => "Starting IB Gateway…",
-            GatewayState.LoginRequired => "Log in in the IB Gateway window (live or paper) — this app connects once you're in",
+            GatewayState.AwaitingLogin => "Log in in the IB Gateway window (live or paper) — this app connects once you're in",
             GatewayState.Running => status.IsExternal
                 ? $"Using a Gateway already running on port {status.ApiPort} — not started by this app"
                 : $"Gateway running — {status.TradingMode}, port {status.ApiPort}",

@@ -364,16 +364,16 @@ public partial class LicenseGateViewModel : ViewModels.ViewModelBase
 
         switch (result.Step)
         {
-            case LicenseStartStep.Valid:
+            case LicenseStartStep.Ready:
                 RaiseLicensed();
                 break;
-            case LicenseStartStep.Offline:
+            case LicenseStartStep.Unreachable:
                 ShowStep(GateStep.Offline, result.Message);
                 break;
-            case LicenseStartStep.LogInRequired:
+            case LicenseStartStep.LogIn:
                 ShowStep(GateStep.LogIn, result.Message);
                 break;
-            case LicenseStartStep.Missing:
+            case LicenseStartStep.NoLicense:
                 ShowStep(GateStep.NoLicense, result.Message);
                 break;
             default:

@@ -94,7 +94,7 @@ public partial class BrokerPickerViewModel : ViewModelBase
 
       /* Switch only when this differs and nothing is already up, so a single gateway is kept. */
       if (broker.Kind != _connectionManager.ActiveBroker &&
-        _connectionManager.Status.State is ConnectionState.Disconnected or ConnectionState.Error)
+        _connectionManager.Status.State is ConnectionState.Disconnected or ConnectionState.Failed)
       {
         // A failure here skips Chosen and Done, and the user stays on this step.
         await _connectionManager.SwitchBrokerAsync(new SwitchBrokerRequest()

@@ -131,11 +131,11 @@ public partial class OnboardingViewModel : ViewModelBase, IDisposable
 
         // The banner only asks for a broker.
         IsBrokerBannerVisible = status.NeedsBroker;
-        IsChangeBrokerVisible = CanChangeBroker && status.Stage == OnboardingStage.NeedsBroker;
-        BrokerBannerText = status.Stage == OnboardingStage.NeedsBroker && broker != null
+        IsChangeBrokerVisible = CanChangeBroker && status.Stage == OnboardingStage.ChooseBroker;
+        BrokerBannerText = status.Stage == OnboardingStage.ChooseBroker && broker != null
             ? $"Log in to {broker.Name} to get started. The tour of the app starts once you're connected."
             : "Connect a broker to get started. The tour of the app starts once you're connected.";
-        BrokerBannerAction = status.Stage == OnboardingStage.NeedsBroker ? "Log in…" : "Choose a broker…";
+        BrokerBannerAction = status.Stage == OnboardingStage.ChooseBroker ? "Log in…" : "Choose a broker…";
 
         IsTutorialVisible = status.IsTutorialRunning;
 

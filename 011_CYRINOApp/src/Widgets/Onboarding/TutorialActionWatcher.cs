@@ -37,12 +37,12 @@ public sealed class TutorialActionWatcher : IDisposable
     /// </summary>
     public bool Holds(TutorialAction action) => action switch
     {
-        TutorialAction.OpenWidget => _windows.Workspaces.Any(x => x.Widgets.Count > 0),
-        TutorialAction.Dock => _windows.Workspaces.Any(x => x.Left.Count + x.Right.Count + x.Bottom.Count > 0),
-        TutorialAction.Split => _windows.Workspaces.Any(IsSplit),
-        TutorialAction.Tab => _windows.Workspaces.Any(x => x.Views.Count > 1),
-        TutorialAction.Float => _windows.Workspaces.Any(x => x.Floating.Count > 0),
-        TutorialAction.OpenWindow => _windows.Windows.Count > 0,
+        TutorialAction.WidgetAdded => _windows.Workspaces.Any(x => x.Widgets.Count > 0),
+        TutorialAction.WidgetDocked => _windows.Workspaces.Any(x => x.Left.Count + x.Right.Count + x.Bottom.Count > 0),
+        TutorialAction.CenterSplit => _windows.Workspaces.Any(IsSplit),
+        TutorialAction.ViewAdded => _windows.Workspaces.Any(x => x.Views.Count > 1),
+        TutorialAction.WidgetFloated => _windows.Workspaces.Any(x => x.Floating.Count > 0),
+        TutorialAction.WindowOpened => _windows.Windows.Count > 0,
         _ => false
     };
 
@@ -67,7 +67,7 @@ public sealed class TutorialActionWatcher : IDisposable
         // Only additions count as opening a window; closing one just resyncs the watched
         // workspaces.
         if (e.Action == NotifyCollectionChangedAction.Add)
-            ActionDone?.Invoke(TutorialAction.OpenWindow);
+            ActionDone?.Invoke(TutorialAction.WindowOpened);
 
         // A window brings its own workspace, so the set of watched workspaces is refreshed on any
         // change to the list.
@@ -99,32 +99,32 @@ public sealed class TutorialActionWatcher : IDisposable
                 return;
 
             // Adding a widget may also split the center, so the split check runs right after.
-            ActionDone?.Invoke(TutorialAction.OpenWidget);
+            ActionDone?.Invoke(TutorialAction.WidgetAdded);
             OnCenter();
         }
 
         void OnDocked(object? _, NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
-                ActionDone?.Invoke(TutorialAction.Dock);
+                ActionDone?.Invoke(TutorialAction.WidgetDocked);
         }
 
         void OnFloating(object? _, NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
-                ActionDone?.Invoke(TutorialAction.Float);
+                ActionDone?.Invoke(TutorialAction.WidgetFloated);
         }
 
         void OnViews(object? _, NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
-                ActionDone?.Invoke(TutorialAction.Tab);
+                ActionDone?.Invoke(TutorialAction.ViewAdded);
         }
 
         void OnCenter()
         {
             if (IsSplit(workspace))
-                ActionDone?.Invoke(TutorialAction.Split);
+                ActionDone?.Invoke(TutorialAction.CenterSplit);
         }
 
         // The handlers are local functions, so the returned action detaches these same delegate

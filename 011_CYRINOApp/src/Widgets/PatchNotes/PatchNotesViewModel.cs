@@ -59,7 +59,7 @@ public partial class PatchNotesViewModel : ViewModelBase, IDisposable
         // Refresh stays disabled while loading, since IsLoading notifies RefreshCommand to recheck
         // CanRefresh.
         IsLoading = status.State == PatchNotesState.Loading;
-        IsError = status.State == PatchNotesState.Error;
+        IsError = status.State == PatchNotesState.Failed;
 
         var hasReleases = status.Releases.Count > 0;
         // A message appears only when the list alone can't explain itself; with releases loaded
@@ -67,9 +67,9 @@ public partial class PatchNotesViewModel : ViewModelBase, IDisposable
         StatusText = status.State switch
         {
             PatchNotesState.Loading when !hasReleases => "Loading the patch notes…",
-            PatchNotesState.Error when hasReleases => $"{status.Error} Showing the notes saved earlier.",
-            PatchNotesState.Error => status.Error,
-            PatchNotesState.Ready when !hasReleases => "No releases yet.",
+            PatchNotesState.Failed when hasReleases => $"{status.Error} Showing the notes saved earlier.",
+            PatchNotesState.Failed => status.Error,
+            PatchNotesState.Loaded when !hasReleases => "No releases yet.",
             _ => null
         };
 

@@ -175,7 +175,7 @@ public partial class LicenseSettingViewModel : SettingItemViewModel, IDisposable
 
         if (status.HasKey)
         {
-            DetailsText = $"Key {status.MaskedKey} on {status.Label}, last validated {(status.LastValidatedAt.HasValue ? _displayTime.FormatDayTime(status.LastValidatedAt.Value, "HH:mm", "d MMM HH:mm", "d MMM yyyy HH:mm") : "never")}" + (status.State == LicenseState.Grace && status.GraceEndsAt.HasValue ? $"; works offline until {_displayTime.FormatDayTime(status.GraceEndsAt.Value, "HH:mm", "d MMM HH:mm", null)}" : string.Empty);
+            DetailsText = $"Key {status.MaskedKey} on {status.Label}, last validated {(status.LastValidatedAt.HasValue ? _displayTime.FormatDayTime(status.LastValidatedAt.Value, "HH:mm", "d MMM HH:mm", "d MMM yyyy HH:mm") : "never")}" + (status.State == LicenseState.GracePeriod && status.GraceEndsAt.HasValue ? $"; works offline until {_displayTime.FormatDayTime(status.GraceEndsAt.Value, "HH:mm", "d MMM HH:mm", null)}" : string.Empty);
         }
         else
         {

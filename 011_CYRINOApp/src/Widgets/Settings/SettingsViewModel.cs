@@ -701,7 +701,7 @@ public partial class SettingsViewModel : ViewModelBase, IDisposable
 	}
 
 	private ChartLiveUpdateMode SelectedChartLiveUpdateMode
-		=> (_chartLiveUpdates.Value as ChartLiveUpdateOption)?.Mode ?? ChartLiveUpdateMode.Bars;
+		=> (_chartLiveUpdates.Value as ChartLiveUpdateOption)?.Mode ?? ChartLiveUpdateMode.Auto;
 
 	private void UpdateChartRedrawInterval()
 		=> _chartRedrawInterval.IsEnabled = ChartLiveUpdateHelpers.GetRedrawInterval(SelectedChartLiveUpdateMode) > TimeSpan.Zero;

@@ -32,11 +32,11 @@ public sealed record ChartLiveUpdateOption(ChartLiveUpdateMode Mode, string Labe
     /// <summary>Every mode, in the order the dropdown shows them.</summary>
     public static IReadOnlyList<ChartLiveUpdateOption> All { get; } =
     [
-        new(ChartLiveUpdateMode.Bars, "5-second bars"),
+        new(ChartLiveUpdateMode.Auto, "5-second bars"),
         new(ChartLiveUpdateMode.Quotes, "Every trade (quotes)"),
         new(ChartLiveUpdateMode.QuotesThrottled, "Every trade (quotes), throttled redraw"),
-        new(ChartLiveUpdateMode.Ticks, "Every trade (tick-by-tick)"),
-        new(ChartLiveUpdateMode.TicksThrottled, "Every trade (tick-by-tick), throttled redraw"),
+        new(ChartLiveUpdateMode.TickByTick, "Every trade (tick-by-tick)"),
+        new(ChartLiveUpdateMode.TickByTickThrottled, "Every trade (tick-by-tick), throttled redraw"),
     ];
 
     /// <summary>

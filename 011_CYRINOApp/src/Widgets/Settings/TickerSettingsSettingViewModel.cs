@@ -57,7 +57,7 @@ public partial class TickerSettingsSettingViewModel : SettingItemViewModel
 
     // The per-kind mode default | a ticker chart updates by polling. The add-row's mode is
     // derived from this, gated by the capabilities, so the flag lives in exactly one place.
-    public static ChartLiveUpdateMode DefaultMode => ChartLiveUpdateMode.Polling;
+    public static ChartLiveUpdateMode DefaultMode => ChartLiveUpdateMode.Auto;
 
     // The mode a newly added entry takes: the default, reconciled against what the capabilities
     // actually allow.

@@ -234,7 +234,7 @@ public partial class XAccountsSettingViewModel : SettingItemViewModel, IDisposab
             Accounts.Add(new XAccountRowViewModel(
                 account,
                 XHelpers.DescribeAccount(account, FormatTime) ?? (account.LastReadAt is { } time ? "Read at " + FormatTime(time) : status.IsConnected ? "Not read yet (read while a News widget shows it)" : "Not read (X isn't connected)"),
-                account.State is not XAccountState.Watching and not XAccountState.Paused,
+                account.State is not XAccountState.Active and not XAccountState.Paused,
                 () => _accountManager.RemoveAccount(account.ScreenName)));
 
         // HasAccounts is computed from the collection, so it has to be raised by hand after the

@@ -18,7 +18,7 @@ public class BrokerConnectRequestValidator : DrabeTiaValidatorBase<BrokerConnect
             .Must(x =>
                 x.Broker switch
                 {
-                    BrokerKind.Ibkr => x.Ibkr != null,
+                    BrokerKind.InteractiveBrokers => x.Ibkr != null,
                     BrokerKind.CTrader => x.CTrader != null,
                     _ => false,
                 })

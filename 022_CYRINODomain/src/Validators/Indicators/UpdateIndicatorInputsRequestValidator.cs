@@ -47,14 +47,14 @@ public class UpdateIndicatorInputsRequestValidator : DrabeTiaValidatorBase<Updat
 
                     // An integer input accepts any whole-valued double, so 5.0 passes while 5.5
                     // fails.
-                    if (inputDto.Type == IndicatorInputType.Integer && value != Math.Round(value))
+                    if (inputDto.Type == IndicatorInputType.Int && value != Math.Round(value))
                     {
                         context.AddFailure(name, IndicatorValidationCodes.IndicatorInputNotInteger.GetValidationMessage(name));
                         continue;
                     }
 
                     // Booleans travel as doubles; only exactly 0 or 1 is accepted.
-                    if (inputDto.Type == IndicatorInputType.Boolean && value is not (0d or 1d))
+                    if (inputDto.Type == IndicatorInputType.Bool && value is not (0d or 1d))
                     {
                         context.AddFailure(name, IndicatorValidationCodes.IndicatorInputNotBoolean.GetValidationMessage(name));
                         continue;

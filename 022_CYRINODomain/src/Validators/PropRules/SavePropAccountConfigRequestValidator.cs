@@ -50,7 +50,7 @@ public class SavePropAccountConfigRequestValidator : DrabeTiaValidatorBase<SaveP
         // Phase1 is always accepted; any other account type needs the firm and programme to allow
         // swing.
         RuleFor(x => x)
-            .Must(x => x.AccountType == PropAccountType.Phase1 || PropRuleSetHelpers.AllowsSwing(x.Firm, x.Programme))
+            .Must(x => x.AccountType == PropAccountType.Standard || PropRuleSetHelpers.AllowsSwing(x.Firm, x.Programme))
             .WithMessage(ValidationCodes.PropRuleValidationCodes.AccountTypeNotSupported.GetValidationMessage());
 
         RuleFor(x => x.StaleSeconds)

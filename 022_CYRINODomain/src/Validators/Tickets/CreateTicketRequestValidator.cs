@@ -34,13 +34,13 @@ namespace CYRINO.Domain.Validators.Tickets
             // Only a bug report needs steps to reproduce. Other types may leave this field empty.
             RuleFor(x => x.StepsToReproduce)
                 .Must(x => !string.IsNullOrWhiteSpace(x))
-                .When(x => x.Type == TicketType.BugReport)
+                .When(x => x.Type == TicketType.Bug)
                 .WithMessage(TicketValidationCodes.TicketStepsToReproduceRequired.GetValidationMessage());
 
             // Only a feature request needs the wanted text.
             RuleFor(x => x.Wanted)
                 .Must(x => !string.IsNullOrWhiteSpace(x))
-                .When(x => x.Type == TicketType.FeatureRequest)
+                .When(x => x.Type == TicketType.Feature)
                 .WithMessage(TicketValidationCodes.TicketWantedRequired.GetValidationMessage());
 
             // The count must be one of the allowed values, and the message lists them all, joined

@@ -37,22 +37,22 @@ public static class IbkrHistoryMapping
 	{
 		return timeframe switch
 		{
-			ChartTimeframe.Second5 => "5 secs", 
-			ChartTimeframe.Second15 => "15 secs", 
-			ChartTimeframe.Second30 => "30 secs", 
-			ChartTimeframe.Minute1 => "1 min", 
-			ChartTimeframe.Minute2 => "2 mins", 
-			ChartTimeframe.Minute3 => "3 mins", 
-			ChartTimeframe.Minute5 => "5 mins", 
-			ChartTimeframe.Minute10 => "10 mins", 
-			ChartTimeframe.Minute15 => "15 mins", 
-			ChartTimeframe.Minute30 => "30 mins", 
-			ChartTimeframe.Hour1 => "1 hour", 
-			ChartTimeframe.Hour2 => "2 hours", 
-			ChartTimeframe.Hour4 => "4 hours", 
-			ChartTimeframe.Day1 => "1 day", 
-			ChartTimeframe.Week1 => "1 week", 
-			ChartTimeframe.Month1 => "1 month", 
+			ChartTimeframe.FiveSeconds => "5 secs", 
+			ChartTimeframe.FifteenSeconds => "15 secs", 
+			ChartTimeframe.ThirtySeconds => "30 secs", 
+			ChartTimeframe.OneMinute => "1 min", 
+			ChartTimeframe.TwoMinutes => "2 mins", 
+			ChartTimeframe.ThreeMinutes => "3 mins", 
+			ChartTimeframe.FiveMinutes => "5 mins", 
+			ChartTimeframe.TenMinutes => "10 mins", 
+			ChartTimeframe.FifteenMinutes => "15 mins", 
+			ChartTimeframe.ThirtyMinutes => "30 mins", 
+			ChartTimeframe.OneHour => "1 hour", 
+			ChartTimeframe.TwoHours => "2 hours", 
+			ChartTimeframe.FourHours => "4 hours", 
+			ChartTimeframe.OneDay => "1 day", 
+			ChartTimeframe.OneWeek => "1 week", 
+			ChartTimeframe.OneMonth => "1 month", 
 			_ => throw new ArgumentOutOfRangeException("timeframe", timeframe, null), 
 		};
 	}
@@ -64,7 +64,7 @@ public static class IbkrHistoryMapping
 	{
 		switch (source)
 		{
-		case BarSource.Last:
+		case BarSource.Trades:
 			return "TRADES";
 		case BarSource.Midpoint:
 			return "MIDPOINT";

@@ -206,7 +206,7 @@ public static class IbkrQuoteMapping
         // fixes the order of the codes, so all four flags give "106,165,295,101".
         List<string> ticks = new(4);
 
-        if (extras.HasFlag(QuoteExtras.ImpliedVolatility))
+        if (extras.HasFlag(QuoteExtras.OptionImpliedVolatility))
             ticks.Add(OptionImpliedVolatilityGenericTick);
 
         if (extras.HasFlag(QuoteExtras.AverageVolume))
@@ -273,8 +273,8 @@ public static class IbkrQuoteMapping
             Week52High => QuoteField.Week52High,
             AverageVolume => QuoteField.AverageVolume,
             OptionImpliedVolatility => QuoteField.OptionImpliedVolatility,
-            ModelOptionComputation => QuoteField.ModelOptionComputation,
-            LastTimestamp or DelayedLastTimestamp => QuoteField.LastTimestamp,
+            ModelOptionComputation => QuoteField.ModelGreeks,
+            LastTimestamp or DelayedLastTimestamp => QuoteField.LastTime,
             Halted => QuoteField.Halted,
             VolumeRate => QuoteField.VolumeRate,
             CallOpenInterest => QuoteField.CallOpenInterest,
@@ -299,7 +299,7 @@ public static class IbkrQuoteMapping
         };
 
         // Last-trade timestamps arrive as epoch-seconds text on the value slot.
-        tick.Time = field.Value == QuoteField.LastTimestamp
+        tick.Time = field.Value == QuoteField.LastTime
                     && long.TryParse(source.StringValue, System.Globalization.NumberStyles.Integer,
                         System.Globalization.CultureInfo.InvariantCulture, out long epochSeconds)
             ? DateTimeOffset.FromUnixTimeSeconds(epochSeconds)

@@ -30,8 +30,8 @@ public class IbkrOrderMapper : ILSCoreMapper<OrderDto, Order>
 			TimeInForce = source.TimeInForce switch
 			{
 				TimeInForce.Day => "DAY",
-				TimeInForce.GoodTillCancelled => "GTC",
-				TimeInForce.ImmediateOrCancelled => "IOC",
+				TimeInForce.Gtc => "GTC",
+				TimeInForce.Ioc => "IOC",
 				_ => throw new ArgumentOutOfRangeException(nameof(source), source.TimeInForce, null)
 			},
 			OutsideRegularHours = source.OutsideRegularHours,

@@ -45,7 +45,7 @@ public static class IbkrOrderMapping
 	{
 		"PendingSubmit" or "ApiPending" => OrderStatusKind.PendingSubmit,
 		"PreSubmitted" or "Submitted" => filled > 0 ? OrderStatusKind.PartiallyFilled : OrderStatusKind.Working,
-		"PendingCancel" => OrderStatusKind.CancelPending,
+		"PendingCancel" => OrderStatusKind.PendingCancel,
 		"ApiCancelled" or "Cancelled" => OrderStatusKind.Cancelled,
 		"Filled" => OrderStatusKind.Filled,
 		"Inactive" => OrderStatusKind.Rejected,

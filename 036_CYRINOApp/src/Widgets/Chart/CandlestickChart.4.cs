@@ -56,9 +56,9 @@ public partial class CandlestickChart : Control
         }
         
         var indicators = Indicators ?? [];
-        var onPrice = indicators.Where(x => x.Pane == IndicatorPane.Price).ToList();
-        var belowPrice = indicators.Where(x => x.Pane == IndicatorPane.BelowPrice).ToList();
-        var belowVolume = indicators.Where(x => x.Pane == IndicatorPane.BelowVolume).ToList();
+        var onPrice = indicators.Where(x => x.Pane == IndicatorPane.Chart).ToList();
+        var belowPrice = indicators.Where(x => x.Pane == IndicatorPane.Separate).ToList();
+        var belowVolume = indicators.Where(x => x.Pane == IndicatorPane.Volume).ToList();
 
         // The layout depends on the price axis width, and the labels that set that width depend on
         // the layout's price range, so the width is settled over at most two passes.

@@ -114,7 +114,7 @@ public partial class CandlestickChart : Control
         if (_newPoints.Count == 0 && !IsOnPriceChart(position))
             return true;
 
-        if (kind == ChartDrawingKind.Path)
+        if (kind == ChartDrawingKind.Brush)
         {
             // A path ignores the placed points. The whole stroke is gathered from pointer moves
             // and finished on release.
@@ -164,7 +164,7 @@ public partial class CandlestickChart : Control
             return true;
         }
 
-        if (e.ClickCount == 2 && hit.Drawing.Kind == ChartDrawingKind.TextBox)
+        if (e.ClickCount == 2 && hit.Drawing.Kind == ChartDrawingKind.Text)
         {
             DrawingTextEditRequested?.Invoke(hit.Drawing.Id);
             return true;

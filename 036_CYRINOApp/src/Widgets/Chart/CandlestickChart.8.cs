@@ -44,7 +44,7 @@ public partial class CandlestickChart : Control
 
     private bool IsFootprint => FootprintHelpers.UsesTrades(BarStyle);
 
-    private bool IsProfileCandles => BarStyle == ChartBarStyle.VolumeProfileCandles;
+    private bool IsProfileCandles => BarStyle == ChartBarStyle.VolumeProfile;
 
     private void NotifyVisibleBars(IReadOnlyList<BarDto> bars, int start, int end)
     {
@@ -382,7 +382,7 @@ public partial class CandlestickChart : Control
                     case IndicatorPlotKind.Band:
                         DrawBand(context, plot, pane, view);
                         break;
-                    case IndicatorPlotKind.Marker:
+                    case IndicatorPlotKind.Markers:
                         DrawMarkers(context, plot, pane, view, bars, onPrice);
                         break;
                     case IndicatorPlotKind.Level:
@@ -530,8 +530,8 @@ public partial class CandlestickChart : Control
             // they are pinned to the pane edge; any other position uses Values2 as the y value.
             double y = plot.Position switch
             {
-                IndicatorMarkerPosition.Above => onPrice && i < bars.Count ? pane.Y(bars[i].High) - 4 - size / 2 : pane.Rect.Top + size,
-                IndicatorMarkerPosition.Below => onPrice && i < bars.Count ? pane.Y(bars[i].Low) + 4 + size / 2 : pane.Rect.Bottom - size,
+                IndicatorMarkerPosition.AboveBar => onPrice && i < bars.Count ? pane.Y(bars[i].High) - 4 - size / 2 : pane.Rect.Top + size,
+                IndicatorMarkerPosition.BelowBar => onPrice && i < bars.Count ? pane.Y(bars[i].Low) + 4 + size / 2 : pane.Rect.Bottom - size,
                 _ => plot.Values2 is { } values && i < values.Length ? values[i] is var second && double.IsFinite(second) ? pane.Y(second) : double.NaN : double.NaN,
             };
             // A missing or non-finite Values2 value leaves the marker undrawn.
@@ -545,10 +545,10 @@ public partial class CandlestickChart : Control
         double radius = size / 2;
         switch (shape)
         {
-            case IndicatorMarkerShape.Dot:
+            case IndicatorMarkerShape.Circle:
                 context.DrawEllipse(brush, null, center, radius, radius);
                 break;
-            case IndicatorMarkerShape.Square:
+            case IndicatorMarkerShape.Label:
                 context.DrawRectangle(brush, null, new Rect(center.X - radius, center.Y - radius, size, size));
                 break;
             case IndicatorMarkerShape.Cross:
@@ -558,7 +558,7 @@ public partial class CandlestickChart : Control
             default:
                 // Every shape not handled above is drawn as a triangle, pointing up only for
                 // ArrowUp.
-                bool up = shape == IndicatorMarkerShape.ArrowUp;
+                bool up = shape == IndicatorMarkerShape.Arrow;
                 StreamGeometry geometry = new();
                 using (StreamGeometryContext target = geometry.Open())
                 {

@@ -648,7 +648,7 @@ public partial class CandlestickChart : Control
             context.DrawLine(triggered ? TriggeredAlertPen : AlertPen,
                 new Point(rect.X, y), new Point(rect.Right, y));
 
-            var arrow = alert.Condition == PriceAlertCondition.Above ? "▲" : "▼";
+            var arrow = alert.Condition == PriceAlertCondition.CrossingUp ? "▲" : "▼";
             var caption = triggered ? $"Alert {arrow} fired" : $"Alert {arrow}";
             if (!string.IsNullOrWhiteSpace(alert.Note))
                 caption = $"{caption} · {alert.Note.Trim()}";
@@ -710,7 +710,7 @@ public partial class CandlestickChart : Control
         // Whether the alert would be above or below is judged against the last close, the same way
         // the placer derives the condition, so the arrow in the preview matches what will be
         // created.
-        var arrow = PriceAlertHelpers.GetCondition(price, lastClose) == PriceAlertCondition.Above ? "▲" : "▼";
+        var arrow = PriceAlertHelpers.GetCondition(price, lastClose) == PriceAlertCondition.CrossingUp ? "▲" : "▼";
         var hint = Text($"Alert {arrow} · click to place", 11, AlertBrush);
         // The hint is right-aligned just above the line, away from the left-side labels of
         // existing alerts.
@@ -851,8 +851,8 @@ public partial class CandlestickChart : Control
         => IsPriceBased ? null : FitSlotTimes;
 
     private bool DrawsCandles
-        => BarStyle is ChartBarStyle.Candlestick
-            or ChartBarStyle.HollowCandlestick
+        => BarStyle is ChartBarStyle.Candles
+            or ChartBarStyle.HollowCandles
             or ChartBarStyle.HeikinAshi
             or ChartBarStyle.Renko
             or ChartBarStyle.VolumeCandles;

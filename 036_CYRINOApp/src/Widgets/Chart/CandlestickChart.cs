@@ -44,7 +44,7 @@ public partial class CandlestickChart : Control
         switch (BarStyle)
         {
             case ChartBarStyle.Line:
-            case ChartBarStyle.Markers:
+            case ChartBarStyle.LineWithMarkers:
             case ChartBarStyle.StepLine:
             case ChartBarStyle.Area:
             case ChartBarStyle.Baseline:
@@ -67,7 +67,7 @@ public partial class CandlestickChart : Control
                 // Stays zero for every style but Volume, and also when every visible bar has zero
                 // volume, which sends Volume columns to the fixed width.
                 decimal maxVolume = 0m;
-                if (BarStyle == ChartBarStyle.Volume)
+                if (BarStyle == ChartBarStyle.VolumeCandles)
                 {
                     // Normalised across the visible range, so the largest volume in view gets the widest column.
                     for (var i = view.Start; i < view.End; i++)
@@ -91,7 +91,7 @@ public partial class CandlestickChart : Control
 
                     switch (BarStyle)
                     {
-                        case ChartBarStyle.Bars:
+                        case ChartBarStyle.OhlcBars:
                         {
                             var pen = up ? UpPen : DownPen;
                             var top = y(Math.Max(bar.Open, bar.Close));
@@ -125,7 +125,7 @@ public partial class CandlestickChart : Control
                             break;
                         }
 
-                        case ChartBarStyle.Volume:
+                        case ChartBarStyle.VolumeCandles:
                         {
                             // Width scales with volume against the visible maximum: at a spacing
                             // of 10 and half the maximum volume the column is 4.75 pixels wide,
@@ -300,7 +300,7 @@ public partial class CandlestickChart : Control
             default:
                 context.DrawGeometry(null, LinePen, geometry);
                 // Each close is marked only where the spacing leaves room for it.
-                if (BarStyle != ChartBarStyle.Markers || view.BarSpacing < 4d)
+                if (BarStyle != ChartBarStyle.LineWithMarkers || view.BarSpacing < 4d)
                     return;
 
                 // Capped at 3, and a quarter of the spacing at a tighter zoom.

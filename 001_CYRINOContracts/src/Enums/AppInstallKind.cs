@@ -1,0 +1,11 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum AppInstallKind
+{
+    WindowsSetup,
+    WindowsPortable,
+    AppImage,
+    Package,
+    Archive,
+    MacOS,
+}

@@ -1,0 +1,16 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum AssetClass
+{
+    Undetermined,
+    Stock,
+    Option,
+    Future,
+    Forex,
+    Index,
+    Crypto,
+    Cfd,
+    Commodity,
+    Bond,
+    Fund,
+}

@@ -1,0 +1,8 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum BrowserFocusAction
+{
+    None,
+    Apply,
+    Clear,
+}

@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum BrowserFocusState
+{
+    None,
+    Searching,
+    Applied,
+    Missing,
+}

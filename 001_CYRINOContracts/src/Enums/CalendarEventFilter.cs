@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+[Flags]
+public enum CalendarEventFilter
+{
+    Economic = 1,
+    Earnings = 2,
+    Other = 4,
+}

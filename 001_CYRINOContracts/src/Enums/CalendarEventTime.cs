@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum CalendarEventTime
+{
+    Unknown,
+    BeforeOpen,
+    DuringMarket,
+    AfterClose,
+}

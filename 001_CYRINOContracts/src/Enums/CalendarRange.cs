@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum CalendarRange
+{
+    Today,
+    ThisWeek,
+    NextWeek,
+    ThisMonth,
+}

@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum CashMovementKind
+{
+    Deposit,
+    Withdrawal,
+    TransferIn,
+    TransferOut,
+}

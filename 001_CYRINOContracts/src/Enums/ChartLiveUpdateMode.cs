@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum ChartLiveUpdateMode
+{
+    Auto,
+    Quotes,
+    QuotesThrottled,
+    TickByTick,
+    TickByTickThrottled,
+}

@@ -1,0 +1,12 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum ConnectionState
+{
+    Disconnected,
+    Connecting,
+    Connected,
+    Reconnecting,
+    Syncing,
+    CryptoUnavailable,
+    Failed,
+}

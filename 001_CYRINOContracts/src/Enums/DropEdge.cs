@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum DropEdge
+{
+    Center,
+    Left,
+    Right,
+    Top,
+    Bottom,
+}

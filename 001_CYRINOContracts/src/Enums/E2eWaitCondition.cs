@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum E2eWaitCondition
+{
+    Exists,
+    Visible,
+    Enabled,
+    Gone,
+}

@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum EarningsDataSource
+{
+    SecResults,
+    YahooResults,
+    NasdaqResults,
+    YahooHistory,
+}

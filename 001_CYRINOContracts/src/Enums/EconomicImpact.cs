@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum EconomicImpact
+{
+    None,
+    Low,
+    Medium,
+    High,
+    Holiday,
+}

@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum FearGreedBand
+{
+    ExtremeFear,
+    Fear,
+    Neutral,
+    Greed,
+    ExtremeGreed,
+}

@@ -1,0 +1,12 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum FearGreedComponent
+{
+    Momentum,
+    StockPriceStrength,
+    Breadth,
+    PutCallOptions,
+    JunkBonds,
+    Volatility,
+    SafeHaven,
+}

@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum FinancialsStatus
+{
+    Unavailable,
+    Available,
+    NotFiled,
+    NotApplicable,
+}

@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum GammaExposureRefreshInterval
+{
+    Off,
+    OneMinute,
+    TwoMinutes,
+    FiveMinutes,
+    FifteenMinutes,
+}

@@ -1,0 +1,12 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum GatewayState
+{
+    Stopped,
+    Starting,
+    AwaitingLogin,
+    Running,
+    LoggingOut,
+    Stopping,
+    Failed,
+}

@@ -1,0 +1,11 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum HeatmapUpdateKind
+{
+    PassStarted,
+    Quote,
+    Snapshot,
+    MarketCap,
+    Shares,
+    PassFinished,
+}

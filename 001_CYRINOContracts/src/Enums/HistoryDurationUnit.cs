@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum HistoryDurationUnit
+{
+    Seconds,
+    Days,
+    Weeks,
+    Months,
+    Years,
+}

@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum IndicatorInputType
+{
+    Number,
+    Int,
+    Bool,
+    String,
+}

@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum IndicatorMarkerShape
+{
+    Circle,
+    Cross,
+    Arrow,
+    Label,
+    LabelBelow,
+}

@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum IndicatorPlotKind
+{
+    Line,
+    Histogram,
+    Band,
+    Level,
+    Markers,
+}

@@ -1,0 +1,7 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum IndicatorSource
+{
+    BuiltIn,
+    Script,
+}

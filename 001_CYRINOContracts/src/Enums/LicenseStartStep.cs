@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum LicenseStartStep
+{
+    Ready,
+    LogIn,
+    Unreachable,
+    NoLicense,
+    Failed,
+}

@@ -1,0 +1,11 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum LicenseState
+{
+    Unlicensed,
+    Active,
+    GracePeriod,
+    Expired,
+    Revoked,
+    Disabled,
+}

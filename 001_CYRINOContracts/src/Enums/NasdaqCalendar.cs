@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum NasdaqCalendar
+{
+    Economic,
+    Earnings,
+    Eps,
+    Dividends,
+    Splits,
+}

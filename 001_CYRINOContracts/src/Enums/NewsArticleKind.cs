@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum NewsArticleKind
+{
+    Text,
+    Html,
+    Binary,
+    HtmlCiteRef,
+    Skeleton,
+}

@@ -1,0 +1,7 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum NewsFeedKind
+{
+    Rss,
+    Sec,
+}

@@ -1,0 +1,11 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum OnboardingStage
+{
+    Welcome,
+    ChooseBroker,
+    Connect,
+    Tutorial,
+    Completed,
+    Skipped,
+}

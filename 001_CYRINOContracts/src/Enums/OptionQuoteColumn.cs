@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum OptionQuoteColumn
+{
+    Bid,
+    Ask,
+    Last,
+    Volume,
+}

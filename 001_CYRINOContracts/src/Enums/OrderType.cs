@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum OrderType
+{
+    Market,
+    Limit,
+    Stop,
+    StopLimit,
+}

@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum PatchNotesState
+{
+    Idle,
+    Loading,
+    Loaded,
+    Failed,
+}

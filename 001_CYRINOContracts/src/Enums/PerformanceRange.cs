@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum PerformanceRange
+{
+    Week,
+    Month,
+    YearToDate,
+    All,
+}

@@ -1,0 +1,8 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum PropBestDayMode
+{
+    Off,
+    PositiveDays,
+    AllDays,
+}

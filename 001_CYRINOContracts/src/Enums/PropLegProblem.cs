@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum PropLegProblem
+{
+    None,
+    NoStopLoss,
+    NoPrice,
+    NoMultiplier,
+    NoRate,
+}

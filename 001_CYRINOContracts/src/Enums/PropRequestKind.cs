@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum PropRequestKind
+{
+    Place,
+    Modify,
+    Cancel,
+    Close,
+    OrderSent,
+}

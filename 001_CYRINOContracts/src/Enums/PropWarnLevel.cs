@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum PropWarnLevel
+{
+    None,
+    Notice,
+    Warning,
+    Critical,
+    Breach,
+}

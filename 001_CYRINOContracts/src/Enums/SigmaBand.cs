@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum SigmaBand
+{
+    None,
+    WithinOne,
+    WithinTwo,
+    WithinThree,
+    BeyondThree,
+}

@@ -1,0 +1,7 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum SplitOrientation
+{
+    Horizontal,
+    Vertical,
+}

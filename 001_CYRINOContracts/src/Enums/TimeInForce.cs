@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum TimeInForce
+{
+    Day,
+    Gtc,
+    Ioc,
+    Gtd,
+    Fok,
+}

@@ -1,0 +1,12 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum TutorialAction
+{
+    None,
+    WidgetAdded,
+    WidgetDocked,
+    CenterSplit,
+    ViewAdded,
+    WidgetFloated,
+    WindowOpened,
+}

@@ -1,0 +1,10 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum WidgetDock
+{
+    Center,
+    Left,
+    Right,
+    Bottom,
+    Floating,
+}

@@ -1,0 +1,8 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum WindowPlacementState
+{
+    Normal,
+    Maximized,
+    Fullscreen,
+}

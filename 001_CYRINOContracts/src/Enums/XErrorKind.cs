@@ -1,0 +1,12 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum XErrorKind
+{
+    Network,
+    RateLimited,
+    SessionExpired,
+    Locked,
+    NotFound,
+    Protected,
+    ApiChanged,
+}
