@@ -1,0 +1,6 @@
+namespace CYRINO.Contracts.Constants;
+
+public static class ChartTemplateConstants
+{
+    public static readonly TimeSpan FollowSaveDebounce = TimeSpan.FromSeconds(1);
+}

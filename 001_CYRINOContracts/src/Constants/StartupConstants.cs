@@ -1,0 +1,6 @@
+namespace CYRINO.Contracts.Constants;
+
+public static class StartupConstants
+{
+    public static readonly TimeSpan IdleTimeout = TimeSpan.FromSeconds(10);
+}
