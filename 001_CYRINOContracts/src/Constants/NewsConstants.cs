@@ -16,13 +16,13 @@ public static class NewsConstants
     /// </summary>
     public static string GetSourceMarker(string sourceId) => sourceId + ":";
 
-    /// <summary>IB news providers that have no broad tape of their own and read a fixed shared one.</summary>
+    /// <summary>The free IB API news providers every account shares, with IB's fixed broad tape contract (symbol, exchange).</summary>
     public static readonly IReadOnlyDictionary<string, (string Symbol, string Exchange)> SharedBroadTapes =
         new Dictionary<string, (string Symbol, string Exchange)>
         {
-            ["DJ-RTA"] = ("DJ-RT:DJ-RT_ALL", "DJ-RT"),
-            ["DJ-RTE"] = ("DJ-RT:DJ-RT_ALL", "DJ-RT"),
-            ["DJ-RTG"] = ("DJ-RT:DJ-RT_ALL", "DJ-RT"),
+            ["BRFG"] = ("BRFG:BRFG_ALL", "BRFG"),
+            ["BRFUPDN"] = ("BRFUPDN:BRF_ALL", "BRFUPDN"),
+            ["DJNL"] = ("DJNL:DJNL_ALL", "DJNL"),
         };
 
     /// <summary>Upper-case words in parentheses that are not tickers.</summary>
