@@ -40,4 +40,24 @@ public enum ChartTemplateValidationCodes
     CHTVC_013,
     [DrabeTiaValidationMessage("{0}: unknown period.")]
     CHTVC_014,
+
+    [DrabeTiaValidationMessage("Pick a template first.")]
+    ChartTemplateIdIsRequired,
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("That template no longer exists.")]
+    NotFound = CHTVC_004,
+    [DrabeTiaValidationMessage("This file is not a chart template file.")]
+    ChartTemplateFormatIsInvalid = CHTVC_005,
+    [DrabeTiaValidationMessage("The file has no templates.")]
+    ChartTemplatesAreRequired = CHTVC_006,
+    [DrabeTiaValidationMessage("A file can hold at most {0} templates.")]
+    ImportCannotExceedNTemplates = CHTVC_007,
+    [DrabeTiaValidationMessage("A template named {0} already exists.")]
+    TemplateNameExists = CHTVC_003,
+    [DrabeTiaValidationMessage("That template no longer exists.")]
+    TemplateNotFound = CHTVC_004,
+    [DrabeTiaValidationMessage("The file is larger than {0} MB.")]
+    FileTooLarge = CHTVC_013,
+    [DrabeTiaValidationMessage("This file is not a chart template file.")]
+    InvalidTemplateFile = CHTVC_005,
 }

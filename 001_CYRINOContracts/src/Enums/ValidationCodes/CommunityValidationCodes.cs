@@ -58,4 +58,42 @@ public enum CommunityValidationCodes
     CVC_023,
     [DrabeTiaValidationMessage("Pick a tag first.")]
     CVC_024,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("Pick a tag first.")]
+    InvalidTagId = CVC_024,
+    [DrabeTiaValidationMessage("Give the tag a name.")]
+    EmptyTagName = CVC_022,
+    [DrabeTiaValidationMessage("A tag's name has to be {0} to {1} characters long.")]
+    TagNameInvalidLength = CVC_023,
+    [DrabeTiaValidationMessage("Ask for page 1 or later, 1 to {0} communities a page.")]
+    PaginationParametersRange = CVC_008,
+    [DrabeTiaValidationMessage("A search can be at most {0} characters long.")]
+    SearchMaximumLength = CVC_009,
+    [DrabeTiaValidationMessage("Pick a community first.")]
+    InvalidCommunityId = CVC_006,
+    [DrabeTiaValidationMessage("Ask for 1 to {0} messages at a time.")]
+    LimitRange = CVC_007,
+    [DrabeTiaValidationMessage("Pick a community first.")]
+    CommunityIdIsRequired = CVC_006,
+    [DrabeTiaValidationMessage("Give the community a name.")]
+    NameIsRequired = CVC_001,
+    [DrabeTiaValidationMessage("A community's name has to be {0} to {1} characters long.")]
+    NameMustBeBetween3And50Characters = CVC_002,
+    [DrabeTiaValidationMessage("A description can be at most {0} characters long.")]
+    DescriptionMustBeLessThan500Characters = CVC_003,
+    [DrabeTiaValidationMessage("Pick a tag for the community.")]
+    TagIdIsRequired = CVC_021,
+    [DrabeTiaValidationMessage("Type a message first.")]
+    MessageTextIsRequired = CVC_004,
+    [DrabeTiaValidationMessage("A message can be at most {0} characters long.")]
+    MessageTextMustBeBetween1And5000Characters = CVC_005,
+    [DrabeTiaValidationMessage("Give the community a name.")]
+    EmptyName = CVC_001,
+    [DrabeTiaValidationMessage("A community's name has to be {0} to {1} characters long.")]
+    NameInvalidLength = CVC_002,
+    [DrabeTiaValidationMessage("A description can be at most {0} characters long.")]
+    DescriptionMaximumLength = CVC_003,
+    [DrabeTiaValidationMessage("Pick a tag for the community.")]
+    TagRequired = CVC_021,
 }

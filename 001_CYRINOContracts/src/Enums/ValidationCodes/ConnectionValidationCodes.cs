@@ -26,4 +26,18 @@ public enum ConnectionValidationCodes
     CVC_007,
     [DrabeTiaValidationMessage("Pick one of the listed brokers.")]
     CVC_008,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("Pick one of the listed brokers.")]
+    UnknownBroker = CVC_008,
+    [DrabeTiaValidationMessage("Host is required.")]
+    EmptyHost = CVC_001,
+    [DrabeTiaValidationMessage("Host can be at most {0} characters long.")]
+    HostMaximumLength = CVC_002,
+    [DrabeTiaValidationMessage("Port must be between {0} and {1}.")]
+    PortRange = CVC_003,
+    [DrabeTiaValidationMessage("Client id must be between {0} and {1}.")]
+    ClientIdRange = CVC_004,
+    [DrabeTiaValidationMessage("The connect request has nothing for {0}.")]
+    BrokerConfigMissing = CVC_007,
 }

@@ -17,4 +17,10 @@ public enum FearGreedValidationCodes
     FGVC_004,
     [DrabeTiaValidationMessage("CNN's Fear & Greed answer couldn't be read: {0}.")]
     FGVC_005,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("IB has no {0} listing.")]
+    ContractNotFound = FGVC_002,
+    [DrabeTiaValidationMessage("IB sent no daily bars for any of {0}.")]
+    HistoryUnavailable = FGVC_001,
 }

@@ -60,4 +60,18 @@ public enum FlexValidationCodes
     FVC_018,
     [DrabeTiaValidationMessage("The Trade Confirmation query returned no trade confirmations section. Use a Trade Confirmation Flex Query (not an Activity one) with the Trade Confirmations section.")]
     FVC_019,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("The Flex token is required when a query ID is set.")]
+    TokenRequired = FVC_001,
+    [DrabeTiaValidationMessage("The Flex token must be {0} to {1} letters or digits, as Client Portal shows it.")]
+    TokenInvalid = FVC_002,
+    [DrabeTiaValidationMessage("The Activity Flex query ID is required when a token is set.")]
+    ActivityQueryIdRequired = FVC_003,
+    [DrabeTiaValidationMessage("A Flex query ID is up to {0} digits.")]
+    QueryIdInvalid = FVC_004,
+    [DrabeTiaValidationMessage("The Trade Confirmation query returned no trade confirmations section. Use a Trade Confirmation Flex Query (not an Activity one) with the Trade Confirmations section.")]
+    TradeConfirmNotConfirmationDump = FVC_019,
+    [DrabeTiaValidationMessage("IB's Flex service answered with something that isn't a Flex statement.")]
+    FlexActivityWrapperMissing = FVC_016,
 }

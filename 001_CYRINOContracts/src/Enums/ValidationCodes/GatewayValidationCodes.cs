@@ -40,4 +40,24 @@ public enum GatewayValidationCodes
 
     [DrabeTiaValidationMessage("IB Gateway closed with code {0} before the login finished.")]
     GVC_023,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("Gateway folder is required.")]
+    GatewayPathRequired = GVC_007,
+    [DrabeTiaValidationMessage("Paths can be at most {0} characters long.")]
+    GatewayPathTooLong = GVC_008,
+    [DrabeTiaValidationMessage("Gateway version must be the major version digits, e.g. 1037 for 10.37.")]
+    GatewayVersionInvalid = GVC_009,
+    [DrabeTiaValidationMessage("IB Gateway exited unexpectedly (code {0}).")]
+    ExitedAfterLogin = GVC_017,
+    [DrabeTiaValidationMessage("IB Gateway is already running. Stop it first.")]
+    AlreadyRunning = GVC_011,
+    [DrabeTiaValidationMessage("No IB Gateway {1} launcher found in {0}. Use Locate or Browse… to pick the install.")]
+    NoInstallFound = GVC_022,
+    [DrabeTiaValidationMessage("IB Gateway did not open the API port within {0} minutes. In Gateway, Configure → Settings → API → Settings must keep the socket port at 4001 (live) or 4002 (paper).")]
+    NoLogin = GVC_014,
+    [DrabeTiaValidationMessage("IB Gateway closed with code {0} before the login finished.")]
+    ExitedBeforeLogin = GVC_023,
+    [DrabeTiaValidationMessage("No IB Gateway install in {0} — expected an ibgateway/<version> folder inside it.")]
+    NotGatewayFolder = GVC_019,
 }

@@ -51,4 +51,22 @@ public enum LicenseValidationCodes
     LVC_016,
     [DrabeTiaValidationMessage("You were logged out of your Limitless Workstation account. The app keeps working until you close it; log in again on the next start.")]
     LVC_017,
+
+    [DrabeTiaValidationMessage("The account server didn't answer the license check. Check the internet connection and try again.")]
+    AccountCheckNotAnswered,
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("You were logged out of your Limitless Workstation account. The app keeps working until you close it; log in again on the next start.")]
+    SessionEndFailed = LVC_017,
+    [DrabeTiaValidationMessage("Enter your license key.")]
+    KeyEmpty = LVC_001,
+    [DrabeTiaValidationMessage("A license key is at most {0} characters long.")]
+    KeyTooLong = LVC_002,
+    [DrabeTiaValidationMessage("Licensing isn't set up in this build (no Polar organization id). Contact support.")]
+    ActivationServerNotConfigured = LVC_012,
+    [DrabeTiaValidationMessage("No Limitless Workstation license was found for {0}. Buy one, or enter a license key you already have.")]
+    AccountHasNoLicense = LVC_016,
+    [DrabeTiaValidationMessage("Couldn't reach the license server ({0}). Check the internet connection and try again.")]
+    NotValidated = LVC_007,
+    [DrabeTiaValidationMessage("Couldn't reach the license server to deactivate this computer ({0}). Try again, or deactivate it in the customer portal.")]
+    NotDeactivated = LVC_013,
 }

@@ -22,4 +22,20 @@ public enum NewsValidationCodes
     NVC_007,
     [DrabeTiaValidationMessage("Couldn't read the {0} feed: {1}")]
     NVC_008,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("Couldn't read the {0} feed: {1}")]
+    FeedNotRead = NVC_008,
+    [DrabeTiaValidationMessage("Pick at least one news provider.")]
+    ProvidersRequired = NVC_001,
+    [DrabeTiaValidationMessage("Pick a symbol to see its news.")]
+    ContractEmpty = NVC_006,
+    [DrabeTiaValidationMessage("Type at least {0} characters to search the news archive.")]
+    QueryTooShort = NVC_007,
+    [DrabeTiaValidationMessage("Ask for between 1 and {0} headlines at a time.")]
+    LimitOutOfRange = NVC_002,
+    [DrabeTiaValidationMessage("No news source can serve this request.")]
+    NeedProvidersAndSources = NVC_004,
+    [DrabeTiaValidationMessage("The article is not available.")]
+    FullArticleUnavailable = NVC_005,
 }

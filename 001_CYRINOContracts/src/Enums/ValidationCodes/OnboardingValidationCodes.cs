@@ -10,4 +10,10 @@ public enum OnboardingValidationCodes
     OVC_001,
     [DrabeTiaValidationMessage("{0} isn't supported yet.")]
     OVC_002,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("Pick one of the listed brokers.")]
+    UnknownBroker = OVC_001,
+    [DrabeTiaValidationMessage("{0} isn't supported yet.")]
+    BrokerNotAvailable = OVC_002,
 }

@@ -28,4 +28,20 @@ public enum PriceAlertValidationCodes // PAVC - PriceAlert Validation Codes
     PAVC_006, // alert would be the first live on a contract the cap has no room for
     [DrabeTiaValidationMessage("That alert no longer exists.")]
     PAVC_007,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("Pick a contract before adding an alert.")]
+    ResolvedContractRequired = PAVC_001,
+    [DrabeTiaValidationMessage("An alert's price must be a number above 0.")]
+    PriceInvalid = PAVC_002,
+    [DrabeTiaValidationMessage("The current price isn't known yet, so the alert's direction can't be told.")]
+    CurrentPriceInvalid = PAVC_004,
+    [DrabeTiaValidationMessage("An alert's note can be at most {0} characters long.")]
+    NoteTooLong = PAVC_003,
+    [DrabeTiaValidationMessage("An alert's price must be a number above 0.")]
+    AwaitingPriceRequired = PAVC_002,
+    [DrabeTiaValidationMessage("The current price isn't known yet, so the alert's direction can't be told.")]
+    CurrentPriceRequired = PAVC_004,
+    [DrabeTiaValidationMessage("That alert no longer exists.")]
+    PriceAlertNotFound = PAVC_007,
 }

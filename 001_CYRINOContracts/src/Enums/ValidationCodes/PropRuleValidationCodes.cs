@@ -133,4 +133,30 @@ public enum PropRuleValidationCodes // PRVC - Prop Rule Validation Codes
     /// </summary>
     [DrabeTiaValidationMessage("Prop rules: {0} reports no contract multiplier, so its risk can't be measured.")]
     PRVC_057,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("Pick an account for the prop rules.")]
+    AccountRequired = PRVC_001,
+    [DrabeTiaValidationMessage("The guard knows no rules for that firm and programme.")]
+    RuleSetNotFound = PRVC_012,
+    [DrabeTiaValidationMessage("The initial capital must be between {0} and {1}.")]
+    InitialCapitalOutOfRange = PRVC_002,
+    [DrabeTiaValidationMessage("The account currency must be a three-letter code, e.g. USD.")]
+    CurrencyInvalid = PRVC_003,
+    [DrabeTiaValidationMessage("The safety margin must be from 0% to {0}% of the capital.")]
+    SafetyMarginOutOfRange = PRVC_004,
+    [DrabeTiaValidationMessage("Warn levels must be three rising percentages from 1 to 100, e.g. 50, 75, 90.")]
+    WarnLevelsInvalid = PRVC_005,
+    [DrabeTiaValidationMessage("Swing accounts exist only in FTMO's 2-Step and the Free Trial.")]
+    AccountTypeNotSupported = PRVC_006,
+    [DrabeTiaValidationMessage("Stale equity must be from {0} to {1} seconds.")]
+    StaleSecondsOutOfRange = PRVC_007,
+    [DrabeTiaValidationMessage("The loss assumed for an order without a stop-loss must be above 0 (leave it empty to refuse such orders).")]
+    AssumedLossWithoutStopInvalid = PRVC_008,
+    [DrabeTiaValidationMessage("The highest known balance can't be negative.")]
+    HighestKnownBalanceInvalid = PRVC_009,
+    [DrabeTiaValidationMessage("The commission per lot must be from 0 to {0}.")]
+    CommissionPerLotOutOfRange = PRVC_010,
+    [DrabeTiaValidationMessage("The slippage buffer must be from 0% to {0}% of the stop distance.")]
+    SlippageFractionOutOfRange = PRVC_011,
 }

@@ -55,4 +55,22 @@ public enum TicketValidationCodes // TVC - Ticket Validation Codes
     TVC_020,
     [DrabeTiaValidationMessage("Too many reports were sent from this internet address. Try again in {0}.")]
     TVC_022,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("Pick whether this is a bug or a feature request.")]
+    TicketTypeRequired = TVC_001,
+    [DrabeTiaValidationMessage("Give the ticket a title.")]
+    TicketTitleRequired = TVC_002,
+    [DrabeTiaValidationMessage("A title can be at most {0} characters long.")]
+    TicketTitleMaxLength = TVC_003,
+    [DrabeTiaValidationMessage("Describe the steps to reproduce the bug.")]
+    TicketStepsToReproduceRequired = TVC_004,
+    [DrabeTiaValidationMessage("Describe what you would like.")]
+    TicketWantedRequired = TVC_005,
+    [DrabeTiaValidationMessage("Attach one of these log line counts: {0}.")]
+    TicketLogLineCountInvalid = TVC_006,
+    [DrabeTiaValidationMessage("The report is too long to send (at most {0} characters): shorten the text.")]
+    AttachedLogsTooLarge = TVC_007,
+    [DrabeTiaValidationMessage("You've been logged out of your Limitless Workstation account. Log in again to send the report. What you typed is still here.")]
+    SiteSignInRequired = TVC_020,
 }

@@ -38,4 +38,26 @@ public enum UpdateValidationCodes // UVC - Update Validation Codes
     UVC_009,
     [DrabeTiaValidationMessage("A portable copy updates by hand: download the new .zip from {0}, or install with the setup there to get updates in the app.")]
     UVC_010,
+
+    [DrabeTiaValidationMessage("On macOS the app updates by hand: download the new version from {0}.")]
+    UpdateMacOsManualUpdate,
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("The download doesn't match the release's checksum: try again.")]
+    UpdateDigestMismatch = UVC_005,
+    [DrabeTiaValidationMessage("The download doesn't contain {0}.")]
+    UpdateMissingExecutable = UVC_006,
+    [DrabeTiaValidationMessage("This copy is built from source: update it with git pull and rebuild.")]
+    UpdateDevVersion = UVC_001,
+    [DrabeTiaValidationMessage("Installed with your package manager: update with sudo apt update && sudo apt upgrade.")]
+    UpdateDistributionNoReleasePackage = UVC_008,
+    [DrabeTiaValidationMessage("Installed from a .deb without the Limitless Workstation apt repository: download the new .deb from {0}, or add the repository there to update with apt.")]
+    UpdateDistributionNotConfigured = UVC_009,
+    [DrabeTiaValidationMessage("Installing updates from the app works on Linux and Windows release builds: download it from the release page.")]
+    UpdatePlatformUnsupported = UVC_002,
+    [DrabeTiaValidationMessage("Can't write to the app folder {0}: download the update from the release page.")]
+    UpdateNotWritable = UVC_003,
+    [DrabeTiaValidationMessage("The update server's request limit is used up: checking again after {0}.")]
+    UpdateRateLimited = UVC_007,
+    [DrabeTiaValidationMessage("The release has no download for this system ({0}).")]
+    NoInstallerAsset = UVC_004,
 }

@@ -64,4 +64,36 @@ public enum WatchlistValidationCodes // WVC - Watchlist Validation Codes
     /// </summary>
     [DrabeTiaValidationMessage("{0} in the file has neither a contract id nor a symbol.")]
     WVC_021,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("Watchlist name is required.")]
+    WatchlistNameRequired = WVC_003,
+    [DrabeTiaValidationMessage("Watchlist name can be at most {0} characters long.")]
+    WatchlistNameMaxLength = WVC_004,
+    [DrabeTiaValidationMessage("That watchlist no longer exists.")]
+    WatchlistNotFound = WVC_007,
+    [DrabeTiaValidationMessage("A watchlist named {0} already exists.")]
+    WatchlistDuplicate = WVC_005,
+    [DrabeTiaValidationMessage("The last watchlist can't be deleted.")]
+    CannotDeleteLastWatchlist = WVC_006,
+    [DrabeTiaValidationMessage("{0} is already in the watchlist.")]
+    ContractAlreadyListed = WVC_001,
+    [DrabeTiaValidationMessage("Watchlist can hold at most {0} contracts.")]
+    WatchlistItemLimit = WVC_002,
+    [DrabeTiaValidationMessage("{0} is not in the watchlist.")]
+    ContractNotInWatchlist = WVC_008,
+    [DrabeTiaValidationMessage("A column named {0} already exists.")]
+    ColumnDuplicate = WVC_011,
+    [DrabeTiaValidationMessage("A watchlist can have at most {0} custom columns.")]
+    ColumnLimit = WVC_012,
+    [DrabeTiaValidationMessage("That column no longer exists.")]
+    WatchlistColumnNotFound = WVC_013,
+    [DrabeTiaValidationMessage("The file is larger than {0} MB.")]
+    FileTooLarge = WVC_017,
+    [DrabeTiaValidationMessage("This file is not a watchlist file or a list of symbols.")]
+    FileCorrupted = WVC_015,
+    [DrabeTiaValidationMessage("None of the symbols were found: {0}.")]
+    WatchlistEmpty = WVC_019,
+    [DrabeTiaValidationMessage("Connect to IB to look up the symbols in this file.")]
+    WatchlistNotConnected = WVC_020,
 }

@@ -61,4 +61,22 @@ public enum XValidationCodes // XVC - X Validation Codes
     /// </summary>
     [DrabeTiaValidationMessage("X gave no ct0 cookie for that auth_token; it is probably logged out. Log in again and copy a fresh auth_token.")]
     XVC_111,
+
+    // Names callers use for the codes above.
+    [DrabeTiaValidationMessage("X isn't connected. Connect it in Settings › Widgets › News › X accounts to read the accounts you follow here.")]
+    NotAuthenticated = XVC_101,
+    [DrabeTiaValidationMessage("@{0} is already in the list.")]
+    HandleAlreadyAdded = XVC_004,
+    [DrabeTiaValidationMessage("At most {0} X accounts can be followed (polling has to stay within X's rate limit).")]
+    TooManyAccounts = XVC_005,
+    [DrabeTiaValidationMessage("Connect X first (Settings › Widgets › News › X accounts).")]
+    NoAuthTokenForAccount = XVC_006,
+    [DrabeTiaValidationMessage("X doesn't show @{0}'s posts to the signed-in account (protected, or withheld).")]
+    AccountIsProtected = XVC_106,
+    [DrabeTiaValidationMessage("X sent an answer the app can't read: {0}")]
+    XApiChanged = XVC_110,
+    [DrabeTiaValidationMessage("@{0} doesn't exist on X (renamed, deleted or suspended).")]
+    XUserUnavailable = XVC_105,
+    [DrabeTiaValidationMessage("X doesn't show @{0}'s posts to the signed-in account (protected, or withheld).")]
+    XSensitiveProfile = XVC_106,
 }
