@@ -57,5 +57,13 @@ public static class IbTimeZoneConstants
         ["NZ"] = "Pacific/Auckland",
         ["NZST"] = "Pacific/Auckland",
         ["UTC"] = "Etc/UTC",
+        ["EST (Eastern Standard Time)"] = "America/New_York",
+        ["CST (Central Standard Time)"] = "America/Chicago",
+        ["MST (Mountain Standard Time)"] = "America/Denver",
+        ["PST (Pacific Standard Time)"] = "America/Los_Angeles",
+        ["GMT (Greenwich Mean Time)"] = "Europe/London",
+        ["MET (Middle Europe Time)"] = "Europe/Berlin",
+        ["JST (Japan Standard Time)"] = "Asia/Tokyo",
+        ["HKT (Hong Kong Time)"] = "Asia/Hong_Kong",
     };
 }
