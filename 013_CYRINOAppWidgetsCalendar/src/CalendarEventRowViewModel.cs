@@ -126,7 +126,7 @@ public sealed partial class CalendarEventRowViewModel : CalendarItemViewModel
         PassedAt = passedAt;
         IsPast = isPast;
         // Only rate events get a flag, looked up from the type name rather than the company.
-        FlagCode = item.Kind == Contracts.Enums.CalendarEventKind.Rates
+        FlagCode = item.Kind == Contracts.Enums.CalendarEventKind.Economic
             ? Contracts.Helpers.CountryFlagHelpers.GetCode(item.TypeName)
             : null;
 

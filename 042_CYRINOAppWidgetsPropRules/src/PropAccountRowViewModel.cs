@@ -104,7 +104,7 @@ public partial class PropAccountRowViewModel : ObservableObject
             ? "Allowance used: —"
             : $"Allowance used: {PropRuleHelpers.FormatPercent(floors.UsedFraction)}%";
 
-        var level = floors?.WarnLevel ?? Contracts.Enums.PropWarnLevel.Ok;
+        var level = floors?.WarnLevel ?? Contracts.Enums.PropWarnLevel.None;
         IsNotice = level == Contracts.Enums.PropWarnLevel.Notice;
         IsWarning = level == Contracts.Enums.PropWarnLevel.Warning;
         // Critical and Breach share one flag, so the view has only three highlighted states; Ok
@@ -160,13 +160,13 @@ public partial class PropAccountRowViewModel : ObservableObject
     /// <summary>The programme in the currently used FTMO naming.</summary>
     public static string GetProgrammeName(Contracts.Enums.PropProgramme programme) => programme switch
     {
-        Contracts.Enums.PropProgramme.GoldTwoStep => "2-Step Challenge",
-        Contracts.Enums.PropProgramme.SilverTwoStep => "2-Step Verification",
-        Contracts.Enums.PropProgramme.PolymathTwoStep => "2-Step FTMO Account",
-        Contracts.Enums.PropProgramme.GoldOneStep => "1-Step Challenge",
-        Contracts.Enums.PropProgramme.PolymathOneStep => "1-Step FTMO Account",
-        Contracts.Enums.PropProgramme.ProTwentyHour => "Instant",
-        Contracts.Enums.PropProgramme.ProTwoHour => "Free Trial",
+        Contracts.Enums.PropProgramme.TwoStepChallenge => "2-Step Challenge",
+        Contracts.Enums.PropProgramme.TwoStepVerification => "2-Step Verification",
+        Contracts.Enums.PropProgramme.TwoStepFtmoAccount => "2-Step FTMO Account",
+        Contracts.Enums.PropProgramme.OneStepChallenge => "1-Step Challenge",
+        Contracts.Enums.PropProgramme.OneStepFtmoAccount => "1-Step FTMO Account",
+        Contracts.Enums.PropProgramme.Instant => "Instant",
+        Contracts.Enums.PropProgramme.FreeTrial => "Free Trial",
         _ => programme.ToString()
     };
 

@@ -2,6 +2,6 @@ namespace CYRINO.Contracts.Enums;
 
 public enum LayoutStyle
 {
-    Classic,
+    Cards,
     Flush,
 }

@@ -18,7 +18,7 @@ namespace CYRINO.Domain.CalendarSources;
 /// connected <see cref="IIbkrApiClient"/> session. Reads the Wall Street Horizon
 /// event types, requests each day's events under a filter built from the selected
 /// event kinds, keeps the parsed days in memory and in the durable cache under
-/// <see cref="CYRINO.Contracts.Enums.CacheType.CorporateCalendar"/> (see
+/// <see cref="CYRINO.Contracts.Enums.CacheType.CalendarEvents"/> (see
 /// <see cref="CalendarHelpers.GetCacheKey"/>), and filters the result by the neutral
 /// <see cref="CYRINO.Contracts.Enums.CalendarEventKind"/>. Calendar days that reach the
 /// request limit of 100 events are reported via
