@@ -5,6 +5,5 @@ public enum NewsArticleKind
     Text,
     Html,
     Binary,
-    HtmlCiteRef,
     Skeleton,
 }

@@ -8,8 +8,8 @@ namespace CYRINO.Ibkr.DtoMappings.News;
 
 /// <summary>
 /// Maps <see cref="NewsArticle"/> to the client DTO, stamping the content
-/// <see cref="NewsArticleKind"/>: an <see cref="IBKR.Net.NewsArticleType.HtmlCiteRef"/> article is
-/// marked <see cref="NewsArticleKind.HtmlCiteRef"/>; any other body is classified by its text.
+/// <see cref="NewsArticleKind"/>: an <see cref="IBKR.Net.NewsArticleType.Binary"/> article is
+/// marked <see cref="NewsArticleKind.Binary"/>; any other body is classified by its text.
 /// The body is passed through unchanged.
 /// </summary>
 public class NewsArticleDtoMapper : ILSCoreMapper<NewsArticle, NewsArticleDto>
@@ -21,13 +21,13 @@ public class NewsArticleDtoMapper : ILSCoreMapper<NewsArticle, NewsArticleDto>
     /// <returns>The mapped DTO.</returns>
     public NewsArticleDto ToMapped(NewsArticle source)
     {
-        // Only HtmlCiteRef is taken from the provider type; every other type falls back to
+        // Only Binary is taken from the provider type; every other type falls back to
         // classifying the text itself, so two articles of the same provider type can get different
         // kinds.
         return new NewsArticleDto
         {
-            Kind = source.Type == NewsArticleType.HtmlCiteRef
-                ? NewsArticleKind.HtmlCiteRef
+            Kind = source.Type == NewsArticleType.Binary
+                ? NewsArticleKind.Binary
                 : NewsHelpers.GetTextKind(source.Text),
             Body = source.Text
         };
