@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using CYRINO.Contracts.Enums;
-using CYRINO.Contracts.Enums.Columns;
 using CYRINO.App.Workspace;
 using CYRINO.Contracts.Helpers;
 

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Helpers;
-using CYRINO.Contracts.Types.Watchlists;
 
 namespace CYRINO.App.Widgets.Watchlist;
 

@@ -8,6 +8,7 @@ public class FillEntity
     public string TradeId { get; set; } = string.Empty;
     public long OrderId { get; set; }
     public DateTimeOffset Time { get; set; }
+    public DateTimeOffset RecordedAt { get; set; }
     public string Account { get; set; } = string.Empty;
     public int ConId { get; set; }
     public BrokerKind Broker { get; set; }

@@ -11,7 +11,6 @@ using CYRINO.Contracts.Dtos.MarketData;
 using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Helpers;
-using CYRINO.Contracts.Interfaces.IIbkr;
 using CYRINO.Contracts.Interfaces.IManagers;
 using CYRINO.Contracts.Requests.Settings;
 using Serilog;

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using CYRINO.App.ViewModels;
 using CYRINO.Contracts.Dtos.Updates;
 using CYRINO.Contracts.Enums;
-using CYRINO.Contracts.Interfaces.IAppStates;
 using CYRINO.Contracts.Interfaces.IManagers;
 
 namespace CYRINO.App.Shell

@@ -1,7 +1,6 @@
 using CYRINO.App.Widgets.Products;
 using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Enums;
-using CYRINO.Contracts.Messages;
 namespace CYRINO.App.Workspace;
 /// <summary>
 /// Bundles a center layout tree with its widgets so one window can hand the layout to another as a

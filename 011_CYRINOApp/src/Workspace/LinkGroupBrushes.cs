@@ -1,7 +1,6 @@
 using CYRINO.App.Widgets.Products;
 using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Enums;
-using CYRINO.Contracts.Messages;
 using Avalonia.Media;
 
 namespace CYRINO.App.Workspace;

@@ -23,7 +23,6 @@ using CYRINO.App.Widgets.PropRules;
 using CYRINO.App.Widgets.Watchlist;
 using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Enums;
-using CYRINO.Contracts.Messages;
 
 namespace CYRINO.App.Workspace;
 

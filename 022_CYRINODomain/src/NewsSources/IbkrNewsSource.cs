@@ -5,7 +5,6 @@ using CYRINO.Contracts.Helpers;
 using CYRINO.Contracts.Interfaces.IApiClients;
 using CYRINO.Contracts.Interfaces.IManagers;
 using CYRINO.Contracts.Interfaces.INewsSources;
-using CYRINO.Contracts.Requests.MarketData;
 using CYRINO.Contracts.Requests.News;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;

@@ -1,5 +1,5 @@
 using CYRINO.Contracts.Constants;
-using CYRINO.Contracts.Dtos.ApplicationSettings;
+using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Dtos.Feeds;
 using CYRINO.Contracts.Dtos.News;
 using CYRINO.Contracts.Enums;

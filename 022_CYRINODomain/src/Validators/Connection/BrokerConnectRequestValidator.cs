@@ -3,7 +3,7 @@ using DrabeTia.Validation.Contracts;
 using DrabeTia.Validation.Domain;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Enums.ValidationCodes;
-using CYRINO.Contracts.Requests.CTrader;
+using CYRINO.Contracts.Requests.Ctrader;
 using CYRINO.Contracts.Requests.Connection;
 
 namespace CYRINO.Domain.Validators.Connection;
