@@ -16,5 +16,5 @@ public class EarningsResultDto
     /// Set only for rows that come from a filing.
     /// </summary>
     public string? FilingUrl { get; set; }
-    public bool HasFigures => EpsActual != null || EpsSurprisePercent != null;
+    public bool HasFigures => EpsActual != null;
 }
