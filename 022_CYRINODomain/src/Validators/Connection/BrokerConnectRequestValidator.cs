@@ -3,7 +3,7 @@ using DrabeTia.Validation.Contracts;
 using DrabeTia.Validation.Domain;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Enums.ValidationCodes;
-using CYRINO.Contracts.Requests.CTrader;
+using CYRINO.Contracts.Requests.Ctrader;
 using CYRINO.Contracts.Requests.Connection;
 
 namespace CYRINO.Domain.Validators.Connection;
@@ -18,7 +18,7 @@ public class BrokerConnectRequestValidator : DrabeTiaValidatorBase<BrokerConnect
             .Must(x =>
                 x.Broker switch
                 {
-                    BrokerKind.Ibkr => x.Ibkr != null,
+                    BrokerKind.InteractiveBrokers => x.Ibkr != null,
                     BrokerKind.CTrader => x.CTrader != null,
                     _ => false,
                 })

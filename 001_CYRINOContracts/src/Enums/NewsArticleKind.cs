@@ -1,0 +1,9 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum NewsArticleKind
+{
+    Text,
+    Html,
+    Binary,
+    Skeleton,
+}
