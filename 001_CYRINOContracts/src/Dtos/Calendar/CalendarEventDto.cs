@@ -43,7 +43,7 @@ public class CalendarEventDto
     /// Null when unknown.
     /// </summary>
     public double? MarketCap { get; set; }
-    public double? PriceChangePercent { get; set; }
+    public decimal? PriceChangePercent { get; set; }
     public CalendarSource Source { get; set; }
     /// <summary>
     /// Meaningful only for Economic events.
