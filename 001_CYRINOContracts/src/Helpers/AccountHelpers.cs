@@ -24,7 +24,7 @@ public static class AccountHelpers
         return parsed;
     }
 
-    public static decimal? GetMarginLevel(AccountSummaryDto summary)
+    public static decimal? GetMarginLevel(this AccountSummaryDto summary)
     {
         // A zero or negative requirement would divide by zero or give a meaningless level, so it
         // yields null. NetLiquidation 15000 over InitMarginReq 5000 gives 300.00.

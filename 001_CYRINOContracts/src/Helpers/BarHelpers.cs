@@ -259,7 +259,7 @@ public static class BarHelpers
     /// <summary>
     /// Replaces the bars from the first recent bar on with the recent ones.
     /// </summary>
-    public static IReadOnlyList<BarDto> ReplaceRecent(IReadOnlyList<BarDto> bars, IReadOnlyList<BarDto> recent)
+    public static IReadOnlyList<BarDto> ReplaceRecent(this IReadOnlyList<BarDto> bars, IReadOnlyList<BarDto> recent)
     {
         if (recent.Count == 0) return bars;
         var from = recent[0].Time;

@@ -12,7 +12,7 @@ public static class BrokerCapabilityHelpers
     /// </summary>
     /// <param name="capabilities">What the broker offers.</param>
     /// <param name="required">What the caller needs.</param>
-    public static bool Supports(BrokerCapabilities capabilities, BrokerCapabilities required)
+    public static bool Supports(this BrokerCapabilities capabilities, BrokerCapabilities required)
     {
         // An empty required set is always supported, since masking with None yields None.
         return (capabilities & required) == required;
@@ -37,7 +37,7 @@ public static class BrokerCapabilityHelpers
     /// <param name="broker">The broker in question.</param>
     /// <param name="capabilities">What it offers.</param>
     /// <param name="required">What the caller needs.</param>
-    public static string GetUnavailableText(BrokerKind broker, BrokerCapabilities capabilities, BrokerCapabilities required)
+    public static string GetUnavailableText(this BrokerKind broker, BrokerCapabilities capabilities, BrokerCapabilities required)
     {
         var missing = GetMissing(capabilities, required);
 
@@ -62,7 +62,7 @@ public static class BrokerCapabilityHelpers
     /// The broker's display name.
     /// </summary>
     /// <param name="broker">The broker.</param>
-    public static string GetBrokerName(BrokerKind broker)
+    public static string GetBrokerName(this BrokerKind broker)
     {
         // The onboarding entry wins; the switch only covers brokers it does not list.
         return OnboardingHelpers.FindBroker(broker)?.Name ?? broker switch

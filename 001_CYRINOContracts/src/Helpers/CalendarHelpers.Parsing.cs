@@ -89,7 +89,7 @@ public static partial class CalendarHelpers
         return end;
     }
 
-    public static string FormatTime(CalendarEventTime time, string timeText)
+    public static string FormatTime(this CalendarEventTime time, string timeText)
     {
         return time switch
         {
@@ -195,14 +195,14 @@ public static partial class CalendarHelpers
         return result;
     }
 
-    public static string FormatEps(decimal? eps)
+    public static string FormatEps(this decimal? eps)
     {
         return eps is { } value
             ? (value < 0 ? "-$" + (-value).ToString("0.00##", CultureInfo.InvariantCulture) : "$" + value.ToString("0.00##", CultureInfo.InvariantCulture))
             : "—";
     }
 
-    public static string FormatSurprise(decimal? percent)
+    public static string FormatSurprise(this decimal? percent)
     {
         return percent is { } value
             ? (value > 0 ? "+" : string.Empty) + value.ToString("0.0", CultureInfo.InvariantCulture) + "%"
@@ -310,6 +310,16 @@ public static partial class CalendarHelpers
         }
         return result;
     }
+
+    private static bool NeedsFill(CalendarEventDto current, CalendarEventDto item) =>
+        (current.Company.Length == 0 && item.Company.Length > 0)
+        || (current.ConId == 0 && item.ConId != 0)
+        || (current.Time == CalendarEventTime.Unknown && current.TimeText.Length == 0 && (item.Time != CalendarEventTime.Unknown || item.TimeText.Length > 0))
+        || (current.Detail.Length == 0 && item.Detail.Length > 0)
+        || (current.EpsEstimate is null && item.EpsEstimate is not null)
+        || (current.EpsActual is null && item.EpsActual is not null)
+        || (current.EpsSurprisePercent is null && item.EpsSurprisePercent is not null)
+        || (current.MarketCap is null && item.MarketCap is not null);
 
     private static string GetMergeKey(CalendarEventDto item)
     {

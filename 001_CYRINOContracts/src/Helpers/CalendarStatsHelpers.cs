@@ -339,7 +339,7 @@ public static class CalendarStatsHelpers
     /// <summary>
     /// Format a signed close-to-close change.
     /// </summary>
-    public static string FormatChange(double? percent)
+    public static string FormatChange(this double? percent)
     {
         if (percent is not { } value)
             return "—";
@@ -371,7 +371,7 @@ public static class CalendarStatsHelpers
     /// <summary>
     /// Get the sign of a move rounded to two decimals: 1 up, -1 down, 0 flat or missing.
     /// </summary>
-    public static int GetSign(double? percent)
+    public static int GetSign(this double? percent)
     {
         return percent is not { } value || System.Math.Round(value, 2) == 0
             ? 0

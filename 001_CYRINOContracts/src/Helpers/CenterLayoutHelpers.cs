@@ -19,7 +19,7 @@ public static class CenterLayoutHelpers
     public static CenterNodeDto Leaf(string widgetId)
         => new() { WidgetId = widgetId };
 
-    public static IEnumerable<string> GetWidgetIds(CenterNodeDto? node)
+    public static IEnumerable<string> GetWidgetIds(this CenterNodeDto? node)
     {
         return node is null
             ? Array.Empty<string>()

@@ -16,14 +16,14 @@ public static class ChartBarStyleHelpers
         [ChartBarStyle.Footprint, ChartBarStyle.VolumeProfile],
     ];
 
-    public static bool IsPriceBased(ChartBarStyle style)
+    public static bool IsPriceBased(this ChartBarStyle style)
         => style is ChartBarStyle.Renko or ChartBarStyle.LineBreak or ChartBarStyle.Kagi or ChartBarStyle.PointAndFigure or ChartBarStyle.RangeBars;
 
-    public static bool IsTransformed(ChartBarStyle style)
+    public static bool IsTransformed(this ChartBarStyle style)
         => style == ChartBarStyle.HeikinAshi || IsPriceBased(style);
 
     // Line Break keeps a count instead of a price brick.
-    public static bool UsesBoxSize(ChartBarStyle style)
+    public static bool UsesBoxSize(this ChartBarStyle style)
         => IsPriceBased(style) && style != ChartBarStyle.LineBreak;
 
     public static IReadOnlyList<BarDto> Build(IReadOnlyList<BarDto> bars, ChartBarStyle style, ChartBarStyleSettingsDto settings, double boxSize)

@@ -173,7 +173,7 @@ public static class ChartOrderHelpers
         return through ? OrderType.Limit : OrderType.Stop;
     }
 
-    public static bool CanOrderFromChart(ContractDto? contract, OrderType type, BrokerCapabilities capabilities)
+    public static bool CanOrderFromChart(this ContractDto? contract, OrderType type, BrokerCapabilities capabilities)
     {
         return contract != null &&
                ContractHelpers.IsResolved(contract) &&

@@ -42,13 +42,13 @@ public static class ChartPeriodHelpers
     public static bool IsCalendar(ChartPeriod period) => CalendarPeriods.Contains(period);
 
     /// <summary>Sub-minute bars don't offer periods.</summary>
-    public static bool SupportsPeriods(ChartTimeframe timeframe) => !ChartTimeframeHelpers.IsSubMinute(timeframe);
+    public static bool SupportsPeriods(this ChartTimeframe timeframe) => !ChartTimeframeHelpers.IsSubMinute(timeframe);
 
     /// <summary>A period the bars of <paramref name="timeframe"/> can serve.</summary>
-    public static ChartPeriod GetEffectivePeriod(ChartPeriod period, ChartTimeframe timeframe) =>
+    public static ChartPeriod GetEffectivePeriod(this ChartPeriod period, ChartTimeframe timeframe) =>
         SupportsPeriods(timeframe) ? period : ChartPeriod.Auto;
 
-    public static string GetDisplayName(ChartPeriod period) => period switch
+    public static string GetDisplayName(this ChartPeriod period) => period switch
     {
         ChartPeriod.OneDay => "1 day",
         ChartPeriod.TwoDays => "2 days",

@@ -38,7 +38,7 @@ public static class ChartTimeframeHelpers
     /// The history span requested for a timeframe. The three sub-minute cases use a count of
     /// seconds (3,600 is one hour), while the rest use calendar units.
     /// </summary>
-    public static HistoryDurationDto GetDuration(ChartTimeframe timeframe) =>
+    public static HistoryDurationDto GetDuration(this ChartTimeframe timeframe) =>
         timeframe switch
         {
             ChartTimeframe.FiveSeconds => HistoryDurationDto.Seconds(3_600),
@@ -88,7 +88,7 @@ public static class ChartTimeframeHelpers
         };
 
     /// <summary>The span of history the chart loads per page.</summary>
-    public static HistoryDurationDto GetPageDuration(ChartTimeframe timeframe) =>
+    public static HistoryDurationDto GetPageDuration(this ChartTimeframe timeframe) =>
         timeframe switch
         {
             ChartTimeframe.FiveSeconds => HistoryDurationDto.Seconds(3_600),
@@ -114,7 +114,7 @@ public static class ChartTimeframeHelpers
     /// Nominal bar length. OneMonth uses 31 days here, so callers that need a real month end should
     /// use GetBarEnd.
     /// </summary>
-    public static TimeSpan GetBarLength(ChartTimeframe timeframe) =>
+    public static TimeSpan GetBarLength(this ChartTimeframe timeframe) =>
         timeframe switch
         {
             ChartTimeframe.FiveSeconds => TimeSpan.FromSeconds(5),
@@ -150,7 +150,7 @@ public static class ChartTimeframeHelpers
     /// Day, week and month bars are not intraday; every other timeframe, including values not
     /// listed, counts as intraday.
     /// </summary>
-    public static bool IsIntraday(ChartTimeframe timeframe) =>
+    public static bool IsIntraday(this ChartTimeframe timeframe) =>
         timeframe switch
         {
             ChartTimeframe.OneDay or ChartTimeframe.OneWeek or ChartTimeframe.OneMonth => false,
@@ -158,7 +158,7 @@ public static class ChartTimeframeHelpers
         };
 
     /// <summary>The sub-minute timeframes.</summary>
-    public static bool IsSubMinute(ChartTimeframe timeframe) =>
+    public static bool IsSubMinute(this ChartTimeframe timeframe) =>
         timeframe is ChartTimeframe.FiveSeconds or ChartTimeframe.FifteenSeconds or ChartTimeframe.ThirtySeconds;
 
     /// <summary>
@@ -170,7 +170,7 @@ public static class ChartTimeframeHelpers
     /// <summary>
     /// Short axis labels. Lowercase m means minutes and uppercase M means month.
     /// </summary>
-    public static string GetDisplayName(ChartTimeframe timeframe) =>
+    public static string GetDisplayName(this ChartTimeframe timeframe) =>
         timeframe switch
         {
             ChartTimeframe.FiveSeconds => "5s",

@@ -173,7 +173,7 @@ public static class CommunityHelpers
   /// The tags worth showing for picking, sorted by name. A staff-only tag is left
   /// out for non-admins unless it is the one in use.
   /// </summary>
-  public static List<CommunityTagDto> GetPickableTags(IEnumerable<CommunityTagDto> tags, bool isLtAdmin,
+  public static List<CommunityTagDto> GetPickableTags(this IEnumerable<CommunityTagDto> tags, bool isLtAdmin,
     long? currentTagId = null)
   {
     // The current tag stays in the list so an existing choice can still be shown and kept.
@@ -184,7 +184,7 @@ public static class CommunityHelpers
   /// Order a set of items with the pinned ones first, keeping the relative order within
   /// each group.
   /// </summary>
-  public static List<T> PinnedFirst<T>(IEnumerable<T> items, Func<T, bool> isPinned)
+  public static List<T> PinnedFirst<T>(this IEnumerable<T> items, Func<T, bool> isPinned)
   {
     // OrderByDescending is a stable sort, so true sorts ahead of false and each group keeps its
     // order.

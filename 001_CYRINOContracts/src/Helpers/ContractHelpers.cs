@@ -66,14 +66,14 @@ public static class ContractHelpers
         return key.Length == 0 ? key : WithBrokerPrefix(broker, key);
     }
 
-    public static string GetInstrumentId(ContractDto contract) =>
+    public static string GetInstrumentId(this ContractDto contract) =>
         GetInstrumentId(contract.Broker, contract.ConId, contract.InstrumentKey);
 
-    public static string GetInstrumentId(ContractEntity contract) =>
+    public static string GetInstrumentId(this ContractEntity contract) =>
         GetInstrumentId(contract.Broker, contract.ConId, contract.InstrumentKey);
 
     /// <summary>True when the contract carries a broker-proven instrument key.</summary>
-    public static bool IsResolved(ContractDto contract) =>
+    public static bool IsResolved(this ContractDto contract) =>
         GetInstrumentKey(contract.Broker, contract.ConId, contract.InstrumentKey).Length > 0;
 
     /// <summary>
@@ -217,7 +217,7 @@ public static class ContractHelpers
         WithBrokerPrefix(broker, "symbol|" + symbol.Trim().ToUpperInvariant());
 
     /// <summary>Short label for a contract: options show expiry, strike and right.</summary>
-    public static string GetDisplayName(ContractDto contract) =>
+    public static string GetDisplayName(this ContractDto contract) =>
         contract.SecurityType switch
         {
             "OPT" => $"{contract.Symbol} {contract.LastTradeDateOrContractMonth} {contract.Strike.ToString("0.##", CultureInfo.InvariantCulture)} {contract.Right}",
@@ -226,14 +226,14 @@ public static class ContractHelpers
         };
 
     /// <summary>The contract's multiplier, or null when none usable is reported.</summary>
-    public static double? GetMultiplier(ContractDto contract) =>
+    public static double? GetMultiplier(this ContractDto contract) =>
         double.TryParse(contract.Multiplier, NumberStyles.Float, CultureInfo.InvariantCulture, out var value) && value > 0
             ? value
             : null;
 
     /// <summary>Multiplier applied to reported values: the contract's own multiplier when known,
     /// otherwise 1 — except options and futures, which yield null rather than a guess.</summary>
-    public static decimal? GetValueMultiplier(ContractDto? contract)
+    public static decimal? GetValueMultiplier(this ContractDto? contract)
     {
         // With no contract, values pass through unscaled.
         if (contract is null) return 1;
@@ -244,24 +244,24 @@ public static class ContractHelpers
     }
 
     /// <summary>The listing exchange: the primary exchange when known, else the exchange.</summary>
-    public static string GetListingExchange(ContractDto contract) =>
+    public static string GetListingExchange(this ContractDto contract) =>
         string.IsNullOrEmpty(contract.PrimaryExchange) ? contract.Exchange : contract.PrimaryExchange;
 
     /// <summary>Options and futures options.</summary>
-    public static bool IsOption(string securityType)
+    public static bool IsOption(this string securityType)
     {
         var type = Normalize(securityType);
         return type is "OPT" or "FOP";
     }
 
     /// <summary>Option chains are requested for stocks and indexes; anything else no-ops.</summary>
-    public static bool SupportsOptionChain(ContractDto contract) =>
+    public static bool SupportsOptionChain(this ContractDto contract) =>
         contract.SecurityType is "STK" or "IND";
 
     /// <summary>
     /// Two nulls count as equal; a null and an unresolved contract's empty id don't.
     /// </summary>
-    public static bool HasSameInstrumentId(ContractDto? a, ContractDto? b) =>
+    public static bool HasSameInstrumentId(this ContractDto? a, ContractDto? b) =>
         (a is null ? null : GetInstrumentId(a)) == (b is null ? null : GetInstrumentId(b));
 
     /// <summary>True when two contracts are the same instrument even if the listing exchange differs.</summary>
@@ -281,7 +281,7 @@ public static class ContractHelpers
     }
 
     /// <summary>Exact listing — same exchange and instrument id.</summary>
-    public static bool IsSameListing(ContractDto a, ContractDto b)
+    public static bool IsSameListing(this ContractDto a, ContractDto b)
     {
         return a.Broker == b.Broker
             && GetInstrumentId(a) == GetInstrumentId(b)

@@ -18,5 +18,5 @@ public static class DisplayTimeHelpers
 	public static bool IsValidZoneId(string? zoneId)
 		=> string.IsNullOrWhiteSpace(zoneId) || TimeZoneInfo.TryFindSystemTimeZoneById(zoneId, out _);
 
-	public static DateTimeOffset ToZone(DateTimeOffset time, TimeZoneInfo zone) => TimeZoneInfo.ConvertTime(time, zone);
+	public static DateTimeOffset ToZone(this DateTimeOffset time, TimeZoneInfo zone) => TimeZoneInfo.ConvertTime(time, zone);
 }

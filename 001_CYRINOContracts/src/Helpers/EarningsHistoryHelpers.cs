@@ -105,7 +105,7 @@ public static class EarningsHistoryHelpers
 		};
 	}
 
-	public static string FormatSession(CalendarEventTime time) => time switch
+	public static string FormatSession(this CalendarEventTime time) => time switch
 	{
 		CalendarEventTime.BeforeOpen => "BMO",
 		CalendarEventTime.DuringMarket => "Intraday",

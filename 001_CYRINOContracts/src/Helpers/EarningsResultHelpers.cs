@@ -267,7 +267,7 @@ public static class EarningsResultHelpers
     }
 
     /// <summary>A day as a Finnhub calendar query parameter.</summary>
-    public static string FormatDay(DateOnly day)
+    public static string FormatDay(this DateOnly day)
     {
         return day.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
     }

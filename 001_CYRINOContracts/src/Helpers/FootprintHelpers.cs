@@ -6,10 +6,12 @@ namespace CYRINO.Contracts.Helpers;
 
 public static class FootprintHelpers
 {
+    public const double DefaultTickSize = 0.01;
+
     public static double GetTickSize(double minTick)
     {
         // Fall back to one cent when the real increment is unknown.
-        return minTick > 0 && minTick < double.MaxValue && double.IsFinite(minTick) ? minTick : 0.01;
+        return minTick > 0 && minTick < double.MaxValue && double.IsFinite(minTick) ? minTick : DefaultTickSize;
     }
 
     public static long GetTickIndex(double price, double tickSize)
@@ -356,7 +358,7 @@ public static class FootprintHelpers
         return rows;
     }
 
-    public static bool UsesTrades(ChartBarStyle style)
+    public static bool UsesTrades(this ChartBarStyle style)
     {
         return style is ChartBarStyle.Footprint or ChartBarStyle.VolumeProfile;
     }

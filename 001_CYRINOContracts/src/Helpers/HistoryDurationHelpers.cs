@@ -10,7 +10,7 @@ public static class HistoryDurationHelpers
         return end - GetStart(duration, end);
     }
 
-    public static DateTimeOffset GetStart(HistoryDurationDto duration, DateTimeOffset end)
+    public static DateTimeOffset GetStart(this HistoryDurationDto duration, DateTimeOffset end)
     {
         return duration.Unit switch
         {
@@ -23,7 +23,7 @@ public static class HistoryDurationHelpers
         };
     }
 
-    public static string GetCacheKeyPart(HistoryDurationDto duration)
+    public static string GetCacheKeyPart(this HistoryDurationDto duration)
     {
         // For example 30 days gives "30D"; the letter keeps keys with equal values but different
         // units apart.

@@ -36,7 +36,7 @@ public static class IndicatorHelpers
    /// The indicators with the volume bars put first, unless they are there already.
    /// Does nothing when the list already holds as many indicators as a chart may have.
    /// </summary>
-   public static List<IndicatorInstanceDto> AddVolume(IEnumerable<IndicatorInstanceDto> indicators)
+   public static List<IndicatorInstanceDto> AddVolume(this IEnumerable<IndicatorInstanceDto> indicators)
    {
       var result = indicators.ToList();
       // 16 is the cap a chart may hold; at the cap volume is not added, so the list never grows

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.Json;
 using DrabeTia.Validation.Contracts;
 using CYRINO.Contracts.Constants;
+using CYRINO.Contracts.Dtos.AppAccount;
 using CYRINO.Contracts.Dtos.License;
 using CYRINO.Contracts.Entities;
 using CYRINO.Contracts.Enums;
@@ -19,6 +20,12 @@ namespace CYRINO.Contracts.Helpers;
 public static class LicenseHelpers
 {
     public static string NormalizeKey(string? key) => key?.Trim() ?? string.Empty;
+
+    public static AccountLicensesResultDto ParseLicenses(SiteApiResponseDto response)
+    {
+        var licenses = AppAccountHelpers.ParseLicenses(response);
+        return new AccountLicensesResultDto { Licenses = licenses, IsUnreachable = AppAccountHelpers.IsUnreachable(response), Error = licenses is null ? AppAccountHelpers.GetServerError(response) : null };
+    }
 
     /// <summary>The prefix plus the last four characters, never the secret. Empty when there is no key.</summary>
     public static string MaskKey(string? key)

@@ -68,6 +68,10 @@ public static partial class LogRedactionHelpers
         ? text
         : AmountRegex().Replace(text, "***");
 
+    public static string MaskPrice(decimal? price) => MaskAmounts(price?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty);
+
+    public static string MaskQuantity(decimal? quantity) => MaskPrice(quantity);
+
     /// <summary>
     /// Unknown contexts pass through unchanged: issue users read numbers, prices and sizes better than <c>***</c>.
     /// </summary>
@@ -81,7 +85,7 @@ public static partial class LogRedactionHelpers
         ? string.Empty
         : SecretQueryRegex().Replace(url, match => match.Groups[1].Value + "***");
 
-    public static string Redact(string text, string homeDirectory = null)
+    public static string Redact(this string text, string homeDirectory = null)
     {
         if (string.IsNullOrEmpty(text))
         {

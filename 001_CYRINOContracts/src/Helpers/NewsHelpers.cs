@@ -43,7 +43,7 @@ public static partial class NewsHelpers
         return result;
     }
 
-    public static string GetKey(NewsHeadlineDto headline) => $"{headline.SourceId}|{headline.ProviderCode}|{headline.ArticleId}";
+    public static string GetKey(this NewsHeadlineDto headline) => $"{headline.SourceId}|{headline.ProviderCode}|{headline.ArticleId}";
 
     public static string GetProviderKey(NewsProviderDto provider) => GetProviderKey(provider.SourceId, provider.Code);
 
@@ -69,7 +69,7 @@ public static partial class NewsHelpers
         _ => $"{providerCode} · IB",
     };
 
-    public static IReadOnlyList<string> GetProviderCodes(IEnumerable<NewsProviderDto> providers, string sourceId) => [.. providers.Where(x => x.SourceId == sourceId).Select(x => x.Code).Distinct()];
+    public static IReadOnlyList<string> GetProviderCodes(this IEnumerable<NewsProviderDto> providers, string sourceId) => [.. providers.Where(x => x.SourceId == sourceId).Select(x => x.Code).Distinct()];
 
     public static List<NewsHeadlineDto> Merge(IEnumerable<NewsHeadlineDto> first, IEnumerable<NewsHeadlineDto> second, int max)
     {
@@ -95,7 +95,7 @@ public static partial class NewsHelpers
     /// Binary search over a list sorted newest first. Equal times move right, so a new item goes
     /// after existing items with the same time; e.g. times 5,3,3,1 and time 3 give index 3.
     /// </summary>
-    public static int GetInsertIndex<T>(IReadOnlyList<T> newestFirst, Func<T, DateTimeOffset> getTime, DateTimeOffset time)
+    public static int GetInsertIndex<T>(this IReadOnlyList<T> newestFirst, Func<T, DateTimeOffset> getTime, DateTimeOffset time)
     {
         var lo = 0;
         var hi = newestFirst.Count;
@@ -183,7 +183,7 @@ public static partial class NewsHelpers
         return values;
     }
 
-    public static bool MatchesAlert(NewsHeadlineDto headline, IReadOnlyList<string> keywords, IReadOnlySet<string> symbols)
+    public static bool MatchesAlert(this NewsHeadlineDto headline, IReadOnlyList<string> keywords, IReadOnlySet<string> symbols)
     {
         // Symbols are compared in feed form on both sides, so alert symbols must already be
         // converted with ToFeedSymbol.
@@ -203,7 +203,7 @@ public static partial class NewsHelpers
         return false;
     }
 
-    public static bool MatchesSearch(NewsHeadlineDto headline, string query) => SettingsSearchHelpers.Matches(query,
+    public static bool MatchesSearch(this NewsHeadlineDto headline, string query) => SettingsSearchHelpers.Matches(query,
     [
         headline.Headline,
         headline.Summary,
@@ -211,13 +211,13 @@ public static partial class NewsHelpers
         string.Join(' ', headline.Symbols),
     ]);
 
-    public static List<NewsProviderDto> GetSymbolNewsProviders(IEnumerable<NewsProviderDto> providers) => [.. providers
+    public static List<NewsProviderDto> GetSymbolNewsProviders(this IEnumerable<NewsProviderDto> providers) => [.. providers
         .Where(x => x.SelectedByDefault && x.Capabilities.HasFlag(NewsSourceCapabilities.History | NewsSourceCapabilities.BySymbol))
         .OrderBy(x => x.SourceId == "ibkr" ? 0 : 1)
         .ThenBy(x => x.SourceId, StringComparer.Ordinal)
         .ThenBy(x => x.Code, StringComparer.Ordinal)];
 
-    public static string FormatProviders(IEnumerable<NewsProviderDto> providers) => string.Join(" · ", providers
+    public static string FormatProviders(this IEnumerable<NewsProviderDto> providers) => string.Join(" · ", providers
         .GroupBy(x => x.SourceId)
         .Select(x => (x.Key == "lt" ? "Limitless Workstation" : "IB") + ": " + string.Join(", ", x.Select(p => p.Code).Distinct())));
 
@@ -303,7 +303,7 @@ public static partial class NewsHelpers
 
     public static NewsArticleKind GetTextKind(string body) => IsHtml(body) ? NewsArticleKind.Html : NewsArticleKind.Text;
 
-    public static string ToPlainText(NewsArticleDto article) => article.Kind switch
+    public static string ToPlainText(this NewsArticleDto article) => article.Kind switch
     {
         NewsArticleKind.Text => Tidy(System.Net.WebUtility.HtmlDecode(article.Body)),
         NewsArticleKind.Html => HtmlToPlainText(article.Body),

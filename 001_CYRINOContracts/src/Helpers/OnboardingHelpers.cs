@@ -144,7 +144,7 @@ public static class OnboardingHelpers
     /// The broker a log-in should go through: the status's broker when one is still needed and
     /// known, otherwise whatever the backend is already configured for (<paramref name="activeBroker"/>).
     /// </summary>
-    public static BrokerKind GetLastBroker(OnboardingStatusDto status, BrokerKind activeBroker) =>
+    public static BrokerKind GetLastBroker(this OnboardingStatusDto status, BrokerKind activeBroker) =>
         status.NeedsBroker && status.Broker is { } broker ? broker : activeBroker;
 
     /// <summary>

@@ -513,7 +513,7 @@ public static partial class OptionChainHelpers
     /// <param name="lastClick">The previous click time, or <c>null</c>.</param>
     /// <param name="now">The current click time.</param>
     /// <returns><c>true</c> when within the repeat window.</returns>
-    public static bool IsRepeatClick(DateTimeOffset? lastClick, DateTimeOffset now)
+    public static bool IsRepeatClick(this DateTimeOffset? lastClick, DateTimeOffset now)
     {
         // A null previous click is never a repeat. The strict less-than means a click exactly at
         // the window length counts as new.
@@ -734,6 +734,9 @@ public static partial class OptionChainHelpers
     /// </summary>
     /// <param name="hidden">The hidden-column set.</param>
     /// <returns>The hidden columns in order, or <c>null</c> when none are hidden.</returns>
+    public static HashSet<OptionQuoteColumn> ResolveHiddenColumns(IEnumerable<OptionQuoteColumn>? saved) =>
+        [.. (saved ?? []).Where(QuoteColumns.Contains)];
+
     public static List<OptionQuoteColumn>? ToSavedHiddenColumns(IReadOnlySet<OptionQuoteColumn> hidden)
     {
         // The result is filtered through QuoteColumns, so a hidden value not in that list is

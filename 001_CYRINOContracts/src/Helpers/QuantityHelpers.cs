@@ -7,7 +7,7 @@ namespace CYRINO.Contracts.Helpers;
 public static class QuantityHelpers
 {
     /// <summary>Whether lots are the native presentation: the contract publishes a positive LotSize.</summary>
-    public static bool UsesLots(ContractDetailsDto? details) => details?.LotSize is > 0;
+    public static bool UsesLots(this ContractDetailsDto? details) => details?.LotSize is > 0;
     /// <summary>
     /// A lot size of zero or less leaves the value unchanged instead of dividing by zero.
     /// </summary>
@@ -33,5 +33,5 @@ public static class QuantityHelpers
     }
 
     /// <summary>Whether a unit quantity is a multiple of the market's quantity step. Markets without a positive step are always on the step.</summary>
-    public static bool IsOnStep(decimal units, decimal? step) => step is null or <= 0 || units % step.Value == 0;
+    public static bool IsOnStep(this decimal units, decimal? step) => step is null or <= 0 || units % step.Value == 0;
 }

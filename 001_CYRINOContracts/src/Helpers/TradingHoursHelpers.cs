@@ -63,7 +63,7 @@ public static class TradingHoursHelpers
     }
 
     /// <summary>The start of the session containing the instant, or null when it is off-hours.</summary>
-    public static DateTimeOffset? GetSessionStart(TradingScheduleDto schedule, DateTimeOffset moment)
+    public static DateTimeOffset? GetSessionStart(this TradingScheduleDto schedule, DateTimeOffset moment)
     {
         var zone = schedule.Zone;
         var localDate = DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(moment, zone).DateTime);
@@ -88,7 +88,7 @@ public static class TradingHoursHelpers
     /// number of schedule days; a session still running at the instant ends at the instant.
     /// </summary>
     public static DateTimeOffset? GetLastTradingEnd(
-        TradingScheduleDto schedule, DateTimeOffset before, int lookbackDays)
+        this TradingScheduleDto schedule, DateTimeOffset before, int lookbackDays)
     {
         var zone = schedule.Zone;
         var localDate = DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(before, zone).DateTime);

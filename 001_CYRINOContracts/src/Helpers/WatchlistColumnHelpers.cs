@@ -93,6 +93,14 @@ public static class WatchlistColumnHelpers
     /// A column can always be shown, but the last column showing can't be
     /// hidden.
     /// </summary>
+    public static HashSet<WatchlistSortColumn> ResolveHidden(IEnumerable<WatchlistSortColumn> hidden, int shownCustomColumns)
+    {
+        HashSet<WatchlistSortColumn> result = [.. hidden.Where(BuiltInColumns.Contains)];
+        if (shownCustomColumns == 0 && result.Count == BuiltInColumns.Count)
+            result.Remove(BuiltInColumns[0]);
+        return result;
+    }
+
     public static bool CanToggle(bool isShown, int shownColumns) =>
         !isShown || shownColumns > 1;
 
@@ -100,7 +108,7 @@ public static class WatchlistColumnHelpers
     /// Whether a column's header sorts the rows. Every column but the
     /// symbol and the sparkline does.
     /// </summary>
-    public static bool IsSortable(WatchlistSortColumn column) =>
+    public static bool IsSortable(this WatchlistSortColumn column) =>
         column is not (WatchlistSortColumn.Symbol or WatchlistSortColumn.Sparkline);
 
     /// <summary>

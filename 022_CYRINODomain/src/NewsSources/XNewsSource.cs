@@ -123,7 +123,7 @@ public class XNewsSource(
         // Merge every account's page, newest first, and take the newest Limit of the merge.
         var merged = all
             .SelectMany(x => x.Page.Headlines)
-            .Where(x => symbol is not { Length: > 0 } || x.IsAbout(symbol))
+            .Where(x => symbol is not { Length: > 0 } || XHelpers.IsAbout(x, symbol))
             .OrderByDescending(x => x.Time)
             .ToList();
         // HasMore stays true while any account still reports more, even if the merged list fits in
@@ -148,7 +148,7 @@ public class XNewsSource(
         if (streams.Count == 0) yield break;
         await foreach (var headline in AsyncEnumerableHelpers.MergeAsync(streams, cancellationToken))
         {
-            if (symbol is not { Length: > 0 } || headline.IsAbout(symbol))
+            if (symbol is not { Length: > 0 } || XHelpers.IsAbout(headline, symbol))
                 yield return headline;
         }
     }
