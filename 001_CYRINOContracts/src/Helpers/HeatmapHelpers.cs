@@ -111,7 +111,7 @@ public static class HeatmapHelpers
     public static async Task<QuoteDto?> ReadQuoteAsync(IMarketDataManager marketDataManager, ContractDto contract, TimeProvider timeProvider, CancellationToken cancellationToken)
     {
         // A cached quote with a close is returned at once without subscribing.
-        if (marketDataManager.GetLatestQuote(contract) is { Close.HasValue: true } cached)
+        if (marketDataManager.GetLatestQuote(contract) is { Close: not null } cached)
         {
             return cached;
         }
