@@ -299,7 +299,7 @@ public sealed class CommunityApiClient : ICommunityApiClient, IAsyncDisposable
 
         HubConnection hub = new
             HubConnectionBuilder()
-                .WithUrl("https://community.example/community/api/hubs/community", options =>
+                .WithUrl(LoggingHttpHandler.MapServiceUrl(new Uri("https://community.example/community/api/hubs/community")), options =>
                 {
                     // The provider is called on every negotiation, including automatic reconnects,
                     // so a refreshed token is picked up without restarting.

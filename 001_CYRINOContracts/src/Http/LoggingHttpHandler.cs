@@ -19,11 +19,37 @@ public sealed class LoggingHttpHandler : DelegatingHandler
     }
 
     /// <summary>
-    /// A null logger returns the inner handler unwrapped, so nothing is logged or measured.
+    /// A null logger returns the inner handler unwrapped, so nothing is logged or measured. With
+    /// LT_SERVICES_URL set, every request is first sent on to that base (<see cref="MapServiceUrl"/>),
+    /// with or without a logger.
     /// </summary>
     public static HttpMessageHandler Wrap(HttpMessageHandler inner, ILogger logger)
     {
+        if (Environment.GetEnvironmentVariable("LT_SERVICES_URL") is { Length: > 0 })
+            inner = new ServicesUrlHandler { InnerHandler = inner };
         return logger == null ? inner : new LoggingHttpHandler(logger) { InnerHandler = inner };
+    }
+
+    /// <summary>
+    /// With LT_SERVICES_URL (e.g. http://127.0.0.1:5080) set, https://host/path?q becomes
+    /// {LT_SERVICES_URL}/host/path?q; unset, or a URL already on that base, is returned as given.
+    /// </summary>
+    public static Uri MapServiceUrl(Uri url)
+    {
+        string services = Environment.GetEnvironmentVariable("LT_SERVICES_URL")?.TrimEnd('/');
+        return string.IsNullOrEmpty(services) || !url.IsAbsoluteUri || url.AbsoluteUri.StartsWith(services + "/", StringComparison.OrdinalIgnoreCase)
+            ? url
+            : new Uri(services + "/" + url.Host + url.PathAndQuery);
+    }
+
+    private sealed class ServicesUrlHandler : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            if (request.RequestUri is { } url)
+                request.RequestUri = MapServiceUrl(url);
+            return base.SendAsync(request, cancellationToken);
+        }
     }
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
