@@ -97,8 +97,8 @@ internal sealed class Market
             var u = i.Underlying ?? i;
             var scale = i.Underlying is null ? 1 : last / Math.Max(i.MinTick, Greeks(i, u.Close).Price);
             return new Snapshot(last, bid, ask, 100 * (1 + (int)(i.Rng.NextDouble() * 9)), 100 * (1 + (int)(i.Rng.NextDouble() * 9)),
-                i.Underlying is null ? i.Open : last, i.Underlying is null ? i.High : last * 1.05,
-                i.Underlying is null ? i.Low : last * 0.95, i.Underlying is null ? i.Close : last / scale,
+                i.Underlying is null ? i.Open : last, i.Underlying is null ? i.High : Round(i, last * 1.05),
+                i.Underlying is null ? i.Low : Round(i, last * 0.95), i.Underlying is null ? i.Close : Round(i, last / scale),
                 i.Underlying is null ? i.Volume : (decimal)(Hash(i.LocalSymbol) % 5000), u.Volume);
         }
     }
@@ -250,7 +250,7 @@ internal sealed class Market
         var bars = new List<Bar>();
         for (var t = bucket; t >= start && bars.Count < 20000; t = t.AddSeconds(-barSeconds))
         {
-            if (daily && barSeconds < 7 * 86400 && t.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday && !i.IsDaily24h) continue;
+            if (daily && barSeconds < 7 * 86400 && t.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday) continue;
             var open = Round(i, close * Math.Exp(-sigma * Gauss(rng)));
             var high = Round(i, Math.Max(open, close) * (1 + Math.Abs(Gauss(rng)) * sigma / 2));
             var low = Round(i, Math.Min(open, close) * (1 - Math.Abs(Gauss(rng)) * sigma / 2));
