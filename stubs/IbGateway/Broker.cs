@@ -134,12 +134,16 @@ internal sealed class Broker(Server server)
     /// <summary>openOrder then orderStatus, to the order's owner and to the asking session.</summary>
     private void Report(SimOrder o, Session? also = null)
     {
-        foreach (var target in also is null || also == o.Owner ? [o.Owner] : new[] { o.Owner, also })
+        var owner = Owner(o);
+        foreach (var target in also is null || also == owner ? [owner] : new[] { owner, also })
         {
             target.Send(OpenOrder(o));
             target.Send(Status(o));
         }
     }
+
+    /// <summary>The session now connected under the order's client id (a reconnect replaces the placing one).</summary>
+    private Session Owner(SimOrder o) => server.Sessions.FirstOrDefault(x => x.ClientId == o.ClientId) ?? o.Owner;
 
     private static object?[] Status(SimOrder o) =>
         [3, o.Id, o.Status, o.Filled, o.Qty - o.Filled, o.AvgFill, o.PermId, 0, o.LastFill, o.ClientId, "", double.MaxValue];
@@ -195,7 +199,7 @@ internal sealed class Broker(Server server)
             if (o.Status == "PreSubmitted")
             {
                 o.Status = "Submitted";
-                o.Owner.Send(Status(o));
+                Owner(o).Send(Status(o));
             }
         }
         double? price = o.Type is "MKT" or "STP" ? touch
@@ -238,10 +242,11 @@ internal sealed class Broker(Server server)
         var fill = new Fill($"0001f4e8.{++_execSeq:x8}.01.01", o, DateTime.UtcNow, shares, price, commission, realized);
         _fills.Add(fill);
         Console.WriteLine($"fill: order {o.Id} {o.Action} {shares} {i.LocalSymbol} @ {price}");
-        o.Owner.Send(Execution(fill, -1));
-        o.Owner.Send(Status(o));
-        o.Owner.Send(OpenOrder(o));
-        o.Owner.Send(Commission(fill));
+        var owner = Owner(o);
+        owner.Send(Execution(fill, -1));
+        owner.Send(Status(o));
+        owner.Send(OpenOrder(o));
+        owner.Send(Commission(fill));
         foreach (var session in server.Sessions.Where(x => x.WantsPositions)) session.Send(PositionMessage(pos));
     }
 

@@ -70,12 +70,14 @@ internal sealed partial class Session
 
     private void Close()
     {
-        if (_closed.IsCancellationRequested && !_registered) return;
         _closed.Cancel();
-        if (_registered) _server.Unregister(this);
-        _registered = false;
+        if (_registered)
+        {
+            _registered = false;
+            _server.Unregister(this);
+            Console.WriteLine($"client {ClientId} disconnected");
+        }
         _tcp.Dispose();
-        if (ClientId >= 0) Console.WriteLine($"client {ClientId} disconnected");
     }
 
     public void Send(params object?[] fields)
@@ -228,7 +230,7 @@ internal sealed partial class Session
             var u = i.Underlying;
             Send(10, reqId, i.Symbol, i.SecType, i.LastTradeDate, i.Strike, i.Right, exchange, i.Currency, i.LocalSymbol,
                 i.TradingClass, i.TradingClass, i.ConId, i.MinTick, i.Multiplier, "ACTIVETIM,ADJUST,ALERT,GTC,LMT,MKT,STP,STPLMT,TRAIL",
-                i.Exchange == "SMART" ? $"SMART,{i.PrimaryExchange}" : i.Exchange, 1, u?.ConId ?? 0, i.LongName, i.PrimaryExchange,
+                i.Exchange == "SMART" ? $"SMART,{(i.PrimaryExchange == "" ? "CBOE" : i.PrimaryExchange)}" : i.Exchange, 1, u?.ConId ?? 0, i.LongName, i.PrimaryExchange,
                 i.LastTradeDate.Length >= 6 ? i.LastTradeDate[..6] : "", i.Industry, i.Category, i.Subcategory, u?.TimeZoneId ?? i.TimeZoneId,
                 Market.Hours(u ?? i, false), Market.Hours(u ?? i, true), "", "", 0, 1, u?.Symbol ?? "", u?.SecType ?? "", "26",
                 i.LastTradeDate, i.SecType == "STK" ? "COMMON" : "", 1, 1, 1);
