@@ -260,7 +260,11 @@ internal sealed partial class Session
         {
             var s = Market.Look(i);
             int T(int code) => delayed ? Delayed.GetValueOrDefault(code, code) : code;
-            void Price(int code, double price, decimal size) => Send(1, 6, id, T(code), price, size, 0);
+            void Price(int code, double price, decimal size)
+            {
+                Send(1, 6, id, T(code), price, size, 0);
+                if (code is 1 or 2 or 4) Send(2, 6, id, T(code switch { 1 => 0, 2 => 3, _ => 5 }), size);
+            }
             if (last is null || last.Value.Bid != s.Bid || last.Value.BidSize != s.BidSize) Price(1, s.Bid, s.BidSize);
             if (last is null || last.Value.Ask != s.Ask || last.Value.AskSize != s.AskSize) Price(2, s.Ask, s.AskSize);
             if (last is null || last.Value.Last != s.Last || last.Value.Volume != s.Volume)
