@@ -6,7 +6,7 @@ using CYRINO.Indicators.Sdk;
 namespace CYRINO.Indicators.Scripting.DtoMappings;
 
 /// <summary>
-/// Bool and String map across directly. Every other input kind becomes Number, so any kind added
+/// Bool and Int map across directly. Every other input kind becomes Number, so any kind added
 /// later will show up as numeric.
 /// </summary>
 public class IndicatorInputDtoMapper : ILSCoreMapper<InputInfo, IndicatorInputDto>{
@@ -17,7 +17,7 @@ public class IndicatorInputDtoMapper : ILSCoreMapper<InputInfo, IndicatorInputDt
         Type = source.Kind switch
         {
             InputKind.Bool => IndicatorInputType.Bool,
-            InputKind.String => IndicatorInputType.String,
+            InputKind.Int => IndicatorInputType.Int,
             _ => IndicatorInputType.Number
         },
         DefaultValue = source.DefaultValue,

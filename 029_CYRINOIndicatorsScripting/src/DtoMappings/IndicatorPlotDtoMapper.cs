@@ -29,9 +29,9 @@ public class IndicatorPlotDtoMapper : ILSCoreMapper<PlotOutput, IndicatorPlotDto
         Kind = source.Kind switch
         {
             SdkPlotKind.Band => IndicatorPlotKind.Band,
-            SdkPlotKind.Bar => IndicatorPlotKind.Histogram,
+            SdkPlotKind.Level => IndicatorPlotKind.Level,
             SdkPlotKind.Histogram => IndicatorPlotKind.Histogram,
-            SdkPlotKind.Marker => IndicatorPlotKind.Markers,
+            SdkPlotKind.Markers => IndicatorPlotKind.Markers,
             _ => IndicatorPlotKind.Line
         },
         Color = source.Color.ToArgb(),
@@ -50,9 +50,9 @@ public class IndicatorPlotDtoMapper : ILSCoreMapper<PlotOutput, IndicatorPlotDto
         Shape = source.Shape switch
         {
             SdkMarkerShape.Circle => IndicatorMarkerShape.Circle,
-            SdkMarkerShape.Arrow => IndicatorMarkerShape.Arrow,
-            SdkMarkerShape.Label => IndicatorMarkerShape.Label,
-            SdkMarkerShape.LabelBelow => IndicatorMarkerShape.LabelBelow,
+            SdkMarkerShape.TriangleUp => IndicatorMarkerShape.Arrow,
+            SdkMarkerShape.Square => IndicatorMarkerShape.Label,
+            SdkMarkerShape.TriangleDown => IndicatorMarkerShape.LabelBelow,
             _ => IndicatorMarkerShape.Cross
         },
         Position = source.Position switch
