@@ -89,7 +89,7 @@ public static class IndicatorWorkspaceHelpers
       const string sdkDirectory = ".sdk/";
       var files = new List<IndicatorWorkspaceFileEntity>
       {
-         new() {RelativePath = sdkDirectory + "LT.Indicators.Sdk.dll", CopyFrom = sdkAssemblyPath},
+         new() {RelativePath = sdkDirectory + "CYRINO.Indicators.Sdk.dll", CopyFrom = sdkAssemblyPath},
          new() {RelativePath = "indicators.csproj", Content = GetProject(runtimeMajorVersion), KeepExisting = true},
          new() {RelativePath = "README.md", Content = Readme, FirstRunOnly = true},
          new() {RelativePath = "ema-cross.cs", Content = ExampleScript, FirstRunOnly = true}
@@ -99,7 +99,7 @@ public static class IndicatorWorkspaceHelpers
       // next to it so editors show the SDK's documentation.
       var xml = Path.ChangeExtension(sdkAssemblyPath, ".xml");
       // Placed right after the assembly so both SDK files come first.
-      files.Insert(1, new() {RelativePath = sdkDirectory + "LT.Indicators.Sdk.xml", CopyFrom = xml});
+      files.Insert(1, new() {RelativePath = sdkDirectory + "CYRINO.Indicators.Sdk.xml", CopyFrom = xml});
       return files;
    }
 
@@ -124,15 +124,15 @@ public static class IndicatorWorkspaceHelpers
          	</PropertyGroup>
 
          	<ItemGroup>
-         		<Reference Include="LT.Indicators.Sdk">
-         			<HintPath>.sdk/LT.Indicators.Sdk.dll</HintPath>
+         		<Reference Include="CYRINO.Indicators.Sdk">
+         			<HintPath>.sdk/CYRINO.Indicators.Sdk.dll</HintPath>
          		</Reference>
          	</ItemGroup>
 
          	<!-- The same usings Limitless Workstation compiles scripts with -->
          	<ItemGroup>
          {{usings}}
-         		<Using Include="LT.Indicators.Sdk.Script" Static="true" />
+         		<Using Include="CYRINO.Indicators.Sdk.Script" Static="true" />
          	</ItemGroup>
 
          	<ItemGroup>
