@@ -58,7 +58,7 @@ public static class ContractHelpers
         };
 
     /// <summary>Broker-prefixed instrument id used for cache keys and bindings.</summary>
-    public static string GetInstrumentId(BrokerKind broker, int conId, string? instrumentKey)
+    public static string GetInstrumentId(this BrokerKind broker, int conId, string? instrumentKey)
     {
         // An empty key passes through without a prefix, so unresolved contracts never get an id
         // like "ctrader:".
@@ -289,7 +289,7 @@ public static class ContractHelpers
     }
 
     /// <summary>Prepends a contract to a recents list, removing duplicates of the same instrument.</summary>
-    public static List<ContractDto> PushRecent(IEnumerable<ContractDto> recent, ContractDto contract, int max)
+    public static List<ContractDto> PushRecent(this IEnumerable<ContractDto> recent, ContractDto contract, int max)
     {
         // The new contract goes first and older copies of it are dropped before trimming to max;
         // max 0 or less gives an empty list.

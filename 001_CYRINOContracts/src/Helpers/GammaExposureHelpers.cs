@@ -62,7 +62,7 @@ public static partial class GammaExposureHelpers
         return quote.ModelGreeks?.Gamma.HasValue == true && GetOpenInterest(quote, right).HasValue;
     }
 
-    public static GammaExposureOptionDto ToOption(ContractDto option, QuoteDto? quote)
+    public static GammaExposureOptionDto ToOption(ContractDto option, QuoteDto? quote = null)
     {
         return new GammaExposureOptionDto
                {

@@ -377,7 +377,7 @@ public static class OrderHelpers
 
     /// <summary>status flow with fill notification: fires once per fill (cumulative growth; a Filled with no filled-size field still counts)</summary>
     public static async IAsyncEnumerable<OrderStatusDto> OnFillsAsync(
-        IAsyncEnumerable<OrderStatusDto> statuses,
+        this IAsyncEnumerable<OrderStatusDto> statuses,
         Action<OrderStatusDto> onFill,
         ILogger? logger = null,
         [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)

@@ -268,7 +268,7 @@ public static class PropRuleHelpers
     }
 
     /// A money amount for a user-facing message.
-    public static string FormatMoney(decimal amount, string currency)
+    public static string FormatMoney(decimal amount, string currency = "")
     {
         return string.IsNullOrEmpty(currency)
             ? amount.ToString("#,0.00", CultureInfo.InvariantCulture)

@@ -1,4 +1,5 @@
-using CYRINO.Contracts.Interfaces;
+using IApiClients = CYRINO.Contracts.Interfaces.IApiClients;
+using IManagers = CYRINO.Contracts.Interfaces.IManagers;
 using CYRINO.Contracts.Dtos.Calendar;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Exceptions;

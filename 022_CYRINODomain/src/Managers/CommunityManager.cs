@@ -83,11 +83,13 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<List<CommunityDto>> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.GetMineAsync(token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       return CommunityHelpers.Map(result, x => x as IReadOnlyList<CommunityDto>);
    }
+
+   public Task<CommunityResultDto<CommunityMeDto>> GetMeAsync(CancellationToken cancellationToken = default) =>
+      CommunityHelpers.SendAsync(_appAccountManager, (token, ct) => _apiClient.GetMeAsync(token, ct), cancellationToken);
 
    public async Task<CommunityResultDto<CommunityDto>> CreateAsync(CreateCommunityRequest request, CancellationToken cancellationToken = default)
    {
@@ -138,8 +140,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<bool> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.SetPinnedAsync(communityId, isPinned, token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       if (result.IsSuccess)
       {
@@ -158,8 +159,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<List<CommunityTagDto>> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.GetTagsAsync(token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       return CommunityHelpers.Map(result, x => x as IReadOnlyList<CommunityTagDto>);
    }
@@ -187,8 +187,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<bool> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.DeleteTagAsync(tagId, token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       if (result.IsSuccess)
       {
@@ -207,8 +206,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<bool> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.DeleteAsync(communityId, token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       if (result.IsSuccess)
       {
@@ -227,8 +225,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<bool> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.JoinAsync(communityId, token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       if (result.IsSuccess)
       {
@@ -243,8 +240,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<bool> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.LeaveAsync(communityId, token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       if (result.IsSuccess)
       {
