@@ -1,4 +1,5 @@
 using CYRINO.Contracts.Constants;
+using CYRINO.Contracts.Helpers;
 using Microsoft.Extensions.Logging;
 
 namespace CYRINO.Ibkr;

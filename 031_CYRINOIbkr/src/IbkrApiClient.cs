@@ -75,7 +75,9 @@ public class IbkrApiClient : IIbkrApiClient
     public BrokerCapabilities Capabilities => BrokerCapabilities.Account | BrokerCapabilities.AccountHistory | BrokerCapabilities.Charts
         | BrokerCapabilities.MarketDepth | BrokerCapabilities.ExecutionsHistory | BrokerCapabilities.SymbolSearch | BrokerCapabilities.MarketData | BrokerCapabilities.News
         | BrokerCapabilities.Options | BrokerCapabilities.Orders | BrokerCapabilities.Positions | BrokerCapabilities.RealtimeBars5s | BrokerCapabilities.TickByTick
-        | BrokerCapabilities.Wsh;
+        | BrokerCapabilities.Wsh | BrokerCapabilities.ModifyOrders | BrokerCapabilities.StopOrders | BrokerCapabilities.DayOrders | BrokerCapabilities.CashQuantity
+        | BrokerCapabilities.OutsideRth | BrokerCapabilities.SmartDepth | BrokerCapabilities.Snapshots | BrokerCapabilities.ContractDetails | BrokerCapabilities.UsEquities
+        | BrokerCapabilities.RegularTradingHours | BrokerCapabilities.TradeTape | BrokerCapabilities.HistoryImport;
 
     public BrokerLimitsDto Limits => IbkrBroker.Limits;
 
@@ -718,7 +720,7 @@ public class IbkrApiClient : IIbkrApiClient
         {
             // The change is applied over the order as mapped from the open order, so fields the
             // change leaves null keep the order's current values.
-            await client.ModifyOrderAsync(IbkrOrderIds.ToIb(order.OrderId), OrderMapping.ApplyChange(change, order.ToMapped<ApiOrder>()), cancellationToken);
+            await client.ModifyOrderAsync(IbkrOrderIds.ToIb(order.OrderId), OrderMapping.ApplyChange(order.ToMapped<ApiOrder>(), change), cancellationToken);
         }
         catch (Exception ex)
         {
