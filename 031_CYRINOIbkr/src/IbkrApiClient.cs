@@ -720,7 +720,7 @@ public class IbkrApiClient : IIbkrApiClient
         {
             // The change is applied over the order as mapped from the open order, so fields the
             // change leaves null keep the order's current values.
-            await client.ModifyOrderAsync(IbkrOrderIds.ToIb(order.OrderId), OrderMapping.ApplyChange(order.ToMapped<ApiOrder>(), change), cancellationToken);
+            await client.ModifyOrderAsync(IbkrOrderIds.ToIb(order.OrderId), order.Contract.ToMapped<ApiContract>(), OrderMapping.ApplyChange(order.ToMapped<ApiOrder>(), change), cancellationToken);
         }
         catch (Exception ex)
         {

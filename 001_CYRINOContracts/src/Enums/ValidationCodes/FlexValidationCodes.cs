@@ -72,6 +72,6 @@ public enum FlexValidationCodes
     QueryIdInvalid = FVC_004,
     [DrabeTiaValidationMessage("The Trade Confirmation query returned no trade confirmations section. Use a Trade Confirmation Flex Query (not an Activity one) with the Trade Confirmations section.")]
     TradeConfirmNotConfirmationDump = FVC_019,
-    [DrabeTiaValidationMessage("IB's Flex service answered with something that isn't a Flex statement.")]
-    FlexActivityWrapperMissing = FVC_016,
+    [DrabeTiaValidationMessage("The Activity query returned no Net Asset Value section. Add \"Net Asset Value (NAV) in Base\" to the query (see Settings → Connection → Interactive Brokers → Account history).")]
+    FlexActivityWrapperMissing = FVC_018,
 }

@@ -1,5 +1,4 @@
 using IBKR.Net;
-using IBKR.Net.Contracts;
 using DrabeTia.Mapper.Contracts;
 using DrabeTia.Mapper.Domain;
 using CYRINO.Contracts.Dtos.Contracts;
