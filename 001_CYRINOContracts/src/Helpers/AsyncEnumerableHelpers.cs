@@ -17,7 +17,7 @@ public static class AsyncEnumerableHelpers
     /// consumer. Sources are read ahead into an unbounded buffer; when the consumer stops, the
     /// remaining producers are cancelled and awaited.
     /// </summary>
-    public static async IAsyncEnumerable<T> MergeAsync<T>(IReadOnlyList<IAsyncEnumerable<T>> streams, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
+    public static async IAsyncEnumerable<T> MergeAsync<T>(this IReadOnlyList<IAsyncEnumerable<T>> streams, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         if (streams.Count == 0)
             yield break;

@@ -62,7 +62,7 @@ public static class BrokerCapabilityHelpers
     /// The broker's display name.
     /// </summary>
     /// <param name="broker">The broker.</param>
-    public static string GetBrokerName(BrokerKind broker)
+    public static string GetBrokerName(this BrokerKind broker)
     {
         // The onboarding entry wins; the switch only covers brokers it does not list.
         return OnboardingHelpers.FindBroker(broker)?.Name ?? broker switch

@@ -12,7 +12,7 @@ public static class BrokerErrorHelpers
     /// True when the broker rejected the instrument as unknown there.
     /// </summary>
     /// <param name="exception">The failure to test.</param>
-    public static bool IsUnknownInstrument(Exception exception)
+    public static bool IsUnknownInstrument(this Exception exception)
     {
         // Any other exception type, including a wrapper around a BrokerRequestException, counts as
         // not unknown.

@@ -44,7 +44,7 @@ public static partial class CalendarHelpers
     /// </summary>
     private static readonly string[] DateFormats = ["yyyyMMdd", "yyyy-MM-dd", "yyyy/MM/dd", "M/d/yyyy"];
 
-    public static DateOnly GetToday(DateTimeOffset now)
+    public static DateOnly GetToday(this DateTimeOffset now)
     {
         return TradeJournalHelpers.GetTradeDay(now, TradeJournalHelpers.GetTradeDayTimeZone());
     }
@@ -78,7 +78,7 @@ public static partial class CalendarHelpers
         return days;
     }
 
-    public static IReadOnlyList<string> GetRequestTags(CalendarEventFilter filter, IReadOnlyList<CalendarEventTypeDto> types)
+    public static IReadOnlyList<string> GetRequestTags(this CalendarEventFilter filter, IReadOnlyList<CalendarEventTypeDto> types)
     {
         // An empty type list falls back to the built-in types; tags are deduplicated ignoring
         // case, keeping the first spelling seen.
@@ -122,7 +122,7 @@ public static partial class CalendarHelpers
     /// Null counts as a flag, so a null string value never becomes a type name.
     /// </summary>
     private static bool IsFlag(string value) => value is null || value.Equals("true", StringComparison.OrdinalIgnoreCase) || value.Equals("false", StringComparison.OrdinalIgnoreCase);
-    public static bool Matches(CalendarEventKind kind, CalendarEventFilter filter)
+    public static bool Matches(this CalendarEventKind kind, CalendarEventFilter filter)
     {
         return filter switch
         {
@@ -136,7 +136,7 @@ public static partial class CalendarHelpers
     /// <summary>
     /// Every filter except Economic can include corporate events, including the catch-all.
     /// </summary>
-    public static bool HasCorporateEvents(CalendarEventFilter filter) => filter != CalendarEventFilter.Economic;
+    public static bool HasCorporateEvents(this CalendarEventFilter filter) => filter != CalendarEventFilter.Economic;
 
     public static bool IsEnabled(CalendarSource source, AppSettingsDto settings)
     {

@@ -17,7 +17,7 @@ public static partial class ChartDrawingHelpers
     /// <summary>
     /// Gets the instrument identifier of a drawing.
     /// </summary>
-    public static string GetInstrumentId(ChartDrawingEntity drawing) =>
+    public static string GetInstrumentId(this ChartDrawingEntity drawing) =>
         ContractHelpers.GetInstrumentId(drawing.Broker, drawing.ConId, drawing.InstrumentKey);
 
     /// <summary>
@@ -29,7 +29,7 @@ public static partial class ChartDrawingHelpers
     /// <summary>
     /// Gets the instrument identifier of a drawing.
     /// </summary>
-    public static string GetInstrumentId(CreateChartDrawingRequest request) =>
+    public static string GetInstrumentId(this CreateChartDrawingRequest request) =>
         ContractHelpers.GetInstrumentId(request.Broker, request.ConId, request.InstrumentKey);
 
     /// <summary>
@@ -48,7 +48,7 @@ public static partial class ChartDrawingHelpers
     /// <summary>
     /// Checks whether the given point count is valid for the given kind.
     /// </summary>
-    public static bool HasValidPointCount(ChartDrawingKind kind, int count)
+    public static bool HasValidPointCount(this ChartDrawingKind kind, int count)
     {
         var expected = GetPointCount(kind);
         // A zero count marks a free-drawn kind, which needs at least a segment and at most as many
@@ -567,7 +567,7 @@ public static partial class ChartDrawingHelpers
     /// <summary>
     /// Gets the default style of a drawing kind.
     /// </summary>
-    public static ChartDrawingStyleDto GetBuiltInStyle(ChartDrawingKind kind) => new()
+    public static ChartDrawingStyleDto GetBuiltInStyle(this ChartDrawingKind kind) => new()
     {
         Color = kind == ChartDrawingKind.Text ? "#E6E8EB" : "#2962FF",
         LineStyle = ChartDrawingLineStyle.Solid,
@@ -587,7 +587,7 @@ public static partial class ChartDrawingHelpers
     /// <summary>
     /// Checks whether the kind is a fibonacci tool.
     /// </summary>
-    public static bool IsFib(ChartDrawingKind kind) =>
+    public static bool IsFib(this ChartDrawingKind kind) =>
         kind is ChartDrawingKind.FibRetracement or ChartDrawingKind.FibExtension;
 
     /// <summary>
@@ -690,7 +690,7 @@ public static partial class ChartDrawingHelpers
     /// <summary>
     /// Converts a style from a request to an entity.
     /// </summary>
-    public static ChartDrawingStyleEntity ToEntity(ChartDrawingStyleDto style) => new()
+    public static ChartDrawingStyleEntity ToEntity(this ChartDrawingStyleDto style) => new()
     {
         Color = NormalizeColor(style.Color),
         LineStyle = style.LineStyle,
@@ -700,7 +700,7 @@ public static partial class ChartDrawingHelpers
     /// <summary>
     /// Converts an entity style to a response.
     /// </summary>
-    public static ChartDrawingStyleDto ToDto(ChartDrawingStyleEntity style) => new()
+    public static ChartDrawingStyleDto ToDto(this ChartDrawingStyleEntity style) => new()
     {
         Color = style.Color,
         LineStyle = style.LineStyle,
@@ -710,7 +710,7 @@ public static partial class ChartDrawingHelpers
     /// <summary>
     /// Converts fibonacci levels from a request to entities.
     /// </summary>
-    public static List<ChartDrawingFibLevelEntity> ToEntities(IEnumerable<ChartDrawingFibLevelDto> levels) => levels.Select(x => new ChartDrawingFibLevelEntity
+    public static List<ChartDrawingFibLevelEntity> ToEntities(this IEnumerable<ChartDrawingFibLevelDto> levels) => levels.Select(x => new ChartDrawingFibLevelEntity
     {
         Value = x.Value,
         IsVisible = x.IsVisible,

@@ -9,7 +9,7 @@ namespace CYRINO.Contracts.Helpers;
 public static class ChartDrawingHistoryHelpers
 {
     /// <summary>Deep-clones one drawing. Null children in point/fib lists pass through as null.</summary>
-    public static ChartDrawingEntity Clone(ChartDrawingEntity drawing)
+    public static ChartDrawingEntity Clone(this ChartDrawingEntity drawing)
     {
         return new ChartDrawingEntity
         {

@@ -58,7 +58,7 @@ public static class ContractHelpers
         };
 
     /// <summary>Broker-prefixed instrument id used for cache keys and bindings.</summary>
-    public static string GetInstrumentId(BrokerKind broker, int conId, string? instrumentKey)
+    public static string GetInstrumentId(this BrokerKind broker, int conId, string? instrumentKey)
     {
         // An empty key passes through without a prefix, so unresolved contracts never get an id
         // like "ctrader:".
@@ -66,14 +66,14 @@ public static class ContractHelpers
         return key.Length == 0 ? key : WithBrokerPrefix(broker, key);
     }
 
-    public static string GetInstrumentId(ContractDto contract) =>
+    public static string GetInstrumentId(this ContractDto contract) =>
         GetInstrumentId(contract.Broker, contract.ConId, contract.InstrumentKey);
 
-    public static string GetInstrumentId(ContractEntity contract) =>
+    public static string GetInstrumentId(this ContractEntity contract) =>
         GetInstrumentId(contract.Broker, contract.ConId, contract.InstrumentKey);
 
     /// <summary>True when the contract carries a broker-proven instrument key.</summary>
-    public static bool IsResolved(ContractDto contract) =>
+    public static bool IsResolved(this ContractDto contract) =>
         GetInstrumentKey(contract.Broker, contract.ConId, contract.InstrumentKey).Length > 0;
 
     /// <summary>
@@ -217,7 +217,7 @@ public static class ContractHelpers
         WithBrokerPrefix(broker, "symbol|" + symbol.Trim().ToUpperInvariant());
 
     /// <summary>Short label for a contract: options show expiry, strike and right.</summary>
-    public static string GetDisplayName(ContractDto contract) =>
+    public static string GetDisplayName(this ContractDto contract) =>
         contract.SecurityType switch
         {
             "OPT" => $"{contract.Symbol} {contract.LastTradeDateOrContractMonth} {contract.Strike.ToString("0.##", CultureInfo.InvariantCulture)} {contract.Right}",
@@ -233,7 +233,7 @@ public static class ContractHelpers
 
     /// <summary>Multiplier applied to reported values: the contract's own multiplier when known,
     /// otherwise 1 — except options and futures, which yield null rather than a guess.</summary>
-    public static decimal? GetValueMultiplier(ContractDto? contract)
+    public static decimal? GetValueMultiplier(this ContractDto? contract)
     {
         // With no contract, values pass through unscaled.
         if (contract is null) return 1;
@@ -281,7 +281,7 @@ public static class ContractHelpers
     }
 
     /// <summary>Exact listing — same exchange and instrument id.</summary>
-    public static bool IsSameListing(ContractDto a, ContractDto b)
+    public static bool IsSameListing(this ContractDto a, ContractDto b)
     {
         return a.Broker == b.Broker
             && GetInstrumentId(a) == GetInstrumentId(b)
@@ -289,7 +289,7 @@ public static class ContractHelpers
     }
 
     /// <summary>Prepends a contract to a recents list, removing duplicates of the same instrument.</summary>
-    public static List<ContractDto> PushRecent(IEnumerable<ContractDto> recent, ContractDto contract, int max)
+    public static List<ContractDto> PushRecent(this IEnumerable<ContractDto> recent, ContractDto contract, int max)
     {
         // The new contract goes first and older copies of it are dropped before trimming to max;
         // max 0 or less gives an empty list.

@@ -47,7 +47,7 @@ public static class CtraderAuthHelpers
     public static Uri GetAuthorizationUri(CtraderAppDto app, bool allowTrading) =>
         new($"https://id.ctrader.com/my/settings/openapi/grantingaccess/?client_id={Uri.EscapeDataString(app.ClientId)}&redirect_uri={Uri.EscapeDataString(app.RedirectUri)}&scope={(allowTrading ? "trading" : "accounts")}");
 
-    public static CtraderTokenEntity ToEntity(CtraderTokenDto token, bool canTrade, DateTimeOffset now) => new()
+    public static CtraderTokenEntity ToEntity(this CtraderTokenDto token, bool canTrade, DateTimeOffset now) => new()
     {
         AccessToken = token.AccessToken,
         RefreshToken = token.RefreshToken,

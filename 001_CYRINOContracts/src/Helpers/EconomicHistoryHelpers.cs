@@ -14,7 +14,7 @@ public static class EconomicHistoryHelpers
     /// Every day to fetch, newest first: today back for the window. Today is fetched too, so the releases
     /// already out are seen.
     /// </summary>
-    public static IReadOnlyList<DateOnly> GetDays(DateOnly today, int lookbackDays)
+    public static IReadOnlyList<DateOnly> GetDays(this DateOnly today, int lookbackDays)
     {
         var days = new List<DateOnly>();
 
@@ -29,9 +29,9 @@ public static class EconomicHistoryHelpers
     /// A day is settled once it is two or more days behind today, so a settled day is safe to cache
     /// indefinitely. Yesterday stays live.
     /// </summary>
-    public static bool IsSettled(DateOnly day, DateOnly today) => day <= today.AddDays(-2);
+    public static bool IsSettled(this DateOnly day, DateOnly today) => day <= today.AddDays(-2);
 
-    public static string GetCacheKey(DateOnly day)
+    public static string GetCacheKey(this DateOnly day)
     {
         // Invariant culture keeps the key the same whatever the machine's locale.
         return $"economic|{day.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}";
@@ -40,7 +40,7 @@ public static class EconomicHistoryHelpers
     /// <summary>
     /// The calendar cache days no longer reachable: the days just before the three-year lookback.
     /// </summary>
-    public static IReadOnlyList<DateOnly> GetPruneDays(DateOnly today)
+    public static IReadOnlyList<DateOnly> GetPruneDays(this DateOnly today)
     {
         // 1095 days matches the three-year cap in ShouldLookFurther.
         var oldestKept = today.AddDays(-1095);
@@ -56,7 +56,7 @@ public static class EconomicHistoryHelpers
     /// Keeps only economic rows; the country comes from the type name and the indicator name from
     /// the company field.
     /// </summary>
-    public static List<EconomicReleaseDto> ToReleases(IEnumerable<CalendarEventDto> events, DateTimeOffset? fetchedAt = null)
+    public static List<EconomicReleaseDto> ToReleases(this IEnumerable<CalendarEventDto> events, DateTimeOffset? fetchedAt = null)
     {
         return events
             .Where(x => x.Kind == CalendarEventKind.Economic)
@@ -78,7 +78,7 @@ public static class EconomicHistoryHelpers
     /// A fetch is worth redoing when it was made near a US clock change but now is not: the snapshot carried
     /// the stale cell time, and the redo resolves it under the new zone offset.
     /// </summary>
-    public static bool NeedsRefetch(DateTimeOffset fetchedAt, DateTimeOffset now)
+    public static bool NeedsRefetch(this DateTimeOffset fetchedAt, DateTimeOffset now)
     {
         // Redone only once the change is behind both moments, so a redo inside the window cannot
         // carry a stale offset again.
@@ -89,7 +89,7 @@ public static class EconomicHistoryHelpers
     /// Stamps a fetch time on releases that do not carry their own, so a later request can tell when the
     /// clocks have changed since.
     /// </summary>
-    public static List<EconomicReleaseDto> WithFetchedAt(List<EconomicReleaseDto> releases, DateTimeOffset fetchedAt)
+    public static List<EconomicReleaseDto> WithFetchedAt(this List<EconomicReleaseDto> releases, DateTimeOffset fetchedAt)
     {
         foreach (var release in releases)
         {
@@ -102,7 +102,7 @@ public static class EconomicHistoryHelpers
     }
 
     /// <summary>Whether a snapshot record is the same scheduled event — country plus indicator name.</summary>
-    public static bool IsSameEvent(EconomicReleaseDto release, string country, string name)
+    public static bool IsSameEvent(this EconomicReleaseDto release, string country, string name)
     {
         return string.Equals(release.Country, country, StringComparison.Ordinal)
             && string.Equals(release.Name, name, StringComparison.Ordinal);

@@ -100,7 +100,7 @@ public static class EconomicReleaseTimeHelpers
     }
 
     /// <summary>The release's own instant, from its date, time text and fetch time.</summary>
-    public static DateTimeOffset? GetReleaseTime(EconomicReleaseDto release)
+    public static DateTimeOffset? GetReleaseTime(this EconomicReleaseDto release)
     {
         return GetReleaseTime(release.Date, release.TimeText, release.FetchedAt);
     }

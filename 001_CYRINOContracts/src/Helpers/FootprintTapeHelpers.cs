@@ -402,7 +402,7 @@ namespace CYRINO.Contracts.Helpers
         /// Takes the buffered ticks strictly before the given time (without removing
         /// equal-timestamp ticks the parser has not flushed yet), oldest first.
         /// </summary>
-        public static List<FootprintTapeTradeDto> TakeBefore(List<FootprintTapeTradeDto> buffer, DateTimeOffset before)
+        public static List<FootprintTapeTradeDto> TakeBefore(this List<FootprintTapeTradeDto> buffer, DateTimeOffset before)
         {
             var seconds = before.ToUnixTimeSeconds();
             // Trades before the cutoff are sorted by second; equal-second ticks at the cutoff stay
@@ -414,7 +414,7 @@ namespace CYRINO.Contracts.Helpers
             return taken;
         }
 
-        public static FootprintTapeTradeDto ToTapeTrade(FootprintTradeDto trade) =>
+        public static FootprintTapeTradeDto ToTapeTrade(this FootprintTradeDto trade) =>
             new(trade.Time.ToUnixTimeSeconds(), trade.Price, (double)trade.Size, trade.ByTickRule ? FootprintSide.Unknown : trade.Side);
 
         public static uint Checksum(ReadOnlySpan<byte> data)

@@ -2,7 +2,7 @@ namespace CYRINO.Contracts.Helpers;
 
 public static class IbValueHelpers
 {
-    public static double? Clean(double? value)
+    public static double? Clean(this double? value)
     {
         // double.MaxValue marks an unset broker value and is treated as missing along with NaN and
         // infinities.

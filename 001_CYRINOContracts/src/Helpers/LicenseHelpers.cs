@@ -20,6 +20,14 @@ public static class LicenseHelpers
 {
     public static string NormalizeKey(string? key) => key?.Trim() ?? string.Empty;
 
+    /// <summary>The account's keys from a licenses/mine answer: 200 gives the list, 401 asks for a log-in.</summary>
+    public static Dtos.AppAccount.AccountLicensesResultDto ParseLicenses(Dtos.AppAccount.SiteApiResponseDto response) => response.StatusCode switch
+    {
+        200 when AppAccountHelpers.ParseLicenses(response) is { } licenses => new() { Licenses = licenses },
+        401 => new() { NeedsLogIn = true },
+        _ => new() { IsUnreachable = AppAccountHelpers.IsUnreachable(response), Error = AppAccountHelpers.GetServerError(response) },
+    };
+
     /// <summary>The prefix plus the last four characters, never the secret. Empty when there is no key.</summary>
     public static string MaskKey(string? key)
     {

@@ -28,7 +28,7 @@ public static class LogHelpers
         10167,
     ];
 
-    public static LogLevel ToLogLevel(MessageSeverity severity) => severity switch
+    public static LogLevel ToLogLevel(this MessageSeverity severity) => severity switch
     {
         MessageSeverity.Warning => LogLevel.Warning,
         MessageSeverity.Error => LogLevel.Error,
@@ -42,7 +42,7 @@ public static class LogHelpers
     /// The level a caught exception deserves. Cancellation is the normal way to stop; a call over a connection already closed is
     /// the broken connection reported elsewhere once; a dropped socket is part of the log's story, not a failure. <paramref name="otherwise"/> for the rest.
     /// </summary>
-    public static LogLevel GetCaughtLevel(Exception exception, LogLevel otherwise = LogLevel.Warning)
+    public static LogLevel GetCaughtLevel(this Exception exception, LogLevel otherwise = LogLevel.Warning)
     {
         // Order matters: cancellation is checked first, then a call on an already-closed
         // connection, then the dropped socket.
@@ -67,7 +67,7 @@ public static class LogHelpers
     /// <summary>
     /// IBKR.Net's report of a closed connection to TWS or IB Gateway.
     /// </summary>
-    public static bool IsConnectionClosed(Exception exception) =>
+    public static bool IsConnectionClosed(this Exception exception) =>
         exception is IOException && exception.Message.Contains("connection to TWS / IB Gateway closed", StringComparison.OrdinalIgnoreCase);
 
     public static void LogCaught(this ILogger logger, Exception exception,

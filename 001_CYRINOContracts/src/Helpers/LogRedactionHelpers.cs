@@ -81,7 +81,7 @@ public static partial class LogRedactionHelpers
         ? string.Empty
         : SecretQueryRegex().Replace(url, match => match.Groups[1].Value + "***");
 
-    public static string Redact(string text, string homeDirectory = null)
+    public static string Redact(this string text, string homeDirectory = null)
     {
         if (string.IsNullOrEmpty(text))
         {

@@ -51,7 +51,7 @@ public static class MarketDataShareHelpers
         return list.AsReadOnly();
     }
 
-    public static MarketDataStreamDto WithSubscribers(MarketDataStreamDto stream, IEnumerable<string> subscriberOwners)
+    public static MarketDataStreamDto WithSubscribers(this MarketDataStreamDto stream, IEnumerable<string> subscriberOwners)
     {
         // Subscribers counts every entry, including blanks and repeats, while owners lists each
         // distinct name once.

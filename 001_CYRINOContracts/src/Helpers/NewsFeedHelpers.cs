@@ -12,7 +12,7 @@ namespace CYRINO.Contracts.Helpers;
 public static partial class NewsFeedHelpers
 {
 	/// <summary>Finds registered feed by code</summary>
-	public static NewsFeedDefinitionDto? FindFeed(string providerCode) =>
+	public static NewsFeedDefinitionDto? FindFeed(this string providerCode) =>
 		FeedNewsConstants.Feeds.FirstOrDefault(x => x.Code == providerCode);
 
 	/// <summary>Capabilities of feed</summary>
@@ -47,13 +47,13 @@ public static partial class NewsFeedHelpers
 	}
 
 	/// <summary>Normalizes symbol to feed form (upper case, dots and spaces as hyphens)</summary>
-	public static string ToFeedSymbol(string symbol) => symbol.Trim().ToUpperInvariant().Replace(' ', '-').Replace('.', '-');
+	public static string ToFeedSymbol(this string symbol) => symbol.Trim().ToUpperInvariant().Replace(' ', '-').Replace('.', '-');
 
 	/// <summary>True if two symbols is same symbol</summary>
 	public static bool IsSameSymbol(string a, string b) => a.Length > 0 && b.Length > 0 && ToFeedSymbol(a) == ToFeedSymbol(b);
 
 	/// <summary>True if headline is about symbol</summary>
-	public static bool IsAbout(NewsHeadlineDto headline, string symbol) =>
+	public static bool IsAbout(this NewsHeadlineDto headline, string symbol) =>
 		IsSameSymbol(headline.Symbol, symbol) || headline.Symbols.Any(x => IsSameSymbol(x, symbol));
 
 	/// <summary>Builds instrument url of feed, or null if feed has no instrument feed</summary>
@@ -128,7 +128,7 @@ public static partial class NewsFeedHelpers
 	}
 
 	/// <summary>True if cached headline must be excluded (stale cache of excluded SEC form)</summary>
-	public static bool IsExcludedSecHeadline(NewsHeadlineDto headline)
+	public static bool IsExcludedSecHeadline(this NewsHeadlineDto headline)
 	{
 		if (headline.SourceId != "lt" || headline.ProviderCode != "SEC")
 			return false;
@@ -143,7 +143,7 @@ public static partial class NewsFeedHelpers
 	}
 
 	/// <summary>True if time is within retention window</summary>
-	public static bool IsWithinRetention(DateTimeOffset time, DateTimeOffset now, int retentionDays) => retentionDays <= 0 || time >= now.AddDays(-retentionDays);
+	public static bool IsWithinRetention(this DateTimeOffset time, DateTimeOffset now, int retentionDays) => retentionDays <= 0 || time >= now.AddDays(-retentionDays);
 
 	/// <summary>8-K items from summary (Item 1.01 Entry into a Material Agreement, ...)</summary>
 	public static IReadOnlyList<string> GetSecItems(string? summary)

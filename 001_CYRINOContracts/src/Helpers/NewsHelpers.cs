@@ -43,7 +43,7 @@ public static partial class NewsHelpers
         return result;
     }
 
-    public static string GetKey(NewsHeadlineDto headline) => $"{headline.SourceId}|{headline.ProviderCode}|{headline.ArticleId}";
+    public static string GetKey(this NewsHeadlineDto headline) => $"{headline.SourceId}|{headline.ProviderCode}|{headline.ArticleId}";
 
     public static string GetProviderKey(NewsProviderDto provider) => GetProviderKey(provider.SourceId, provider.Code);
 
@@ -69,7 +69,7 @@ public static partial class NewsHelpers
         _ => $"{providerCode} · IB",
     };
 
-    public static IReadOnlyList<string> GetProviderCodes(IEnumerable<NewsProviderDto> providers, string sourceId) => [.. providers.Where(x => x.SourceId == sourceId).Select(x => x.Code).Distinct()];
+    public static IReadOnlyList<string> GetProviderCodes(this IEnumerable<NewsProviderDto> providers, string sourceId) => [.. providers.Where(x => x.SourceId == sourceId).Select(x => x.Code).Distinct()];
 
     public static List<NewsHeadlineDto> Merge(IEnumerable<NewsHeadlineDto> first, IEnumerable<NewsHeadlineDto> second, int max)
     {
@@ -183,7 +183,7 @@ public static partial class NewsHelpers
         return values;
     }
 
-    public static bool MatchesAlert(NewsHeadlineDto headline, IReadOnlyList<string> keywords, IReadOnlySet<string> symbols)
+    public static bool MatchesAlert(this NewsHeadlineDto headline, IReadOnlyList<string> keywords, IReadOnlySet<string> symbols)
     {
         // Symbols are compared in feed form on both sides, so alert symbols must already be
         // converted with ToFeedSymbol.
@@ -203,7 +203,7 @@ public static partial class NewsHelpers
         return false;
     }
 
-    public static bool MatchesSearch(NewsHeadlineDto headline, string query) => SettingsSearchHelpers.Matches(query,
+    public static bool MatchesSearch(this NewsHeadlineDto headline, string query) => SettingsSearchHelpers.Matches(query,
     [
         headline.Headline,
         headline.Summary,

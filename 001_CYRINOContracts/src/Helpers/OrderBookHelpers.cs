@@ -160,7 +160,7 @@ public static class OrderBookHelpers
     /// <see cref="BrokerCapabilities.SmartDepth"/>, the contract is SMART-routed and SMART depth is
     /// preferred; otherwise the contract's listing exchange is the subscription target.
     /// </summary>
-    public static (ContractDto contract, bool isSmartDepth) GetDepthContract(ContractDto contract, bool preferSmartDepth, BrokerCapabilities capabilities)
+    public static (ContractDto contract, bool isSmartDepth) GetDepthContract(this ContractDto contract, bool preferSmartDepth, BrokerCapabilities capabilities)
     {
         // SMART needs all three conditions. A SMART-routed contract without the capability falls
         // back to its listing exchange.

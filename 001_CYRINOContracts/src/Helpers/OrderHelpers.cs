@@ -26,7 +26,7 @@ public static class OrderHelpers
     /// <summary>
     /// PendingCancel is not done, but callers that block changes check it separately.
     /// </summary>
-    public static bool IsDone(OrderStatusKind kind) =>
+    public static bool IsDone(this OrderStatusKind kind) =>
         kind is OrderStatusKind.Filled or OrderStatusKind.Cancelled or OrderStatusKind.ApiCancelled or OrderStatusKind.Inactive;
 
     /// <summary>null when the open order can be changed, else the rejection</summary>
@@ -40,14 +40,14 @@ public static class OrderHelpers
     /// <summary>
     /// The current price must be positive, so a zero or missing price cannot be edited.
     /// </summary>
-    public static bool CanChangeLimitPrice(OpenOrderDto order) =>
+    public static bool CanChangeLimitPrice(this OpenOrderDto order) =>
         order.Type is { } type && HasLimitPrice(type) && order.LimitPrice is > 0;
 
-    public static bool CanChangeStopPrice(OpenOrderDto order) =>
+    public static bool CanChangeStopPrice(this OpenOrderDto order) =>
         order.Type is { } type && IsStopType(type) && order.StopPrice is > 0;
 
     /// <summary>the fields that differ from the open order — only these are sent on modify</summary>
-    public static OrderChangeDto GetOrderChange(ModifyOrderRequest request)
+    public static OrderChangeDto GetOrderChange(this ModifyOrderRequest request)
     {
         // With no open order, every requested field counts as changed and is sent.
         var order = request.Order;
@@ -59,7 +59,7 @@ public static class OrderHelpers
         };
     }
 
-    public static bool IsEmpty(OrderChangeDto change) => change.Quantity is null && change.LimitPrice is null && change.StopPrice is null;
+    public static bool IsEmpty(this OrderChangeDto change) => change.Quantity is null && change.LimitPrice is null && change.StopPrice is null;
 
     /// <summary>
     /// A null current price never counts as the same, so a requested price is always sent when the
@@ -103,21 +103,21 @@ public static class OrderHelpers
             ? OrderValidationCodes.OVC_032
             : null;
 
-    public static bool IsStopType(OrderType type) => type is OrderType.Stop or OrderType.StopLimit;
+    public static bool IsStopType(this OrderType type) => type is OrderType.Stop or OrderType.StopLimit;
 
     /// <summary>limit-type orders</summary>
-    public static bool HasLimitPrice(OrderType type) => type is OrderType.Limit or OrderType.StopLimit;
+    public static bool HasLimitPrice(this OrderType type) => type is OrderType.Limit or OrderType.StopLimit;
 
     /// <summary>
     /// Market orders have no entry price. A stop-limit order uses its limit price, not its stop.
     /// </summary>
-    public static decimal? GetEntryPrice(PlaceOrderRequest request) =>
+    public static decimal? GetEntryPrice(this PlaceOrderRequest request) =>
         HasLimitPrice(request.OrderType) ? request.LimitPrice
         : request.OrderType == OrderType.Stop ? request.StopPrice
         : null;
 
     /// <summary>false when the stop would fire the instant the order filled — reject instead of waiting for the broker</summary>
-    public static bool IsProtectionOnRightSide(OrderAction action, decimal price, decimal? stopLoss, decimal? takeProfit) =>
+    public static bool IsProtectionOnRightSide(this OrderAction action, decimal price, decimal? stopLoss, decimal? takeProfit) =>
         action == OrderAction.Buy
             ? !(stopLoss >= price) && !(takeProfit <= price)
             : !(stopLoss <= price) && !(takeProfit >= price);
@@ -280,7 +280,7 @@ public static class OrderHelpers
     /// Prices the order type does not use are dropped. Trailing is kept only when a stop-loss
     /// exists, and the expiry only for GTD. A cash-amount order has no quantity and is sent with 0.
     /// </summary>
-    public static OrderDto ToOrder(PlaceOrderRequest request) => new()
+    public static OrderDto ToOrder(this PlaceOrderRequest request) => new()
     {
         Account = request.Account,
         Action = request.Action,
@@ -362,7 +362,7 @@ public static class OrderHelpers
     public static string FormatMoney(decimal amount) => amount.ToString("$#,0.00", CultureInfo.InvariantCulture);
 
     /// <summary>an editable field shows the exact value — no thousands separator (it would not parse back)</summary>
-    public static string FormatInput(decimal value) => value.ToString("0.########", CultureInfo.InvariantCulture);
+    public static string FormatInput(this decimal value) => value.ToString("0.########", CultureInfo.InvariantCulture);
 
     /// <summary>
     /// Commas are removed before parsing, so "1,234.5" reads as 1234.5. A misplaced comma is also
@@ -377,7 +377,7 @@ public static class OrderHelpers
 
     /// <summary>status flow with fill notification: fires once per fill (cumulative growth; a Filled with no filled-size field still counts)</summary>
     public static async IAsyncEnumerable<OrderStatusDto> OnFillsAsync(
-        IAsyncEnumerable<OrderStatusDto> statuses,
+        this IAsyncEnumerable<OrderStatusDto> statuses,
         Action<OrderStatusDto> onFill,
         ILogger? logger = null,
         [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)

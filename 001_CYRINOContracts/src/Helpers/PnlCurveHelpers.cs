@@ -17,7 +17,7 @@ public static class PnlCurveHelpers
     /// otherwise folded into it so polls faster than the sampling interval cannot
     /// add points. Returns whether a new point was appended.
     /// </summary>
-    public static bool AddSample(List<PnlSampleEntity> samples, string account, DateTimeOffset time, double value, TimeSpan interval)
+    public static bool AddSample(this List<PnlSampleEntity> samples, string account, DateTimeOffset time, double value, TimeSpan interval)
     {
         // Samples from several accounts share one list, so the last sample is looked up per
         // account.

@@ -21,7 +21,7 @@ public static class PositionHelpers
     /// Account, instrument and position id are joined with '|', so the same instrument in two
     /// accounts gives two keys.
     /// </summary>
-    public static string GetKey(PositionDto position)
+    public static string GetKey(this PositionDto position)
     {
         return $"{position.Account}|{GetInstrumentId(position)}|{position.PositionId}";
     }

@@ -13,14 +13,14 @@ namespace CYRINO.Contracts.Helpers;
 
 public static class PriceAlertHelpers
 {
-    public static PriceAlertCondition GetCondition(double level, double currentPrice)
+    public static PriceAlertCondition GetCondition(this double level, double currentPrice)
     {
         return level > currentPrice
             ? PriceAlertCondition.CrossingUp
             : PriceAlertCondition.CrossingDown;
     }
 
-    public static bool IsCrossed(PriceAlertCondition condition, double level, double price)
+    public static bool IsCrossed(this PriceAlertCondition condition, double level, double price)
     {
         return condition switch
         {
@@ -30,7 +30,7 @@ public static class PriceAlertHelpers
         };
     }
 
-    public static double? GetPrice(QuoteDto quote, string securityType)
+    public static double? GetPrice(this QuoteDto quote, string securityType)
     {
         // Currency pairs are priced at the bid-ask midpoint, for example 1.1000 and 1.1002 give
         // 1.1001; null when either side is missing or not positive.

@@ -185,7 +185,7 @@ public static class PropGuardHelpers
     /// <summary>
     /// Doubles the slippage allowance while a restricted event or a break is near.
     /// </summary>
-    public static decimal GetSlippageMultiplier(IEnumerable<PropRestrictedEventDto> events, IReadOnlySet<string> currencies, PropBreakDto? nextBreak, DateTimeOffset now)
+    public static decimal GetSlippageMultiplier(this IEnumerable<PropRestrictedEventDto> events, IReadOnlySet<string> currencies, PropBreakDto? nextBreak, DateTimeOffset now)
     {
         // Either condition alone is enough to double the multiplier, giving 2, otherwise 1.
         var stressed = PropWindowHelpers.FindEventNear(events, currencies, now, TimeSpan.FromMinutes(30)) is not null

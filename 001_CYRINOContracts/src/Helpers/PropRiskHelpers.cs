@@ -239,7 +239,7 @@ namespace CYRINO.Contracts.Helpers
 		/// Currencies an instrument may need rates for: its own currency, plus the first and last three characters of a
 		/// six-letter symbol when the instrument has no currency or the symbol ends with it.
 		/// </summary>
-		public static IReadOnlySet<string> GetSymbolCurrencies(ContractDto contract)
+		public static IReadOnlySet<string> GetSymbolCurrencies(this ContractDto contract)
 		{
 			// The comparer ignores case, so a currency that appears both in the contract and in
 			// the symbol is stored once.

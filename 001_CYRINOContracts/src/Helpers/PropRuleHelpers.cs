@@ -162,7 +162,7 @@ public static class PropRuleHelpers
     }
 
     /// The prop deal represented by a broker execution, or null when the execution is incomplete.
-    public static PropDealDto? ToDeal(ExecutionDto execution)
+    public static PropDealDto? ToDeal(this ExecutionDto execution)
     {
         if (execution.Time is not { } time)
         {
@@ -189,7 +189,7 @@ public static class PropRuleHelpers
     }
 
     /// Daily prop P/L keyed by the day in the given zone.
-    public static IReadOnlyDictionary<DateOnly, decimal> GetDailyPnl(IEnumerable<PropDealDto> deals,
+    public static IReadOnlyDictionary<DateOnly, decimal> GetDailyPnl(this IEnumerable<PropDealDto> deals,
         TimeZoneInfo zone, DateOnly? from)
     {
         return deals
@@ -262,7 +262,7 @@ public static class PropRuleHelpers
     }
 
     /// The purchased capital across enabled accounts of a firm.
-    public static decimal GetAggregateCapital(IEnumerable<PropAccountConfigDto> configs, PropFirm firm)
+    public static decimal GetAggregateCapital(this IEnumerable<PropAccountConfigDto> configs, PropFirm firm)
     {
         return configs.Where(x => x.Enabled && x.Firm == firm).Sum(x => x.InitialCapital);
     }

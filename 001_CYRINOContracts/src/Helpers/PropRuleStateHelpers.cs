@@ -9,7 +9,7 @@ public static class PropRuleStateHelpers
     /// Prunes state older than the evaluation horizon and caps the deal history at twenty thousand
     /// entries, keeping the most recent ones.
     /// </summary>
-    public static void Prune(PropAccountStateEntity state, DateOnly today)
+    public static void Prune(this PropAccountStateEntity state, DateOnly today)
     {
         // The 400-day horizon counts back from the firm-zone today passed in.
         var oldest = today.AddDays(-400);

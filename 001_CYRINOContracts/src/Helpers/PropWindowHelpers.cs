@@ -12,7 +12,7 @@ namespace CYRINO.Contracts.Helpers;
 public static class PropWindowHelpers
 {
     /// <summary>Builds restricted events with impact membership and venue currencies applied; unknown countries are dropped.</summary>
-    public static IReadOnlyList<PropRestrictedEventDto> GetRestrictedEvents(IEnumerable<EconomicReleaseDto> releases)
+    public static IReadOnlyList<PropRestrictedEventDto> GetRestrictedEvents(this IEnumerable<EconomicReleaseDto> releases)
     {
         // Releases without a resolvable time or a mapped currency are dropped. Duplicates on time,
         // country and name collapse to the first seen. Ordering by name breaks ties for a stable
@@ -50,7 +50,7 @@ public static class PropWindowHelpers
         => events.FirstOrDefault(x => currencies.Contains(x.Currency) && (x.Time - moment).Duration() <= window);
 
     /// <summary>Gets events in the display window, past one and future lookahead, optionally intersected with currencies.</summary>
-    public static IReadOnlyList<PropRestrictedEventDto> GetUpcoming(IEnumerable<PropRestrictedEventDto> events, IReadOnlySet<string>? currencies, DateTimeOffset now, TimeSpan lookahead)
+    public static IReadOnlyList<PropRestrictedEventDto> GetUpcoming(this IEnumerable<PropRestrictedEventDto> events, IReadOnlySet<string>? currencies, DateTimeOffset now, TimeSpan lookahead)
         => [.. events.Where(x => x.Time >= now - PropRuleConstants.RestrictedEventWindow && x.Time <= now + lookahead &&
             (currencies is null || currencies.Contains(x.Currency))).OrderBy(x => x.Time)];
 
@@ -89,7 +89,7 @@ public static class PropWindowHelpers
     }
 
     /// <summary>Gets the next closure at least minLength long that is still incomplete at now, scanning ahead lookaheadDays of sessions.</summary>
-    public static PropBreakDto? GetNextLongBreak(TradingScheduleDto schedule, DateTimeOffset now, TimeSpan minLength, int lookaheadDays)
+    public static PropBreakDto? GetNextLongBreak(this TradingScheduleDto schedule, DateTimeOffset now, TimeSpan minLength, int lookaheadDays)
     {
         IReadOnlyList<(DateTimeOffset Start, DateTimeOffset End)> sessions = GetSessions(schedule, now, lookaheadDays);
         for (int i = 0; i + 1 < sessions.Count; i++)

@@ -33,5 +33,5 @@ public static class QuantityHelpers
     }
 
     /// <summary>Whether a unit quantity is a multiple of the market's quantity step. Markets without a positive step are always on the step.</summary>
-    public static bool IsOnStep(decimal units, decimal? step) => step is null or <= 0 || units % step.Value == 0;
+    public static bool IsOnStep(this decimal units, decimal? step) => step is null or <= 0 || units % step.Value == 0;
 }

@@ -110,7 +110,7 @@ public static class ReleaseStatsHelpers
     /// Whether a release moment is before the session opens, during a pause, or after the
     /// session closes: such releases have no 15m/30m moves. Unknown time counts as within.
     /// </summary>
-    public static bool IsOutsideHours(TradingScheduleDto schedule, DateTimeOffset? moment)
+    public static bool IsOutsideHours(this TradingScheduleDto schedule, DateTimeOffset? moment)
         => moment is { } value && !TradingHoursHelpers.IsTrading(schedule, value);
 
     /// <summary>

@@ -10,7 +10,7 @@ public static class StartupTimingHelpers
     /// Totals one widget creation into its tool's entry, creating the entry on first use; views and
     /// view models are counted apart.
     /// </summary>
-    public static void Add(IDictionary<WorkspaceTool, StartupWidgetTimingDto> timings, WorkspaceTool tool, bool isView, TimeSpan elapsed)
+    public static void Add(this IDictionary<WorkspaceTool, StartupWidgetTimingDto> timings, WorkspaceTool tool, bool isView, TimeSpan elapsed)
     {
         if (!timings.TryGetValue(tool, out var value))
             timings[tool] = value = new StartupWidgetTimingDto { Tool = tool };

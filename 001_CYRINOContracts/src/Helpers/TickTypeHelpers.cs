@@ -12,7 +12,7 @@ public static class TickTypeHelpers
     /// Applies <paramref name="tick"/> to <paramref name="quote"/>, returning false when its field
     /// is not one a quote holds, or model greeks come without values.
     /// </summary>
-    public static bool Apply(QuoteDto quote, MarketDataTickDto tick)
+    public static bool Apply(this QuoteDto quote, MarketDataTickDto tick)
     {
         // Delayed is sticky: a later live tick never clears it.
         if (tick.IsDelayed)
@@ -116,7 +116,7 @@ public static class TickTypeHelpers
         quote.Last is not null || quote.Close is not null || quote.Bid is not null || quote.Ask is not null;
 
     /// <summary>The displayed last price; the previous close stands in before the first trade of the day.</summary>
-    public static double? GetDisplayPrice(QuoteDto quote) => quote.Last ?? quote.Close;
+    public static double? GetDisplayPrice(this QuoteDto quote) => quote.Last ?? quote.Close;
 
     /// <summary>Change against the previous close, when both are held.</summary>
     public static double? GetChange(QuoteDto quote) =>

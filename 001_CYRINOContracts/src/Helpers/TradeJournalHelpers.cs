@@ -14,14 +14,14 @@ public static class TradeJournalHelpers
             : TimeZoneInfo.Local;
 
     /// <summary>The trading day a moment falls in, by the market clock.</summary>
-    public static DateOnly GetTradeDay(DateTimeOffset time, TimeZoneInfo zone) =>
+    public static DateOnly GetTradeDay(this DateTimeOffset time, TimeZoneInfo zone) =>
         DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(time, zone).DateTime);
 
     /// <summary>
     /// Folds a fill into the day's fills. A new fill is appended; one already held under the same
     /// exec or trade id gets the details it lacks. True when anything changed.
     /// </summary>
-    public static bool MergeFill(List<FillEntity> fills, FillEntity incoming)
+    public static bool MergeFill(this List<FillEntity> fills, FillEntity incoming)
     {
         // Fills without an exec id are never stored.
         if (string.IsNullOrEmpty(incoming.ExecId))
@@ -108,7 +108,7 @@ public static class TradeJournalHelpers
     /// <param name="zone">The market clock.</param>
     /// <param name="lookback">The window the broker keeps fills for.</param>
     public static DateTimeOffset GetPastFillsStart(
-        IReadOnlyDictionary<DateOnly, List<FillEntity>> fills,
+        this IReadOnlyDictionary<DateOnly, List<FillEntity>> fills,
         IReadOnlyCollection<string> accounts,
         DateTimeOffset now,
         TimeZoneInfo zone,
@@ -134,7 +134,7 @@ public static class TradeJournalHelpers
     }
 
     /// <summary>The 16:00 close of a trading day, in the market clock.</summary>
-    public static DateTimeOffset GetSessionClose(DateOnly day, TimeZoneInfo zone)
+    public static DateTimeOffset GetSessionClose(this DateOnly day, TimeZoneInfo zone)
     {
         // The zone's offset for that date is applied, so the close is 16:00 market time in summer
         // and winter.
@@ -143,7 +143,7 @@ public static class TradeJournalHelpers
     }
 
     /// <summary>Drops every fill in the trades, returning how many were removed.</summary>
-    public static int RemoveTrades(List<FillEntity> fills, IReadOnlyCollection<string> tradeIds) =>
+    public static int RemoveTrades(this List<FillEntity> fills, IReadOnlyCollection<string> tradeIds) =>
         tradeIds.Count == 0
             ? 0
             : fills.RemoveAll(x => x.TradeId.Length > 0 && tradeIds.Contains(x.TradeId));

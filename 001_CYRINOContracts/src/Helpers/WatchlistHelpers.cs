@@ -104,7 +104,7 @@ public static class WatchlistHelpers
 		return leftItems.Zip(rightItems).All(x => ContractHelpers.IsSameListing(x.First, x.Second));
 	}
 
-	public static bool IsPinOf(WatchlistPinEntity pin, ContractDto contract)
+	public static bool IsPinOf(this WatchlistPinEntity pin, ContractDto contract)
 	{
 		return IsListing(pin.Broker, pin.ConId, pin.InstrumentKey, pin.Exchange, contract);
 	}
@@ -121,7 +121,7 @@ public static class WatchlistHelpers
 		};
 	}
 
-	public static bool IsCellOf(WatchlistCellEntity cell, ContractDto contract)
+	public static bool IsCellOf(this WatchlistCellEntity cell, ContractDto contract)
 	{
 		return IsListing(cell.Broker, cell.ConId, cell.InstrumentKey, cell.Exchange, contract);
 	}

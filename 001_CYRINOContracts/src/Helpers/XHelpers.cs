@@ -101,7 +101,7 @@ public static partial class XHelpers {
   public static string FromProviderCode(string providerCode) =>
     providerCode.StartsWith("@", StringComparison.Ordinal) ? providerCode[@"@".Length..] : providerCode;
 
-  public static bool IsSameHandle(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+  public static bool IsSameHandle(this string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
   public static NewsProviderDto ToProvider(XAccountDto account) => new() {
     SourceId = "x",
@@ -177,7 +177,7 @@ public static partial class XHelpers {
     return result.ToString();
   }
 
-  public static NewsHeadlineDto ToHeadline(XTweetDto tweet, string providerScreenName) {
+  public static NewsHeadlineDto ToHeadline(this XTweetDto tweet, string providerScreenName) {
     var symbols = GetSymbols(tweet);
     // The link points at the reposted post when there is one; an empty author name falls back to
     // the provider's handle.
@@ -251,7 +251,7 @@ public static partial class XHelpers {
     AvatarUrl = entity.AvatarUrl,
   };
 
-  public static XAccountDto ToAccount(XUserDto user) => new() {
+  public static XAccountDto ToAccount(this XUserDto user) => new() {
     ScreenName = user.ScreenName,
     UserId = user.Id,
     Name = user.Name,
@@ -277,7 +277,7 @@ public static partial class XHelpers {
   /// <summary>
   /// An empty auth token means no stored session.
   /// </summary>
-  public static XSessionDto? ToSession(XSettingsEntity entity) => entity.AuthToken.Length == 0
+  public static XSessionDto? ToSession(this XSettingsEntity entity) => entity.AuthToken.Length == 0
     ? null
     : new XSessionDto {
       AuthToken = entity.AuthToken,

@@ -16,8 +16,8 @@ namespace CYRINO.Domain.CalendarSources;
 public class NasdaqCalendarSource : ICalendarSource
 {
 
-    private readonly IApiClients.INasdaqApiClient nasdaqApiClient;
-    private readonly IManagers.ICacheManager cacheManager;
+    private readonly CYRINO.Contracts.Interfaces.IApiClients.INasdaqApiClient nasdaqApiClient;
+    private readonly CYRINO.Contracts.Interfaces.IManagers.ICacheManager cacheManager;
     private readonly TimeProvider timeProvider;
     private readonly ILogger<NasdaqCalendarSource> logger;
 
@@ -30,7 +30,7 @@ public class NasdaqCalendarSource : ICalendarSource
     /// Answer memory, keyed by calendar and the specific day it describes.
     private readonly Dictionary<(NasdaqCalendar Calendar, DateOnly Date), (IReadOnlyList<CalendarEventDto> Events, DateTimeOffset FetchedAt)> _answers = new();
 
-    public NasdaqCalendarSource(IApiClients.INasdaqApiClient nasdaqApiClient, IManagers.ICacheManager cacheManager,
+    public NasdaqCalendarSource(CYRINO.Contracts.Interfaces.IApiClients.INasdaqApiClient nasdaqApiClient, CYRINO.Contracts.Interfaces.IManagers.ICacheManager cacheManager,
                                   TimeProvider timeProvider, ILogger<NasdaqCalendarSource> logger)
     {
         this.nasdaqApiClient = nasdaqApiClient;

@@ -83,8 +83,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<List<CommunityDto>> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.GetMineAsync(token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       return CommunityHelpers.Map(result, x => x as IReadOnlyList<CommunityDto>);
    }
@@ -138,8 +137,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<bool> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.SetPinnedAsync(communityId, isPinned, token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       if (result.IsSuccess)
       {
@@ -153,13 +151,20 @@ public class CommunityManager : ICommunityManager, IDisposable
 
    #region Tags
 
+   public Task<CommunityResultDto<CommunityMeDto>> GetMeAsync(CancellationToken cancellationToken = default)
+   {
+      return CommunityHelpers.SendAsync(
+         _appAccountManager,
+         (token, ct) => _apiClient.GetMeAsync(token, ct),
+         cancellationToken);
+   }
+
    public async Task<CommunityResultDto<IReadOnlyList<CommunityTagDto>>> GetTagsAsync(CancellationToken cancellationToken = default)
    {
       CommunityResultDto<List<CommunityTagDto>> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.GetTagsAsync(token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       return CommunityHelpers.Map(result, x => x as IReadOnlyList<CommunityTagDto>);
    }
@@ -187,8 +192,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<bool> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.DeleteTagAsync(tagId, token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       if (result.IsSuccess)
       {
@@ -207,8 +211,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<bool> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.DeleteAsync(communityId, token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       if (result.IsSuccess)
       {
@@ -227,8 +230,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<bool> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.JoinAsync(communityId, token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       if (result.IsSuccess)
       {
@@ -243,8 +245,7 @@ public class CommunityManager : ICommunityManager, IDisposable
       CommunityResultDto<bool> result = await CommunityHelpers.SendAsync(
          _appAccountManager,
          (token, ct) => _apiClient.LeaveAsync(communityId, token, ct),
-         cancellationToken,
-         logErrors: false);
+         cancellationToken);
 
       if (result.IsSuccess)
       {

@@ -76,7 +76,7 @@ public class FearGreedManager(
                         BarHelpers.GetCacheKey(
                             ContractHelpers.GetInstrumentId(contract),
                             ChartTimeframe.FiveMinutes,
-                            outsideRegularTradingHours: true,
+                            useRth: false,
                             FearGreedConstants.HistoryDuration
                         ),
                         ChartTimeframeHelpers.GetCacheTtl(ChartTimeframe.FiveMinutes),
@@ -87,7 +87,7 @@ public class FearGreedManager(
                                     ChartTimeframe.FiveMinutes,
                                     FearGreedConstants.HistoryDuration,
                                     BarSource.Trades,
-                                    outsideRegularTradingHours: true,
+                                    useRegularTradingHours: false,
                                     cancellationToken: ct
                                 )
                             ).ToMappedList<BarDto, BarEntity>(),

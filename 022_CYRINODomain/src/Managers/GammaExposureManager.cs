@@ -94,7 +94,7 @@ public class GammaExposureManager : IGammaExposureManager
                 _logger.LogCaught(exception, LogLevel.Debug, nameof(GetGammaExposureAsync));
                 // Keeps the earliest error only; later failures never overwrite it.
                 Interlocked.CompareExchange(ref firstError, exception, null);
-                options[i] = GammaExposureHelpers.ToOption(contracts[i]);
+                options[i] = GammaExposureHelpers.ToOption(contracts[i], null);
             }
 
             // The counter is shared across tasks, so it is incremented atomically; reports may

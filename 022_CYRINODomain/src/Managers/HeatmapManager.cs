@@ -254,11 +254,11 @@ public class HeatmapManager : IHeatmapManager
         }
         catch (OperationCanceledException ex)
         {
-            LogCancelled(logger, ex, nameof(LookUpSharesAsync));
+            logger.LogCancelled(ex, nameof(LookUpSharesAsync));
         }
         catch (Exception ex)
         {
-            LogCaught(logger, ex, LogLevel.Warning, nameof(LookUpSharesAsync));
+            logger.LogCaught(ex, LogLevel.Warning, nameof(LookUpSharesAsync));
         }
     }
 
@@ -347,11 +347,11 @@ public class HeatmapManager : IHeatmapManager
         }
         catch (OperationCanceledException ex)
         {
-            LogCancelled(logger, ex, nameof(RunPassesAsync));
+            logger.LogCancelled(ex, nameof(RunPassesAsync));
         }
         catch (Exception ex)
         {
-            LogCaught(logger, ex, LogLevel.Warning, nameof(RunPassesAsync));
+            logger.LogCaught(ex, LogLevel.Warning, nameof(RunPassesAsync));
             // Completing the channel with the error ends the page's enumeration with that
             // exception. Cancellation does not complete it.
             run.Updates.Writer.TryComplete(ex);
@@ -470,7 +470,7 @@ public class HeatmapManager : IHeatmapManager
             {
                 double? last = null, close = null;
 
-                await foreach (var quote in marketDataManager.SubscribeQuotesAsync(contract, stream.Token, source: "Heatmap").ConfigureAwait(false))
+                await foreach (var quote in marketDataManager.SubscribeQuotesAsync(contract, stream.Token, owner: "Heatmap").ConfigureAwait(false))
                 {
                     // The same price again. Nothing has changed.
                     if (quote.Last == last && quote.Close == close)
@@ -487,7 +487,7 @@ public class HeatmapManager : IHeatmapManager
             {
                 // We stopped it, either because we are closing or because it is no 
                 // longer one of the largest.
-                LogCancelled(logger, ex, nameof(StartStream));
+                logger.LogCancelled(ex, nameof(StartStream));
             }
             catch (Exception ex)
             {

@@ -78,7 +78,7 @@ public class NewsArchiveManager(INewsArchiveRepository repository, ISettingsMana
             }
             catch (Exception error) when (error is IOException or UnauthorizedAccessException)
             {
-                _logger.LogCaught(error, methodName: nameof(Add));
+                _logger.LogCaught(error, member: nameof(Add));
             }
         }
 
@@ -93,7 +93,7 @@ public class NewsArchiveManager(INewsArchiveRepository repository, ISettingsMana
             }
             catch (Exception error)
             {
-                _logger.LogCaught(error, methodName: nameof(Add));
+                _logger.LogCaught(error, member: nameof(Add));
             }
         }
 
@@ -118,7 +118,7 @@ public class NewsArchiveManager(INewsArchiveRepository repository, ISettingsMana
             }
             catch (Exception error) when (error is IOException or UnauthorizedAccessException)
             {
-                _logger.LogCaught(error, methodName: nameof(GetHeadlines));
+                _logger.LogCaught(error, member: nameof(GetHeadlines));
                 // A failed day listing reads as an empty page with HasMore false.
                 return new NewsHeadlinesPageDto();
             }
@@ -182,7 +182,7 @@ public class NewsArchiveManager(INewsArchiveRepository repository, ISettingsMana
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException)
         {
-            _logger.LogCaught(error, methodName: nameof(GetArticle));
+            _logger.LogCaught(error, member: nameof(GetArticle));
             return null;
         }
     }
@@ -208,7 +208,7 @@ public class NewsArchiveManager(INewsArchiveRepository repository, ISettingsMana
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException)
         {
-            _logger.LogCaught(error, methodName: nameof(SaveArticle));
+            _logger.LogCaught(error, member: nameof(SaveArticle));
         }
     }
 
@@ -221,7 +221,7 @@ public class NewsArchiveManager(INewsArchiveRepository repository, ISettingsMana
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException)
         {
-            _logger.LogCaught(error, methodName: nameof(GetSizeBytes));
+            _logger.LogCaught(error, member: nameof(GetSizeBytes));
             // A failed size read reports zero rather than throwing.
             return 0;
         }
@@ -244,7 +244,7 @@ public class NewsArchiveManager(INewsArchiveRepository repository, ISettingsMana
             }
             catch (Exception error) when (error is IOException or UnauthorizedAccessException)
             {
-                _logger.LogCaught(error, methodName: nameof(Clear));
+                _logger.LogCaught(error, member: nameof(Clear));
             }
         }
     }
@@ -279,7 +279,7 @@ public class NewsArchiveManager(INewsArchiveRepository repository, ISettingsMana
             }
             catch (Exception error) when (error is IOException or UnauthorizedAccessException)
             {
-                _logger.LogCaught(error, methodName: nameof(ApplyRetention));
+                _logger.LogCaught(error, member: nameof(ApplyRetention));
             }
         }
     }
@@ -317,7 +317,7 @@ public class NewsArchiveManager(INewsArchiveRepository repository, ISettingsMana
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException)
         {
-            _logger.LogCaught(error, methodName: nameof(GetDay));
+            _logger.LogCaught(error, member: nameof(GetDay));
             // A read failure yields an empty day, which then also caches an empty key set and
             // summary for that day.
             headlines = [];

@@ -66,7 +66,7 @@ public class NewsManager : INewsManager
                                  }
                                  catch (Exception e) when (e is not OperationCanceledException)
                                  {
-                                     _logger.LogCaught(e, LogLevel.Warning, target: "GetProvidersAsync");
+                                     _logger.LogCaught(e, LogLevel.Warning, member: "GetProvidersAsync");
                                      return ((IReadOnlyList<NewsProviderDto>)Array.Empty<NewsProviderDto>(), e);
                                  }
                              })
@@ -136,7 +136,7 @@ public class NewsManager : INewsManager
                                  }
                                  catch (Exception e) when (e is not OperationCanceledException)
                                  {
-                                     _logger.LogCaught(e, LogLevel.Warning, target: "GetHeadlinesAsync");
+                                     _logger.LogCaught(e, LogLevel.Warning, member: "GetHeadlinesAsync");
                                      return (new NewsHeadlinesPageDto(), e);
                                  }
                              })

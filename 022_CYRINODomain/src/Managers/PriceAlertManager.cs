@@ -292,7 +292,7 @@ public class PriceAlertManager : IPriceAlertManager
       {
          try
          {
-            await foreach (QuoteDto quote in _marketDataManager.SubscribeQuotesAsync(contract, cancellationToken, reason: "Price alerts").ConfigureAwait(false))
+            await foreach (QuoteDto quote in _marketDataManager.SubscribeQuotesAsync(contract, cancellationToken, owner: "Price alerts").ConfigureAwait(false))
             {
                if (quote.GetPrice(contract.SecurityType) is { } price)
                   OnPrice(contract.GetInstrumentId(), price);

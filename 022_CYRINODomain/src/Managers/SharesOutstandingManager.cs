@@ -158,7 +158,7 @@ public class SharesOutstandingManager(
 
             if (notify)
             {
-                _ = messageLogManager.Add(MessageSeverity.Warning, "SEC", $"Shares outstanding for market cap unavailable ({ticker}): {ex.Message}", ex);
+                messageLogManager.Add(MessageSeverity.Warning, "SEC", $"Shares outstanding for market cap unavailable ({ticker}): {ex.Message}", ex);
             }
 
             // On failure the stale cached value is returned and nothing is saved, so the next call

@@ -5,7 +5,7 @@ namespace CYRINO.Contracts.Interfaces.ITelemetry;
 
 public interface ITelemetryCounters
 {
-    bool IsEnabled { get; }
+    bool IsEnabled { get; set; }
     void Increment(string source, long count = 1);
     void Measure(string source, TimeSpan elapsed);
     TelemetryScope Time(string source);

@@ -1,5 +1,5 @@
 using FluentValidation;
-using DrabeTia.Validation.Contracts.Extensions;
+using DrabeTia.Validation.Contracts;
 using DrabeTia.Validation.Domain;
 using CYRINO.Contracts.Requests.Orders;
 using OrderValidationCodes = CYRINO.Contracts.Enums.ValidationCodes.OrderValidationCodes;

@@ -13,7 +13,7 @@ public class PlaceOrderRequestValidator: DrabeTiaValidatorBase<PlaceOrderRequest
     {
         RuleFor(x => x.Contract)
             .Must(x => x is not null && ContractHelpers.IsResolved(x))
-            .WithMessage<PlaceOrderRequest, Contracts.Dtos.Contracts.ContractDto>(ValidationCodes.OrderValidationCodes.Title_Cannot_Be_Null.GetValidationMessage());
+            .WithMessage<PlaceOrderRequest, CYRINO.Contracts.Dtos.Contracts.ContractDto>(ValidationCodes.OrderValidationCodes.Title_Cannot_Be_Null.GetValidationMessage());
         
         RuleFor(x => x.Account)
             .Must(x => !string.IsNullOrWhiteSpace(x))

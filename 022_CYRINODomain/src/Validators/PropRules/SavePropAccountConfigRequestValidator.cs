@@ -26,8 +26,8 @@ public class SavePropAccountConfigRequestValidator : DrabeTiaValidatorBase<SaveP
             .InclusiveBetween(1000m, 10000000m)
             .WithMessage(ValidationCodes.PropRuleValidationCodes.InitialCapitalOutOfRange
                 .GetValidationMessage(
-                    PropRuleHelpers.FormatMoney(1000m),
-                    PropRuleHelpers.FormatMoney(10000000m)));
+                    PropRuleHelpers.FormatMoney(1000m, ""),
+                    PropRuleHelpers.FormatMoney(10000000m, "")));
 
         // Checks shape only, three ASCII letters of either case, not that the code names a real
         // currency.
@@ -73,7 +73,7 @@ public class SavePropAccountConfigRequestValidator : DrabeTiaValidatorBase<SaveP
         RuleFor(x => x.CommissionPerLot)
             .InclusiveBetween(0m, 1000m)
             .WithMessage(ValidationCodes.PropRuleValidationCodes.CommissionPerLotOutOfRange
-                .GetValidationMessage(PropRuleHelpers.FormatMoney(1000m)));
+                .GetValidationMessage(PropRuleHelpers.FormatMoney(1000m, "")));
 
         // A fraction from 0 to 1 inclusive, so 1 stands for a full hundred percent.
         RuleFor(x => x.SlippageFraction)

@@ -51,7 +51,7 @@ namespace CYRINO.Domain.Validators.Settings
                 return SettingsValidationCodes.InvalidLayoutFile.GetValidationMessage();
             }
 
-            if (file.Format != "LimitlessTrading.Layout")
+            if (file.Format != LayoutFileHelpers.Format)
             {
                 return SettingsValidationCodes.LayoutFileWrongFormat.GetValidationMessage();
             }
