@@ -12,4 +12,5 @@ public interface ICacheRepository
     long GetSizeBytes();
     void Trim(long maxBytes);
     void Clear();
+    void RemoveLegacyData();
 }
