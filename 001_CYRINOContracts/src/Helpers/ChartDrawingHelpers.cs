@@ -23,7 +23,7 @@ public static partial class ChartDrawingHelpers
     /// <summary>
     /// Gets the instrument identifier of a drawing.
     /// </summary>
-    public static string GetInstrumentId(ChartDrawingDto drawing) =>
+    public static string GetInstrumentId(this ChartDrawingDto drawing) =>
         ContractHelpers.GetInstrumentId(drawing.Broker, drawing.ConId, drawing.InstrumentKey);
 
     /// <summary>

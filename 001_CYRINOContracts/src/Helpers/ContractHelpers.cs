@@ -226,7 +226,7 @@ public static class ContractHelpers
         };
 
     /// <summary>The contract's multiplier, or null when none usable is reported.</summary>
-    public static double? GetMultiplier(ContractDto contract) =>
+    public static double? GetMultiplier(this ContractDto contract) =>
         double.TryParse(contract.Multiplier, NumberStyles.Float, CultureInfo.InvariantCulture, out var value) && value > 0
             ? value
             : null;
@@ -244,24 +244,24 @@ public static class ContractHelpers
     }
 
     /// <summary>The listing exchange: the primary exchange when known, else the exchange.</summary>
-    public static string GetListingExchange(ContractDto contract) =>
+    public static string GetListingExchange(this ContractDto contract) =>
         string.IsNullOrEmpty(contract.PrimaryExchange) ? contract.Exchange : contract.PrimaryExchange;
 
     /// <summary>Options and futures options.</summary>
-    public static bool IsOption(string securityType)
+    public static bool IsOption(this string securityType)
     {
         var type = Normalize(securityType);
         return type is "OPT" or "FOP";
     }
 
     /// <summary>Option chains are requested for stocks and indexes; anything else no-ops.</summary>
-    public static bool SupportsOptionChain(ContractDto contract) =>
+    public static bool SupportsOptionChain(this ContractDto contract) =>
         contract.SecurityType is "STK" or "IND";
 
     /// <summary>
     /// Two nulls count as equal; a null and an unresolved contract's empty id don't.
     /// </summary>
-    public static bool HasSameInstrumentId(ContractDto? a, ContractDto? b) =>
+    public static bool HasSameInstrumentId(this ContractDto? a, ContractDto? b) =>
         (a is null ? null : GetInstrumentId(a)) == (b is null ? null : GetInstrumentId(b));
 
     /// <summary>True when two contracts are the same instrument even if the listing exchange differs.</summary>

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.Json;
 using DrabeTia.Validation.Contracts;
 using CYRINO.Contracts.Constants;
+using CYRINO.Contracts.Dtos.AppAccount;
 using CYRINO.Contracts.Dtos.License;
 using CYRINO.Contracts.Entities;
 using CYRINO.Contracts.Enums;
@@ -20,13 +21,11 @@ public static class LicenseHelpers
 {
     public static string NormalizeKey(string? key) => key?.Trim() ?? string.Empty;
 
-    /// <summary>The account's keys from a licenses/mine answer: 200 gives the list, 401 asks for a log-in.</summary>
-    public static Dtos.AppAccount.AccountLicensesResultDto ParseLicenses(Dtos.AppAccount.SiteApiResponseDto response) => response.StatusCode switch
+    public static AccountLicensesResultDto ParseLicenses(SiteApiResponseDto response)
     {
-        200 when AppAccountHelpers.ParseLicenses(response) is { } licenses => new() { Licenses = licenses },
-        401 => new() { NeedsLogIn = true },
-        _ => new() { IsUnreachable = AppAccountHelpers.IsUnreachable(response), Error = AppAccountHelpers.GetServerError(response) },
-    };
+        var licenses = AppAccountHelpers.ParseLicenses(response);
+        return new AccountLicensesResultDto { Licenses = licenses, NeedsLogIn = response.StatusCode == 401, IsUnreachable = AppAccountHelpers.IsUnreachable(response), Error = licenses is null ? AppAccountHelpers.GetServerError(response) : null };
+    }
 
     /// <summary>The prefix plus the last four characters, never the secret. Empty when there is no key.</summary>
     public static string MaskKey(string? key)

@@ -95,7 +95,7 @@ public static partial class NewsHelpers
     /// Binary search over a list sorted newest first. Equal times move right, so a new item goes
     /// after existing items with the same time; e.g. times 5,3,3,1 and time 3 give index 3.
     /// </summary>
-    public static int GetInsertIndex<T>(IReadOnlyList<T> newestFirst, Func<T, DateTimeOffset> getTime, DateTimeOffset time)
+    public static int GetInsertIndex<T>(this IReadOnlyList<T> newestFirst, Func<T, DateTimeOffset> getTime, DateTimeOffset time)
     {
         var lo = 0;
         var hi = newestFirst.Count;
@@ -211,13 +211,13 @@ public static partial class NewsHelpers
         string.Join(' ', headline.Symbols),
     ]);
 
-    public static List<NewsProviderDto> GetSymbolNewsProviders(IEnumerable<NewsProviderDto> providers) => [.. providers
+    public static List<NewsProviderDto> GetSymbolNewsProviders(this IEnumerable<NewsProviderDto> providers) => [.. providers
         .Where(x => x.SelectedByDefault && x.Capabilities.HasFlag(NewsSourceCapabilities.History | NewsSourceCapabilities.BySymbol))
         .OrderBy(x => x.SourceId == "ibkr" ? 0 : 1)
         .ThenBy(x => x.SourceId, StringComparer.Ordinal)
         .ThenBy(x => x.Code, StringComparer.Ordinal)];
 
-    public static string FormatProviders(IEnumerable<NewsProviderDto> providers) => string.Join(" · ", providers
+    public static string FormatProviders(this IEnumerable<NewsProviderDto> providers) => string.Join(" · ", providers
         .GroupBy(x => x.SourceId)
         .Select(x => (x.Key == "lt" ? "Limitless Workstation" : "IB") + ": " + string.Join(", ", x.Select(p => p.Code).Distinct())));
 
@@ -303,7 +303,7 @@ public static partial class NewsHelpers
 
     public static NewsArticleKind GetTextKind(string body) => IsHtml(body) ? NewsArticleKind.Html : NewsArticleKind.Text;
 
-    public static string ToPlainText(NewsArticleDto article) => article.Kind switch
+    public static string ToPlainText(this NewsArticleDto article) => article.Kind switch
     {
         NewsArticleKind.Text => Tidy(System.Net.WebUtility.HtmlDecode(article.Body)),
         NewsArticleKind.Html => HtmlToPlainText(article.Body),

@@ -152,7 +152,7 @@ public static class OrderBookHelpers
     /// Choose the contract to open a depth subscription against, given the alert's contract and its
     /// preference for SMART, assuming the broker supports <see cref="BrokerCapabilities.SmartDepth"/>.
     /// </summary>
-    public static (ContractDto contract, bool isSmartDepth) GetDepthContract(ContractDto contract, bool preferSmartDepth)
+    public static (ContractDto contract, bool isSmartDepth) GetDepthContract(this ContractDto contract, bool preferSmartDepth)
         => GetDepthContract(contract, preferSmartDepth, BrokerCapabilities.SmartDepth);
 
     /// <summary>

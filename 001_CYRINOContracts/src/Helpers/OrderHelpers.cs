@@ -252,7 +252,7 @@ public static class OrderHelpers
     }
 
     /// <summary>the market order behind <see cref="GetClosingDraft" />; null when flat</summary>
-    public static OrderDto? GetClosingOrder(PositionDto position, decimal? quantity = null) =>
+    public static OrderDto? GetClosingOrder(this PositionDto position, decimal? quantity = null) =>
         position.Quantity != 0
             ? new OrderDto
             {
@@ -297,7 +297,7 @@ public static class OrderHelpers
         OutsideRegularHours = request.OutsideRegularHours
     };
 
-    public static string Describe(PlaceOrderRequest request)
+    public static string Describe(this PlaceOrderRequest request)
     {
         var instrument = request.Contract is { } contract ? DescribeInstrument(contract) : "?";
         // A cash amount is shown in dollars with no currency lookup, for example "$1,000.00 of".
@@ -368,7 +368,7 @@ public static class OrderHelpers
     /// Commas are removed before parsing, so "1,234.5" reads as 1234.5. A misplaced comma is also
     /// removed, so "1,2" reads as 12. Null or blank text gives null.
     /// </summary>
-    public static decimal? ParseNumber(string? text) =>
+    public static decimal? ParseNumber(this string? text) =>
         decimal.TryParse(text?.Trim().Replace(",", string.Empty), NumberStyles.Number, CultureInfo.InvariantCulture, out var value) ? value : null;
 
     /// <summary>a status that carries filled size the reader has not yet reported</summary>

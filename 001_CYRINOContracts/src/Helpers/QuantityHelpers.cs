@@ -7,7 +7,7 @@ namespace CYRINO.Contracts.Helpers;
 public static class QuantityHelpers
 {
     /// <summary>Whether lots are the native presentation: the contract publishes a positive LotSize.</summary>
-    public static bool UsesLots(ContractDetailsDto? details) => details?.LotSize is > 0;
+    public static bool UsesLots(this ContractDetailsDto? details) => details?.LotSize is > 0;
     /// <summary>
     /// A lot size of zero or less leaves the value unchanged instead of dividing by zero.
     /// </summary>

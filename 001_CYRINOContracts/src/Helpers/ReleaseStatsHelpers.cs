@@ -116,7 +116,7 @@ public static class ReleaseStatsHelpers
     /// <summary>
     /// The same for the release time of a calendar event.
     /// </summary>
-    public static bool IsOutsideHours(TradingScheduleDto schedule, CalendarEventDto item)
+    public static bool IsOutsideHours(this TradingScheduleDto schedule, CalendarEventDto item)
         => IsOutsideHours(schedule, EconomicReleaseTimeHelpers.GetReleaseTime(item.Date, item.TimeText, null));
 
     /// <summary>
