@@ -44,6 +44,8 @@ public class IbkrApiClientTests(IbGatewayFixture gateway) : IClassFixture<IbGate
         var client = await ConnectAsync(22);
         var placed = await client.PlaceOrderAsync(await FindAsync(client),
             new OrderDto { Action = OrderAction.Buy, OrderType = OrderType.Limit, Quantity = 1, LimitPrice = 1m, TimeInForce = TimeInForce.Day });
+        await foreach (var _ in placed.Statuses)
+            break;
         var open = Assert.Single(await client.GetOpenOrdersAsync(), x => x.OrderId == placed.OrderId);
 
         Assert.Null(OrderHelpers.GetModifyBlock(open, client.IsOwnOrder(open), client.Capabilities));
