@@ -1,10 +1,16 @@
 using CYRINO.Contracts.Exceptions;
 using CYRINO.Contracts.Requests.Flex;
 using CYRINO.Ibkr.Flex;
+using CYRINO.Tests.WebClients;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace CYRINO.Tests.Ibkr;
 
+/// <summary>Alone, after the parallel tests: LT_SERVICES_URL is process-wide and another stand-in fixture clears it when done.</summary>
+[CollectionDefinition("Flex", DisableParallelization = true)]
+public class FlexCollection;
+
+[Collection("Flex")]
 public class FlexApiClientTests(WebServicesFixture services) : IClassFixture<WebServicesFixture>
 {
     private static FlexApiClient CreateClient() =>
