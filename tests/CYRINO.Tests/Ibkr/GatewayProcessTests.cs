@@ -16,7 +16,8 @@ public class GatewayProcessTests
         listener.Stop();
         var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
         var stub = Path.Combine(output.Parent!.Parent!.Parent!.Parent!.Parent!.FullName, "stubs", "IbGateway", "bin", output.Parent.Name, output.Name, "IbGateway.dll");
-        var launcher = Path.Combine(Directory.CreateTempSubdirectory().FullName, "ibgateway");
+        var folder = Directory.CreateTempSubdirectory();
+        var launcher = Path.Combine(folder.FullName, "ibgateway");
         await File.WriteAllTextAsync(launcher, $"#!/bin/sh\nexec dotnet \"{stub}\" {port}\n");
         File.SetUnixFileMode(launcher, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         var process = new GatewayProcess(NullLogger<GatewayProcess>.Instance);
@@ -30,5 +31,6 @@ public class GatewayProcessTests
         await process.StopAsync();
         Assert.False(process.IsRunning);
         Assert.False(await process.IsPortOpenAsync(port));
+        folder.Delete(true);
     }
 }
