@@ -154,6 +154,14 @@ public class CommunityManager : ICommunityManager, IDisposable
 
    #region Tags
 
+   public Task<CommunityResultDto<CommunityMeDto>> GetMeAsync(CancellationToken cancellationToken = default)
+   {
+      return CommunityHelpers.SendAsync(
+         _appAccountManager,
+         (token, ct) => _apiClient.GetMeAsync(token, ct),
+         cancellationToken);
+   }
+
    public async Task<CommunityResultDto<IReadOnlyList<CommunityTagDto>>> GetTagsAsync(CancellationToken cancellationToken = default)
    {
       CommunityResultDto<List<CommunityTagDto>> result = await CommunityHelpers.SendAsync(
