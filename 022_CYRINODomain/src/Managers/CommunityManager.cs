@@ -88,9 +88,6 @@ public class CommunityManager : ICommunityManager, IDisposable
       return CommunityHelpers.Map(result, x => x as IReadOnlyList<CommunityDto>);
    }
 
-   public Task<CommunityResultDto<CommunityMeDto>> GetMeAsync(CancellationToken cancellationToken = default) =>
-      CommunityHelpers.SendAsync(_appAccountManager, (token, ct) => _apiClient.GetMeAsync(token, ct), cancellationToken);
-
    public async Task<CommunityResultDto<CommunityDto>> CreateAsync(CreateCommunityRequest request, CancellationToken cancellationToken = default)
    {
       request.Validate();
