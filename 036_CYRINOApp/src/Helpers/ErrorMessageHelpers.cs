@@ -5,7 +5,7 @@ namespace CYRINO.App.Helpers;
 
 public static class ErrorMessageHelpers
 {
-    public static string ToUserMessage(Exception exception)
+    public static string ToUserMessage(this Exception exception)
     {
         // Only a bad-request message shaped like a JSON array is parsed; anything else is shown
         // unchanged.

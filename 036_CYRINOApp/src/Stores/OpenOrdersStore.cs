@@ -120,7 +120,7 @@ public sealed class OpenOrdersStore
             {
                 try
                 {
-                    var orders = await _orderManager.GetOpenOrdersAsync(cancellationToken: cancellationToken);
+                    var orders = await _orderManager.GetOpenOrdersAsync(string.Empty, cancellationToken);
                     Dispatcher.UIThread.Post(() =>
                     {
                         // A fetch that lands after this run was cancelled must not overwrite the

@@ -14,7 +14,6 @@ using CYRINO.Contracts.Dtos.Indicators;
 using CYRINO.Contracts.Dtos.Performance;
 using CYRINO.Contracts.Dtos.PriceAlerts;
 using CYRINO.Contracts.Enums;
-using MarketContracts = CYRINO.Contracts.MarketData.Active.V1.Features;
 using CYRINO.Contracts.Helpers;
 
 namespace CYRINO.App.Widgets.Chart;
@@ -84,8 +83,8 @@ public partial class CandlestickChart : Control
     private readonly Dictionary<(string Color, ChartDrawingLineStyle Style, double Width), DrawingPaint> _paints = [];
     private readonly List<DrawnDrawing> _drawn = [];
     private readonly List<ChartDrawingPointDto> _newPoints = [];
-    private readonly List<(Rect Tag, string Id)> _economicEventTags = [];
-    private readonly List<(Rect Tag, string EventId)> _legendRows = [];
+    private readonly List<(Rect Bounds, string Text)> _economicEventTags = [];
+    private readonly List<(Rect Rect, string Id)> _legendRows = [];
     private readonly List<(Rect Button, string Id, ChartIndicatorAction Action)> _legendButtons = [];
     private readonly List<(double Y, Rect Chip, ChartOrderLineDto Line)> _orderLines = [];
 

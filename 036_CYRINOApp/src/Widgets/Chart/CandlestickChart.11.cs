@@ -54,7 +54,7 @@ public partial class CandlestickChart : Control
 
         public required double StartPrice { get; init; }
 
-        public required (double PositionIndex, double Price)[] Original { get; init; }
+        public required (double BarPosition, double Price)[] Original { get; init; }
 
         public required List<ChartDrawingPointDto> Current { get; set; }
 

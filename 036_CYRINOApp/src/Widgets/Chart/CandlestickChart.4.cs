@@ -80,14 +80,16 @@ public partial class CandlestickChart : Control
 
         var (plot, priceRect, volumeRect, price, volume, panes, rightEdge, firstVisible, lastVisible, min, max, step, decimals) = layout;
         _plot = plot;
-        _panes = [..panes.Select(x => x.pane)];
+        _panes = [..panes.Select(x => x.Area)];
+        double X(int index) => ChartViewportHelpers.GetBarX(index, rightEdge, plot.Right, _barSpacing);
+        double Y(double value) => price.Y(value);
         
         // Older history is asked for once per oldest bar time; only a new first bar, meaning
         // history has arrived, can trigger a further request.
         if (ChartViewportHelpers.NeedsOlderBars(firstVisible, lastVisible) && _olderAskedFor != bars![0].Time) {
             _olderAskedFor = bars![0].Time;
             // Posted rather than called so listeners run after this render pass finishes.
-            Dispatcher.UIThread.Post(NotifyAsOfChange);
+            Dispatcher.UIThread.Post(() => OlderBarsNeeded?.Invoke());
         }
 
         NotifyVisibleBars(bars!, firstVisible, lastVisible);
@@ -225,8 +227,8 @@ public partial class CandlestickChart : Control
             }
         }
 
-        DrawIndicatorPlots(context, belowPrice, volume, viewport, bars!);
-        DrawIndicatorPlots(context, onPrice, price, viewport, bars!, clip: true);
+        DrawIndicatorPlots(context, belowPrice, volume, viewport, bars!, onPrice: false);
+        DrawIndicatorPlots(context, onPrice, price, viewport, bars!, onPrice: true);
         foreach (var (pane, indicator) in panes)
         {
             DrawIndicatorPane(context, pane, indicator, viewport, bars!);
@@ -323,7 +325,7 @@ public partial class CandlestickChart : Control
         // never above the price pane top plus 4.
         var firstRowTop = legendInset > 0 ? Math.Max(priceRect.Top + 4, belowBottom + 2) : priceRect.Top + 4;
 
-        var fills = _fillBars.Where(x => x.index == hovered).Select(x => x.execution).ToList();
+        var fills = _fillBars.Where(x => x.I == hovered).Select(x => x.Exe).ToList();
         if (fills.Count > 0)
         {
             // At most four fills are listed for the hovered bar; the rest are summarised as a
@@ -350,4 +352,7 @@ public partial class CandlestickChart : Control
             DrawLegend(context, [indicator], new Point(6, pane.Rect.Top + 2), plot.Width, hovered, x => GetDecimals(x, pane));
         }
     }
+
+    private string FillText(ExecutionDto fill) =>
+        $"{(TradeMatchingHelpers.GetDirection(fill) > 0 ? "Buy" : "Sell")} {Sensitive.Apply(FormatHelpers.Quantity(fill.Shares))} @ {fill.Price.ToString("N" + _priceDecimals, CultureInfo.CurrentCulture)}";
 }

@@ -380,7 +380,7 @@ public partial class CandlestickChart : Control
             // starts a pan or a menu.
             if (e.ClickCount == 1 && e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
             {
-                RaiseIndicatorAction(legendRow.Key, legendRow.Action);
+                RaiseIndicatorAction(legendRow.InstanceId, legendRow.Action);
             }
             return;
         }
@@ -530,7 +530,7 @@ public partial class CandlestickChart : Control
     /// <summary>
     /// The time axis label, the date only where it changes.
     /// </summary>
-    private string FormatTime(DateTimeOffset time, DateTimeOffset? previous)
+    private string FormatTime(DateTimeOffset time, DateTimeOffset? previous = null)
     {
         // On daily and longer bars the year shows only where it changes.
         if (!IsIntraday) return previous is not { } before || before.Year == time.Year ? time.ToString("dd MMM yy") : time.ToString("yyyy");

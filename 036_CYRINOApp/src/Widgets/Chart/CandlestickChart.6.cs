@@ -242,8 +242,8 @@ public partial class CandlestickChart : Control
         var selected = _drawn.FirstOrDefault(x => x.Drawing.Id == selectedId);
         if (selected is null)
             return;
-        if (selected.TextBox is { } textBox)
-            context.DrawRectangle(null, selected.Paint.TextOutline, textBox.Inflate(2));
+        if (selected.TextBox is { } box)
+            context.DrawRectangle(null, selected.Paint.TextOutline, box.Inflate(2));
         foreach (var i in ChartDrawingHelpers.GetEditableAnchors(selected.Drawing.Kind, selected.Points.Length))
         {
             var (x, y) = selected.Points[i];
@@ -255,6 +255,8 @@ public partial class CandlestickChart : Control
                 4);
         }
     }
+
+    private static Point Pt((double X, double Y) p) => new(p.X, p.Y);
 
     /// <summary>The tool's preview. Multi-point tools show the points placed so far plus the pointer as the next anchor.</summary>
     private void DrawNewDrawing(DrawingContext context, Rect plot, int decimals)

@@ -9,7 +9,6 @@ using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using CYRINO.App.Helpers;
-using CYRINO.App.ViewModels.Charts;
 using CYRINO.Contracts.Dtos.ChartDrawings;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Enums;
@@ -27,7 +26,7 @@ public partial class CandlestickChart : Control
         var span = ChartDrawingHelpers.GetFibExtensionSpan(a, b, c);
         // Both lambdas use the same level formula: one on screen y to place the line, one on
         // stored prices to label it. Both need at least three points.
-        DrawFibLevels(context, paint, levels, level => ChartDrawingHelpers.GetFibExtensionPrice(a.Y, b.Y, c.Y, level), level => ChartDrawingHelpers.GetFibExtensionPrice(points[0].Price, points[1].Price, points[2].Price, level), span.Left, span.Right);
+        DrawFibLevels(context, paint, levels, level => ChartDrawingHelpers.GetFibExtensionPrice(a.Y, b.Y, c.Y, level), level => ChartDrawingHelpers.GetFibExtensionPrice(points[0].Price, points[1].Price, points[2].Price, level), span.From, span.To);
     }
 
     private void DrawFibLevels(DrawingContext context, DrawingPaint paint, IReadOnlyList<ChartDrawingFibLevelDto> all, Func<double, double> y, Func<double, double> price, double left, double right)

@@ -192,7 +192,7 @@ public sealed class ChartFootprint : IDisposable
 
 		var tape = trades
 			.Where(x => x.Price > 0)
-			.Select(x => new FootprintTapeTradeDto(x.Time.ToUnixTimeSeconds(), x.Price, x.Size, FootprintSide.Unknown))
+			.Select(x => new FootprintTapeTradeDto(x.Time.ToUnixTimeSeconds(), x.Price, (double)x.Size, FootprintSide.Unknown))
 			.ToList();
 
 		// The range starts at the earliest trade, including any with a zero price that were

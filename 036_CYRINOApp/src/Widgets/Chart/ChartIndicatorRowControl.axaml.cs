@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
-using CYRINO.App.ViewModels.Widgets;
 
 namespace CYRINO.App.Widgets.Chart;
 
