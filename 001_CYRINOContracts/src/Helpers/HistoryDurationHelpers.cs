@@ -10,7 +10,7 @@ public static class HistoryDurationHelpers
         return end - GetStart(duration, end);
     }
 
-    public static DateTimeOffset GetStart(HistoryDurationDto duration, DateTimeOffset end)
+    public static DateTimeOffset GetStart(this HistoryDurationDto duration, DateTimeOffset end)
     {
         return duration.Unit switch
         {

@@ -3,9 +3,8 @@ using System.Runtime.CompilerServices;
 using System.Threading.Channels;
 using Google.Protobuf;
 using CYRINO.Contracts.Constants;
-using CYRINO.Contracts.Dtos.Accounts;
+using CYRINO.Contracts.Dtos.Account;
 using CYRINO.Contracts.Dtos.Charts;
-using CYRINO.Contracts.Dtos.ContractDetails;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.MarketData;
 using CYRINO.Contracts.Dtos.MarketDepth;
@@ -44,7 +43,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
     private static long Resolve(CtraderSession session, ContractDto contract)
     {
         long? id = TryResolve(session, contract);
-        if (id is null) throw new BrokerRequestException(BrokerErrorKind.NotFound, contract.Symbol + " isn't a symbol of this cTrader account.");
+        if (id is null) throw new BrokerRequestException(BrokerErrorKind.UnknownInstrument, contract.Symbol + " isn't a symbol of this cTrader account.");
         return id.Value;
     }
 
@@ -147,7 +146,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                         SubscribeToSpotTimestamp = true
                     };
                     request.SymbolId.Add(symbolId);
-                    await session.Connection.RequestAsync<ProtoOASubscribeSpotsRes>(request, timeout: false, cancellationToken);
+                    await session.Connection.RequestAsync<ProtoOASubscribeSpotsRes>(request, historical: false, cancellationToken);
                 }
                 catch (CtraderRequestException ex) when (ex.Code == "ALREADY_SUBSCRIBED") { }
                 catch
@@ -192,7 +191,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
 
             ProtoOAUnsubscribeSpotsReq request = new() { CtidTraderAccountId = session.AccountId };
             request.SymbolId.Add(symbolId);
-            await IgnoreFailureAsync(session.Connection.RequestAsync(request, timeout: false), "unsubscribe spots");
+            await IgnoreFailureAsync(session.Connection.RequestAsync(request, historical: false), "unsubscribe spots");
         }
         finally
         {
@@ -224,7 +223,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         List<(ProtoOATrendbarPeriod Period, LiveBarLine Line)> bars;
         // The live bar lines are copied out under the map lock so the updates below run without
         // holding it.
-        lock (session.Spots) bars = session.LiveBars.Where(x => x.Key.SymbolId == spot.SymbolId).Select(x => (x.Key.Period, x.Value)).ToList();
+        lock (session.Spots) bars = session.LiveBars.Where(x => x.Key.Symbol == spot.SymbolId).Select(x => (x.Key.Period, x.Value)).ToList();
         if (bars.Count == 0) return;
 
         // A spot without a positive bid gives no price to update a bar with.
@@ -247,30 +246,9 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         }
     }
 
-    public async IAsyncEnumerable<MarketDepthUpdateDto> SubscribeMarketDepthAsync(ContractDto contract, int rows, bool isSmartDepth, [EnumeratorCancellation] CancellationToken cancellationToken = default)
-    {
-        CtraderSession session = GetSession();
-        long symbolId = Resolve(session, contract);
-
-        DepthLine line = await AcquireDepthAsync(session, symbolId, cancellationToken);
-        Channel<ProtoOADepthEvent> channel = line.Events.Subscribe();
-        try
-        {
-            await foreach (ProtoOADepthEvent depth in channel.Reader.ReadAllAsync(cancellationToken))
-            {
-                IReadOnlyList<MarketDepthUpdateDto> updates;
-                // Updates are built from the book under the line lock, so each reader sees the
-                // book as it stands when it reads, which can already include later deltas.
-                lock (line) updates = CtraderDepth.ToUpdates(line.Quotes, depth, rows);
-                for (int i = 0; i < updates.Count; i++) yield return updates[i];
-            }
-        }
-        finally
-        {
-            line.Events.Unsubscribe(channel);
-            await ReleaseDepthAsync(session, symbolId);
-        }
-    }
+    // The book is kept per stream (StreamMarketDepthAsync), so each reader gets the diffs of its own rows.
+    public IAsyncEnumerable<MarketDepthUpdateDto> SubscribeMarketDepthAsync(ContractDto contract, int rows, bool isSmartDepth, CancellationToken cancellationToken = default)
+        => StreamMarketDepthAsync(contract, rows, cancellationToken);
 
     // One depth subscription serves every depth consumer of its symbol.
     private static async Task<DepthLine> AcquireDepthAsync(CtraderSession session, long symbolId, CancellationToken cancellationToken)
@@ -289,7 +267,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                 {
                     ProtoOASubscribeDepthQuotesReq request = new() { CtidTraderAccountId = session.AccountId };
                     request.SymbolId.Add(symbolId);
-                    await session.Connection.RequestAsync<ProtoOASubscribeDepthQuotesRes>(request, timeout: false, cancellationToken);
+                    await session.Connection.RequestAsync<ProtoOASubscribeDepthQuotesRes>(request, historical: false, cancellationToken);
                 }
                 catch (CtraderRequestException ex) when (ex.Code == "ALREADY_SUBSCRIBED") { }
                 catch
@@ -326,7 +304,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
 
             ProtoOAUnsubscribeDepthQuotesReq request = new() { CtidTraderAccountId = session.AccountId };
             request.SymbolId.Add(symbolId);
-            await IgnoreFailureAsync(session.Connection.RequestAsync(request, timeout: false), "unsubscribe depth");
+            await IgnoreFailureAsync(session.Connection.RequestAsync(request, historical: false), "unsubscribe depth");
         }
         finally
         {
@@ -361,7 +339,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         // Periods of one minute and up map to a platform period plus a combine factor for
         // timeframes the platform lacks; anything shorter has no mapping.
         if (CtraderHistory.GetPeriod(timeframe) is not var (period, combine))
-            throw new BrokerRequestException(BrokerErrorKind.InvalidRequest, "cTrader has no bars under one minute.");
+            throw new BrokerRequestException(BrokerErrorKind.Rejected, "cTrader has no bars under one minute.");
 
         DateTimeOffset to = end ?? _time.GetUtcNow();
         DateTimeOffset from = duration.GetStart(to);
@@ -392,7 +370,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                     Period = period,
                     FromTimestamp = pageFrom.ToMilliseconds(),
                     ToTimestamp = pageTo.ToMilliseconds()
-                }, cancellationToken: cancellationToken);
+                }, historical: true, cancellationToken);
 
                 List<BarDto> batch = page.Trendbar.Select(CtraderHistory.ToBar).ToList();
                 // Keying by bar time drops duplicates where pages overlap and keeps the series
@@ -437,7 +415,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         long symbolId = Resolve(session, contract);
 
         if (CtraderHistory.GetPeriod(timeframe) is not var (period, _))
-            throw new BrokerRequestException(BrokerErrorKind.InvalidRequest, "cTrader has no bars under one minute.");
+            throw new BrokerRequestException(BrokerErrorKind.Rejected, "cTrader has no bars under one minute.");
 
         LiveBarLine line = await AcquireLiveBarsAsync(session, symbolId, period, cancellationToken);
 
@@ -474,7 +452,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                         CtidTraderAccountId = session.AccountId,
                         SymbolId = symbolId,
                         Period = period
-                    }, timeout: false, cancellationToken);
+                    }, historical: false, cancellationToken);
                 }
                 catch (CtraderRequestException ex) when (ex.Code == "ALREADY_SUBSCRIBED") { }
                 catch
@@ -514,7 +492,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                 CtidTraderAccountId = session.AccountId,
                 SymbolId = symbolId,
                 Period = period
-            }, timeout: false), "unsubscribe live trendbars");
+            }, historical: false), "unsubscribe live trendbars");
         }
         finally
         {
@@ -528,7 +506,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
     public async Task<IReadOnlyList<TickByTickDto>> GetHistoricalTicksAsync(ContractDto contract, HistoricalTickType tickType, int count, DateTimeOffset before, bool useRegularTradingHours, CancellationToken cancellationToken = default)
     {
         if (tickType == HistoricalTickType.Trades)
-            throw new BrokerRequestException(BrokerErrorKind.InvalidRequest, "cTrader has no trades tape, only bid and ask ticks.");
+            throw new BrokerRequestException(BrokerErrorKind.Rejected, "cTrader has no trades tape, only bid and ask ticks.");
 
         CtraderSession session = GetSession();
         long symbolId = Resolve(session, contract);
@@ -550,7 +528,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
             List<(DateTimeOffset Time, double Price)> bids = await GetTicksAsync(session, symbolId, ProtoOAQuoteType.Bid, from, to, cancellationToken);
             List<(DateTimeOffset Time, double Price)> asks = await GetTicksAsync(session, symbolId, ProtoOAQuoteType.Ask, from, to, cancellationToken);
 
-            ticks = CtraderHistory.MergeBidAsk(bids, asks, includeMidPoint: tickType == HistoricalTickType.MidPoint);
+            ticks = CtraderHistory.MergeBidAsk(bids, asks, midpoint: tickType == HistoricalTickType.MidPoint);
             if (ticks.Count >= count || span >= CtraderConstants.MaxTickWindow) break;
             // The window grows fourfold per attempt: 1, 4, 16, 64 hours until the cap.
             span *= 4d;

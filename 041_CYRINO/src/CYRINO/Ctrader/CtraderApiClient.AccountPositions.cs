@@ -44,7 +44,7 @@ public sealed partial class CtraderApiClient
                     FromTimestamp = CtraderUnits.ToMilliseconds(from),
                     ToTimestamp = CtraderUnits.ToMilliseconds(to),
                 },
-                retry: true,
+                historical: true,
                 cancellationToken);
 
             var page2 = CtraderHistory.DecodeTicks(response.TickData.Select(x => (x.Timestamp, x.Tick)));
@@ -105,7 +105,7 @@ public sealed partial class CtraderApiClient
                         {
                             Account = session.Account,
                             Currency = session.AccountState.Currency,
-                            UnrealizedPnl = session.AccountState.UnrealizedPnl.Value,
+                            UnrealizedPnl = (double)session.AccountState.UnrealizedPnl.Value,
                         };
                 }
             },
@@ -172,7 +172,7 @@ public sealed partial class CtraderApiClient
         try
         {
             await session.Connection.RequestAsync<ProtoOAv1PnLChangeSubscribeRes>(
-                    new ProtoOAv1PnLChangeSubscribeReq { CtidTraderAccountId = session.AccountId }, retry: false, cancellationToken);
+                    new ProtoOAv1PnLChangeSubscribeReq { CtidTraderAccountId = session.AccountId }, historical: false, cancellationToken);
         }
         catch (CtraderRequestException e) when (e.Code == "ALREADY_SUBSCRIBED")
         {
@@ -261,7 +261,7 @@ public sealed partial class CtraderApiClient
     }
 
     private static Task<ProtoOAReconcileRes> ReconcileAsync(CtraderSession session, CancellationToken cancellationToken)
-        => session.Connection.RequestAsync<ProtoOAReconcileRes>(new ProtoOAReconcileReq { CtidTraderAccountId = session.AccountId }, retry: false, cancellationToken);
+        => session.Connection.RequestAsync<ProtoOAReconcileRes>(new ProtoOAReconcileReq { CtidTraderAccountId = session.AccountId }, historical: false, cancellationToken);
 
     public async Task<IReadOnlyList<PositionDto>> GetPositionsAsync(CancellationToken cancellationToken = default)
     {
@@ -293,8 +293,8 @@ public sealed partial class CtraderApiClient
 
         return CtraderEvents.Subscribe(
             session.AccountChanged, cancellationToken, () => GetPositionPnlAsync(session, cancellationToken),
-            response => response.PositionUnrealizedPnL.Where(x => x.PositionId == long.Parse(position.Id)).Select(x => CtraderPrices.ToPositionPnl(
-                x,
+            response => response.PositionUnrealizedPnL.Where(x => x.PositionId == long.Parse(position.PositionId)).Select(x => CtraderPrices.ToPositionPnl(
+                x, response.MoneyDigits,
                 session.AccountState.Snapshot().Positions.GetValueOrDefault(x.PositionId)?.UsedMargin,
                 position.Contract, position.Currency, session.Account, _time.GetUtcNow())));
     }
@@ -313,7 +313,7 @@ public sealed partial class CtraderApiClient
             {
                 // The request runs under the session's token, not the caller's. One caller
                 // cancelling does not fail the shared answer for the rest.
-                session.PositionPnl = (now, session.Connection.RequestAsync<ProtoOAGetPositionUnrealizedPnLRes>(new ProtoOAGetPositionUnrealizedPnLReq { CtidTraderAccountId = session.AccountId }, retry: false, session.Ended.Token));
+                session.PositionPnl = (now, session.Connection.RequestAsync<ProtoOAGetPositionUnrealizedPnLRes>(new ProtoOAGetPositionUnrealizedPnLReq { CtidTraderAccountId = session.AccountId }, historical: false, session.Ended.Token));
             }
 
             return session.PositionPnl.Value.Item2.WaitAsync(cancellationToken);
@@ -348,7 +348,7 @@ public sealed partial class CtraderApiClient
                 ToTimestamp = CtraderUnits.ToMilliseconds(now),
                 MaxRows = 1000,
             },
-            retry: true,
+            historical: true,
             cancellationToken);
 
         var executions = new List<ExecutionDto>();
@@ -390,7 +390,7 @@ public sealed partial class CtraderApiClient
                         FromTimestamp = CtraderUnits.ToMilliseconds(start),
                         ToTimestamp = CtraderUnits.ToMilliseconds(end),
                     },
-                    retry: true,
+                    historical: true,
                     cancellationToken))
                 .DepositWithdraw);
         }
@@ -437,7 +437,7 @@ public sealed partial class CtraderApiClient
                         ToTimestamp = CtraderUnits.ToMilliseconds(end),
                         MaxRows = 1000,
                     },
-                    retry: true,
+                    historical: true,
                     cancellationToken);
 
                 foreach (var deal in response.Deal)

@@ -12,6 +12,8 @@ namespace CYRINO.Ctrader;
 /// </summary>
 public sealed partial class CtraderApiClient
 {
+    private const int DefaultDepthRows = 10;
+
     /// <summary>
     ///     <para>Async infinite stream of ticks for an instrument. Acquires a spot subscription on enumeration, releases it on <c>DisposeAsync</c>.</para>
     /// </summary>

@@ -161,7 +161,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                     ClientId = app.ClientId,
                     ClientSecret = app.ClientSecret,
                 },
-                account: false, cancellationToken);
+                historical: false, cancellationToken);
         }
         catch
         {
@@ -186,17 +186,17 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                 CtidTraderAccountId = request.AccountId,
                 AccessToken = request.AccessToken,
             },
-            account: false, cancellationToken);
+            historical: false, cancellationToken);
 
         // 3. The account, with its currencies.
         ProtoOATraderRes traderResponse = await connection.RequestAsync<ProtoOATraderRes>(
             new ProtoOATraderReq { CtidTraderAccountId = request.AccountId },
-            account: false, cancellationToken);
+            historical: false, cancellationToken);
         ProtoOATrader trader = traderResponse.Trader;
 
         ProtoOAAssetListRes assetResponse = await connection.RequestAsync<ProtoOAAssetListRes>(
             new ProtoOAAssetListReq { CtidTraderAccountId = request.AccountId },
-            account: false, cancellationToken);
+            historical: false, cancellationToken);
         // ToDictionary throws on a repeated asset id, so a duplicate in the server's list fails
         // the connect.
         Dictionary<long, string> assets = assetResponse.Asset
@@ -209,7 +209,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
             new ProtoOASymbolsListReq
             {
                 CtidTraderAccountId = request.AccountId,
-            }, account: false, cancellationToken);
+            }, historical: false, cancellationToken);
 
         // A symbol with no Enabled flag counts as enabled; only those marked disabled are left out
         // of the session's list and of searches.
@@ -250,12 +250,12 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
             ProtoOASymbolCategoryListRes categories = await connection.RequestAsync<
                     ProtoOASymbolCategoryListRes>(
                     new ProtoOASymbolCategoryListReq { CtidTraderAccountId = request.AccountId },
-                    account: false, cancellationToken);
+                    historical: false, cancellationToken);
             session.Categories = categories.SymbolCategory.ToDictionary(x => x.Id);
 
             ProtoOAAssetClassListRes classes = await connection.RequestAsync<ProtoOAAssetClassListRes>(
                 new ProtoOAAssetClassListReq { CtidTraderAccountId = request.AccountId },
-                account: false, cancellationToken);
+                historical: false, cancellationToken);
             session.AssetClasses = classes.AssetClass
                 .Where(x => x.HasId)
                 .ToDictionary(x => x.Id, x => x.HasName ? x.Name : string.Empty);
@@ -318,7 +318,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         // The version request is a round trip that only proves the server answers; the time
         // returned is the local clock after the reply, not a time sent by the server.
         await GetSession().Connection.RequestAsync<ProtoOAVersionRes>(
-            new ProtoOAVersionReq(), account: false, cancellationToken);
+            new ProtoOAVersionReq(), historical: false, cancellationToken);
 
         return _time.GetUtcNow();
     }
@@ -336,7 +336,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
             ProtoOAGetAccountListByAccessTokenRes response = await connection.RequestAsync<
                     ProtoOAGetAccountListByAccessTokenRes>(
                     new ProtoOAGetAccountListByAccessTokenReq { AccessToken = accessToken },
-                    account: false,
+                    historical: false,
                     cancellationToken);
 
             return [.. response.CtidTraderAccount.Select(ToAccount)];
@@ -641,7 +641,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         request.SymbolId.AddRange(missing);
 
         ProtoOASymbolByIdRes response = await session.Connection.RequestAsync<ProtoOASymbolByIdRes>(
-            request, account: false, cancellationToken);
+            request, historical: false, cancellationToken);
         foreach (ProtoOASymbol full in response.Symbol)
         {
             // Whatever the server returns is stored by its own id; ids it didn't return stay
@@ -658,7 +658,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         // error rather than a null.
         if (!session.FullSymbols.TryGetValue(symbolId, out var full))
         {
-            throw new BrokerRequestException(BrokerErrorKind.InvalidRequest,
+            throw new BrokerRequestException(BrokerErrorKind.Rejected,
                 $"cTrader doesn't know symbol {symbolId}.");
         }
 

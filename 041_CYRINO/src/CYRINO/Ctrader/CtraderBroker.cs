@@ -20,14 +20,14 @@ public static class CtraderBroker
 
     /// <summary>Everything a hedged account offers.</summary>
     public const BrokerCapabilities Capabilities =
-        BrokerCapabilities.Bid | BrokerCapabilities.Ask | BrokerCapabilities.Depth |
-        BrokerCapabilities.Trading | BrokerCapabilities.Hedging | BrokerCapabilities.History |
-        BrokerCapabilities.AccountData | BrokerCapabilities.GuaranteedStops |
+        BrokerCapabilities.MarketData | BrokerCapabilities.MarketData | BrokerCapabilities.MarketDepth |
+        BrokerCapabilities.Orders | BrokerCapabilities.HedgedPositions | BrokerCapabilities.Charts |
+        BrokerCapabilities.Account | BrokerCapabilities.GuaranteedStops |
         BrokerCapabilities.HedgedPositionProtection | BrokerCapabilities.PartialClose;
 
     /// <summary>
     /// Netting accounts aggregate positions by symbol, so they can't hedge; everything else is the same.
     /// </summary>
     public static BrokerCapabilities GetCapabilities(bool isNetting) =>
-        isNetting ? Capabilities & ~BrokerCapabilities.Hedging : Capabilities;
+        isNetting ? Capabilities & ~BrokerCapabilities.HedgedPositions : Capabilities;
 }

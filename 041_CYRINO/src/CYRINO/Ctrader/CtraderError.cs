@@ -77,34 +77,34 @@ public static class CtraderErrors
         ["CH_CTID_TRADER_ACCOUNT_NOT_FOUND"] = BrokerErrorKind.Auth,
 
         // Data gaps: refresh and retry may succeed once the underlying data exists.
-        [NotSubscribedToSpots] = BrokerErrorKind.Data,
-        ["NOT_SUBSCRIBED_TO_PNL"] = BrokerErrorKind.Data,
+        [NotSubscribedToSpots] = BrokerErrorKind.NotSubscribed,
+        ["NOT_SUBSCRIBED_TO_PNL"] = BrokerErrorKind.NotSubscribed,
 
         // The symbol isn't known to the broker.
-        ["SYMBOL_NOT_FOUND"] = BrokerErrorKind.Symbol,
-        ["UNKNOWN_SYMBOL"] = BrokerErrorKind.Symbol,
+        ["SYMBOL_NOT_FOUND"] = BrokerErrorKind.UnknownInstrument,
+        ["UNKNOWN_SYMBOL"] = BrokerErrorKind.UnknownInstrument,
 
         // Trading errors: the order or quote operation was refused.
-        ["NO_QUOTES"] = BrokerErrorKind.Order,
-        ["NOT_ENOUGH_MONEY"] = BrokerErrorKind.Order,
-        ["MAX_EXPOSURE_REACHED"] = BrokerErrorKind.Order,
-        ["POSITION_NOT_FOUND"] = BrokerErrorKind.Order,
-        ["ORDER_NOT_FOUND"] = BrokerErrorKind.Order,
-        ["POSITION_NOT_OPEN"] = BrokerErrorKind.Order,
-        ["POSITION_LOCKED"] = BrokerErrorKind.Order,
-        ["TRADING_BAD_VOLUME"] = BrokerErrorKind.Order,
-        ["TRADING_BAD_STOPS"] = BrokerErrorKind.Order,
-        ["TRADING_BAD_PRICES"] = BrokerErrorKind.Order,
-        ["TRADING_BAD_STAKE"] = BrokerErrorKind.Order,
-        ["PROTECTION_IS_TOO_CLOSE_TO_MARKET"] = BrokerErrorKind.Order,
-        ["TRADING_BAD_EXPIRATION_DATE"] = BrokerErrorKind.Order,
-        ["PENDING_EXECUTION"] = BrokerErrorKind.Order,
-        ["UNABLE_TO_CANCEL_ORDER"] = BrokerErrorKind.Order,
-        ["UNABLE_TO_AMEND_ORDER"] = BrokerErrorKind.Order,
-        ["WORSE_GSL_NOT_ALLOWED"] = BrokerErrorKind.Order,
-        ["SYMBOL_HAS_HOLIDAY"] = BrokerErrorKind.Order,
-        ["MARKET_CLOSED"] = BrokerErrorKind.Order,
-        ["CONCURRENT_MODIFICATION"] = BrokerErrorKind.Order,
+        ["NO_QUOTES"] = BrokerErrorKind.Rejected,
+        ["NOT_ENOUGH_MONEY"] = BrokerErrorKind.Rejected,
+        ["MAX_EXPOSURE_REACHED"] = BrokerErrorKind.Rejected,
+        ["POSITION_NOT_FOUND"] = BrokerErrorKind.Rejected,
+        ["ORDER_NOT_FOUND"] = BrokerErrorKind.Rejected,
+        ["POSITION_NOT_OPEN"] = BrokerErrorKind.Rejected,
+        ["POSITION_LOCKED"] = BrokerErrorKind.Rejected,
+        ["TRADING_BAD_VOLUME"] = BrokerErrorKind.Rejected,
+        ["TRADING_BAD_STOPS"] = BrokerErrorKind.Rejected,
+        ["TRADING_BAD_PRICES"] = BrokerErrorKind.Rejected,
+        ["TRADING_BAD_STAKE"] = BrokerErrorKind.Rejected,
+        ["PROTECTION_IS_TOO_CLOSE_TO_MARKET"] = BrokerErrorKind.Rejected,
+        ["TRADING_BAD_EXPIRATION_DATE"] = BrokerErrorKind.Rejected,
+        ["PENDING_EXECUTION"] = BrokerErrorKind.Rejected,
+        ["UNABLE_TO_CANCEL_ORDER"] = BrokerErrorKind.Rejected,
+        ["UNABLE_TO_AMEND_ORDER"] = BrokerErrorKind.Rejected,
+        ["WORSE_GSL_NOT_ALLOWED"] = BrokerErrorKind.Rejected,
+        ["SYMBOL_HAS_HOLIDAY"] = BrokerErrorKind.Rejected,
+        ["MARKET_CLOSED"] = BrokerErrorKind.Rejected,
+        ["CONCURRENT_MODIFICATION"] = BrokerErrorKind.Rejected,
     }.ToFrozenDictionary(StringComparer.Ordinal);
 
     /// <summary>What to do about the code. Unknown → <see cref="BrokerErrorKind.Unknown"/>.</summary>
@@ -153,17 +153,25 @@ public static class CtraderErrors
 /// The request's error, with cTrader's code kept so callers can tell "the data isn't there yet" apart from
 /// "this connection is broken" — the message text is for people, the code is for control flow.
 /// </summary>
-public class CtraderRequestException : BrokerRequestException
+public class CtraderRequestException(
+    string code,
+    string? description,
+    BrokerErrorKind? kind = null,
+    TimeSpan? retryAfter = null,
+    Exception? inner = null,
+    string? payloadType = null)
+    : BrokerRequestException(kind ?? CtraderErrors.GetKind(code),
+        CtraderErrors.GetMessage(code, description, payloadType, retryAfter), code, inner)
 {
     /// <summary>cTrader's code — "REQUEST_FREQUENCY_EXCEEDED", "NOT_SUBSCRIBED_TO_SPOTS", and the like.</summary>
-    public string Code { get; }
+    public string Code { get; } = code;
 
     /// <summary>Set with rate-limit errors: how long before another request can succeed.</summary>
-    public TimeSpan? RetryAfter { get; }
+    public TimeSpan? RetryAfter { get; } = retryAfter;
 
     /// <summary>
     /// The request the broker refused, filled in by the connection for BLOCKED_PAYLOAD_TYPE errors, where
     /// cTrader doesn't name it.
     /// </summary>
-    public string? PayloadType { get; }
+    public string? PayloadType { get; } = payloadType;
 }

@@ -25,7 +25,7 @@ public sealed partial class CtraderApiClient
         var session = GetSession();
         var positionId = CtraderTrading.ParseId(position.PositionId)
                          ?? throw new BrokerRequestException(
-                             BrokerErrorKind.InvalidRequest, "A cTrader position is closed by its id; this one has none.");
+                             BrokerErrorKind.Rejected, "A cTrader position is closed by its id; this one has none.");
 
         _logger.LogInformation("cTrader close: position {PositionId} {Symbol}, account {Account}",
             positionId, position.Symbol, LogRedactionHelpers.MaskAccount(session.Account));
@@ -54,7 +54,7 @@ public sealed partial class CtraderApiClient
             CtidTraderAccountId = session.AccountId,
             PositionId = CtraderTrading.ParseId(position.PositionId)
                          ?? throw new BrokerRequestException(
-                             BrokerErrorKind.InvalidRequest, "A cTrader position is changed by its id; this one has none."),
+                             BrokerErrorKind.Rejected, "A cTrader position is changed by its id; this one has none."),
         };
 
         // A null level leaves its field unset, so the server keeps the current value rather than
@@ -131,7 +131,7 @@ public sealed partial class CtraderApiClient
         {
             // Re-typed as an invalid request.
             throw new CtraderRequestException(
-                ex.Code, null, BrokerErrorKind.InvalidRequest, ex.RetryAfter, ex);
+                ex.Code, null, BrokerErrorKind.Rejected, ex.RetryAfter, ex);
         }
 
         // A rejection comes back as an ordinary answer rather than a fault, so it is checked here
@@ -140,7 +140,7 @@ public sealed partial class CtraderApiClient
         {
             throw new CtraderRequestException(
                 rejection.HasErrorCode ? rejection.ErrorCode : rejection.ExecutionType.ToString(),
-                null, BrokerErrorKind.InvalidRequest);
+                null, BrokerErrorKind.Rejected);
         }
     }
 
@@ -162,7 +162,7 @@ public sealed partial class CtraderApiClient
             catch (CtraderRequestException ex)
             {
                 throw new CtraderRequestException(
-                    ex.Code, null, BrokerErrorKind.InvalidRequest, ex.RetryAfter, ex);
+                    ex.Code, null, BrokerErrorKind.Rejected, ex.RetryAfter, ex);
             }
 
             // An answer with no order gives no id to follow, so it is treated as a rejection too.
@@ -171,7 +171,7 @@ public sealed partial class CtraderApiClient
                 // A rejected request: reported in the error code, with no order.
                 throw new CtraderRequestException(
                     answer.HasErrorCode ? answer.ErrorCode : answer.ExecutionType.ToString(),
-                    null, BrokerErrorKind.InvalidRequest);
+                    null, BrokerErrorKind.Rejected);
             }
         }
         catch
@@ -220,7 +220,7 @@ public sealed partial class CtraderApiClient
                     throw new CtraderRequestException(
                         orderError.ErrorCode,
                         orderError.HasDescription ? orderError.Description : null,
-                        BrokerErrorKind.InvalidRequest);
+                        BrokerErrorKind.Rejected);
                 }
 
                 // Events of other orders share the channel and are skipped.
@@ -241,7 +241,7 @@ public sealed partial class CtraderApiClient
                 {
                     throw new CtraderRequestException(
                         execution.HasErrorCode ? execution.ErrorCode : "ORDER_REJECTED",
-                        null, BrokerErrorKind.InvalidRequest);
+                        null, BrokerErrorKind.Rejected);
                 }
 
                 yield return status;

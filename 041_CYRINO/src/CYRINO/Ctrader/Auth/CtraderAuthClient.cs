@@ -154,7 +154,7 @@ public sealed class CtraderAuthClient(HttpClient http, ILogger<CtraderAuthClient
         catch (JsonException)
         {
             // A body that is not JSON is reported as BrokerOther, not as an auth failure.
-            throw new BrokerRequestException(BrokerErrorKind.BrokerOther, $"cTrader's token service answered {(int)status} without JSON.");
+            throw new BrokerRequestException(BrokerErrorKind.Unknown, $"cTrader's token service answered {(int)status} without JSON.");
         }
 
         // The camelCase name is tried first and the snake_case one second.
@@ -166,7 +166,7 @@ public sealed class CtraderAuthClient(HttpClient http, ILogger<CtraderAuthClient
         if (!string.IsNullOrEmpty(errorCode) || string.IsNullOrEmpty(accessToken) || string.IsNullOrEmpty(refreshToken))
         {
             var description = Text(root, "description", "error_description");
-            throw new BrokerRequestException(BrokerErrorKind.AuthFailed,
+            throw new BrokerRequestException(BrokerErrorKind.Auth,
                 "cTrader refused the token request: " + (description ?? errorCode ?? $"HTTP {(int)status}"), errorCode);
         }
 

@@ -37,10 +37,10 @@ internal static class CtraderAccountHistory
         ProtoOAChangeBalanceType.BalanceWithdraw => CashMovementKind.Withdrawal,
         ProtoOAChangeBalanceType.BalanceDepositToSubaccount or
             ProtoOAChangeBalanceType.BalanceDepositFromSubaccount or
-            ProtoOAChangeBalanceType.BalanceDepositTransfer => CashMovementKind.Transfer,
+            ProtoOAChangeBalanceType.BalanceDepositTransfer => CashMovementKind.TransferIn,
         ProtoOAChangeBalanceType.BalanceWithdrawForSubaccount or
             ProtoOAChangeBalanceType.BalanceWithdrawFromSubaccount or
-            ProtoOAChangeBalanceType.BalanceWithdrawTransfer => CashMovementKind.MarginTransfer,
+            ProtoOAChangeBalanceType.BalanceWithdrawTransfer => CashMovementKind.TransferOut,
         _ => null
     };
 
@@ -69,7 +69,7 @@ internal static class CtraderAccountHistory
         {
             Id = cash.BalanceHistoryId.ToString(CultureInfo.InvariantCulture),
             Time = CtraderUnits.FromMilliseconds(cash.ChangeBalanceTimestamp),
-            Amount = kind is CashMovementKind.Withdrawal or CashMovementKind.MarginTransfer
+            Amount = kind is CashMovementKind.Withdrawal or CashMovementKind.TransferOut
                 ? -amount
                 : amount,
             Kind = kind,

@@ -99,6 +99,9 @@ public sealed class CtraderAccountState(string account, string currency)
         return values;
     }
 
+    public CtraderAccountSnapshot Snapshot() => new(GetValues(),
+        _open.ToDictionary(x => x, x => new CtraderPositionState(_usedMargin.TryGetValue(x, out var margin) ? margin : null)));
+
     public AccountPnlDto GetPnl() => new()
     {
         UnrealizedPnl = KnownUnrealizedPnl is decimal pnl ? (double)pnl : null

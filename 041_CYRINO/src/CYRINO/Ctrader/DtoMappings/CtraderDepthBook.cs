@@ -113,7 +113,7 @@ public sealed class CtraderDepthBook(int rows)
 
         for (int i = common; i < after.Count; i++)
         {
-            updates.Add(Row(i, MarketDepthOperation.New, side, after[i]));
+            updates.Add(Row(i, MarketDepthOperation.Insert, side, after[i]));
         }
 
         // Deleting from the highest position down keeps the rest of the ladder's positions

@@ -1,4 +1,3 @@
-using CYRINO.Contracts.DataHistory;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.MarketData;
 using CYRINO.Contracts.Enums;
@@ -14,19 +13,19 @@ internal static class CtraderHistory
     /// <summary>The protocol trendbar period and its multiplier for the chart timeframe; null when there is no trendbar equivalent.</summary>
     public static (ProtoOATrendbarPeriod Period, int Multiplier)? GetPeriod(ChartTimeframe timeframe) => timeframe switch
     {
-        ChartTimeframe.M1 => (ProtoOATrendbarPeriod.M1, 1),
-        ChartTimeframe.M2 => (ProtoOATrendbarPeriod.M2, 1),
-        ChartTimeframe.M3 => (ProtoOATrendbarPeriod.M3, 1),
-        ChartTimeframe.M5 => (ProtoOATrendbarPeriod.M5, 1),
-        ChartTimeframe.M10 => (ProtoOATrendbarPeriod.M10, 1),
-        ChartTimeframe.M15 => (ProtoOATrendbarPeriod.M15, 1),
-        ChartTimeframe.M30 => (ProtoOATrendbarPeriod.M30, 1),
-        ChartTimeframe.H1 => (ProtoOATrendbarPeriod.H1, 1),
-        ChartTimeframe.H2 => (ProtoOATrendbarPeriod.H1, 2),
-        ChartTimeframe.H4 => (ProtoOATrendbarPeriod.H4, 1),
-        ChartTimeframe.Daily => (ProtoOATrendbarPeriod.D1, 1),
-        ChartTimeframe.Weekly => (ProtoOATrendbarPeriod.W1, 1),
-        ChartTimeframe.Monthly => (ProtoOATrendbarPeriod.Mn1, 1),
+        ChartTimeframe.OneMinute => (ProtoOATrendbarPeriod.M1, 1),
+        ChartTimeframe.TwoMinutes => (ProtoOATrendbarPeriod.M2, 1),
+        ChartTimeframe.ThreeMinutes => (ProtoOATrendbarPeriod.M3, 1),
+        ChartTimeframe.FiveMinutes => (ProtoOATrendbarPeriod.M5, 1),
+        ChartTimeframe.TenMinutes => (ProtoOATrendbarPeriod.M10, 1),
+        ChartTimeframe.FifteenMinutes => (ProtoOATrendbarPeriod.M15, 1),
+        ChartTimeframe.ThirtyMinutes => (ProtoOATrendbarPeriod.M30, 1),
+        ChartTimeframe.OneHour => (ProtoOATrendbarPeriod.H1, 1),
+        ChartTimeframe.TwoHours => (ProtoOATrendbarPeriod.H1, 2),
+        ChartTimeframe.FourHours => (ProtoOATrendbarPeriod.H4, 1),
+        ChartTimeframe.OneDay => (ProtoOATrendbarPeriod.D1, 1),
+        ChartTimeframe.OneWeek => (ProtoOATrendbarPeriod.W1, 1),
+        ChartTimeframe.OneMonth => (ProtoOATrendbarPeriod.Mn1, 1),
         _ => null
     };
 

@@ -55,7 +55,7 @@ public static class CtraderSymbols {
             _ when name.Contains("forex") || name.Contains("fx") || name.Contains("currenc") => AssetClass.Forex,
             _ when name.Contains("indic") || name.Contains("index") => AssetClass.Index,
             _ when name.Contains("metal") || name.Contains("commod") || name.Contains("energ") || name.Contains("oil") => AssetClass.Commodity,
-            _ when name.Contains("stock") || name.Contains("share") || name.Contains("equit") => AssetClass.Equity,
+            _ when name.Contains("stock") || name.Contains("share") || name.Contains("equit") => AssetClass.Stock,
             _ => AssetClass.Undetermined
         };
     }

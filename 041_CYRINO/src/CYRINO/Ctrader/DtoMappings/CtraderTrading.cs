@@ -13,7 +13,7 @@ namespace CYRINO.Ctrader.DtoMappings;
 /// </summary>
 internal static class CtraderTrading
 {
-    public static string GetId(long id) => id.ToString(CultureInfo.InvariantCulture);
+    public static string GetId(this long id) => id.ToString(CultureInfo.InvariantCulture);
     /// <summary>
     /// Accepts only plain digits with no sign, spaces or separators, and only positive values; "0",
     /// "-5" or overflowing text give null.
@@ -63,11 +63,11 @@ internal static class CtraderTrading
     /// </summary>
     public static OrderStatusKind GetStatusKind(ProtoOAOrderStatus status, long executedVolume) => status switch
     {
-        ProtoOAOrderStatus.OrderStatusAccepted => executedVolume > 0 ? OrderStatusKind.PartiallyFilled : OrderStatusKind.Queued,
+        ProtoOAOrderStatus.OrderStatusAccepted => executedVolume > 0 ? OrderStatusKind.PartiallyFilled : OrderStatusKind.Working,
         ProtoOAOrderStatus.OrderStatusFilled => OrderStatusKind.Filled,
         ProtoOAOrderStatus.OrderStatusRejected => OrderStatusKind.Cancelled,
         ProtoOAOrderStatus.OrderStatusExpired or ProtoOAOrderStatus.OrderStatusCancelled => OrderStatusKind.PendingCancel,
-        _ => OrderStatusKind.Unspecified
+        _ => OrderStatusKind.Unknown
     };
 
     /// <summary>
@@ -76,12 +76,12 @@ internal static class CtraderTrading
     /// </summary>
     public static OrderStatusKind? GetStatusKind(ProtoOAExecutionType type) => type switch
     {
-        ProtoOAExecutionType.OrderAccepted or ProtoOAExecutionType.OrderReplaced => OrderStatusKind.Queued,
+        ProtoOAExecutionType.OrderAccepted or ProtoOAExecutionType.OrderReplaced => OrderStatusKind.Working,
         ProtoOAExecutionType.OrderPartialFill => OrderStatusKind.PartiallyFilled,
         ProtoOAExecutionType.OrderFilled => OrderStatusKind.Filled,
         ProtoOAExecutionType.OrderCancelled or ProtoOAExecutionType.OrderExpired => OrderStatusKind.PendingCancel,
         ProtoOAExecutionType.OrderRejected => OrderStatusKind.Cancelled,
-        ProtoOAExecutionType.OrderCancelRejected => OrderStatusKind.Queued,
+        ProtoOAExecutionType.OrderCancelRejected => OrderStatusKind.Working,
         _ => null
     };
 
@@ -191,7 +191,7 @@ internal static class CtraderTrading
             ExecId = GetId(deal.DealId),
             Time = CtraderUnits.FromMilliseconds(deal.ExecutionTimestamp),
             Account = account,
-            Broker = BrokerKind.Ctrader,
+            Broker = BrokerKind.CTrader,
             InstrumentKey = contract.InstrumentKey,
             Symbol = contract.Symbol,
             LocalSymbol = contract.LocalSymbol,

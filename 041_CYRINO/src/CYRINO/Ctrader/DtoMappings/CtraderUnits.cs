@@ -14,7 +14,7 @@ public static class CtraderUnits
     /// A relative distance becomes a price; 150000 gives 1.5.
     /// </summary>
     public static double ToPrice(long relative) => (double)((decimal)relative / RelativeDivisor);
-    public static double ToPrice(ulong relative) => (double)((decimal)relative / RelativeDivisor);
+    public static double ToPrice(this ulong relative) => (double)((decimal)relative / RelativeDivisor);
 
     /// <summary>A price distance in cTrader's relative units, without sign.</summary>
     public static long ToRelative(decimal distance) => (long)Math.Round(Math.Abs(distance) * RelativeDivisor);
@@ -32,8 +32,8 @@ public static class CtraderUnits
     /// Digits above 18 are capped at 18; 12345 with 2 digits gives 123.45.
     /// </summary>
     public static decimal ToMoney(long value, uint moneyDigits) => value / Pow10(Math.Min(moneyDigits, 18));
-    public static DateTimeOffset FromMilliseconds(long unixMs) => DateTimeOffset.FromUnixTimeMilliseconds(unixMs);
-    public static long ToMilliseconds(DateTimeOffset time) => time.ToUnixTimeMilliseconds();
+    public static DateTimeOffset FromMilliseconds(this long unixMs) => DateTimeOffset.FromUnixTimeMilliseconds(unixMs);
+    public static long ToMilliseconds(this DateTimeOffset time) => time.ToUnixTimeMilliseconds();
 
     /// <summary>The size of one point of price at a symbol's digits (5 digits → 0.00001).</summary>
     public static decimal GetPoint(int digits) => 1m / Pow10((uint)Math.Clamp(digits, 0, 18));

@@ -267,7 +267,7 @@ internal sealed class CtraderConnection(
         ProtoOAErrorRes r => new(r.ErrorCode, r.HasDescription ? r.Description : null, null,
             r.HasRetryAfter ? TimeSpan.FromSeconds(r.RetryAfter) : null, null, null),
         ProtoErrorRes r => new(r.ErrorCode, r.HasDescription ? r.Description : null, null, null, null, null),
-        ProtoOAOrderErrorEvent r => new(r.ErrorCode, r.HasDescription ? r.Description : null, BrokerErrorKind.Order, null, null, null),
+        ProtoOAOrderErrorEvent r => new(r.ErrorCode, r.HasDescription ? r.Description : null, BrokerErrorKind.Rejected, null, null, null),
         _ => null,
     };
 
