@@ -236,9 +236,9 @@ public static class Program
         builder.Services.AddSingleton<INotesRepository, NotesRepository>();
         builder.Services.AddSingleton<IFootprintTapeRepository, FootprintTapeRepository>();
         builder.Services.AddSingleton<IIbkrApiClient, IbkrApiClient>();
-        // The cTrader client: the app's streams run through the TLS stream factory.
+        // The cTrader client: its streams run through TLS, or plain TCP to LT_CTRADER_ENDPOINT when set.
         builder.Services.AddSingleton<ICtraderApiClient>(services => new CtraderApiClient(
-            new TlsStreamFactory(),
+            TcpStreamFactory.FromEnvironment(Environment.GetEnvironmentVariable),
             services.GetRequiredService<TimeProvider>(),
             services.GetRequiredService<ILogger<CtraderApiClient>>()));
         builder.Services.AddSingleton<ICtraderAuthClient>(services => new CtraderAuthClient(
