@@ -417,7 +417,18 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         if (CtraderHistory.GetPeriod(timeframe) is not var (period, _))
             throw new BrokerRequestException(BrokerErrorKind.Rejected, "cTrader has no bars under one minute.");
 
-        LiveBarLine line = await AcquireLiveBarsAsync(session, symbolId, period, cancellationToken);
+        // Live bars ride on the symbol's spot events, so the spots are subscribed first.
+        await AcquireSpotAsync(session, symbolId, cancellationToken);
+        LiveBarLine line;
+        try
+        {
+            line = await AcquireLiveBarsAsync(session, symbolId, period, cancellationToken);
+        }
+        catch
+        {
+            await ReleaseSpotAsync(session, symbolId);
+            throw;
+        }
 
         Channel<BarDto> channel = line.Bars.Subscribe();
         try
@@ -428,6 +439,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         {
             line.Bars.Unsubscribe(channel);
             await ReleaseLiveBarsAsync(session, symbolId, period);
+            await ReleaseSpotAsync(session, symbolId);
         }
     }
 
