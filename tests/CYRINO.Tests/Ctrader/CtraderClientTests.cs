@@ -1,3 +1,4 @@
+using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Orders;
 using CYRINO.Contracts.Enums;
@@ -64,6 +65,80 @@ public sealed class CtraderClientTests(CtraderStubFixture stub) : IClassFixture<
 
         var positions = await client.GetPositionsAsync();
         Assert.Contains(positions, x => x.Symbol == "USDJPY" && x.Quantity == -2000);
+        await client.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task Reads_bars_ticks_and_streams_a_live_bar()
+    {
+        var client = await ConnectAsync();
+        var contract = await FindAsync(client, "EURUSD");
+        var bars = await client.GetBarsAsync(contract, ChartTimeframe.TwoHours, HistoryDurationDto.Days(2), BarSource.Midpoint, false);
+        Assert.InRange(bars.Count, 20, 25);
+        Assert.All(bars.Zip(bars.Skip(1)), x => Assert.Equal(TimeSpan.FromHours(2), x.Second.Time - x.First.Time));
+        Assert.Equal(50, (await client.GetHistoricalTicksAsync(contract, IBKR.Net.HistoricalTickType.BidAsk, 50, DateTimeOffset.UtcNow, false)).Count);
+
+        using var cancel = new CancellationTokenSource(Wait);
+        await using var live = client.SubscribeLiveBarsAsync(contract, ChartTimeframe.OneMinute, cancel.Token).GetAsyncEnumerator();
+        Assert.True(await live.MoveNextAsync());
+        Assert.True(live.Current.Close > 0);
+        await client.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task Streams_both_sides_of_the_book()
+    {
+        var client = await ConnectAsync();
+        using var cancel = new CancellationTokenSource(Wait);
+        var sides = new HashSet<IBKR.Net.MarketDepthSide>();
+        await foreach (var row in client.SubscribeMarketDepthAsync(await FindAsync(client, "EURUSD"), 5, false, cancel.Token))
+        {
+            Assert.InRange(row.Position, 0, 4);
+            if (sides.Add(row.Side) && sides.Count == 2) break;
+        }
+
+        await client.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task A_limit_order_is_amended_then_cancelled()
+    {
+        var client = await ConnectAsync();
+        var placed = await client.PlaceOrderAsync(await FindAsync(client, "EURGBP"), new OrderDto
+        {
+            Action = OrderAction.Buy, OrderType = OrderType.Limit, Quantity = 1000, LimitPrice = 0.5m, TimeInForce = TimeInForce.Gtc,
+        });
+        var order = Assert.Single(await client.GetOpenOrdersAsync(), x => x.OrderId == placed.OrderId);
+
+        await client.ModifyOrderAsync(order, new OrderChangeDto { LimitPrice = 0.55m });
+        Assert.Equal(0.55, Assert.Single(await client.GetOpenOrdersAsync(), x => x.OrderId == placed.OrderId).LimitPrice);
+        await client.CancelOrderAsync(placed.OrderId);
+        Assert.DoesNotContain(await client.GetOpenOrdersAsync(), x => x.OrderId == placed.OrderId);
+        await client.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task A_protected_position_closes_into_the_history()
+    {
+        var client = await ConnectAsync();
+        var from = DateTimeOffset.UtcNow.AddSeconds(-1);
+        var placed = await client.PlaceOrderAsync(await FindAsync(client, "GBPUSD"), new OrderDto
+        {
+            Action = OrderAction.Buy, OrderType = OrderType.Market, Quantity = 1000, TimeInForce = TimeInForce.Ioc,
+        });
+        await placed.Statuses.LastAsync().AsTask().WaitAsync(Wait);
+        var position = (await client.GetPositionsAsync()).Last(x => x.Symbol == "GBPUSD");
+
+        await client.ModifyPositionProtectionAsync(position, 1.0m, null);
+        Assert.Equal(1.0, (await client.GetPositionsAsync()).Single(x => x.PositionId == position.PositionId).StopLoss);
+        var closed = await client.ClosePositionAsync(position);
+        Assert.Equal(OrderStatusKind.Filled, (await closed.Statuses.LastAsync().AsTask().WaitAsync(Wait)).Kind);
+        Assert.DoesNotContain(await client.GetPositionsAsync(), x => x.PositionId == position.PositionId);
+
+        var history = await client.GetAccountHistoryAsync(from.AddDays(-1), DateTimeOffset.UtcNow.AddSeconds(1));
+        Assert.Contains(history.CashMovements, x => x.Kind == CashMovementKind.Deposit && x.Amount == 10000);
+        Assert.Contains(history.Balances, x => x.Time >= from);
+        Assert.Equal(2, (await client.GetPastExecutionsAsync(from, DateTimeOffset.UtcNow.AddSeconds(1))).Count(x => x.Symbol == "GBPUSD"));
         await client.DisconnectAsync();
     }
 
