@@ -1,0 +1,174 @@
+using CYRINO.Contracts.Dtos.Calendar;
+using CYRINO.Contracts.Dtos.Charts;
+using CYRINO.Contracts.Dtos.Contracts;
+using CYRINO.Contracts.Dtos.Executions;
+using CYRINO.Contracts.Dtos.Flex;
+using CYRINO.Contracts.Dtos.News;
+using CYRINO.Contracts.Enums;
+using CYRINO.Contracts.Enums.ValidationCodes;
+using CYRINO.Contracts.Helpers;
+using CYRINO.Contracts.Interfaces.IApiClients;
+using CYRINO.Contracts.Interfaces.IManagers;
+using CYRINO.Contracts.Interfaces.IProcesses;
+using CYRINO.Contracts.Requests.Calendar;
+using CYRINO.Contracts.Requests.Orders;
+using CYRINO.Contracts.Requests.PriceAlerts;
+using CYRINO.Contracts.Requests.PropRules;
+using CYRINO.Domain.Managers;
+using DrabeTia.Exceptions;
+using DrabeTia.Validation.Contracts;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace CYRINO.Tests.Domain;
+
+public class ManagerTests
+{
+    private static readonly ContractDto Aapl = new()
+    {
+        Broker = BrokerKind.InteractiveBrokers, ConId = 265598, Symbol = "AAPL", SecurityType = "STK", Exchange = "SMART", Currency = "USD",
+    };
+
+    // A Wednesday: 08:30 New York is 12:30 UTC.
+    private static readonly DateTimeOffset Wednesday = new(2026, 3, 18, 16, 0, 0, TimeSpan.Zero);
+
+    public ManagerTests() => DomainHost.UseValidators();
+
+    private static PropRuleManager CreatePropRules(IBrokerClient broker, TimeProvider time) => new(
+        new MemoryPropRuleRepository(), broker, Fake<IAccountManager>.Create().Object, Fake<IPositionManager>.Create().Object,
+        Fake<IMarketDataManager>.Create().Object, Fake<IContractManager>.Create().Object, Fake<IEconomicEventManager>.Create().Object,
+        Fake<ITradeJournalManager>.Create().Object, time, NullLogger<PropRuleManager>.Instance);
+
+    [Fact]
+    public async Task An_order_with_neither_quantity_nor_cash_is_refused_before_the_broker_sees_it()
+    {
+        var (broker, brokerCalls) = Fake<IBrokerClient>.Create();
+        var orders = new OrderManager(broker, Fake<ICacheManager>.Create().Object, NullLogger<OrderManager>.Instance);
+
+        var refusal = await Assert.ThrowsAsync<DrabeTiaBadRequestException>(() => orders.PlaceOrderAsync(
+            new PlaceOrderRequest { Contract = Aapl, Account = "DU1", Action = OrderAction.Buy, OrderType = OrderType.Market }));
+
+        Assert.Contains(OrderValidationCodes.Missing_Both_Quantity_And_Cash_Amount.GetValidationMessage(), refusal.Message);
+        Assert.DoesNotContain(nameof(IBrokerClient.PlaceOrderAsync), brokerCalls.Calls);
+    }
+
+    [Fact]
+    public async Task A_guarded_prop_account_refuses_an_order_with_no_stop_and_no_assumed_loss()
+    {
+        var (broker, brokerCalls) = Fake<IBrokerClient>.Create();
+        var propRules = CreatePropRules(broker, new FixedTime(Wednesday));
+        propRules.SaveConfig(new SavePropAccountConfigRequest
+        {
+            Enabled = true, Account = "FT1", Firm = PropFirm.Ftmo, Programme = PropProgramme.TwoStepChallenge,
+            AccountType = PropAccountType.Standard, InitialCapital = 100_000m,
+        });
+        var orders = new OrderManager(broker, Fake<ICacheManager>.Create().Object, NullLogger<OrderManager>.Instance, propRules);
+        var order = new PlaceOrderRequest { Contract = Aapl, Account = "FT1", Action = OrderAction.Buy, OrderType = OrderType.Market, Quantity = 10, TimeInForce = TimeInForce.Ioc };
+
+        var refusal = await Assert.ThrowsAsync<DrabeTiaBadRequestException>(() => orders.PlaceOrderAsync(order));
+
+        Assert.Contains(PropRuleValidationCodes.PRVC_022.GetValidationMessage(), refusal.Message);
+        Assert.DoesNotContain(nameof(IBrokerClient.PlaceOrderAsync), brokerCalls.Calls);
+        Assert.False(propRules.CheckOrder(new PlaceOrderRequest { Contract = Aapl, Account = "DU1", Action = OrderAction.Buy, Quantity = 10 }).IsBlocked);
+    }
+
+    [Fact]
+    public void The_trade_journal_matches_a_buy_and_a_sell_into_one_closed_round_trip()
+    {
+        var time = new FixedTime(Wednesday);
+        var journal = new TradeJournalManager(Fake<IBrokerClient>.Create().Object, Fake<IAccountManager>.Create().Object,
+            new MemoryTradeJournalRepository(), time, NullLogger<TradeJournalManager>.Instance);
+        ExecutionDto Fill(string id, string side, double price, int minutes) => new()
+        {
+            ExecId = id, Account = "DU1", Broker = BrokerKind.InteractiveBrokers, ConId = Aapl.ConId, Symbol = "AAPL", SecurityType = "STK",
+            Side = side, Shares = 10, Price = price, Commission = 1, Time = Wednesday.AddHours(-2).AddMinutes(minutes),
+        };
+
+        Assert.Equal(2, journal.ImportExecutions([Fill("e1", "BOT", 100, 0), Fill("e2", "SLD", 105, 30)]));
+        var day = journal.GetDayPerformance(journal.Today, "DU1");
+
+        var trade = Assert.Single(day.Trades);
+        Assert.Equal((100.0, 105.0, 50.0, 48.0), (trade.EntryPrice, trade.ExitPrice!.Value, trade.GrossPnl, trade.NetPnl));
+        Assert.Equal(0, day.OpenTrades);
+    }
+
+    [Fact]
+    public void Account_performance_takes_deposits_out_of_the_daily_return()
+    {
+        var history = new MemoryAccountHistoryRepository();
+        var performance = new AccountPerformanceManager(Fake<IConnectionManager>.Create().Object, Fake<IAccountManager>.Create().Object,
+            history, Fake<IMessageLogManager>.Create().Object, new FixedTime(Wednesday), NullLogger<AccountPerformanceManager>.Instance);
+        var monday = new DateOnly(2026, 3, 16);
+
+        performance.ImportFlexHistory(
+            [new FlexNavDto { Account = "DU1", Date = monday, Total = 10_000m }, new FlexNavDto { Account = "DU1", Date = monday.AddDays(1), Total = 10_250m }],
+            [new FlexCashFlowDto { Account = "DU1", Date = monday.AddDays(1), TransactionId = "t1", Kind = CashMovementKind.Deposit, Amount = 200 }],
+            []);
+        var days = performance.GetHistory("DU1");
+
+        Assert.Equal(50, days.Single(x => x.Date == monday.AddDays(1)).DailyPnl);
+        Assert.Equal(50.0 / 10_200 * 100, AccountPerformanceHelpers.GetPeriodReturn(days, monday, monday.AddDays(1)).Percent!.Value, 6);
+        Assert.Equal(2, history.Get("DU1").Days.Count);
+    }
+
+    [Fact]
+    public async Task An_economic_release_stat_measures_the_move_in_the_fifteen_minutes_after_the_release()
+    {
+        var release = new DateTimeOffset(2026, 3, 18, 12, 30, 0, TimeSpan.Zero);
+        var (broker, brokerFake) = Fake<IBrokerClient>.Create();
+        brokerFake.Answers[nameof(IBrokerClient.GetBarsAsync)] = args => Task.FromResult<IReadOnlyList<BarDto>>(
+            (ChartTimeframe)args[1]! == ChartTimeframe.OneMinute
+                ? [.. Enumerable.Range(-10, 40).Select(i => Bar(release.AddMinutes(i), i < 0 ? 100 : 101))]
+                : []);
+        var time = new FixedTime(Wednesday);
+        var chart = new ChartManager(broker, Fake<ICacheManager>.Create().Object, Fake<IMarketDataManager>.Create().Object, time, NullLogger<ChartManager>.Instance);
+        var stats = new CalendarStatsManager(chart, time, NullLogger<CalendarStatsManager>.Instance);
+
+        var result = await stats.GetReleaseStatsAsync(new GetEconomicReleaseStatsRequest
+        {
+            Contract = Aapl,
+            Release = new EconomicReleaseDto { Date = DateOnly.FromDateTime(release.UtcDateTime), TimeText = "08:30", Country = "US", Name = "CPI" },
+        });
+
+        Assert.Equal(release, result.Moment);
+        Assert.Equal(100, result.ReferencePrice);
+        Assert.Equal(1.0, result.Change15Percent!.Value, 6);
+        Assert.False(result.IsOutsideHours);
+    }
+
+    private static BarDto Bar(DateTimeOffset time, double close) => new() { Time = time, Open = close, High = close, Low = close, Close = close, Volume = 100 };
+
+    [Fact]
+    public void A_news_alert_keyword_matches_a_fresh_headline_and_plays_the_news_sound_once()
+    {
+        var settings = new MemorySettingsRepository();
+        settings.Settings.General.NewsAlertKeywords = "merger";
+        settings.Settings.General.NewsAlertSound = true;
+        var settingsManager = new SettingsManager(settings, Fake<IIbkrApiClient>.Create().Object, NullLogger<SettingsManager>.Instance);
+        var watchlists = new WatchlistManager(settings, Fake<IContractManager>.Create().Object, NullLogger<WatchlistManager>.Instance);
+        var (sound, soundCalls) = Fake<ISoundPlayer>.Create();
+        var alerts = new NewsAlertManager(settingsManager, watchlists, sound, new FixedTime(Wednesday), NullLogger<NewsAlertManager>.Instance);
+        NewsHeadlineDto Headline(string text, int minutesAgo) => new() { Headline = text, Time = Wednesday.AddMinutes(-minutesAgo) };
+
+        int matches = alerts.OnHeadlines([Headline("Acme agrees merger with Initech", 1), Headline("Mergers slow down", 1), Headline("Old merger news", 60)]);
+
+        Assert.Equal(1, matches);
+        Assert.Equal([nameof(ISoundPlayer.PlayNews)], soundCalls.Calls);
+    }
+
+    [Fact]
+    public void A_price_alert_fires_once_when_the_price_crosses_its_level()
+    {
+        var repository = new MemoryPriceAlertRepository();
+        var (messages, _) = Fake<IMessageLogManager>.Create();
+        var alerts = new PriceAlertManager(repository, Fake<IMarketDataManager>.Create().Object, messages, new FixedTime(Wednesday), NullLogger<PriceAlertManager>.Instance);
+        alerts.Create(new CreatePriceAlertRequest { Contract = Aapl, Price = 105, CurrentPrice = 100 });
+        string id = Aapl.GetInstrumentId();
+
+        Assert.Empty(alerts.OnPrice(id, 104.9));
+        var fired = Assert.Single(alerts.OnPrice(id, 105.2));
+        Assert.Empty(alerts.OnPrice(id, 106));
+
+        Assert.Equal(105.2, fired.TriggerPrice);
+        Assert.Equal(Wednesday, repository.Saved.Single().TriggeredAt);
+    }
+}
