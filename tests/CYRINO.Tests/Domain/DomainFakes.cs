@@ -99,3 +99,11 @@ public static class DomainHost
 
     public static void UseValidators() => _ = Scanned.Value;
 }
+
+public class MemoryLicenseRepository : ILicenseRepository
+{
+    public LicenseEntity? License { get; private set; }
+    public LicenseEntity Get() => License!;
+    public void Save(LicenseEntity license) => License = license;
+    public void Delete() => License = null;
+}

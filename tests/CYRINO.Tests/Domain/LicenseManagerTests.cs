@@ -1,0 +1,48 @@
+using CYRINO.Contracts.Dtos.AppAccount;
+using CYRINO.Contracts.Enums;
+using CYRINO.Contracts.Interfaces.IManagers;
+using CYRINO.Contracts.Interfaces.IProcesses;
+using CYRINO.Contracts.Requests.License;
+using CYRINO.Domain.Managers;
+using CYRINO.Polar;
+using CYRINO.Tests.WebClients;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace CYRINO.Tests.Domain;
+
+/// <summary>Classes that start the web stand-in and set LT_SERVICES_URL run one after another.</summary>
+[CollectionDefinition(Name)]
+public class WebServicesCollection
+{
+    public const string Name = "WebServices";
+}
+
+[Collection(WebServicesCollection.Name)]
+public class LicenseManagerTests(WebServicesFixture services) : IClassFixture<WebServicesFixture>
+{
+    [Fact]
+    public async Task The_licence_stays_closed_when_the_licence_server_refuses_the_key()
+    {
+        DomainHost.UseValidators();
+        Assert.StartsWith("http://127.0.0.1:", services.BaseUrl);
+        var (updater, updaterFake) = Fake<IAppUpdater>.Create();
+        updaterFake.Answers["get_CurrentVersion"] = _ => "1.4.0";
+        var (account, accountFake) = Fake<IAppAccountManager>.Create();
+        accountFake.Answers[nameof(IAppAccountManager.CheckLicenseKeyAsync)] = _ => Task.FromResult(new AccountKeyCheckResultDto { IsAccepted = true });
+        accountFake.Answers[nameof(IAppAccountManager.GetUsername)] = _ => "trader@example.com";
+        var repository = new MemoryLicenseRepository();
+        LicenseManager Create(PolarApiClient client) => new(client, repository, account, updater, TimeProvider.System, NullLogger<LicenseManager>.Instance);
+
+        // As the program builds it, the client has no organization and the gate stops at once.
+        Assert.Equal(LicenseStartStep.Failed, (await Create(new PolarApiClient(PolarApiClient.CreateHttpClient())).StartAsync()).Step);
+
+        var licence = Create(new PolarApiClient(PolarApiClient.CreateHttpClient(), Guid.NewGuid().ToString()));
+        var result = await licence.ActivateAsync(new ActivateLicenseRequest { Key = "WS-1234-5678" });
+
+        Assert.True(licence.IsRequired);
+        Assert.False(result.IsActivated);
+        Assert.False(result.IsUnreachable);
+        Assert.False(licence.Status.IsLicensed);
+        Assert.Null(repository.License);
+    }
+}
