@@ -253,7 +253,7 @@ public static class ChartTemplateHelpers
     /// Reading accepts any casing, comments and trailing commas. Writing leaves out null fields,
     /// and enums are written as names.
     /// </summary>
-    private static readonly System.Text.Json.JsonSerializerOptions FileJsonOptions = new()
+    internal static readonly System.Text.Json.JsonSerializerOptions FileJsonOptions = new()
     {
         WriteIndented = true,
         PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.CamelCase,
