@@ -10,14 +10,11 @@ using Microsoft.Extensions.Logging.Abstractions;
 
 namespace CYRINO.Tests.Domain;
 
-/// <summary>Classes that start the web stand-in and set LT_SERVICES_URL run one after another.</summary>
-[CollectionDefinition(Name)]
-public class WebServicesCollection
-{
-    public const string Name = "WebServices";
-}
+/// <summary>Runs alone: the web stand-in fixture sets LT_SERVICES_URL for the whole process.</summary>
+[CollectionDefinition("LicenseServer", DisableParallelization = true)]
+public class LicenseServerCollection;
 
-[Collection(WebServicesCollection.Name)]
+[Collection("LicenseServer")]
 public class LicenseManagerTests(WebServicesFixture services) : IClassFixture<WebServicesFixture>
 {
     [Fact]

@@ -19,7 +19,6 @@ using CYRINO.Yahoo;
 namespace CYRINO.Tests.WebClients;
 
 /// <summary>Each client once against the web stand-in, reached through LT_SERVICES_URL (clients built without a logger).</summary>
-[Collection(CYRINO.Tests.Domain.WebServicesCollection.Name)]
 public sealed class WebClientTests(WebServicesFixture services) : IClassFixture<WebServicesFixture>
 {
     private static readonly DateOnly Today = DateOnly.FromDateTime(DateTime.UtcNow);
