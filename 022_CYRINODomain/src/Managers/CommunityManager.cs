@@ -88,9 +88,6 @@ public class CommunityManager : ICommunityManager, IDisposable
       return CommunityHelpers.Map(result, x => x as IReadOnlyList<CommunityDto>);
    }
 
-   public Task<CommunityResultDto<CommunityMeDto>> GetMeAsync(CancellationToken cancellationToken = default) =>
-      CommunityHelpers.SendAsync(_appAccountManager, (token, ct) => _apiClient.GetMeAsync(token, ct), cancellationToken);
-
    public async Task<CommunityResultDto<CommunityDto>> CreateAsync(CreateCommunityRequest request, CancellationToken cancellationToken = default)
    {
       request.Validate();
@@ -153,6 +150,14 @@ public class CommunityManager : ICommunityManager, IDisposable
    #endregion
 
    #region Tags
+
+   public Task<CommunityResultDto<CommunityMeDto>> GetMeAsync(CancellationToken cancellationToken = default)
+   {
+      return CommunityHelpers.SendAsync(
+         _appAccountManager,
+         (token, ct) => _apiClient.GetMeAsync(token, ct),
+         cancellationToken);
+   }
 
    public async Task<CommunityResultDto<IReadOnlyList<CommunityTagDto>>> GetTagsAsync(CancellationToken cancellationToken = default)
    {
