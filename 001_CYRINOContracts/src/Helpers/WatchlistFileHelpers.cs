@@ -1,4 +1,5 @@
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using CYRINO.Contracts.DtoMappings.Contracts;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Watchlists;
@@ -7,104 +8,138 @@ using CYRINO.Contracts.Requests.Watchlists;
 
 namespace CYRINO.Contracts.Helpers;
 
-/// <summary>Watchlist export files (JSON) and plain symbol lists.</summary>
-public static class WatchlistFileHelpers
+/// <summary>
+/// Watchlist files: the JSON export of one watchlist (items, pins, custom columns and their
+/// cells), or plain text with one symbol per entry.
+/// </summary>
+public static partial class WatchlistFileHelpers
 {
-    public const string Format = "Watchlist";
+    public const string Format = "LimitlessTrading.Watchlist";
 
-    private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web) { WriteIndented = true };
-
-    public static string Serialize(WatchlistEntity watchlist) => JsonSerializer.Serialize(new WatchlistFileEntity
+    public static string GetFileName(string name)
     {
-        Format = Format,
-        Version = 1,
-        Name = watchlist.Name,
-        Columns = [.. watchlist.Columns.Select(x => x.Name)],
-        Items = [.. watchlist.Items.Select(item =>
-        {
-            var contract = new ContractDtoMapper().ToMapped(item);
-            int pin = watchlist.Pinned.FindIndex(x => x.IsPinOf(contract));
-            return new WatchlistFileItemEntity
-            {
-                Contract = item,
-                Pin = pin < 0 ? null : pin,
-                Values = watchlist.Columns.Select(c => (c.Name, Cell: c.Cells.FirstOrDefault(x => x.IsCellOf(contract))))
-                    .Where(x => x.Cell != null).ToDictionary(x => x.Name, x => x.Cell!.Value),
-            };
-        })],
-    }, JsonOptions);
+        HashSet<char> invalid = Path.GetInvalidFileNameChars().Concat(['/', '\\', ':', '*', '?', '"', '<', '>', '|']).ToHashSet();
+        string safe = new(name.Trim().Select(x => invalid.Contains(x) ? '_' : x).ToArray());
+        return $"{(safe.Length > 0 ? safe : "watchlist")}.json";
+    }
 
-    /// <summary>False for binary content (NUL or other control characters than whitespace).</summary>
-    public static bool IsText(string content) => !content.Any(x => char.IsControl(x) && !char.IsWhiteSpace(x));
+    public static string Serialize(WatchlistEntity watchlist)
+    {
+        ContractDtoMapper mapper = new();
+        return JsonSerializer.Serialize(new WatchlistFileEntity
+        {
+            Format = Format,
+            Version = 1,
+            Name = watchlist.Name,
+            Columns = watchlist.Columns.Select(x => x.Name).ToList(),
+            Items = watchlist.Items.Select(item =>
+            {
+                ContractDto contract = mapper.ToMapped(item);
+                int pin = watchlist.Pinned.FindIndex(x => x.IsPinOf(contract));
+                return new WatchlistFileItemEntity
+                {
+                    Contract = item,
+                    Pin = pin < 0 ? null : pin,
+                    Values = watchlist.Columns
+                        .Select(column => (column.Name, Cell: column.Cells.FirstOrDefault(x => x.IsCellOf(contract))))
+                        .Where(x => !string.IsNullOrEmpty(x.Cell?.Value))
+                        .GroupBy(x => x.Name)
+                        .ToDictionary(x => x.Key, x => x.First().Cell!.Value),
+                };
+            }).ToList(),
+        }, ChartTemplateHelpers.FileJsonOptions);
+    }
+
+    /// <summary>False for content with control characters other than line breaks and tabs, such as a binary file.</summary>
+    public static bool IsText(string content) => !content.Any(x => char.IsControl(x) && x is not ('\r' or '\n' or '\t'));
 
     public static bool IsJson(string content) => content.TrimStart().StartsWith('{');
 
-    /// <summary>Null when the JSON is malformed.</summary>
+    /// <summary>Null for malformed JSON.</summary>
     public static WatchlistFileEntity? Parse(string content)
     {
-        try { return JsonSerializer.Deserialize<WatchlistFileEntity>(content, JsonOptions); }
+        try { return JsonSerializer.Deserialize<WatchlistFileEntity>(content, ChartTemplateHelpers.FileJsonOptions); }
         catch (JsonException) { return null; }
     }
 
-    public static ImportWatchlistRequest ToRequest(this WatchlistFileEntity file) => new()
+    public static ImportWatchlistRequest ToRequest(this WatchlistFileEntity file)
     {
-        Format = file.Format,
-        Name = file.Name,
-        Columns = file.Columns ?? [],
-        Items = [.. (file.Items ?? []).Select(x => new WatchlistImportItemDto
+        ContractDtoMapper mapper = new();
+        return new ImportWatchlistRequest
         {
-            Contract = x?.Contract == null ? null : new ContractDtoMapper().ToMapped(x.Contract),
-            Pin = x?.Pin,
-            Values = x?.Values ?? new Dictionary<string, string>(),
-        })],
-    };
-
-    /// <summary>True when importing needs symbol lookups: a symbol list, or a file with an entry not resolved yet.</summary>
-    public static bool NeedsLookup(string content) =>
-        !IsJson(content) || Parse(content)?.Items?.Any(x => x?.Contract == null || !new ContractDtoMapper().ToMapped(x.Contract).IsResolved()) != false;
-
-    /// <summary>The entry's symbol, else its 1-based position.</summary>
-    public static string DescribeItem(ContractDto? contract, int index) =>
-        string.IsNullOrWhiteSpace(contract?.Symbol) ? $"Entry {index + 1}" : contract.Symbol.Trim();
-
-    public static string JoinSymbols(IReadOnlyList<string> symbols, int max) =>
-        string.Join(", ", symbols.Take(max)) + (symbols.Count > max ? $" and {symbols.Count - max} more" : string.Empty);
-
-    public static WatchlistEntity ToEntity(ImportWatchlistRequest request, string name)
-    {
-        var items = request.Items.Where(x => x.Contract != null).ToList();
-        return new WatchlistEntity
-        {
-            Name = name,
-            Items = [.. items.Select(x => new ContractEntityMapper().ToMapped(x.Contract))],
-            Pinned = [.. items.Where(x => x.Pin != null).OrderBy(x => x.Pin).Select(x => WatchlistHelpers.CreatePin(x.Contract))],
-            Columns = [.. request.Columns.Where(x => !string.IsNullOrWhiteSpace(x)).Distinct(StringComparer.OrdinalIgnoreCase).Select(column => new WatchlistColumnEntity
+            Format = file.Format,
+            Name = file.Name,
+            Columns = file.Columns ?? [],
+            Items = (file.Items ?? []).Where(x => x is not null).Select(x => new WatchlistImportItemDto
             {
-                Name = column.Trim(),
-                Cells = [.. items.Where(x => x.Values.TryGetValue(column, out var value) && value.Length > 0)
-                    .Select(x => WatchlistHelpers.CreateCell(x.Contract, x.Values[column]))],
-            })],
+                Contract = x.Contract is null ? new ContractDto() : mapper.ToMapped(x.Contract),
+                Pin = x.Pin,
+                Values = x.Values ?? [],
+            }).ToList(),
         };
     }
 
-    /// <summary>The file's own name when it has one, else the file name without its extension.</summary>
-    public static string GetImportName(string? name, string fileName) =>
-        !string.IsNullOrWhiteSpace(name) ? name.Trim()
-        : Path.GetFileNameWithoutExtension(fileName).Trim() is { Length: > 0 } stem ? stem : "Imported";
-
-    /// <summary>Symbols separated by line breaks, commas, semicolons, tabs or spaces, upper-cased, first occurrence kept.</summary>
-    public static IReadOnlyList<string> ParseSymbols(string content) =>
-        [.. content.Split([',', ';', '\n', '\r', '\t', ' '], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-            .Select(x => x.ToUpperInvariant()).Distinct()];
-
-    /// <summary>A ticker: letters, digits, '.', '-', '/' or '^', at most 12 characters.</summary>
-    public static bool IsValidSymbol(string symbol) =>
-        symbol.Length is > 0 and <= 12 && symbol.All(x => char.IsAsciiLetterOrDigit(x) || x is '.' or '-' or '/' or '^');
-
-    public static string GetFileName(string watchlistName)
+    /// <summary>The items in file order; pins in their saved order; one column per name with its non-empty cells.</summary>
+    public static WatchlistEntity ToEntity(ImportWatchlistRequest request, string name)
     {
-        var invalid = Path.GetInvalidFileNameChars().Concat(['/', '\\', ':', '*', '?', '"', '<', '>', '|']).ToHashSet();
-        string name = new([.. watchlistName.Trim().Select(x => invalid.Contains(x) ? '_' : x)]);
-        return $"{(name.Length > 0 ? name : "watchlist")}.json";
+        ContractEntityMapper mapper = new();
+        return new WatchlistEntity
+        {
+            Name = name,
+            Items = request.Items.Select(x => mapper.ToMapped(x.Contract)).ToList(),
+            Pinned = request.Items.Where(x => x.Pin is not null).OrderBy(x => x.Pin).Select(x => WatchlistHelpers.CreatePin(x.Contract)).ToList(),
+            Columns = request.Columns.Distinct().Select(column => new WatchlistColumnEntity
+            {
+                Name = column,
+                Cells = request.Items
+                    .Where(x => x.Values.TryGetValue(column, out string? value) && !string.IsNullOrEmpty(value))
+                    .Select(x => WatchlistHelpers.CreateCell(x.Contract, x.Values[column]))
+                    .ToList(),
+            }).ToList(),
+        };
     }
+
+    /// <summary>The file's own name, else the file name without its extension.</summary>
+    public static string GetImportName(string? name, string fileName)
+    {
+        string result = string.IsNullOrWhiteSpace(name) ? Path.GetFileNameWithoutExtension(fileName).Trim() : name.Trim();
+        return result.Length > 0 ? result : "Watchlist";
+    }
+
+    /// <summary>How a not-found entry is named: its symbol, or its position when it has none.</summary>
+    public static string DescribeItem(ContractDto? contract, int index)
+    {
+        string symbol = contract is null ? string.Empty : contract.LocalSymbol is { Length: > 0 } local ? local : contract.Symbol;
+        return string.IsNullOrWhiteSpace(symbol) ? $"item {index + 1}" : symbol.Trim();
+    }
+
+    public static string JoinSymbols(IEnumerable<string> symbols, int max)
+    {
+        List<string> list = symbols.ToList();
+        string joined = string.Join(", ", list.Take(max));
+        return list.Count > max ? $"{joined} and {list.Count - max} more" : joined;
+    }
+
+    /// <summary>Symbols separated by line breaks, commas, semicolons or tabs; lines starting with # are skipped.</summary>
+    public static IReadOnlyList<string> ParseSymbols(string content)
+    {
+        return content.Split(['\r', '\n', ',', ';', '\t'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+            .Where(x => !x.StartsWith('#'))
+            .Distinct(StringComparer.OrdinalIgnoreCase)
+            .ToList();
+    }
+
+    public static bool IsValidSymbol(string symbol) => SymbolRegex().IsMatch(symbol);
+
+    /// <summary>Whether an import must search symbols: a text file, or a JSON file with an unresolved item.</summary>
+    public static bool NeedsLookup(string content)
+    {
+        if (!IsJson(content))
+            return true;
+        ContractDtoMapper mapper = new();
+        return Parse(content)?.Items?.Any(x => x?.Contract is null || !mapper.ToMapped(x.Contract).IsResolved()) == true;
+    }
+
+    [GeneratedRegex(@"^[A-Za-z0-9][A-Za-z0-9.\-/ ]{0,19}$")]
+    private static partial Regex SymbolRegex();
 }

@@ -51,7 +51,7 @@ namespace CYRINO.Domain.Validators.Settings
                 return SettingsValidationCodes.InvalidLayoutFile.GetValidationMessage();
             }
 
-            if (file.Format != LayoutFileHelpers.Format)
+            if (file.Format != "LimitlessTrading.Layout")
             {
                 return SettingsValidationCodes.LayoutFileWrongFormat.GetValidationMessage();
             }
