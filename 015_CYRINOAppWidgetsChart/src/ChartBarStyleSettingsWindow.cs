@@ -6,6 +6,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using CYRINO.App.Controls;
 using CYRINO.Contracts.Dtos.Charts;
+using CYRINO.Contracts.Enums;
 
 namespace CYRINO.App.Widgets.Chart;
 
@@ -21,6 +22,34 @@ public sealed class ChartBarStyleSettingsWindow : AppWindow
 	private readonly Control[] _atrRow;
 	private readonly Control[] _fixedRow;
 	private readonly Control[] _percentRow;
+
+	public ChartBarStyleSettingsWindow(ChartBarStyleSettingsDto settings, Action<ChartBarStyleSettingsDto> apply)
+	{
+		_apply = apply;
+		Title = "Box size & reversal";
+		Width = 380;
+		SizeToContent = SizeToContent.Height;
+		WindowStartupLocation = WindowStartupLocation.CenterOwner;
+		KeyDown += OnKeyDown;
+
+		_mode = new ComboBox { ItemsSource = new[] { "ATR", "Fixed value", "Percent of price" }, HorizontalAlignment = HorizontalAlignment.Stretch };
+		_mode.SelectionChanged += OnModeChanged;
+		_atrLength = Whole(1, 500);
+		_boxSize = Decimal(0.00000001, 1_000_000, "0.########");
+		_boxPercent = Decimal(0.001, 100, "0.###");
+		_reversal = Whole(1, 20);
+		_lineBreak = Whole(1, 20);
+
+		var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,160"), ColumnSpacing = 12, RowSpacing = 6 };
+		AddRow(grid, "Box size from", _mode);
+		_atrRow = AddRow(grid, "ATR length", _atrLength);
+		_fixedRow = AddRow(grid, "Box size", _boxSize);
+		_percentRow = AddRow(grid, "Box size (%)", _boxPercent);
+		AddRow(grid, "Reversal (boxes)", _reversal);
+		AddRow(grid, "Line break count", _lineBreak);
+		Content = new StackPanel { Margin = new Thickness(16), Children = { grid, BuildButtons() } };
+		ShowSettings(settings);
+	}
 
 	/// <summary>
 	/// The format "0" shows whole numbers only; callers cast the decimal Value to int when

@@ -7,12 +7,21 @@ using Avalonia.Controls;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Helpers;
-using CYRINO.Widgets.Avalonia.Core;
 
 namespace CYRINO.App.Widgets.Chart;
 
 public partial class ChartTitleView : UserControl
 {
+    public ChartTitleView()
+    {
+        InitializeComponent();
+        DataContextChanged += OnDataContextChanged;
+        KeyDown += OnKeyDown;
+        TimeframeMenu.Opening += OnTimeframeMenuOpening;
+        PeriodMenu.Opening += OnPeriodMenuOpening;
+        BarStyleMenu.Opening += OnBarStyleMenuOpening;
+    }
+
     /// <summary>
     /// Handles keyboard shortcuts for the toolbox toggle
     /// </summary>

@@ -1,3 +1,4 @@
+using CYRINO.Contracts.Enums;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 

@@ -8,8 +8,6 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
-using CYRINO.App.Contracts.Widgets.Chart;
-using CYRINO.App.Widgets.Chart.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace CYRINO.App.Widgets.Chart;

@@ -3,33 +3,22 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
-using CYRINO.App.Context;
 using CYRINO.App.Helpers;
 using CYRINO.App.ViewModels;
-using CYRINO.App.Widgets.Chart.Widgets;
-using CYRINO.App.Widgets.Chart.ViewModels.Chart;
 using CYRINO.App.Workspace;
 using CYRINO.Contracts;
 using CYRINO.Contracts.Dtos.Calendar;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Indicators;
-using CYRINO.Contracts.Dtos.Links;
 using CYRINO.Contracts.Dtos.MarketData;
 using CYRINO.Contracts.Dtos.Settings;
-using CYRINO.Contracts.Dtos.Workspace;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Helpers;
 using CYRINO.Contracts.Interfaces.IManagers;
 using CYRINO.Contracts.Requests.Calendar;
-using LT.Widgets.Contracts.Extensions;
-using CYRINO.Contracts.Requests.Workspace;
-using DrabeTia.Exceptions.Extensions;
-using DrabeTia.Validation.Extensions;
 using CYRINO.Contracts.Requests.Contracts;
 using CYRINO.Contracts.Requests.Indicators;
-using CYRINO.Contracts.Requests.Links;
-using CYRINO.Contracts.Requests.MarketData;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 
@@ -37,50 +26,6 @@ namespace CYRINO.App.Widgets.Chart;
 
 public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILinkable, ITickerTitled, INotifyPropertyChanged, ITickerDropTarget, IWidgetSources
 {
-    /// <summary>
-    /// Starts the quote stream without awaiting it and always reports success; failures surface
-    /// later through the quick-quote error state.
-    /// </summary>
-    private bool StartQuickQuotes()
-    {
-        _= RunAsync();
-        return true;
-
-        async Task RunAsync()
-        {
-            try
-            {
-                await foreach (var quote in _marketDataManager.SubscribeQuotesAsync(contract, token, QuoteExtras.None, "Chart quick trade").ConfigureAwait(false))
-                {
-                    feed.Latest.Set(quote);
-                    // Only the first quote after a publish posts to the UI thread; later quotes
-                    // just overwrite Latest until the posted flag is cleared, so a fast feed
-                    // cannot flood the dispatcher.
-                    if (Interlocked.Exchange(ref feed.Posted, 1) == 0) 
-                        Dispatcher.UIThread.Post(() => feed.Published());
-                }
-            }
-            catch (OperationCanceledException ex)
-            {
-                LogHelpers.LogCancelled(Logger, ex, nameof(StartQuickQuotes));
-            }
-            catch (Exception ex)
-            {
-                LogHelpers.LogCaught(Logger, ex, LogLevel.Warning, nameof(StartQuickQuotes));
-                var message = ErrorMessageHelpers.ToUserMessage(ex);
-                Dispatcher.UIThread.Post(() =>
-                {
-                    // A newer feed may have replaced this one before the post ran; its state must
-                    // not be overwritten by a stale error.
-                    if (!ReferenceEquals(_quickFeed, feed)) return;
-                    _quickQuote = null;
-                    _quickQuoteError = message;
-                    ShowQuickQuote();
-                });
-            }
-        }
-    }
-
     private async Task LoadEconomicEventsAsync(DateOnly from, DateOnly to, CancellationToken cancellationToken)
     {
         // The list is published before loading so each batch added below shows up in the same
@@ -154,12 +99,8 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
         if (cancellationToken.IsCancellationRequested) return;
 
         var failedAt = _timeProvider.GetUtcNow();
-        // FailedAt and the rebuild run on the UI thread together, so bars after the failure time
-        // are rebuilt from the current candles.
-        Dispatcher.UIThread.Post(() =>
-        {
-            footprint.FailedAt = failedAt;
-            footprint.Rebuild(Candles, FootprintLevels, FootprintTimeframe);
-        });
+        // Marked on the UI thread, so bars after the failure time are rebuilt from the current
+        // candles.
+        Dispatcher.UIThread.Post(() => footprint.SetLiveFailed(failedAt));
     }
 }

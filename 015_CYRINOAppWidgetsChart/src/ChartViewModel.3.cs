@@ -2,37 +2,22 @@ using System;
 using System.Collections.Concurrent;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using CYRINO.App.Dialogs;
 using CYRINO.App.Helpers;
+using CYRINO.App.Stores;
 using CYRINO.App.ViewModels;
 using CYRINO.App.Widgets;
-using CYRINO.App.Widgets.Tradeline;
 using CYRINO.App.Workspace;
-using CYRINO.Contracts.Abstractions;
-using CYRINO.Contracts.Adapters;
 using CYRINO.Contracts.Constants;
-using CYRINO.Contracts.Dtos.Alerts;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Executions;
-using CYRINO.Contracts.Dtos.Financials;
 using CYRINO.Contracts.Dtos.Orders;
 using CYRINO.Contracts.Dtos.Performance;
 using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Enums;
-using CYRINO.Contracts.Events.Charts;
 using CYRINO.Contracts.Helpers;
-using CYRINO.Contracts.Requests.Alerts;
 using CYRINO.Contracts.Requests.Charts;
-using CYRINO.Contracts.Requests.Financials;
 using CYRINO.Contracts.Requests.Orders;
-using CYRINO.Contracts.Results.Alerts;
-using CYRINO.Contracts.Results.Charts;
-using CYRINO.Contracts.Results.Financials;
-using CYRINO.Contracts.Streams.Accounts;
-using CYRINO.Contracts.Streams.Financials;
-using CYRINO.Contracts.Streams.Positions;
-using CYRINO.Contracts.Utilities;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
@@ -120,7 +105,7 @@ public partial class ChartViewModel
     /// Gets the series loaded from the backend (backdrop to the drawing tools).
     /// </summary>
     [ObservableProperty]
-    private IReadOnlyList<BarDto>? _bars;
+    private IReadOnlyList<BarDto>? _bars = [];
     [ObservableProperty]
     private bool _isIntraday;
 

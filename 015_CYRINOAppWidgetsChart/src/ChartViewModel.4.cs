@@ -26,7 +26,7 @@ namespace CYRINO.App.Widgets.Chart;
 public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILinkable, ITickerTitled, ITickerDropTarget, IWidgetSources
 {
     [ObservableProperty]
-    public partial IReadOnlyList<IndicatorResultDto> IndicatorResults { get; set; }
+    public partial IReadOnlyList<IndicatorResultDto> IndicatorResults { get; set; } = [];
 
     [ObservableProperty]
     public partial string? IndicatorSearch { get; set; }

@@ -13,13 +13,11 @@ using CYRINO.App.Helpers;
 using CYRINO.App.ViewModels;
 using CYRINO.App.Workspace;
 using CYRINO.Contracts.Constants;
-using CYRINO.Contracts.Dtos.Bars;
 using CYRINO.Contracts.Dtos.ChartDrawings;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Helpers;
 using CYRINO.Contracts.Requests.ChartDrawings;
-using CYRINO.Contracts.Responses.Bars;
 using Microsoft.Extensions.Logging;
 
 namespace CYRINO.App.Widgets.Chart;

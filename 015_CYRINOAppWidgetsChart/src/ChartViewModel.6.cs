@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using CYRINO.App.Componentization.Integrations;
 using CYRINO.App.Helpers;
 using CYRINO.App.Stores;
 using CYRINO.App.ViewModels;
@@ -413,7 +412,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, IWid
     [ObservableProperty] public partial bool ShowEconomicEvents { get; set; }
     public IReadOnlyList<WidgetSourceDto> Sources =>
     [
-        WidgetSourceHelpers.CreateBroker(ActiveBroker, IsConnected, required: true),
+        WidgetSourceHelpers.CreateBroker(ActiveBroker, IsConnected, isRequired: true),
         WidgetSourceHelpers.CreateNasdaqEconomicEvents()
     ];
     /// <summary>

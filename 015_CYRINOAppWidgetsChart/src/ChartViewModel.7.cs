@@ -61,7 +61,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ITic
 				null;
 		if (_footprintUnavailable is not null)
 		{
-			_ = _status.Rebuild();
+			_status.Rebuild();
 			return;
 		}
 
@@ -116,7 +116,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ITic
 					}
 
 					FootprintVersion++;
-					_ = _status.Rebuild();
+					_status.Rebuild();
 				});
 
 		Footprint = footprint;
@@ -128,7 +128,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ITic
 			_ = footprint.SetVisible(visible.From, visible.To);
 		}
 
-		_ = _status.Rebuild();
+		_status.Rebuild();
 
 		// The live stream runs beside the backfill rather than after it, so trades arriving during
 		// paging aren't missed; the same token stops both.
@@ -158,7 +158,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ITic
 			_ = BackfillFootprintAsync(request, footprint, load.Token);
 		}
 
-		_ = _status.Rebuild();
+		_status.Rebuild();
 	}
 
 	/// <summary>
@@ -237,7 +237,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ITic
 		// overwrite the current note.
 		if (ReferenceEquals(Footprint, footprint))
 		{
-			_ = _status.Rebuild();
+			_status.Rebuild();
 		}
 	}
 
@@ -260,7 +260,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ITic
 		footprint.AddRecorded(day, []);
 		foreach (var range in ranges)
 		{
-			foreach (var slice in FootprintTapeHelpers.Slice(range))
+			foreach (var slice in FootprintTapeHelpers.Slice(range, 1000))
 			{
 				if (cancellationToken.IsCancellationRequested)
 				{
@@ -662,6 +662,19 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ITic
 		}
 
 		UpdateOrderLines();
+	}
+
+	private void UpdateOrderLines()
+	{
+		var instrumentId = _contract is null ? string.Empty : ContractHelpers.GetInstrumentId(_contract);
+		var account = _accountStore.SelectedAccount;
+		(string Id, double Price)? pending = _pendingMove is { } move ? (move.LineId, move.Price) : null;
+		OrderLines = [.. ChartOrderHelpers.GetOrderLines(_openOrders.Orders, instrumentId, account, _orderManager.GetModifyBlockReason, pending),
+			.. ChartOrderHelpers.GetProtectionLines(_positions.Values, instrumentId, account, Capabilities, pending)];
+		if (instrumentId.Length > 0)
+		{
+			LoadOrderTick(_contract);
+		}
 	}
 
 	private void LoadOrderTick(ContractDto contract)

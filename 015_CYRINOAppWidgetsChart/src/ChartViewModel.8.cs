@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DrabeTia.Validation.Contracts;
 using CYRINO.App.Helpers;
-using CYRINO.App.Services;
 using CYRINO.App.Stores;
 using CYRINO.App.ViewModels;
 using CYRINO.App.Workspace;
@@ -15,7 +14,6 @@ using CYRINO.Contracts.Dtos.MarketData;
 using CYRINO.Contracts.Dtos.Orders;
 using CYRINO.Contracts.Dtos.Positions;
 using CYRINO.Contracts.Dtos.Settings;
-using CYRINO.Contracts.Dtos.TradeLog;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Enums.ValidationCodes;
 using CYRINO.Contracts.Helpers;
@@ -87,7 +85,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
     {
         return _openOrders.Orders.FirstOrDefault(x =>
         {
-            return ChartOrderHelpers.GetLineId(x) == lineId ||
+            return ChartOrderHelpers.GetLineId(x, false) == lineId ||
                    ChartOrderHelpers.GetLineId(x, true) == lineId;
         });
     }
@@ -636,12 +634,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
         {
             try
             {
-                var stream = Manager.GetLevelOneQuotesAsync(_connectionId,
-                    new ContractSubscriptionDto
-                    {
-                        Contract = contract
-                    },
-                    token).ConfigureAwait(false);
+                var stream = _marketDataManager.SubscribeQuotesAsync(contract, token, QuoteExtras.None, "Chart quick trade").ConfigureAwait(false);
 
                 await foreach (var quote in stream)
                 {
@@ -649,7 +642,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
                     // thread at a time. Posted goes from 0 to 1 when a flush is posted, so a burst
                     // of quotes leads to a single UI update that reads whatever quote is latest
                     // then.
-                    feed.Latest.Offer(quote);
+                    feed.Latest.Set(quote);
                     if (Interlocked.Exchange(ref feed.Posted, 1) == 0)
                     {
                         Dispatcher.UIThread.Post(() => FlushQuickQuote(feed));
@@ -663,6 +656,16 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
             catch (Exception ex)
             {
                 Logger.LogCaught(ex, LogLevel.Warning, nameof(StartQuickQuotes));
+                var message = ErrorMessageHelpers.ToUserMessage(ex);
+                Dispatcher.UIThread.Post(() =>
+                {
+                    // A newer feed may have replaced this one before the post ran; its state must
+                    // not be overwritten by a stale error.
+                    if (!ReferenceEquals(_quickFeed, feed)) return;
+                    _quickQuote = null;
+                    _quickQuoteError = message;
+                    ShowQuickQuote();
+                });
             }
         }, token);
     }

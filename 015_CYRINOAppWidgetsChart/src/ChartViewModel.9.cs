@@ -431,7 +431,7 @@ public partial class ChartViewModel
 
     #region Templates
 
-    public ObservableCollection<ChartTemplateItemViewModel> Templates { get; }
+    public ObservableCollection<ChartTemplateItemViewModel> Templates { get; } = new();
 
     public bool HasTemplates =>
         Templates.Count > 0;

@@ -14,6 +14,9 @@ namespace CYRINO.App.Widgets.Chart;
 /// </summary>
 public partial class ChartViewModel
 {
+	private ChartDrawingToolItem? _drawingModeItem;
+	private IReadOnlyList<ChartDrawingToolGroup>? _drawingToolGroups;
+
 	#region Observable Properties
 
 	/// <summary>

@@ -24,15 +24,6 @@ public partial class ChartViewModel
 {
 	#region Fields
 
-	/// <summary>
-	/// Computations off the UI thread, one at a time; a result landing where inputs moved relative to the chart re-schedules instead of flashing stale indicators.
-	/// </summary>
-	private bool _computing;
-
-	/// <summary>
-	/// Whether a new computation is wanted while one is in flight.
-	/// </summary>
-	private bool _computePending;
 
 	#endregion
 

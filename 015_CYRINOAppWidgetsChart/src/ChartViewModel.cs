@@ -37,7 +37,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
     /// </summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasTriggeredAlerts))]
-    private IReadOnlyList<PriceAlertDto> _alerts;
+    private IReadOnlyList<PriceAlertDto> _alerts = [];
 
     private IReadOnlyList<BarDto> _cleanedFrom;
     private IReadOnlyList<BarDto> _cleaned;
@@ -57,13 +57,13 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
     private readonly TimeProvider _timeProvider;
     private readonly DispatcherTimer _computeTimer;
     private readonly DispatcherTimer _templateSaveTimer;
-    private List<IndicatorInstanceDto> _indicators;
+    private List<IndicatorInstanceDto> _indicators = IndicatorHelpers.GetNewChartIndicators();
     private bool _computing;
     private bool _computePending;
     private bool _disposed;
     private readonly AccountStore _accountStore;
     private readonly ZonedText _status;
-    private readonly Dictionary<string, PositionDto> _positions;
+    private readonly Dictionary<string, PositionDto> _positions = new();
     private int _tradesQueued;
     private CancellationTokenSource _load;
     private ContractDto _contract;
@@ -92,8 +92,8 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
     private readonly IEconomicEventManager _economicEventManager;
     private readonly ChartEconomicEventStore _economicEventStore;
     private CancellationTokenSource _economicLoad;
-    private List<EconomicReleaseDto> _economicReleases;
-    private (DateOnly, DateOnly, bool)? _economicRange;
+    private List<EconomicReleaseDto> _economicReleases = [];
+    private (DateOnly From, DateOnly To, bool Complete)? _economicRange;
     private bool _economicLoading;
     private DateOnly? _economicReachedDay;
     private string _economicError;
@@ -102,7 +102,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
     private CancellationTokenSource _footprintLoad;
     private GetBarsRequest _footprintRequest;
     private ChartFootprint _footprintPaging;
-    private (DateTimeOffset, DateTimeOffset)? _footprintVisible;
+    private (DateTimeOffset From, DateTimeOffset To)? _footprintVisible;
     private string _footprintLiveError;
     private string _footprintQuotesError;
     private string _footprintUnavailable;

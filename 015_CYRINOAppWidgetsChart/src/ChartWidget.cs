@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using CYRINO.Contracts.Enums;
-using CYRINO.App.Widgets.Chart.Widgets;
 using CYRINO.App.Workspace;
 
 namespace CYRINO.App.Widgets.Chart;

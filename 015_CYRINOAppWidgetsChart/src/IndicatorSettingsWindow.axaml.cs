@@ -46,7 +46,7 @@ public sealed class IndicatorSettingsWindow : AppWindow {
 		};
 
 		var root = new StackPanel { Margin = new Thickness(16), Spacing = 8 };
-		if (!string.IsNullOrEmpty(definition.File)) root.Children.Add(BuildFileRow(definition.File));
+		if (!string.IsNullOrEmpty(definition.FilePath)) root.Children.Add(BuildFileRow(definition.FilePath));
 		else root.Children.Add(new TextBlock {
 			Text = "No editable script file is associated with this indicator.",
 			Classes = { "secondary" },
@@ -54,7 +54,7 @@ public sealed class IndicatorSettingsWindow : AppWindow {
 		});
 		if (definition.Diagnostics.Count > 0 || !string.IsNullOrEmpty(definition.Error)) root.Children.Add(BuildErrors(definition));
 		// With no instance, an empty one is built so every input starts at its default.
-		if (definition.Inputs.Count > 0) root.Children.Add(BuildInputs(definition, instance ?? new IndicatorInstanceDto(definition.Name, new(), true)));
+		if (definition.Inputs.Count > 0) root.Children.Add(BuildInputs(definition, instance ?? new IndicatorInstanceDto { DefinitionId = definition.Id }));
 		root.Children.Add(_error);
 		root.Children.Add(BuildButtons());
 		Content = new ScrollViewer { Content = root, MaxHeight = 560, HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled };

@@ -4,7 +4,6 @@ using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Threading;
 using CYRINO.App.Controls;
-using CYRINO.Contracts.Dtos.Charting;
 using CYRINO.Contracts.Dtos.Indicators;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Helpers;

@@ -2,9 +2,9 @@ using Avalonia.Controls;
 
 namespace CYRINO.App.Widgets.Chart;
 
-public partial class ChartView : UserControl
+public partial class ChartFibLevelRow : UserControl
 {
-    public ChartView()
+    public ChartFibLevelRow()
     {
         // Loads the row's markup, whose bindings all read from the DataContext.
         this.InitializeComponent();

@@ -1,0 +1,6 @@
+namespace CYRINO.Contracts.Enums;
+
+public enum ChartTool
+{
+    Alert,
+}
