@@ -18,7 +18,7 @@ public partial class WatchlistColumnOptionViewModel : ObservableObject
     /// <summary>
     /// A known or custom column.
     /// </summary>
-    public WatchlistColumnOptionViewModel(WatchlistViewModel owner, WatchlistSortColumn column, string name, WatchlistColumnItemViewModel? custom)
+    public WatchlistColumnOptionViewModel(WatchlistViewModel owner, WatchlistSortColumn column, string name, WatchlistColumnItemViewModel? custom = null)
     {
         _owner = owner;
         _column = column;

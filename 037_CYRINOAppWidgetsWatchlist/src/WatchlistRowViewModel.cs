@@ -130,6 +130,8 @@ public partial class WatchlistRowViewModel : ViewModelBase
 	[NotifyPropertyChangedFor(nameof(IsPinned))]
 	public partial int? PinIndex { get; set; }
 
+	public bool IsPinned => PinIndex is not null;
+
 	[ObservableProperty]
 	public partial IReadOnlyList<WatchlistCellViewModel> Cells { get; set; }
 

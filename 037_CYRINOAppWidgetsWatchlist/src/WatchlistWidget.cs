@@ -8,7 +8,7 @@ namespace CYRINO.App.Widgets.Watchlist;
 
 public class WatchlistWidget : IWidgetDefinition
 {
-    public WorkspaceTool Tool => WorkspaceTool.Chart;
+    public WorkspaceTool Tool => WorkspaceTool.Watchlist;
     public WidgetCategory Category => WidgetCategory.Ibkr;
     public WidgetSourceMode SourceMode => WidgetSourceMode.DefaultBroker;
     public string Title => "Watchlist";
