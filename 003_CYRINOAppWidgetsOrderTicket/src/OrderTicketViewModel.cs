@@ -894,7 +894,7 @@ public partial class OrderTicketViewModel : ConnectedViewModelBase, ILinkable
 
         TimeInForces.Clear();
         foreach (TimeInForce timeInForce in allowed)
-            TimeInForces.Add(new Choice<TimeInForce>(timeInForce, OrderHelpers.DescribeTimeInForce(timeInForce)));
+            TimeInForces.Add(new Choice<TimeInForce>(timeInForce, OrderHelpers.DescribeTimeInForce(timeInForce, null)));
 
         TimeInForce? newDefault = GetDefaultTimeInForce(allowed);
         SelectedTimeInForce = TimeInForces.FirstOrDefault(x => x.Value == keep)
