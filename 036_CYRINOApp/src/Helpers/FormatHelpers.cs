@@ -13,7 +13,7 @@ public static class FormatHelpers
     /// Values below 1 in magnitude get four decimals, e.g. 0.1234 rather than 0.12; 1234.5 shows as
     /// 1,234.50.
     /// </summary>
-    public static string Price(double? value) => value is { } number ? number.ToString(Math.Abs(number) < 1 ? "#,0.0000" : "#,0.00", CultureInfo.CurrentCulture) : Empty;
+    public static string Price(this double? value) => value is { } number ? number.ToString(Math.Abs(number) < 1 ? "#,0.0000" : "#,0.00", CultureInfo.CurrentCulture) : Empty;
 
     public static string ExactPrice(double? value) => value is { } number ? CYRINO.Contracts.Helpers.OrderHelpers.FormatPrice(number) : Empty;
 
@@ -21,20 +21,20 @@ public static class FormatHelpers
 
     public static string WholeNumber(decimal? value) => value is { } number ? number.ToString("#,0", CultureInfo.CurrentCulture) : Empty;
 
-    public static string Money(double? value) => value is { } number ? number.ToString("#,0.00", CultureInfo.CurrentCulture) : Empty;
+    public static string Money(this double? value) => value is { } number ? number.ToString("#,0.00", CultureInfo.CurrentCulture) : Empty;
 
-    public static string Money(decimal? value) => value is { } number ? number.ToString("#,0.00", CultureInfo.CurrentCulture) : Empty;
+    public static string Money(this decimal? value) => value is { } number ? number.ToString("#,0.00", CultureInfo.CurrentCulture) : Empty;
 
     /// <summary>
     /// The third section makes exactly zero print as 0.00 with no sign.
     /// </summary>
-    public static string SignedMoney(double? value) => value is { } number ? number.ToString("+#,0.00;-#,0.00;0.00", CultureInfo.CurrentCulture) : Empty;
+    public static string SignedMoney(this double? value) => value is { } number ? number.ToString("+#,0.00;-#,0.00;0.00", CultureInfo.CurrentCulture) : Empty;
 
     /// <summary>
     /// The quoted percent sign is literal, so the value is not multiplied by 100; 1.5 shows as
     /// +1.50%.
     /// </summary>
-    public static string SignedPercent(double? value) => value is { } number ? number.ToString("+0.00'%';-0.00'%';0.00'%'", CultureInfo.CurrentCulture) : Empty;
+    public static string SignedPercent(this double? value) => value is { } number ? number.ToString("+0.00'%';-0.00'%';0.00'%'", CultureInfo.CurrentCulture) : Empty;
 
     public static string Quantity(decimal? value) => value is { } number ? number.ToString("#,0.####", CultureInfo.CurrentCulture) : Empty;
 
@@ -54,7 +54,7 @@ public static class FormatHelpers
     /// <summary>
     /// Negative values fall through to the plain format since the patterns only match upward.
     /// </summary>
-    public static string MarketCap(double? value) => value switch
+    public static string MarketCap(this double? value) => value switch
     {
         null => Empty,
         >= 1e12 => $"{value.Value / 1e12:0.00}T",
