@@ -1,5 +1,3 @@
-using System.Diagnostics.CodeAnalysis;
-
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 
@@ -8,10 +6,8 @@ using CYRINO.Contracts.Dtos.Orders;
 
 namespace CYRINO.App.Widgets.Orders;
 
-public class OrdersView : UserControl
+public partial class OrdersView : UserControl
 {
-	internal DataGrid OrdersGrid;
-
 	public OrdersView()
 	{
 		InitializeComponent();
@@ -60,15 +56,5 @@ public class OrdersView : UserControl
 		}
 
 		viewModel.EditOrderCommand.Execute(dto);
-	}
-
-	[ExcludeFromCodeCoverage]
-	public void InitializeComponent(bool loadXaml = true)
-	{
-		if (loadXaml)
-		{
-			global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-		}
-		OrdersGrid = this.FindNameScope()?.Find<global::Avalonia.Controls.DataGrid>("OrdersGrid");
 	}
 }
