@@ -6,6 +6,7 @@ public interface IPriceAlertAlarmManager
 {
     event Action? Changed;
     IReadOnlyList<PriceAlertDto> GetPending();
+    void OnTriggered(PriceAlertDto alert);
     void Dismiss(string id);
     void DismissAll();
 }

@@ -6,6 +6,7 @@ namespace CYRINO.Contracts.Interfaces.IManagers;
 public interface IPriceAlertManager
 {
     event Action AlertsChanged;
+    event Action<PriceAlertDto> AlertTriggered;
     IReadOnlyList<PriceAlertDto> GetAlerts();
     IReadOnlyList<PriceAlertDto> GetAlerts(string instrumentId);
     PriceAlertDto Create(CreatePriceAlertRequest request);

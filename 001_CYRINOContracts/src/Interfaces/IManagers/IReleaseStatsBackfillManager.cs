@@ -7,4 +7,5 @@ public interface IReleaseStatsBackfillManager
     string ReferenceTicker { get; }
     void Watch(object owner, IReadOnlyList<EconomicEventKeyDto> events);
     void Unwatch(object owner);
+    Task RunAsync(CancellationToken cancellationToken);
 }

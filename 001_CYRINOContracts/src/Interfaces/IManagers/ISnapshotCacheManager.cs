@@ -7,5 +7,6 @@ public interface ISnapshotCacheManager
 {
     void Save<T>(CacheType type, string key, T value);
     void Flush(CacheType type, string key);
+    void FlushAll();
     CachedDto<T>? GetStale<T>(CacheType type, string key);
 }
