@@ -3,6 +3,7 @@ using CYRINO.App.Logging;
 using CYRINO.App.Services;
 using CYRINO.App.Shell;
 using CYRINO.App.Stores;
+using CYRINO.App.ViewModels;
 using CYRINO.App.Widgets.ConnectionBar;
 using CYRINO.App.Widgets.CtraderLogin;
 using CYRINO.App.Widgets.Gateway;
@@ -60,7 +61,7 @@ using TradingPageViewModel = CYRINO.App.Pages.TradingPage.TradingPageViewModel;
 
 namespace CYRINO.App;
 
-public static class Program
+public class Program
 {
     public static IServiceProvider? Services { get; private set; }
 
@@ -94,7 +95,7 @@ public static class Program
         AppLogging.RegisterCrashHandlers();
         // The migration ran before logging existed, so its result and any error are written only
         // now.
-        AppLogging.WriteAppDataMigration(appDataMigration.Result, appDataMigration.Error);
+        AppLogging.WriteAppDataMigration(appDataMigration.Result, appDataMigration.Exception);
 
         // Stays false unless the whole ordered shutdown finishes inside the timeout; a throw
         // anywhere in the try also leaves it false.

@@ -12,7 +12,6 @@ using CYRINO.App.Workspace;
 using CYRINO.Contracts.Dtos.Orders;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Interfaces.IManagers;
-using LT.Widgets.Core;
 using Avalonia.LogicalTree;
 
 using Avalonia;

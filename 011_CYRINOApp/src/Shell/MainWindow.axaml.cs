@@ -20,7 +20,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
-using LimitlessWorkstation.TelemetryViewer;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -644,7 +643,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         switch (await WorkspaceWindow.AskCloseAsync(this,
                     WorkspaceWindowHelpers.GetCloseDetail(true, windows.Windows.FirstOrDefault()?.Name, windows.Windows.Count + 1)))
         {
-            case ConfirmChoice.First:
+            case ConfirmChoice.Confirm:
                 // The extra windows may have closed while the dialog was open, and then the app
                 // simply closes.
                 if (windows.Windows.Count > 0)
@@ -657,7 +656,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
                     CloseApplication();
                 }
                 break;
-            case ConfirmChoice.Second:
+            case ConfirmChoice.Alternative:
                 CloseApplication();
                 break;
         }

@@ -30,14 +30,14 @@ public partial class MainWindow : AppWindow, IFullscreenHost
     /// </summary>
     private void InitializeComponent()
     {
-        Bind(TitleProperty, new Binding("WindowTitle"));
+        Bind(TitleProperty, new Binding("Title"));
         Width = 1440;
         Height = 900;
         MinWidth = 1100;
         MinHeight = 680;
         WindowStartupLocation = WindowStartupLocation.CenterScreen;
         ScalesSizeWithUi = false;
-        this.BindClass("flush", new Binding("Appearance.FlushLayout"), null!);
+        this.BindClass("flush", new Binding("Appearance.IsFlush"), null!);
 
         TitleBarLeftContent = BuildMenuButton();
         TitleBarRightContent = BuildTitleBarRight();
@@ -48,7 +48,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         layout.Children.Add(BuildBrokerBanner());
 
         Page = new TradingPageView { Name = "Page" };
-        Page.Bind(DataContextProperty, new Binding("TradingPage"));
+        Page.Bind(DataContextProperty, new Binding("CurrentPage"));
         layout.Children.Add(Page);
 
         FullscreenLayer = new Border { Name = "FullscreenLayer", Padding = new Thickness(8), IsVisible = false };
@@ -76,7 +76,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         menu.Items.Add(MenuEntry("Menu.NewWindow", "New window", "MenuNewWindowIcon", command: "NewWindowCommand", gesture: "Ctrl+Shift+N"));
 
         var widgets = new WidgetsMenuItem();
-        widgets.Bind(WidgetsMenuItem.CapabilitiesProperty, new Binding("Session.Capabilities"));
+        widgets.Bind(WidgetsMenuItem.CapabilitiesProperty, new Binding("Broker.Capabilities"));
         widgets.ToolClicked += OnToolClicked;
         widgets.FullscreenClicked += OnFullscreenClicked;
         menu.Items.Add(widgets);
@@ -84,7 +84,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         menu.Items.Add(MenuEntry("Menu.ExportLayout", "Export layout…", "MenuExportIcon", click: OnExportLayoutClick));
         menu.Items.Add(MenuEntry("Menu.ImportLayout", "Import layout…", "MenuImportIcon", click: OnImportLayoutClick));
         menu.Items.Add(new Separator());
-        menu.Items.Add(MenuEntry(null, "Check for updates", "MenuUpdateIcon", command: "Updates.CheckForUpdatesCommand"));
+        menu.Items.Add(MenuEntry(null, "Check for updates", "MenuUpdateIcon", command: "Update.CheckCommand"));
         menu.Items.Add(MenuEntry("Menu.PatchNotes", "Patch notes", "MenuPatchNotesIcon", click: OnPatchNotesClick));
         menu.Items.Add(MenuEntry("Menu.Tutorial", "Tutorial", "MenuTutorialIcon", click: OnTutorialClick));
         menu.Items.Add(MenuEntry("Menu.ReportIssue", "Report an issue…", "MenuTicketIcon", click: OnOpenTicketClick));
@@ -133,27 +133,27 @@ public partial class MainWindow : AppWindow, IFullscreenHost
     private StackPanel BuildTitleBarRight()
     {
         var headline = new TextBlock { FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap };
-        headline.Bind(TextBlock.TextProperty, new Binding("Headline"));
+        headline.Bind(TextBlock.TextProperty, new Binding("VersionsText"));
 
         var whatsNew = new HyperlinkButton { Padding = new Thickness(0), Content = "What's new" };
         // The link shows only while ReleaseNotesUrl is non-null. An empty string still counts as
         // non-null and keeps it visible.
-        whatsNew.Bind(Visual.IsVisibleProperty, new Binding("ReleaseNotesUrl") { Converter = ObjectConverters.IsNotNull });
+        whatsNew.Bind(Visual.IsVisibleProperty, new Binding("ReleasePageUrl") { Converter = ObjectConverters.IsNotNull });
         whatsNew.Click += OnReleaseNotesClick;
 
         var progress = new ProgressBar();
         progress.Bind(Visual.IsVisibleProperty, new Binding("IsDownloading"));
-        progress.Bind(RangeBase.ValueProperty, new Binding("DownloadProgress"));
+        progress.Bind(RangeBase.ValueProperty, new Binding("Progress"));
 
         var error = new TextBlock { TextWrapping = TextWrapping.Wrap };
         BindResource(error, TextBlock.ForegroundProperty, "NegativeBrush");
-        error.Bind(Visual.IsVisibleProperty, new Binding("Error") { Converter = ObjectConverters.IsNotNull });
-        error.Bind(TextBlock.TextProperty, new Binding("Error"));
+        error.Bind(Visual.IsVisibleProperty, new Binding("ErrorText") { Converter = ObjectConverters.IsNotNull });
+        error.Bind(TextBlock.TextProperty, new Binding("ErrorText"));
 
         var detail = new TextBlock { TextWrapping = TextWrapping.Wrap };
         detail.Classes.Add("secondary");
-        detail.Bind(Visual.IsVisibleProperty, new Binding("Detail") { Converter = ObjectConverters.IsNotNull });
-        detail.Bind(TextBlock.TextProperty, new Binding("Detail"));
+        detail.Bind(Visual.IsVisibleProperty, new Binding("CannotInstallReason") { Converter = ObjectConverters.IsNotNull });
+        detail.Bind(TextBlock.TextProperty, new Binding("CannotInstallReason"));
 
         var install = new Button { HorizontalAlignment = HorizontalAlignment.Right, Content = "Install and restart" };
         install.Classes.Add("accent");
@@ -163,7 +163,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         // Everything in the update flyout binds relative to the "Updates" object, so paths there
         // such as "Headline" and "InstallCommand" are members of Updates, not of the window's
         // root.
-        updatePanel.Bind(DataContextProperty, new Binding("Updates"));
+        updatePanel.Bind(DataContextProperty, new Binding("Update"));
 
         var update = new Button
         {
@@ -172,16 +172,16 @@ public partial class MainWindow : AppWindow, IFullscreenHost
             Flyout = new Flyout { Placement = PlacementMode.BottomEdgeAlignedRight, Content = updatePanel },
         };
         update.Classes.Add("update");
-        update.Bind(Visual.IsVisibleProperty, new Binding("Updates.IsBadgeVisible"));
-        update.Bind(ContentControl.ContentProperty, new Binding("Updates.BadgeText"));
+        update.Bind(Visual.IsVisibleProperty, new Binding("Update.IsVisible"));
+        update.Bind(ContentControl.ContentProperty, new Binding("Update.ButtonText"));
 
         var shown = new PathIcon { Data = IconData("PrivacyShownIcon") };
         // The "!" prefix negates the bound value, so exactly one of the two icons is visible for a
         // given IsHidden value.
-        shown.Bind(Visual.IsVisibleProperty, new Binding("!Privacy.IsHidden"));
+        shown.Bind(Visual.IsVisibleProperty, new Binding("!Privacy.IsSensitiveHidden"));
 
         var hidden = new PathIcon { Data = IconData("PrivacyHiddenIcon") };
-        hidden.Bind(Visual.IsVisibleProperty, new Binding("Privacy.IsHidden"));
+        hidden.Bind(Visual.IsVisibleProperty, new Binding("Privacy.IsSensitiveHidden"));
 
         var privacy = new ToggleButton
         {
@@ -190,9 +190,9 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         };
         AutomationProperties.SetAutomationId(privacy, "Main.Privacy");
         privacy.Classes.Add("privacy");
-        // This is a two-way binding: toggling the button writes Privacy.IsHidden, which in turn
+        // This is a two-way binding: toggling the button writes Privacy.IsSensitiveHidden, which in turn
         // swaps the icons above.
-        privacy.Bind(ToggleButton.IsCheckedProperty, new Binding("Privacy.IsHidden"));
+        privacy.Bind(ToggleButton.IsCheckedProperty, new Binding("Privacy.IsSensitiveHidden"));
         ToolTip.SetTip(privacy, "Hide sensitive values (accounts, balances, P&L, quantities)");
 
         return new StackPanel { Orientation = Orientation.Horizontal, Children = { update, privacy } };
@@ -205,7 +205,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         // edge. The connection, accounts and market-data group fills what remains.
         DockPanel.SetDock(status, Dock.Right);
         status.Classes.Add("secondary");
-        status.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        status.Bind(TextBlock.TextProperty, new Binding("CurrentTimeText"));
 
         var uiScale = new ComboBox { Margin = new Thickness(0, 0, 12, 0), VerticalAlignment = VerticalAlignment.Center };
         DockPanel.SetDock(uiScale, Dock.Right);
@@ -224,12 +224,12 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         var accounts = new SensitiveTextBlock { VerticalAlignment = VerticalAlignment.Center };
         accounts.Classes.Add("secondary");
         AutomationProperties.SetAutomationId(accounts, "StatusBar.Accounts");
-        accounts.Bind(TextBlock.TextProperty, new Binding("AccountsSummary"));
+        accounts.Bind(TextBlock.TextProperty, new Binding("AccountsText"));
 
         var marketData = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         marketData.Classes.Add("secondary");
         AutomationProperties.SetAutomationId(marketData, "StatusBar.MarketData");
-        marketData.Bind(TextBlock.TextProperty, new Binding("MarketDataSummary"));
+        marketData.Bind(TextBlock.TextProperty, new Binding("MarketDataText"));
 
         var streams = new Button
         {
@@ -258,12 +258,12 @@ public partial class MainWindow : AppWindow, IFullscreenHost
     private DockPanel BuildMarketDataStreams()
     {
         var title = new TextBlock { FontWeight = FontWeight.SemiBold };
-        title.Bind(TextBlock.TextProperty, new Binding("MarketDataSummary"));
+        title.Bind(TextBlock.TextProperty, new Binding("MarketDataText"));
 
         var hint = new TextBlock { TextWrapping = TextWrapping.Wrap };
         hint.Classes.Add("secondary");
         hint.Bind(Visual.IsVisibleProperty, new Binding("HasMarketDataStreams"));
-        hint.Bind(TextBlock.TextProperty, new Binding("MarketDataStreamsHint"));
+        hint.Bind(TextBlock.TextProperty, new Binding("MarketDataOwnersText"));
 
         var empty = new TextBlock { Text = "No market data streams open." };
         empty.Classes.Add("secondary");
@@ -311,13 +311,13 @@ public partial class MainWindow : AppWindow, IFullscreenHost
     private Border BuildNotice()
     {
         var link = new HyperlinkButton { Padding = new Thickness(0), VerticalAlignment = VerticalAlignment.Center };
-        link.Bind(ContentControl.ContentProperty, new Binding("LinkText"));
-        link.Bind(HyperlinkButton.NavigateUriProperty, new Binding("LinkUri"));
-        link.Bind(Visual.IsVisibleProperty, new Binding("ShowLinks"));
+        link.Bind(ContentControl.ContentProperty, new Binding("RenewText"));
+        link.Bind(HyperlinkButton.NavigateUriProperty, new Binding("RenewUri"));
+        link.Bind(Visual.IsVisibleProperty, new Binding("ShowLicenseLinks"));
 
         var manage = new HyperlinkButton { Padding = new Thickness(0), VerticalAlignment = VerticalAlignment.Center, Content = "Manage subscription" };
-        manage.Bind(HyperlinkButton.NavigateUriProperty, new Binding("ManageSubscriptionUri"));
-        manage.Bind(Visual.IsVisibleProperty, new Binding("ShowLinks"));
+        manage.Bind(HyperlinkButton.NavigateUriProperty, new Binding("PortalUri"));
+        manage.Bind(Visual.IsVisibleProperty, new Binding("ShowLicenseLinks"));
 
         var dismiss = new Button { VerticalAlignment = VerticalAlignment.Center, Content = "✕" };
         dismiss.Classes.Add("tool");
@@ -334,14 +334,14 @@ public partial class MainWindow : AppWindow, IFullscreenHost
             TextWrapping = TextWrapping.Wrap,
         };
         BindResource(message, TextBlock.ForegroundProperty, "NegativeBrush");
-        message.Bind(TextBlock.TextProperty, new Binding("Message"));
+        message.Bind(TextBlock.TextProperty, new Binding("Text"));
 
         // actions is added before message so the right-docked actions take their width first, and
         // the message wraps in whatever width is left.
         var body = new DockPanel { Children = { actions, message } };
         // The notice body binds relative to "Notice", while the outer border reads Notice.IsShown
         // from the window root.
-        body.Bind(DataContextProperty, new Binding("Notice"));
+        body.Bind(DataContextProperty, new Binding("LicenseBanner"));
 
         var border = new Border
         {
@@ -352,7 +352,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         DockPanel.SetDock(border, Dock.Top);
         BindResource(border, Border.BackgroundProperty, "PanelBackground");
         BindResource(border, Border.BorderBrushProperty, "NegativeBrush");
-        border.Bind(Visual.IsVisibleProperty, new Binding("Notice.IsShown"));
+        border.Bind(Visual.IsVisibleProperty, new Binding("LicenseBanner.IsVisible"));
         return border;
     }
 
@@ -366,7 +366,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         var action = new Button { VerticalAlignment = VerticalAlignment.Center };
         action.Classes.Add("accent");
         AutomationProperties.SetAutomationId(action, "Onboarding.BannerAction");
-        action.Bind(ContentControl.ContentProperty, new Binding("Onboarding.BannerActionText"));
+        action.Bind(ContentControl.ContentProperty, new Binding("Onboarding.BrokerBannerAction"));
         action.Click += OnBrokerBannerClick;
 
         var buttons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { changeBroker, action } };
@@ -379,7 +379,7 @@ public partial class MainWindow : AppWindow, IFullscreenHost
             TextWrapping = TextWrapping.Wrap,
         };
         AutomationProperties.SetAutomationId(text, "Onboarding.BannerText");
-        text.Bind(TextBlock.TextProperty, new Binding("Onboarding.BannerText"));
+        text.Bind(TextBlock.TextProperty, new Binding("Onboarding.BrokerBannerText"));
 
         var border = new Border
         {
@@ -390,8 +390,25 @@ public partial class MainWindow : AppWindow, IFullscreenHost
         DockPanel.SetDock(border, Dock.Top);
         BindResource(border, Border.BackgroundProperty, "PanelBackground");
         BindResource(border, Border.BorderBrushProperty, "TutorialHighlightBrush");
-        border.Bind(Visual.IsVisibleProperty, new Binding("Onboarding.IsBannerVisible"));
+        border.Bind(Visual.IsVisibleProperty, new Binding("Onboarding.IsBrokerBannerVisible"));
         return border;
+    }
+
+    private static Grid BuildMarketDataStreamRow(MarketDataStreamRowViewModel row)
+    {
+        var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("2*,1.2*,1.6*,70,60"), Margin = new Thickness(0, 2) };
+        string[] cells = [row.ContractText, row.KindText, row.OwnerText, row.SinceText];
+        for (var i = 0; i < cells.Length; i++)
+        {
+            var cell = new TextBlock { Text = cells[i], TextTrimming = TextTrimming.CharacterEllipsis };
+            Grid.SetColumn(cell, i);
+            grid.Children.Add(cell);
+        }
+        var age = new TextBlock { HorizontalAlignment = HorizontalAlignment.Right };
+        age.Bind(TextBlock.TextProperty, new Binding(nameof(MarketDataStreamRowViewModel.AgeText)));
+        Grid.SetColumn(age, 4);
+        grid.Children.Add(age);
+        return grid;
     }
 
     /// <summary>

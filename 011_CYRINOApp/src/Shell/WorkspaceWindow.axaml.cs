@@ -191,16 +191,16 @@ public partial class WorkspaceWindow : AppWindow, IFullscreenHost
     {
         // The count passed is one more than the registry holds; the shown code does not say which
         // windows it counts.
-        var choice = await AskCloseAsync(this, WorkspaceWindowHelpers.GetCloseDetail(save: false, saveError: null, _windows!.Windows.Count + 1));
+        var choice = await AskCloseAsync(this, WorkspaceWindowHelpers.GetCloseDetail(false, string.Empty, _windows!.Windows.Count + 1));
 
-        if (choice == ConfirmChoice.First)
+        if (choice == ConfirmChoice.Confirm)
         {
             // Set before Close, so the re-entered OnClosing skips the question and stores and
             // discards the window.
             _closeConfirmed = true;
             Close();
         }
-        else if (choice == ConfirmChoice.Second && Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop
+        else if (choice == ConfirmChoice.Alternative && Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop
             && desktop.MainWindow is MainWindow main)
         {
             main.CloseApplication();

@@ -10,7 +10,7 @@ namespace CYRINO.App.Shell;
 /// The root view model of a workspace window: the identity and placement of the window plus the commands the window menus and
 /// the workspace's keyboard handling drive.
 /// </summary>
-public class WorkspaceWindowViewModel : ViewModelBase
+public partial class WorkspaceWindowViewModel : ViewModelBase
 {
     #region Fields
 

@@ -5,7 +5,6 @@ using Avalonia.Markup.Xaml;
 using CYRINO.App.Controls;
 using CYRINO.App.Shell;
 using CYRINO.Contracts.Enums;
-using CYRINO.Widgets.Core;
 
 namespace CYRINO.App.Workspace;
 

@@ -1,4 +1,3 @@
-using CYRINO.App.Widgets.Products;
 using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Enums;
 using Avalonia.Media;

@@ -431,7 +431,7 @@ public partial class WorkspaceView : UserControl
          // corner, scaled to pixels.
          double x = screen.X - DetachOffsetX * renderScaling;
          double y = screen.Y - 16 * renderScaling;
-         Dispatcher.UIThread.Post(() => _viewModel.MoveViewToWindow(view, x, y));
+         Dispatcher.UIThread.Post(() => _viewModel.DetachView(view, x, y));
          return;
       }
 
@@ -443,7 +443,7 @@ public partial class WorkspaceView : UserControl
          return;
       }
 
-      Dispatcher.UIThread.Post(() => _viewModel.MoveView(view, to, target.Slot));
+      Dispatcher.UIThread.Post(() => _viewModel.MoveViewTo(view, to, target.Slot));
    }
 
    ViewDropTarget GetViewDropTarget(PixelPoint screen)

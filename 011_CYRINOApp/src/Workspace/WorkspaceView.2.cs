@@ -4,7 +4,7 @@ using Avalonia.Layout;
 
 namespace CYRINO.App.Workspace;
 
-public class WorkspaceView : UserControl
+public partial class WorkspaceView : UserControl
 {
     /// <summary>
     /// Template builds a new horizontal StackPanel on each use, so item lists never share one

@@ -17,8 +17,6 @@ using CYRINO.App.Helpers;
 using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Helpers;
-using CYRINO.Icons;
-using CYRINO.Widgets.Core;
 
 namespace CYRINO.App.Workspace;
 
@@ -487,7 +485,7 @@ public partial class WorkspaceView : UserControl
         drag.Started += p => ShowDropTarget(Widget(), p);
         drag.Moved += p => ShowDropTarget(Widget(), p);
         drag.Cancelled += EndDragFeedback;
-        drag.Dropped += p => OnDragDropped(Widget(), null, null, p);
+        drag.Dropped += p => OnDragDropped(Widget(), default, icon, p);
         _iconDrags.Add(icon, drag);
     }
 

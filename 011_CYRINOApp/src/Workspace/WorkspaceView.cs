@@ -69,7 +69,7 @@ public partial class WorkspaceView : UserControl
 
         LeftIcons = Register(new ItemsControl(), "LeftIcons");
         LeftStrip.Child = LeftIcons;
-        LeftIcons.Bind(ItemsControl.ItemsSourceProperty, new Binding("LeftDockItems"));
+        LeftIcons.Bind(ItemsControl.ItemsSourceProperty, new Binding("Left"));
 
         LeftHost = Register(new Border(), "LeftHost");
         LayoutGrid.Children.Add(LeftHost);
@@ -136,7 +136,7 @@ public partial class WorkspaceView : UserControl
         emptyHint.TextAlignment = TextAlignment.Center;
         AutomationProperties.SetAutomationId(emptyHint, "Workspace.EmptyHint");
         emptyHint.Text = "No widgets in this view.\nOpen one from the menu, or drag one here by its header.";
-        emptyHint.Bind(Visual.IsVisibleProperty, new Binding("!HasWidgets"));
+        emptyHint.Bind(Visual.IsVisibleProperty, new Binding("!HasCenterWidgets"));
 
         // Bottom dock
         BottomSplitter = Register(new GridSplitter(), "BottomSplitter");
@@ -158,11 +158,11 @@ public partial class WorkspaceView : UserControl
         BottomStrip.Classes.Add("strip");
         BottomStrip.Classes.Add("horizontal");
         BottomStrip.BorderThickness = new Thickness(0, 1, 0, 0);
-        BottomStrip.Bind(Visual.IsVisibleProperty, new Binding("HasBottomDockItems"));
+        BottomStrip.Bind(Visual.IsVisibleProperty, new Binding("HasBottomWidgets"));
 
         BottomIcons = Register(new ItemsControl(), "BottomIcons");
         BottomStrip.Child = BottomIcons;
-        BottomIcons.Bind(ItemsControl.ItemsSourceProperty, new Binding("BottomDockItems"));
+        BottomIcons.Bind(ItemsControl.ItemsSourceProperty, new Binding("Bottom"));
         BottomIcons.ItemsPanel = CreateBottomIconsPanelTemplate();
 
         // Right dock
@@ -188,7 +188,7 @@ public partial class WorkspaceView : UserControl
 
         RightIcons = Register(new ItemsControl(), "RightIcons");
         RightStrip.Child = RightIcons;
-        RightIcons.Bind(ItemsControl.ItemsSourceProperty, new Binding("RightDockItems"));
+        RightIcons.Bind(ItemsControl.ItemsSourceProperty, new Binding("Right"));
 
         // Drag-and-drop overlay
         DropOverlay = Register(new Canvas(), "DropOverlay");

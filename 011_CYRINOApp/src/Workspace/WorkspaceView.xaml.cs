@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 
@@ -49,12 +50,12 @@ public partial class WorkspaceView : UserControl
       moveToWindow.Header = "Move to window";
       // This item has no command or children here; it shares CanDetach with Detach, so both show
       // or hide together.
-      moveToWindow.Bind(Visual.IsVisibleProperty, new Binding("CanDetach"));
+      moveToWindow.Bind(Visual.IsVisibleProperty, new Binding("CanMoveOut"));
 
       var detach = new MenuItem { Header = "Detach to new window" };
       menu.Items.Add(detach);
       detach.Bind(MenuItem.CommandProperty, new Binding("DetachCommand"));
-      detach.Bind(Visual.IsVisibleProperty, new Binding("CanDetach"));
+      detach.Bind(Visual.IsVisibleProperty, new Binding("CanMoveOut"));
 
       var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,Auto") };
       tab.Child = grid;
@@ -63,13 +64,13 @@ public partial class WorkspaceView : UserControl
       // exactly one of them visible at a time.
       var nameText = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
       grid.Children.Add(nameText);
-      nameText.Bind(TextBlock.TextProperty, new Binding("DisplayName"));
+      nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
       nameText.Bind(Visual.IsVisibleProperty, new Binding("!IsRenaming"));
 
       var nameBox = new TextBox();
       grid.Children.Add(nameBox);
       nameBox.Classes.Add("viewName");
-      nameBox.Bind(TextBox.TextProperty, new Binding("Name"));
+      nameBox.Bind(TextBox.TextProperty, new Binding("RenameText"));
       // MaxLength comes from the view model, so the editor cannot accept a name longer than the
       // view allows.
       nameBox.Bind(TextBox.MaxLengthProperty, new Binding("NameMaxLength"));

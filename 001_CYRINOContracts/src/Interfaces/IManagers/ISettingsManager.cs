@@ -12,6 +12,7 @@ public interface ISettingsManager
     event Action<FlexSettingsDto>? FlexSettingsChanged;
     event Action<OrderTicketSettingsDto>? OrderTicketSettingsChanged;
     AppSettingsDto GetAppSettings();
+    void SaveAppSettings(SaveAppSettingsRequest request);
     void SaveCalendarSource(SaveCalendarSourceRequest request);
     void SaveEarningsDataSource(SaveEarningsDataSourceRequest request);
     FlexSettingsDto GetFlexSettings();

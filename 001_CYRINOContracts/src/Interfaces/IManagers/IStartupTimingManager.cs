@@ -10,5 +10,6 @@ public interface IStartupTimingManager
     void Begin(long mainTimestamp, TimeSpan? processToMain);
     void Mark(string phase);
     void RecordViewModel(WorkspaceTool tool, long startedAt);
+    void RecordView(WorkspaceTool tool, long startedAt);
     void Finish();
 }

@@ -103,6 +103,25 @@ public partial class GatewayViewModel : ViewModelBase
         }
     }
 
+    /// <summary>Looks for an install in the usual folders.</summary>
+    [RelayCommand(CanExecute = nameof(CanLocate))]
+    private async Task LocateAsync()
+    {
+        IsLocating = true;
+        try
+        {
+            var install = await Task.Run(() => TryResolve(_gatewayManager.LocateInstall));
+            if (install is not null)
+                SetGatewayFound(install.GatewayPath, install.GatewayVersions);
+            else
+                SetGatewayMissing();
+        }
+        finally
+        {
+            IsLocating = false;
+        }
+    }
+
     private void SetGatewayFound(string path, IReadOnlyList<string> versions)
     {
         GatewayPath = path;

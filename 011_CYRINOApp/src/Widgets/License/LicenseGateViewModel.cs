@@ -9,7 +9,6 @@ using CYRINO.Contracts.Requests.AppAccount;
 using CYRINO.Contracts.Requests.License;
 using Avalonia.Threading;
 using CYRINO.App.Helpers;
-using CYRINO.App.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DrabeTia.Exceptions;
@@ -404,12 +403,12 @@ public partial class LicenseGateViewModel : ViewModels.ViewModelBase
         }
         catch (DrabeTiaBadRequestException ex)
         {
-            ex.LogCaught(_logger, LogLevel.Information);
+            _logger.LogCaught(ex, LogLevel.Information);
             ErrorText = ex.ToUserMessage();
         }
         catch (Exception ex)
         {
-            ex.LogCaught(_logger, LogLevel.Warning);
+            _logger.LogCaught(ex, LogLevel.Warning);
 
             // A non-bad-request failure while the status is still being checked would leave the
             // gate on the Checking screen with no way forward. So it moves to Failed, where Retry

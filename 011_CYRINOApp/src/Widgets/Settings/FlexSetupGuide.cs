@@ -43,8 +43,8 @@ public static class FlexSetupGuide
                     new("Include Offsetting Trade/Cancel Pairs?", "No"),
                     new("Breakout by Day?", "No"),
                 },
-                actionLabel: OpenFlexQueries,
-                actionUrl: ClientPortalUrl),
+                LinkText: OpenFlexQueries,
+                Url: ClientPortalUrl),
             new GuideStepViewModel(2,
                 "Optional, for today's trades: Trade Confirmation Flex Query → +, section Trade Confirmations (option Executions, Select All fields), with the same date / time options. Save and copy its Query ID.",
                 new GuideValueViewModel[]
@@ -54,16 +54,16 @@ public static class FlexSetupGuide
                     new("Format", "XML"),
                     new("Period", "Today"),
                 },
-                actionLabel: OpenFlexQueries,
-                actionUrl: ClientPortalUrl),
+                LinkText: OpenFlexQueries,
+                Url: ClientPortalUrl),
             new GuideStepViewModel(3,
                 "Turn on the Flex Web Service: on the Flex Queries page click the gear next to Flex Web Service Configuration, switch it on, Generate a New Token with the longest expiry and no IP address, and copy the token. (IB has no direct link to this panel.)",
                 Array.Empty<GuideValueViewModel>(),
-                actionLabel: OpenFlexQueries,
-                actionUrl: ClientPortalUrl),
+                LinkText: OpenFlexQueries,
+                Url: ClientPortalUrl),
             new GuideStepViewModel(4,
                 "Paste the token and the query IDs below (a pasted query URL or \"Query ID: 123456\" works too) and click Save & import now.",
                 Array.Empty<GuideValueViewModel>()),
         },
-        searchKeywords: "flex history import ib client portal activity statement trade confirmation token setup checklist");
+        keywords: "flex history import ib client portal activity statement trade confirmation token setup checklist");
 }

@@ -1,3 +1,18 @@
+using System.Collections.ObjectModel;
+using Avalonia.Threading;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using CYRINO.App.Helpers;
+using CYRINO.App.Stores;
+using CYRINO.App.ViewModels;
+using CYRINO.Contracts.Dtos.Settings;
+using CYRINO.Contracts.Enums;
+using CYRINO.Contracts.Helpers;
+using CYRINO.Contracts.Interfaces.IManagers;
+using CYRINO.Contracts.Requests.Flex;
+using CYRINO.Contracts.Requests.Settings;
+using Microsoft.Extensions.Logging;
+
 namespace CYRINO.App.Widgets.Settings;
 
 /// <summary>
@@ -653,6 +668,84 @@ public partial class SettingsViewModel : ViewModelBase, IDisposable
 	}
 
 
+	/// <summary>Writes every field of the dialog; false (with ErrorMessage set) when the settings are refused.</summary>
+	private bool Save()
+	{
+		try
+		{
+			_settingsManager.SaveAppSettings(new SaveAppSettingsRequest
+			{
+				MarketDataType                 = (MarketDataType)_marketDataType.Value!,
+				AutoReconnect                  = _autoReconnect.Value,
+				HeartbeatSeconds               = (int)(_heartbeatSeconds.Value ?? 0),
+				StopGatewayOnExit              = _stopGatewayOnExit.Value,
+				CheckForUpdates                = _checkForUpdates.Value,
+				CacheEnabled                   = _cacheEnabled.Value,
+				CacheChartBars                 = _cacheChartBars.Value,
+				CacheContracts                 = _cacheContracts.Value,
+				CacheOptionChains              = _cacheOptionChains.Value,
+				CacheExecutions                = _cacheExecutions.Value,
+				CacheSnapshots                 = _cacheSnapshots.Value,
+				CacheEconomicCalendar          = _cacheEconomicCalendar.Value,
+				CacheCalendarEvents            = _cacheCalendarEvents.Value,
+				CacheReleaseStats              = _cacheReleaseStats.Value,
+				CacheMaxSizeMb                 = (int)(_cacheMaxSizeMb.Value ?? 0),
+				LayoutStyle                    = (LayoutStyle)_layoutStyle.Value!,
+				ChartLiveUpdateMode            = SelectedChartLiveUpdateMode,
+				ChartRedrawIntervalMs          = (int)(_chartRedrawInterval.Value ?? 0),
+				ChartFootprintImbalancePercent = (int)(_chartFootprintImbalance.Value ?? 0),
+				DisplayTimeZoneId              = (_displayTimeZone.Value as TimeZoneOption)?.Id!,
+				ReleaseStatsTicker             = _releaseStatsTicker.Value!,
+				TickerSettings                 = _tickerSettings.ToDtos(),
+				PlayFillSound                  = _playFillSound.Value,
+				CalendarNasdaq                 = _calendarNasdaq.Value,
+				CalendarWallStreetHorizon      = _calendarWallStreetHorizon.Value,
+				CalendarForexFactory           = _calendarForexFactory.Value,
+				EarningsResultsSec             = _earningsResultsSec.Value,
+				EarningsResultsYahoo           = _earningsResultsYahoo.Value,
+				EarningsResultsNasdaq          = _earningsResultsNasdaq.Value,
+				EarningsHistoryYahoo           = _earningsHistoryYahoo.Value,
+				NewsFeeds                      = _newsFeeds.Value,
+				NewsRetentionDays              = (int)(_newsRetentionDays.Value ?? 0),
+				NewsAlertKeywords              = _newsAlertKeywords.Value ?? string.Empty,
+				NewsAlertWatchlist             = _newsAlertWatchlist.Value,
+				NewsAlertSound                 = _newsAlertSound.Value,
+				Telemetry                      = _telemetry.Value,
+				DetailedLogging                = _detailedLogging.Value,
+				DetailedTelemetry              = _detailedTelemetry.Value
+			});
+			_settingsManager.SaveFlexSettings(GetFlexRequest());
+			_onboardingManager?.SetRememberBroker(!_askForBroker.Value);
+			if (_uiScale.Value is UiScaleOption scale) _uiScaleStore.Percent = scale.Percent;
+			ErrorMessage = null;
+			return true;
+		}
+		catch (Exception ex)
+		{
+			_logger.LogCaught(ex);
+			ErrorMessage = ErrorMessageHelpers.ToUserMessage(ex);
+			return false;
+		}
+	}
+
+	private void ClearCache()
+	{
+		_cacheManager.Clear();
+		RefreshCacheSize();
+	}
+
+	private void ClearNewsArchive()
+	{
+		_newsManager.ClearArchive();
+		RefreshNewsArchiveSize();
+	}
+
+	private void RefreshCacheSize()
+		=> _clearCache.Status = $"{_cacheManager.GetSizeBytes() / (1024.0 * 1024.0):0.0} MB used";
+
+	private void RefreshNewsArchiveSize()
+		=> _clearNewsArchive.Status = $"{_newsManager.GetArchiveSizeBytes() / (1024.0 * 1024.0):0.0} MB used";
+
 	private SaveFlexSettingsRequest GetFlexRequest()
 		=> new()
 		{
@@ -704,7 +797,7 @@ public partial class SettingsViewModel : ViewModelBase, IDisposable
 		=> (_chartLiveUpdates.Value as ChartLiveUpdateOption)?.Mode ?? ChartLiveUpdateMode.Auto;
 
 	private void UpdateChartRedrawInterval()
-		=> _chartRedrawInterval.IsEnabled = ChartLiveUpdateHelpers.GetRedrawInterval(SelectedChartLiveUpdateMode) > TimeSpan.Zero;
+		=> _chartRedrawInterval.IsEnabled = ChartLiveUpdateHelpers.GetRedrawInterval(SelectedChartLiveUpdateMode, (int)(_chartRedrawInterval.Value ?? 0)) > TimeSpan.Zero;
 
 	private void ApplySearch()
 	{

@@ -1,4 +1,5 @@
 using System;
+using Avalonia.Input.Platform;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
