@@ -1,0 +1,47 @@
+using Avalonia;
+using Avalonia.Headless;
+using Avalonia.Media.Imaging;
+using CYRINO.App.Widgets.Chart;
+using CYRINO.Contracts.Dtos.Charts;
+using CYRINO.Contracts.Dtos.PriceAlerts;
+using CYRINO.Contracts.Enums;
+
+namespace CYRINO.Tests.AppCore;
+
+public class CandlestickChartTests
+{
+    [Fact]
+    public async Task Pointer_y_maps_to_price_and_an_alert_line_is_hit_within_its_band()
+    {
+        var session = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(CandlestickChartTests).Assembly);
+        await session.Dispatch(() =>
+        {
+            var start = new DateTimeOffset(2026, 3, 2, 14, 30, 0, TimeSpan.Zero);
+            var chart = new CandlestickChart
+            {
+                IsIntraday = true,
+                Timeframe = ChartTimeframe.OneMinute,
+                TimeZone = TimeZoneInfo.Utc,
+                Bars = [.. Enumerable.Range(0, 60).Select(i => new BarDto
+                {
+                    Time = start.AddMinutes(i), Open = 100 + i / 6.0, Close = 100.5 + i / 6.0,
+                    High = 101 + i / 6.0, Low = 99.5 + i / 6.0, Volume = 1000,
+                })],
+                Alerts = [new PriceAlertDto { Id = "a1", Price = 105, Condition = PriceAlertCondition.CrossingUp }],
+            };
+            chart.Measure(new Size(800, 400));
+            chart.Arrange(new Rect(0, 0, 800, 400));
+            Assert.Null(chart.GetPriceAt(new Point(400, 200)));
+            using (var frame = new RenderTargetBitmap(new PixelSize(800, 400)))
+                frame.Render(chart);
+
+            // Higher on screen is a higher price; the price axis right of the plot maps to none.
+            Assert.True(chart.GetPriceAt(new Point(400, 100)) > chart.GetPriceAt(new Point(400, 300)));
+            Assert.Null(chart.GetPriceAt(new Point(795, 200)));
+
+            var line = Enumerable.Range(0, 400).First(y => chart.GetPriceAt(new Point(400, y)) is <= 105);
+            Assert.Equal("a1", chart.GetAlertAt(new Point(400, line + 2))?.Id);
+            Assert.Null(chart.GetAlertAt(new Point(400, line + 12)));
+        }, CancellationToken.None);
+    }
+}
