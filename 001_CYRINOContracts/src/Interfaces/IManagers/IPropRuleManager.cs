@@ -1,15 +1,5 @@
-using CYRINO.Contracts.Dtos.Account;
-using CYRINO.Contracts.Dtos.Calendar;
-using CYRINO.Contracts.Dtos.Charts;
-using CYRINO.Contracts.Dtos.Contracts;
-using CYRINO.Contracts.Dtos.Executions;
-using CYRINO.Contracts.Dtos.MarketData;
-using CYRINO.Contracts.Dtos.Orders;
-using CYRINO.Contracts.Dtos.Positions;
 using CYRINO.Contracts.Dtos.PropRules;
-using CYRINO.Contracts.Entities;
 using CYRINO.Contracts.Enums;
-using CYRINO.Contracts.Requests.Calendar;
 using CYRINO.Contracts.Requests.Orders;
 using CYRINO.Contracts.Requests.PropRules;
 

@@ -1,4 +1,3 @@
-using CYRINO.Contracts.Dtos.Startup;
 using CYRINO.Contracts.Enums;
 
 namespace CYRINO.Contracts.Interfaces.IManagers;

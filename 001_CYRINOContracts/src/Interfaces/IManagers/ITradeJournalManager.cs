@@ -1,9 +1,6 @@
-using CYRINO.Contracts.Dtos.Account;
 using CYRINO.Contracts.Dtos.Executions;
 using CYRINO.Contracts.Dtos.Flex;
 using CYRINO.Contracts.Dtos.Performance;
-using CYRINO.Contracts.Entities;
-using CYRINO.Contracts.Enums;
 
 namespace CYRINO.Contracts.Interfaces.IManagers;
 

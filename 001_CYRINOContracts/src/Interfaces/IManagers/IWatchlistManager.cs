@@ -1,7 +1,5 @@
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Watchlists;
-using CYRINO.Contracts.Entities;
-using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Requests.Watchlists;
 
 namespace CYRINO.Contracts.Interfaces.IManagers;

@@ -1,5 +1,4 @@
 using CYRINO.Contracts.Dtos.X;
-using CYRINO.Contracts.Entities;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Requests.X;
 

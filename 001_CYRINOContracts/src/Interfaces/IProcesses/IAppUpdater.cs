@@ -1,5 +1,4 @@
 using CYRINO.Contracts.Dtos.Updates;
-using CYRINO.Contracts.Enums;
 
 namespace CYRINO.Contracts.Interfaces.IProcesses;
 

@@ -1,4 +1,3 @@
-using CYRINO.Contracts.Dtos.Cache;
 using CYRINO.Contracts.Entities;
 using CYRINO.Contracts.Enums;
 
