@@ -247,7 +247,7 @@ public class IndicatorEngine : IIndicatorEngine
             high[i] = bar.High;
             low[i] = bar.Low;
             close[i] = bar.Close;
-            volume[i] = bar.Volume;
+            volume[i] = (double)bar.Volume;
         }
         // The trade-day time zone is attached to the bar data along with the intraday flag.
         return new BarData(times, open, high, low, close, volume, isIntraday, TradeJournalHelpers.GetTradeDayTimeZone());

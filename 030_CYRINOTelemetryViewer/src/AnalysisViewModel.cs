@@ -33,7 +33,7 @@ public partial class SpikeRowViewModel(TelemetrySpikeEpisodeDto episode) : Obser
     /// An empty Spikes list gives blank text instead of indexing past the end.
     /// </summary>
     public string SourcesText => Episode.Spikes.Count > 0
-                               ? TelemetryHelpers.DescribeTopSources(Episode.Spikes[0], topN: 3)
+                               ? TelemetryHelpers.DescribeTopSources(Episode.Spikes[0], count: 3)
                                : "";
 }
 public class SourceRowViewModel
