@@ -147,7 +147,7 @@ public sealed partial class CalendarEventRowViewModel : CalendarItemViewModel
         average is not null
         ? new EconomicHistoryAverageCell
             (
-            CalendarStatsHelpers.FormatAverage(average, isPercent: true),
+            CalendarStatsHelpers.FormatAverage(average, isChange: true),
             ToolTip: null,
             IsUp: isUp && average.Count > 0,
             IsDown: !isUp && average.Count > 0

@@ -413,7 +413,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, IWid
     [ObservableProperty] public partial bool ShowEconomicEvents { get; set; }
     public IReadOnlyList<WidgetSourceDto> Sources =>
     [
-        WidgetSourceHelpers.CreateBroker(ActiveBroker, IsConnected, required: true),
+        WidgetSourceHelpers.CreateBroker(ActiveBroker, IsConnected, isRequired: true),
         WidgetSourceHelpers.CreateNasdaqEconomicEvents()
     ];
     /// <summary>

@@ -138,7 +138,7 @@ public static class ChartOrderHelpers
         };
     }
 
-    public static string GetLineId(OpenOrderDto order, bool isStopPrice)
+    public static string GetLineId(OpenOrderDto order, bool isStopPrice = false)
     {
         // Combines both ids so lines of orders sharing one id still differ, plus the side of the
         // order.

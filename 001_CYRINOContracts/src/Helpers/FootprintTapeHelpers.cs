@@ -323,7 +323,7 @@ namespace CYRINO.Contracts.Helpers
             return ranges;
         }
 
-        public static IEnumerable<FootprintTapeRangeDto> Slice(FootprintTapeRangeDto range, int maxTrades)
+        public static IEnumerable<FootprintTapeRangeDto> Slice(FootprintTapeRangeDto range, int maxTrades = 5000)
         {
             var trades = range.Trades;
             var start = 0;

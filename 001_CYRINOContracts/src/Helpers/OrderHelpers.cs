@@ -213,7 +213,7 @@ public static class OrderHelpers
         TimeZoneInfo.ConvertTime(expiresAt, zone).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
 
     /// <summary>DAY | GTC | IOC | GTD 2026-07-31 16:00 UTC — GTD carries "UTC" so an agent at another zone reads it straight</summary>
-    public static string DescribeTimeInForce(TimeInForce timeInForce, DateTimeOffset? expiresAt) =>
+    public static string DescribeTimeInForce(TimeInForce timeInForce, DateTimeOffset? expiresAt = null) =>
         timeInForce == TimeInForce.Gtd && expiresAt is { } expiry
             ? $"GTD {expiry.UtcDateTime.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)} UTC"
             : timeInForce.ToString().ToUpperInvariant();

@@ -191,7 +191,7 @@ public partial class WorkspaceWindow : AppWindow, IFullscreenHost
     {
         // The count passed is one more than the registry holds; the shown code does not say which
         // windows it counts.
-        var choice = await AskCloseAsync(this, WorkspaceWindowHelpers.GetCloseDetail(save: false, saveError: null, _windows!.Windows.Count + 1));
+        var choice = await AskCloseAsync(this, WorkspaceWindowHelpers.GetCloseDetail(false, string.Empty, _windows!.Windows.Count + 1));
 
         if (choice == ConfirmChoice.First)
         {

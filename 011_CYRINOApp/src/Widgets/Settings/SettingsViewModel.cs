@@ -704,7 +704,7 @@ public partial class SettingsViewModel : ViewModelBase, IDisposable
 		=> (_chartLiveUpdates.Value as ChartLiveUpdateOption)?.Mode ?? ChartLiveUpdateMode.Auto;
 
 	private void UpdateChartRedrawInterval()
-		=> _chartRedrawInterval.IsEnabled = ChartLiveUpdateHelpers.GetRedrawInterval(SelectedChartLiveUpdateMode) > TimeSpan.Zero;
+		=> _chartRedrawInterval.IsEnabled = ChartLiveUpdateHelpers.GetRedrawInterval(SelectedChartLiveUpdateMode, (int)(_chartRedrawInterval.Value ?? 0)) > TimeSpan.Zero;
 
 	private void ApplySearch()
 	{

@@ -630,7 +630,7 @@ public partial class CandlestickChart : Control
             ? bars[barIndex].Time
             : ChartDrawingHelpers.GetTimeAt(bars, barIndex, BarLength));
         var label = Text(
-            ChartCrosshairHelpers.FormatTime(time, IsIntraday, subMinute: Timeframe.IsSubMinute()),
+            ChartCrosshairHelpers.FormatTime(time, IsIntraday, withSeconds: Timeframe.IsSubMinute()),
             fontSize: 11d,
             brush: LabelBrush);
         var width = label.Width + 12d;
