@@ -37,7 +37,7 @@ public static class BrokerCapabilityHelpers
     /// <param name="broker">The broker in question.</param>
     /// <param name="capabilities">What it offers.</param>
     /// <param name="required">What the caller needs.</param>
-    public static string GetUnavailableText(this BrokerKind broker, BrokerCapabilities capabilities, BrokerCapabilities required)
+    public static string GetUnavailableText(BrokerKind broker, BrokerCapabilities capabilities, BrokerCapabilities required)
     {
         var missing = GetMissing(capabilities, required);
 
