@@ -1,66 +1,61 @@
-using System.Text.Json;
 using CYRINO.Contracts.Dtos.ChartTemplates;
 using CYRINO.Contracts.Entities;
 
 namespace CYRINO.Contracts.Helpers;
 
-/// <summary>Layout files: the layout with the chart templates and the default template.</summary>
+/// <summary>
+/// The layout file: the layout with the chart templates and the default template id, read and
+/// written like the chart template files.
+/// </summary>
 public static class LayoutFileHelpers
 {
-    public const string Format = "LimitlessTrading.Layout";
-
-    private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web)
+    public static string SerializeFile(LayoutEntity layout, IEnumerable<ChartTemplateEntity> templates, string? defaultChartTemplateId)
     {
-        WriteIndented = true,
-        ReadCommentHandling = JsonCommentHandling.Skip,
-        AllowTrailingCommas = true,
-    };
-
-    public static string SerializeFile(LayoutEntity layout, List<ChartTemplateEntity> templates, string? defaultChartTemplateId) =>
-        JsonSerializer.Serialize(new LayoutFileEntity
+        return System.Text.Json.JsonSerializer.Serialize(new LayoutFileEntity
         {
-            Format = Format,
+            Format = "LimitlessTrading.Layout",
             Version = 1,
             Layout = layout,
-            ChartTemplates = templates,
+            ChartTemplates = templates.ToList(),
             DefaultChartTemplateId = defaultChartTemplateId,
-        }, JsonOptions);
+        }, ChartTemplateHelpers.FileJsonOptions);
+    }
 
     /// <summary>Null for malformed JSON.</summary>
     public static LayoutFileEntity? ParseFile(string json)
     {
-        try { return JsonSerializer.Deserialize<LayoutFileEntity>(json, JsonOptions); }
-        catch (JsonException) { return null; }
+        try { return System.Text.Json.JsonSerializer.Deserialize<LayoutFileEntity>(json, ChartTemplateHelpers.FileJsonOptions); }
+        catch (System.Text.Json.JsonException) { return null; }
     }
 
-    public static IReadOnlyList<ChartTemplateDto> GetChartTemplates(LayoutFileEntity file) =>
-        [.. (file.ChartTemplates ?? []).Where(x => x != null).Select(x => ChartTemplateHelpers.ToDto(x, null))];
+    public static IEnumerable<ChartTemplateDto> GetChartTemplates(LayoutFileEntity file)
+    {
+        return (file.ChartTemplates ?? []).Where(x => x is not null).Select(x => ChartTemplateHelpers.ToDto(x, file.DefaultChartTemplateId));
+    }
 
     /// <summary>
-    /// Adds the file's templates to the settings; one with a stored template's name replaces that
-    /// template's settings. The file's default template becomes the default.
+    /// A template whose name is stored already replaces that template, keeping its id; the others
+    /// are added with new ids. The file's default template becomes the default.
     /// </summary>
     public static (int Added, int Replaced) ImportChartTemplates(SettingsEntity settings, LayoutFileEntity file)
     {
-        var templates = ChartTemplateHelpers.GetTemplates(settings);
+        List<ChartTemplateEntity> templates = ChartTemplateHelpers.GetTemplates(settings);
         int added = 0, replaced = 0;
-        foreach (var source in (file.ChartTemplates ?? []).Where(x => x != null))
+        foreach (ChartTemplateDto template in GetChartTemplates(file))
         {
-            var dto = ChartTemplateHelpers.ToDto(source, null);
-            var name = dto.Name.Trim();
-            var stored = ChartTemplateHelpers.FindByName(templates, name);
-            var entity = ChartTemplateHelpers.ToEntity(stored?.Id ?? Guid.NewGuid().ToString("N"), name, dto.Settings);
-            if (stored != null)
-            {
-                templates[templates.IndexOf(stored)] = entity;
-                replaced++;
-            }
-            else
+            ChartTemplateEntity? existing = ChartTemplateHelpers.FindByName(templates, template.Name);
+            ChartTemplateEntity entity = ChartTemplateHelpers.ToEntity(existing?.Id ?? Guid.NewGuid().ToString("N"), template.Name.Trim(), template.Settings);
+            if (existing is null)
             {
                 templates.Add(entity);
                 added++;
             }
-            if (source.Id != null && source.Id == file.DefaultChartTemplateId)
+            else
+            {
+                templates[templates.IndexOf(existing)] = entity;
+                replaced++;
+            }
+            if (template.IsDefault)
                 settings.DefaultChartTemplateId = entity.Id;
         }
         return (added, replaced);
