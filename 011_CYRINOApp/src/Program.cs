@@ -13,7 +13,7 @@ using CYRINO.App.Widgets.PatchNotes;
 using CYRINO.App.Widgets.PriceAlerts;
 using CYRINO.App.Widgets.Settings;
 using CYRINO.App.Workspace;
-using LT.Cnn;
+using CYRINO.Cnn;
 using CYRINO.Community;
 using CYRINO.Contracts.Constants;
 using CYRINO.Contracts.Enums;
@@ -35,12 +35,12 @@ using CYRINO.Domain.CalendarSources;
 using CYRINO.Domain.Managers;
 using CYRINO.Domain.NewsSources;
 using CYRINO.Feeds;
-using LT.ForexFactory;
+using CYRINO.ForexFactory;
 using CYRINO.Ibkr;
 using CYRINO.Ibkr.Flex;
 using CYRINO.Ibkr.Gateway;
 using CYRINO.Indicators.Scripting;
-using LT.Nasdaq;
+using CYRINO.Nasdaq;
 using CYRINO.Polar;
 using CYRINO.Repository.Repositories;
 using CYRINO.Sec;
@@ -236,9 +236,9 @@ public static class Program
         builder.Services.AddSingleton<INotesRepository, NotesRepository>();
         builder.Services.AddSingleton<IFootprintTapeRepository, FootprintTapeRepository>();
         builder.Services.AddSingleton<IIbkrApiClient, IbkrApiClient>();
-        // The cTrader client: the app's streams run through the TLS stream factory.
+        // The cTrader client: its streams run through TLS, or plain TCP to LT_CTRADER_ENDPOINT when set.
         builder.Services.AddSingleton<ICtraderApiClient>(services => new CtraderApiClient(
-            new TlsStreamFactory(),
+            TcpStreamFactory.FromEnvironment(Environment.GetEnvironmentVariable),
             services.GetRequiredService<TimeProvider>(),
             services.GetRequiredService<ILogger<CtraderApiClient>>()));
         builder.Services.AddSingleton<ICtraderAuthClient>(services => new CtraderAuthClient(

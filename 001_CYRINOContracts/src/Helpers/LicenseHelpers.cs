@@ -24,7 +24,7 @@ public static class LicenseHelpers
     public static AccountLicensesResultDto ParseLicenses(SiteApiResponseDto response)
     {
         var licenses = AppAccountHelpers.ParseLicenses(response);
-        return new AccountLicensesResultDto { Licenses = licenses, IsUnreachable = AppAccountHelpers.IsUnreachable(response), Error = licenses is null ? AppAccountHelpers.GetServerError(response) : null };
+        return new AccountLicensesResultDto { Licenses = licenses, NeedsLogIn = response.StatusCode == 401, IsUnreachable = AppAccountHelpers.IsUnreachable(response), Error = licenses is null ? AppAccountHelpers.GetServerError(response) : null };
     }
 
     /// <summary>The prefix plus the last four characters, never the secret. Empty when there is no key.</summary>

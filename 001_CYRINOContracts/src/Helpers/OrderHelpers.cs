@@ -213,7 +213,7 @@ public static class OrderHelpers
         TimeZoneInfo.ConvertTime(expiresAt, zone).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
 
     /// <summary>DAY | GTC | IOC | GTD 2026-07-31 16:00 UTC — GTD carries "UTC" so an agent at another zone reads it straight</summary>
-    public static string DescribeTimeInForce(TimeInForce timeInForce, DateTimeOffset? expiresAt) =>
+    public static string DescribeTimeInForce(TimeInForce timeInForce, DateTimeOffset? expiresAt = null) =>
         timeInForce == TimeInForce.Gtd && expiresAt is { } expiry
             ? $"GTD {expiry.UtcDateTime.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)} UTC"
             : timeInForce.ToString().ToUpperInvariant();
@@ -377,7 +377,7 @@ public static class OrderHelpers
 
     /// <summary>status flow with fill notification: fires once per fill (cumulative growth; a Filled with no filled-size field still counts)</summary>
     public static async IAsyncEnumerable<OrderStatusDto> OnFillsAsync(
-        IAsyncEnumerable<OrderStatusDto> statuses,
+        this IAsyncEnumerable<OrderStatusDto> statuses,
         Action<OrderStatusDto> onFill,
         ILogger? logger = null,
         [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)

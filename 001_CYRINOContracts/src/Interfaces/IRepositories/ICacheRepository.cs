@@ -1,4 +1,3 @@
-using CYRINO.Contracts.Dtos.Cache;
 using CYRINO.Contracts.Entities;
 using CYRINO.Contracts.Enums;
 
@@ -12,4 +11,5 @@ public interface ICacheRepository
     long GetSizeBytes();
     void Trim(long maxBytes);
     void Clear();
+    void RemoveLegacyData();
 }
