@@ -1,7 +1,12 @@
 using CYRINO.Contracts.Dtos.Telemetry;
 using CYRINO.Contracts.Helpers;
+using CYRINO.Contracts.Interfaces.IManagers;
+using CYRINO.Contracts.Telemetry;
+using CYRINO.Domain.Managers;
 using CYRINO.Repository.Repositories;
 using CYRINO.TelemetryViewer;
+using CYRINO.Tests.Domain;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace CYRINO.Tests.TelemetryViewer;
 
@@ -17,24 +22,29 @@ public sealed class TelemetryTailTests : IDisposable
     private static IEnumerable<DateTimeOffset> Read(TelemetryTail tail) => TelemetryJsonHelpers.ParseLines(tail.ReadNew()).Select(x => x.Time);
 
     [Fact]
-    public void A_growing_file_gives_each_record_once()
+    public void A_file_the_telemetry_manager_writes_is_read_once_line_by_line()
     {
-        TelemetryRepository writer = new(_dir);
-        writer.Append(TelemetryJsonHelpers.Serialize("start", new TelemetryRunDto { Time = T0, Cores = 4 }), T0);
-        writer.Append(Sample(1), T0);
+        TelemetryRepository store = new(_dir);
+        TelemetryManager manager = new(new TelemetryCounters(), store, new TelemetryProcessReader(), Fake<IMarketDataManager>.Create().Object,
+            Fake<IMarketDepthManager>.Create().Object, TimeProvider.System, NullLogger<TelemetryManager>.Instance);
+        manager.Configure(true, false);
         TelemetryTail tail = new(TelemetryTail.FindNewestFile(_dir)!);
+        List<string> read = [.. tail.ReadNew()];
+        for (var i = 0; i < 3; i++)
+        {
+            manager.Sample();
+            read.AddRange(tail.ReadNew());
+        }
+        manager.Stop();
+        read.AddRange(tail.ReadNew());
 
-        Assert.Equal([T0, T0.AddSeconds(1)], Read(tail));
+        Assert.Equal(File.ReadAllLines(tail.Path), read);
+        Assert.Equal(["start", "sample", "sample", "sample", "sample", "stop"], TelemetryJsonHelpers.ParseLines(read).Select(x => x.Type).Where(x => x != "spike"));
+
+        File.AppendAllText(tail.Path, Sample(3)[..20]); // a writer mid-line
         Assert.Empty(tail.ReadNew());
-
-        writer.Append(Sample(2), T0);
-        writer.Close();
-        File.AppendAllText(tail.Path, Sample(3)[..20]); // the writer mid-line
-        Assert.Equal([T0.AddSeconds(2)], Read(tail));
-
-        writer.Append(Sample(3)[20..], T0);
+        File.AppendAllText(tail.Path, Sample(3)[20..] + "\n");
         Assert.Equal([T0.AddSeconds(3)], Read(tail));
-        writer.Close();
     }
 
     [Fact]
