@@ -28,7 +28,7 @@ public partial class ChartView : UserControl
         defaultButton.Bind(ToolTip.TipProperty, new Binding("DefaultToolTip"));
         // Commands live on the owning list through the Owner path, so one command instance serves
         // every row.
-        defaultButton.Bind(Button.CommandProperty, new Binding("Owner.SetDefaultCommand"));
+        defaultButton.Bind(Button.CommandProperty, new Binding("Owner.ToggleDefaultTemplateCommand"));
         // An empty Binding passes the row's own DataContext, so the owner's command knows which
         // template to act on; rename, delete, cancel and confirm do the same.
         defaultButton.Bind(Button.CommandParameterProperty, new Binding());
@@ -67,7 +67,7 @@ public partial class ChartView : UserControl
         actions.Children.Add(pickButton);
 
         var renameButton = CreateFrameAction(2, "Rename", "FrameRenameIcon");
-        renameButton.Bind(Button.CommandProperty, new Binding("Owner.BeginRenameCommand"));
+        renameButton.Bind(Button.CommandProperty, new Binding("Owner.BeginRenameTemplateCommand"));
         renameButton.Bind(Button.CommandParameterProperty, new Binding());
         actions.Children.Add(renameButton);
 
@@ -77,7 +77,7 @@ public partial class ChartView : UserControl
 
         var deleteButton = CreateFrameAction(4, "Delete", "FrameCloseIcon");
         deleteButton.Classes.Add("close");
-        deleteButton.Bind(Button.CommandProperty, new Binding("Owner.DeleteCommand"));
+        deleteButton.Bind(Button.CommandProperty, new Binding("Owner.AskDeleteTemplateCommand"));
         deleteButton.Bind(Button.CommandParameterProperty, new Binding());
         actions.Children.Add(deleteButton);
 
@@ -107,14 +107,14 @@ public partial class ChartView : UserControl
 
         var cancelButton = new Button { Content = "Cancel" };
         Grid.SetColumn(cancelButton, 1);
-        cancelButton.Bind(Button.CommandProperty, new Binding("Owner.CancelDeleteCommand"));
+        cancelButton.Bind(Button.CommandProperty, new Binding("Owner.CancelDeleteTemplateCommand"));
         cancelButton.Bind(Button.CommandParameterProperty, new Binding());
         confirmDelete.Children.Add(cancelButton);
 
         var confirmButton = new Button { Content = "Delete" };
         Grid.SetColumn(confirmButton, 2);
         confirmButton.Classes.Add("danger");
-        confirmButton.Bind(Button.CommandProperty, new Binding("Owner.ConfirmDeleteCommand"));
+        confirmButton.Bind(Button.CommandProperty, new Binding("Owner.ConfirmDeleteTemplateCommand"));
         confirmButton.Bind(Button.CommandParameterProperty, new Binding());
         confirmDelete.Children.Add(confirmButton);
 

@@ -29,7 +29,7 @@ public partial class ChartView : UserControl
         button.Bind(InputElement.IsEnabledProperty, new Binding("IsEnabled"));
         // The command comes from the item's Owner, so one command on the owner serves every
         // toolbar item.
-        button.Bind(Button.CommandProperty, new Binding("Owner.SelectCommand"));
+        button.Bind(Button.CommandProperty, new Binding("Owner.SelectToolCommand"));
         // An empty binding passes the whole tool item (the DataContext) as the command parameter.
         button.Bind(Button.CommandParameterProperty, new Binding());
         button.Bind(ToolTip.TipProperty, new Binding("ToolTip"));
@@ -60,7 +60,7 @@ public partial class ChartView : UserControl
 
         var tools = new ItemsControl();
         border.Child = tools;
-        tools.Bind(ItemsControl.ItemsSourceProperty, new Binding("DrawingTools"));
+        tools.Bind(ItemsControl.ItemsSourceProperty, new Binding("Items"));
         tools.ItemTemplate = new FuncDataTemplate<ChartDrawingToolItem>((_, _) => CreateDrawingToolButton());
 
         return border;
@@ -71,9 +71,9 @@ public partial class ChartView : UserControl
         var button = new Button();
         button.Classes.Add("chartTool");
         button.Classes.Add("drawingTool");
-        button.BindClass("active", new Binding("IsSelected"), null);
+        button.BindClass("active", new Binding("IsActive"), null);
         button.Bind(InputElement.IsEnabledProperty, new Binding("IsEnabled"));
-        button.Bind(Button.CommandProperty, new Binding("SelectCommand"));
+        button.Bind(Button.CommandProperty, new Binding("Command"));
         button.Bind(Button.CommandParameterProperty, new Binding());
         button.Bind(ToolTip.TipProperty, new Binding("ToolTip"));
         ToolTip.SetPlacement(button, PlacementMode.Center);

@@ -37,7 +37,7 @@ public partial class ChartView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        name.Bind(TextBlock.TextProperty, new Binding("Name"));
+        name.Bind(TextBlock.TextProperty, new Binding("Label"));
         row.Children.Add(name);
 
         var hidden = new TextBlock
@@ -115,7 +115,7 @@ public partial class ChartView : UserControl
         };
         category.Classes.Add("secondary");
         Grid.SetColumn(category, 1);
-        category.Bind(TextBlock.TextProperty, new Binding("Category"));
+        category.Bind(TextBlock.TextProperty, new Binding("Kind"));
         header.Children.Add(category);
 
         stack.Children.Add(header);
@@ -155,8 +155,8 @@ public partial class ChartView : UserControl
         toolButton.Bind(Button.CommandProperty, new Binding("Command"));
         // The tool's Name is passed as the command parameter, so each button shares one Command
         // and tells it which tool was chosen.
-        toolButton.Bind(Button.CommandParameterProperty, new Binding("Name"));
-        toolButton.Bind(ToolTip.TipProperty, new Binding("Name"));
+        toolButton.Bind(Button.CommandParameterProperty, new Binding("Hex"));
+        toolButton.Bind(ToolTip.TipProperty, new Binding("Hex"));
 
         var swatch = new Border
         {

@@ -14,7 +14,7 @@ public partial class ChartView : UserControl
         var canvas = CreateSampleCanvas(button);
 
         var line = CreateSampleLine(canvas);
-        line.Bind(Shape.StrokeThicknessProperty, new Binding("Thickness"));
+        line.Bind(Shape.StrokeThicknessProperty, new Binding("Width"));
         line.Bind(Shape.StrokeProperty, CreateButtonForegroundBinding());
 
         return button;
@@ -26,9 +26,9 @@ public partial class ChartView : UserControl
         var canvas = CreateSampleCanvas(button);
 
         var line = CreateSampleLine(canvas);
-        line.Bind(Shape.StrokeThicknessProperty, new Binding("Thickness"));
+        line.Bind(Shape.StrokeThicknessProperty, new Binding("Width"));
         // DashArray comes from the option, so an option that sets none draws a solid sample.
-        line.Bind(Shape.StrokeDashArrayProperty, new Binding("DashArray"));
+        line.Bind(Shape.StrokeDashArrayProperty, new Binding("Dashes"));
         line.Bind(Shape.StrokeProperty, CreateButtonForegroundBinding());
 
         return button;
@@ -42,7 +42,7 @@ public partial class ChartView : UserControl
         button.BindClass("active", new Binding("IsActive"), null);
         button.Height = 22d;
         button.HorizontalAlignment = HorizontalAlignment.Left;
-        button.Bind(Button.CommandProperty, new Binding("SelectCommand"));
+        button.Bind(Button.CommandProperty, new Binding("Command"));
         // An empty binding passes the whole data context, the option itself, to SelectCommand, so
         // the command learns which option was clicked.
         button.Bind(Button.CommandParameterProperty, new Binding());

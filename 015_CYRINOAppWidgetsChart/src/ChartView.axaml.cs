@@ -29,6 +29,7 @@ public partial class ChartView : UserControl
   public ChartView()
   {
     InitializeComponent();
+    WireView();
 
     // Hide the Ctrl-held ruler whenever the widget doesn't have keyboard
     // focus, so it can't stay stuck on after Ctrl is released elsewhere.
@@ -55,16 +56,16 @@ public partial class ChartView : UserControl
       }
     };
 
-    Chart.AlertMoveRequested += (id, price) => ViewModel?.MoveAlert(id, price);
-    Chart.AlertRemoveRequested += id => ViewModel?.RemoveAlert(id);
-    Chart.AlertPlaceRequested += price => ViewModel?.PlaceAlert(price);
-    Chart.OrderMoveRequested += (id, price) => ViewModel?.RequestOrderMove(id, price);
+    Chart.AlertMoved += (id, price) => ViewModel?.MoveAlert(id, price);
+    Chart.AlertRemoved += id => ViewModel?.RemoveAlert(id);
+    Chart.AlertPlaced += price => ViewModel?.PlaceAlert(price);
+    Chart.OrderMoved += (id, price) => ViewModel?.RequestOrderMove(id, price);
     Chart.OrderEditRequested += id => ViewModel?.EditOrder(id);
-    Chart.OlderBarsRequested += () => ViewModel?.LoadOlderBars();
-    Chart.FootprintZoomRequested += (from, to) => ViewModel?.ShowFootprintBars(
+    Chart.OlderBarsNeeded += () => ViewModel?.LoadOlderBars();
+    Chart.VisibleBarsChanged += (from, to) => ViewModel?.ShowFootprintBars(
       from,
       to);
-    Chart.DrawingMoveRequested += (id, points) => ViewModel?.UpdateDrawing(
+    Chart.DrawingEdited += (id, points) => ViewModel?.UpdateDrawing(
       id,
       points);
 

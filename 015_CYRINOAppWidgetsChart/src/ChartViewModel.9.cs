@@ -734,7 +734,7 @@ public partial class ChartViewModel
                 ? template.Name
                 : "chart-templates");
 
-    public void OnTemplatesExported(string fileName, int count, Exception error)
+    public void OnTemplatesExported(string fileName, int count, Exception error = null)
     {
         if (error is not null)
         {
