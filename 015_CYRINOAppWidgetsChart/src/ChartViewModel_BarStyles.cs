@@ -23,7 +23,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
   [NotifyPropertyChangedFor(nameof(BarStyleToolTip))]
   public partial ChartBarStyle BarStyle { get; set; }
   [ObservableProperty]
-  public partial ChartBarStyleSettingsDto BarStyleSettings { get; private set; }
+  public partial ChartBarStyleSettingsDto BarStyleSettings { get; private set; } = new();
   [ObservableProperty]
   public partial double? BoxSizeInUse { get; private set; }
   [ObservableProperty]
