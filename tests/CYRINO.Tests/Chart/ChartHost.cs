@@ -9,6 +9,7 @@ using CYRINO.Domain.Managers;
 using CYRINO.Ibkr;
 using CYRINO.Nasdaq;
 using CYRINO.Repository.Repositories;
+using CYRINO.Tests.Domain;
 using DrabeTia.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -45,7 +46,8 @@ internal sealed class ChartHost : IAsyncDisposable
         services.AddSingleton<OpenOrdersStore>();
         services.AddTransient<ChartViewModel>();
         var host = builder.Build();
-        host.UseDrabeTiaDependencyInjection();
+        // Validators and mappers come from the process-wide scan, which outlives this host.
+        DomainHost.UseValidators();
         await host.Services.GetRequiredService<IConnectionManager>().ConnectAsync(new ConnectRequest { Host = "127.0.0.1", Port = port, ClientId = clientId });
         return new ChartHost(host);
     }
