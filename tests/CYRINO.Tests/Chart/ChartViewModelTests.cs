@@ -1,3 +1,4 @@
+using Avalonia.Controls;
 using Avalonia.Headless;
 using CYRINO.App.Widgets.Chart;
 using CYRINO.Contracts.Dtos.ChartDrawings;
@@ -61,6 +62,8 @@ public sealed class ChartViewModelTests : IClassFixture<IbGatewayFixture>, IDisp
     public Task A_timeframe_change_reloads_the_bars_in_the_new_timeframe() => RunAsync(async () =>
     {
         var (host, chart) = await OpenAsync(41);
+        var view = new ChartView { DataContext = chart };
+        new Window { Content = view, Width = 900, Height = 500 }.Show();
         chart.SetTimeframe(ChartTimeframe.OneDay);
         await UntilAsync(() => chart.Bars is [var a, var b, ..] && b.Time - a.Time >= TimeSpan.FromDays(1));
 
@@ -68,6 +71,7 @@ public sealed class ChartViewModelTests : IClassFixture<IbGatewayFixture>, IDisp
 
         await UntilAsync(() => chart.Bars is [var a, var b, ..] && b.Time - a.Time == TimeSpan.FromHours(1));
         Assert.True(chart.IsIntraday);
+        Assert.Same(chart.ShownBars, view.FindControl<CandlestickChart>("Chart")!.Bars);
         chart.Dispose();
         await host.DisposeAsync();
     });
