@@ -101,6 +101,22 @@ public sealed class ChartViewModelTests : IClassFixture<IbGatewayFixture>, IDisp
     });
 
     [Fact]
+    public Task Exported_templates_import_back_under_a_free_name() => RunAsync(async () =>
+    {
+        var (host, chart) = await OpenAsync(46);
+        chart.NewTemplateName = "Scalp";
+        chart.SaveTemplate();
+
+        chart.ImportTemplates(chart.ExportTemplates(null));
+
+        Assert.False(chart.IsTemplateMessageError, chart.TemplateMessage);
+        Assert.Equal(2, chart.Templates.Count);
+        Assert.Contains(chart.Templates, x => x.Name != "Scalp" && x.Name.StartsWith("Scalp"));
+        chart.Dispose();
+        await host.DisposeAsync();
+    });
+
+    [Fact]
     public Task The_alert_tool_places_an_alert_at_the_clicked_price() => RunAsync(async () =>
     {
         var (host, chart) = await OpenAsync(44);
