@@ -1,3 +1,4 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
@@ -36,7 +37,7 @@ public partial class OptionChainView : UserControl
             button.Classes.Add("quickTrade");
             button.Classes.Add("buy");
             button.Bind(Button.CommandProperty, new Binding("BuyPutCommand"));
-            button.Bind(ToolTip.TipProperty, new Binding("BuyPutToolTip"));
+            button.Bind(ToolTip.TipProperty, new Binding("PutBuyTip"));
             // Keeps the tooltip visible when BuyPutCommand disables the button, so the reason a
             // buy is unavailable can still be read.
             ToolTip.SetShowOnDisabled(button, true);

@@ -18,6 +18,12 @@ public partial class OptionChainView : UserControl
   public OptionChainView()
   {
     this.InitializeComponent();
+    ExpirationTabs.ItemTemplate = CreateExpiryTabTemplate();
+    ((DataGridTemplateColumn)StrikesGrid.Columns[2]).CellTemplate = CreateSellCallTemplate();
+    ((DataGridTemplateColumn)StrikesGrid.Columns[3]).CellTemplate = CreateBuyCallTemplate();
+    ((DataGridTemplateColumn)StrikesGrid.Columns[6]).CellTemplate = PutCellTemplates.QuickBuy;
+    ((DataGridTemplateColumn)StrikesGrid.Columns[7]).CellTemplate = PutCellTemplates.Last;
+    ((DataGridTemplateColumn)StrikesGrid.Columns[8]).CellTemplate = PutCellTemplates.Volume;
     ExpirationScroll.ScrollChanged += (_, _) => UpdateArrows();
     // Tunnel routing lets the chain see wheel input before the scroll viewer's own vertical
     // handling, so vertical wheel motion can be turned into horizontal scrolling.

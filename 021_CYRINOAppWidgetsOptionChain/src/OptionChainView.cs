@@ -55,12 +55,12 @@ public partial class OptionChainView : UserControl
             var panel = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center };
 
             var title = new TextBlock { HorizontalAlignment = HorizontalAlignment.Center };
-            title.Bind(TextBlock.TextProperty, new Binding("Expiry"));
+            title.Bind(TextBlock.TextProperty, new Binding("Label"));
             panel.Children.Add(title);
 
             var caption = new TextBlock { HorizontalAlignment = HorizontalAlignment.Center, FontSize = 11 };
             caption.Classes.Add("secondary");
-            caption.Bind(TextBlock.TextProperty, new Binding("DaysLabel"));
+            caption.Bind(TextBlock.TextProperty, new Binding("DaysText"));
             panel.Children.Add(caption);
 
             var selectionBar = new Border();
@@ -85,7 +85,7 @@ public partial class OptionChainView : UserControl
         cell.Classes.Add("call");
         // Every call cell, including the buttons, carries the itm class, so the whole call side of
         // an in-the-money row is styled as one.
-        cell.BindClass("itm", new Binding("IsCallItm"), null);
+        cell.BindClass("itm", new Binding("IsCallInTheMoney"), null);
         cell.Child = child;
         return cell;
     }
@@ -114,13 +114,13 @@ public partial class OptionChainView : UserControl
             button.Classes.Add("quickTrade");
             button.Classes.Add("buy");
             button.Bind(Button.CommandProperty, new Binding("BuyCallCommand"));
-            button.Bind(ToolTip.TipProperty, new Binding("BuyCallTip"));
+            button.Bind(ToolTip.TipProperty, new Binding("CallBuyTip"));
             // A button whose command cannot execute is disabled, and without this its tooltip
             // would stay hidden in exactly that state.
             ToolTip.SetShowOnDisabled(button, true);
 
             var label = new TextBlock();
-            label.Bind(TextBlock.TextProperty, new Binding("BuyCallText"));
+            label.Bind(TextBlock.TextProperty, new Binding("CallAsk"));
             button.Content = label;
 
             return CreateCallCell(button);
@@ -137,7 +137,7 @@ public partial class OptionChainView : UserControl
             ToolTip.SetTip(button, "Sell 1 call at market — sends on click");
 
             var label = new TextBlock();
-            label.Bind(TextBlock.TextProperty, new Binding("SellCallText"));
+            label.Bind(TextBlock.TextProperty, new Binding("CallBid"));
             button.Content = label;
 
             return CreateCallCell(button);

@@ -4,6 +4,7 @@ using CYRINO.App.Helpers;
 using CYRINO.App.Stores;
 using CYRINO.App.ViewModels;
 using CYRINO.App.Workspace;
+using CYRINO.Contracts.Constants;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.MarketData;
 using CYRINO.Contracts.Dtos.Options;
@@ -82,6 +83,51 @@ public partial class OptionChainViewModel : ConnectedViewModelBase, ILinkable, I
     [ObservableProperty] public partial string TradeStatus { get; set; }
     [ObservableProperty] public partial decimal? QuickOrderQuantity { get; set; }
     [ObservableProperty] public partial decimal? StrikesAroundAtm { get; set; }
+
+    public OptionChainViewModel(
+        IOptionChainManager optionChainManager,
+        IContractManager contractManager,
+        IMarketDataManager marketDataManager,
+        IMessageLogManager messageLogManager,
+        IOrderManager orderManager,
+        IConnectionManager connectionManager,
+        AccountStore accountStore,
+        LinkGroupStore linkGroupStore,
+        OrderTicketNavigator orderTicketNavigator,
+        DisplayTimeStore displayTime,
+        TimeProvider timeProvider,
+        ILogger<OptionChainViewModel> logger) : base(connectionManager, logger)
+    {
+        _optionChainManager = optionChainManager;
+        _contractManager = contractManager;
+        _marketDataManager = marketDataManager;
+        _messageLogManager = messageLogManager;
+        _orderManager = orderManager;
+        _accountStore = accountStore;
+        _orderTicketNavigator = orderTicketNavigator;
+        _displayTime = displayTime;
+        _timeProvider = timeProvider;
+        _hiddenColumns = OptionChainHelpers.ResolveHiddenColumns(null);
+        _lastQuickOrderClicks = [];
+        _quickOrdersInFlight = [];
+        _rowQuotes = [];
+        _underlyingPending = new LatestValue<QuoteDto>();
+        Expirations = [];
+        Rows = [];
+        StrikesAroundAtm = OptionChainHelpers.GetStrikesAroundAtmOrDefault(null);
+        QuickOrderQuantity = OptionChainHelpers.GetQuickOrderQuantityOrDefault(null);
+
+        Link = new ContractLink(linkGroupStore, GetUnderlying);
+        Link.ContractReceived += OnContractReceived;
+        TickerEditor = new TickerTitleEditor(contractManager, GetIsConnected, OpenTickerAsync, OpenContract);
+
+        _tradeStatusTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(10) };
+        _tradeStatusTimer.Tick += OnTradeStatusTimerTick;
+        new DispatcherTimer(MarketDataConstants.UiFlushInterval, DispatcherPriority.Background, OnFlushTimerTick).Start();
+
+        _underlying = linkGroupStore.Get(Link.Group);
+        _ = LoadExpirationsAsync();
+    }
 
     public void LoadState(WidgetPlacementDto placement)
     {
@@ -165,7 +211,7 @@ public partial class OptionChainViewModel : ConnectedViewModelBase, ILinkable, I
         }
         catch (Exception ex)
         {
-            _ = LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
+            LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
             ErrorMessage = ErrorMessageHelpers.ToUserMessage(ex);
         }
     }
@@ -233,10 +279,10 @@ public partial class OptionChainViewModel : ConnectedViewModelBase, ILinkable, I
             // load.
             SelectedExpiration = Expirations.FirstOrDefault();
         }
-        catch (OperationCanceledException ex) { _ = LogHelpers.LogCancelled(Logger, ex); }
+        catch (OperationCanceledException ex) { LogHelpers.LogCancelled(Logger, ex); }
         catch (Exception ex)
         {
-            _ = LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
+            LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
             ErrorMessage = ErrorMessageHelpers.ToUserMessage(ex);
         }
         finally
@@ -275,10 +321,10 @@ public partial class OptionChainViewModel : ConnectedViewModelBase, ILinkable, I
             _chain = chain;
             ShowChain();
         }
-        catch (OperationCanceledException ex) { _ = LogHelpers.LogCancelled(Logger, ex); }
+        catch (OperationCanceledException ex) { LogHelpers.LogCancelled(Logger, ex); }
         catch (Exception ex)
         {
-            _ = LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
+            LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
             ErrorMessage = ErrorMessageHelpers.ToUserMessage(ex);
         }
         finally
@@ -363,10 +409,10 @@ public partial class OptionChainViewModel : ConnectedViewModelBase, ILinkable, I
             // Watch the order's life in the background.
             _ = FollowQuickOrderAsync(placed, _session);
         }
-        catch (OperationCanceledException ex) { _ = LogHelpers.LogCancelled(Logger, ex); }
+        catch (OperationCanceledException ex) { LogHelpers.LogCancelled(Logger, ex); }
         catch (Exception ex)
         {
-            _ = LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
+            LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
             ErrorMessage = "Order not sent: " + ErrorMessageHelpers.ToUserMessage(ex);
             Log(MessageSeverity.Error, ErrorMessage + " (" + description + ")");
         }
@@ -398,10 +444,10 @@ public partial class OptionChainViewModel : ConnectedViewModelBase, ILinkable, I
                 Log(MessageSeverity.Information, fills);
             }
         }
-        catch (OperationCanceledException ex) { _ = LogHelpers.LogCancelled(Logger, ex); }
+        catch (OperationCanceledException ex) { LogHelpers.LogCancelled(Logger, ex); }
         catch (Exception ex)
         {
-            _ = LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
+            LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
             var message = $"Order {placed.OrderId} rejected: {ErrorMessageHelpers.ToUserMessage(ex)}";
             Dispatcher.UIThread.Post(() => ErrorMessage = message);
             Log(MessageSeverity.Error, message);
@@ -496,7 +542,7 @@ public partial class OptionChainViewModel : ConnectedViewModelBase, ILinkable, I
 
             // The leaving quotes end before the new ones start.
             try { await Task.WhenAll(leaving.SelectMany(x => x.Tasks)); }
-            catch (OperationCanceledException ex) { _ = LogHelpers.LogCancelled(Logger, ex); }
+            catch (OperationCanceledException ex) { LogHelpers.LogCancelled(Logger, ex); }
 
             // Disposed only after their tasks end, so no running subscription still holds the
             // token of a disposed source.
@@ -598,7 +644,7 @@ public partial class OptionChainViewModel : ConnectedViewModelBase, ILinkable, I
                                    .ConfigureAwait(false))
                     target.Set(quote);
             }
-            catch (OperationCanceledException ex) { _ = LogHelpers.LogCancelled(Logger, ex); }
+            catch (OperationCanceledException ex) { LogHelpers.LogCancelled(Logger, ex); }
             catch (Exception ex)
             {
                 // One dead leg mustn't take the panel with it.

@@ -3,7 +3,6 @@ using Avalonia.Input;
 using Avalonia.Markup.Xaml;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CYRINO.App.Controls;
-using CYRINO.App.Traffic;
 using CYRINO.App.Workspace;
 using CYRINO.Contracts.Enums;
 
