@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using CYRINO.App.ViewModels;
 using CYRINO.App.Workspace;
-using CYRINO.App.Widgets.Core;
 using CYRINO.Contracts.Enums;
 
 namespace CYRINO.App.Widgets.Positions;
