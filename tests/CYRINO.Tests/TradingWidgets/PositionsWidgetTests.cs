@@ -1,0 +1,27 @@
+using CYRINO.App.Widgets.Positions;
+using CYRINO.Contracts.Enums;
+using CYRINO.Domain.Managers;
+using CYRINO.Tests.IbkrNet;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace CYRINO.Tests.TradingWidgets;
+
+public class PositionsWidgetTests(IbGatewayFixture gateway) : IClassFixture<IbGatewayFixture>
+{
+    [Fact]
+    public Task A_filled_market_buy_shows_as_a_position_with_live_pnl_and_quick_exit_closes_it() => TradingDesk.OnUiThread(async () =>
+    {
+        var desk = await TradingDesk.ConnectAsync(gateway.Port, 41);
+        var vm = new PositionsViewModel(new PositionManager(desk.Broker, desk.Snapshots), desk.Orders, desk.Messages, desk.Connection,
+            desk.Accounts, desk.Links, desk.Navigator, desk.DisplayTime, NullLogger<PositionsViewModel>.Instance);
+        await TradingDesk.Until(() => vm.IsConnected);
+
+        await desk.PlaceAsync(OrderAction.Buy);
+        await TradingDesk.Until(() => vm.Positions.Any(x => x.Symbol == "AAPL" && x.Quantity == "10" && x.UnrealizedValue is not null));
+        Assert.Contains("1 positions", vm.TotalsText);
+
+        await vm.QuickExitCommand.ExecuteAsync(vm.Positions.Single());
+        await TradingDesk.Until(() => vm.Positions.Count == 0);
+        vm.Dispose();
+    });
+}
