@@ -277,7 +277,7 @@ public partial class HeatmapViewModel : ConnectedViewModelBase, ILinkable, IWidg
 		{
 			switch (update.Kind)
 			{
-				case HeatmapUpdateKind.MarketCap:
+				case HeatmapUpdateKind.Shares:
 					// A share count that arrives after SEC was turned off is dropped, so cleared
 					// tiles stay cleared.
 					if (!_secOn || !_tiles.TryGetValue(update.ConId, out var cap)) continue;
@@ -290,7 +290,7 @@ public partial class HeatmapViewModel : ConnectedViewModelBase, ILinkable, IWidg
 					changed = true;
 					break;
 
-				case HeatmapUpdateKind.Snapshot:
+				case HeatmapUpdateKind.Quote:
 					if (!_tiles.TryGetValue(update.ConId, out var tile))
 						continue;
 

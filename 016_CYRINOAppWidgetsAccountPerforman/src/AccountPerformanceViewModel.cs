@@ -343,9 +343,9 @@ public partial class AccountPerformanceViewModel : ConnectedViewModelBase, IWidg
 
         private void UpdateHistoryNote()
         {
-            // Brokers without NavHistory have no Flex import, so its banner and hint are cleared
+            // Brokers without HistoryImport have no Flex import, so its banner and hint are cleared
             // and the note is built from the broker's own day records instead.
-            if (!Supports(BrokerCapabilities.AccountHistory))
+            if (!Supports(BrokerCapabilities.HistoryImport))
             {
                 FlexBanner = null;
                 FlexBannerIsWarning = false;

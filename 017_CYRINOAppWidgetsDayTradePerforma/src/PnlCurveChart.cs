@@ -55,7 +55,7 @@ public class PnlCurveChart : Control
 		new ImmutableSolidColorBrush(Color.Parse("#6B7385")));
 	private static readonly IPen CrosshairPen = new ImmutablePen(
 		new ImmutableSolidColorBrush(Color.Parse("#6B7385")),
-		dashStyle: new ImmutableDashStyle([3, 3]));
+		dashStyle: new ImmutableDashStyle([3, 3], 0));
 	private static readonly IPen UpPen = new ImmutablePen(UpBrush, 1.5);
 	private static readonly IPen DownPen = new ImmutablePen(DownBrush, 1.5);
 

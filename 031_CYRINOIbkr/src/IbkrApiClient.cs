@@ -72,7 +72,7 @@ public class IbkrApiClient : IIbkrApiClient
 
     public BrokerKind Broker => BrokerKind.InteractiveBrokers;
 
-    public BrokerCapabilities Capabilities => BrokerCapabilities.Account | BrokerCapabilities.AccountHistory | BrokerCapabilities.Charts
+    public BrokerCapabilities Capabilities => BrokerCapabilities.Account | BrokerCapabilities.Charts
         | BrokerCapabilities.MarketDepth | BrokerCapabilities.ExecutionsHistory | BrokerCapabilities.SymbolSearch | BrokerCapabilities.MarketData | BrokerCapabilities.News
         | BrokerCapabilities.Options | BrokerCapabilities.Orders | BrokerCapabilities.Positions | BrokerCapabilities.RealtimeBars5s | BrokerCapabilities.TickByTick
         | BrokerCapabilities.Wsh | BrokerCapabilities.ModifyOrders | BrokerCapabilities.StopOrders | BrokerCapabilities.DayOrders | BrokerCapabilities.CashQuantity
