@@ -19,7 +19,7 @@ public static class BrowserWebEnvironment
     /// </summary>
     public static IReadOnlyList<WebViewAdapterType>? AdapterPreference =>
         OperatingSystem.IsLinux()
-            ? [WebViewAdapterType.Gtk, WebViewAdapterType.Wpe]
+            ? [WebViewAdapterType.WebKitGtk, WebViewAdapterType.WpeWebKit]
             : null;
 
     /// <summary>
