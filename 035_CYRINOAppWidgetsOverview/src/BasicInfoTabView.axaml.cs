@@ -12,14 +12,5 @@ namespace CYRINO.App.Widgets.Overview
       InitializeComponent();
     }
 
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.4.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-      if (loadXaml)
-      {
-        AvaloniaXamlLoader.Load(this);
-      }
-    }
   }
 }

@@ -21,11 +21,8 @@ using Style = Avalonia.Styling.Style;
     /// <summary>
     /// A view of the security overview.
     /// </summary>
-    public class OverviewView : UserControl
+    public partial class OverviewView : UserControl
     {
-        [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.4.0")]
-        internal Avalonia.Controls.Panel DropRoot;
-
         /// <summary>
         /// Initializes a new instance of the <see cref="OverviewView"/> class.
         /// </summary>
@@ -33,21 +30,6 @@ using Style = Avalonia.Styling.Style;
         {
             this.InitializeComponent();
         }
-
-        [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.4.0")]
-        [ExcludeFromCodeCoverage]
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
-            {
-                var nameScope = this.FindNameScope();
-                this.DropRoot = nameScope?.Find<Avalonia.Controls.Panel>("DropRoot");
-            }
-        }
-
     }
 }
 #pragma warning restore CS1591
