@@ -25,6 +25,8 @@ public partial class NewsView : UserControl
     private static readonly IBrush WhiteBrush = new ImmutableSolidColorBrush(0xFFFFFFFF);
     private static readonly IBrush HoverStrokeBrush = new ImmutableSolidColorBrush(0xFF3A414C);
 
+    private Grid BodyGrid = null!;
+
     private void BuildLayout()
     {
         var root = new DockPanel();
@@ -33,22 +35,22 @@ public partial class NewsView : UserControl
         // AddDeferred registers a factory, so each brush, icon and theme is built on its first
         // lookup rather than here.
         var resources = (ResourceDictionary)root.Resources;
-        resources.AddDeferred("NewsWellBrush", CreateNewsWellBrush);
-        resources.AddDeferred("NewsFeedChipBrush", CreateFeedChipBrush);
-        resources.AddDeferred("NewsFeedChipHoverBrush", CreateFeedChipHoverBrush);
-        resources.AddDeferred("NewsFeedChipStrokeBrush", CreateFeedChipStrokeBrush);
-        resources.AddDeferred("NewsFeedChipTextBrush", CreateFeedChipTextBrush);
-        resources.AddDeferred("NewsIbkrChipBrush", CreateIbkrChipBrush);
-        resources.AddDeferred("NewsIbkrChipHoverBrush", CreateIbkrChipHoverBrush);
-        resources.AddDeferred("NewsIbkrChipStrokeBrush", CreateIbkrChipStrokeBrush);
-        resources.AddDeferred("NewsIbkrChipTextBrush", CreateIbkrChipTextBrush);
-        resources.AddDeferred("NewsRecentRowBrush", CreateRecentRowBrush);
-        resources.AddDeferred("NewsRecentTimeBrush", CreateRecentTimeBrush);
-        resources.AddDeferred("NewsSearchIcon", CreateSearchIcon);
-        resources.AddDeferred("NewsHideReaderIcon", CreateHideReaderIcon);
-        resources.AddDeferred("NewsShowReaderIcon", CreateShowReaderIcon);
-        resources.AddDeferred("NewsSegment", CreateSegmentTheme);
-        resources.AddDeferred("NewsChip", CreateChipTheme);
+        resources.AddDeferred("NewsWellBrush", _ => CreateBackgroundBrush());
+        resources.AddDeferred("NewsFeedChipBrush", _ => CreateGoldSubtleBrush());
+        resources.AddDeferred("NewsFeedChipHoverBrush", _ => CreateGoldMediumBrush());
+        resources.AddDeferred("NewsFeedChipStrokeBrush", _ => CreateGoldStrongBrush());
+        resources.AddDeferred("NewsFeedChipTextBrush", _ => CreateGoldTextBrush());
+        resources.AddDeferred("NewsIbkrChipBrush", _ => CreateIndigoSubtleBrush());
+        resources.AddDeferred("NewsIbkrChipHoverBrush", _ => CreateIndigoMediumBrush());
+        resources.AddDeferred("NewsIbkrChipStrokeBrush", _ => CreateIndigoStrongBrush());
+        resources.AddDeferred("NewsIbkrChipTextBrush", _ => CreateIndigoTextBrush());
+        resources.AddDeferred("NewsRecentRowBrush", _ => CreateSkySubtleBrush());
+        resources.AddDeferred("NewsRecentTimeBrush", _ => CreateSkyTextBrush());
+        resources.AddDeferred("NewsSearchIcon", _ => CreateSearchIcon());
+        resources.AddDeferred("NewsHideReaderIcon", _ => CreateChevronRightIcon());
+        resources.AddDeferred("NewsShowReaderIcon", _ => CreateChevronLeftIcon());
+        resources.AddDeferred("NewsSegment", _ => CreateFlatButtonTheme());
+        resources.AddDeferred("NewsChip", _ => CreateFeedChipTheme());
 
         // The styles are attached to the root, so they apply only inside this view, not app-wide.
         AddStyles(root.Styles);
@@ -81,17 +83,17 @@ public partial class NewsView : UserControl
         ToolTip.SetTip(linked, "News of the link group's symbol");
         // The three toggles are bound separately, so only the view model's properties keep them
         // mutually exclusive.
-        linked.Bind(ToggleButton.IsCheckedProperty, new Binding("IsLinkedScope"));
+        linked.Bind(ToggleButton.IsCheckedProperty, new Binding("IsLinkedMode"));
         modes.Children.Add(linked);
 
         var allNews = new ToggleButton { Theme = Resource("NewsSegment") as ControlTheme, Content = "All news" };
         ToolTip.SetTip(allNews, "Every headline of the selected providers' broad feeds");
-        allNews.Bind(ToggleButton.IsCheckedProperty, new Binding("IsAllNewsScope"));
+        allNews.Bind(ToggleButton.IsCheckedProperty, new Binding("IsAllMode"));
         modes.Children.Add(allNews);
 
         var search = new ToggleButton { Theme = Resource("NewsSegment") as ControlTheme, Content = "Search" };
         ToolTip.SetTip(search, "Search every headline kept in the news archive, all sources");
-        search.Bind(ToggleButton.IsCheckedProperty, new Binding("IsSearchScope"));
+        search.Bind(ToggleButton.IsCheckedProperty, new Binding("IsSearchMode"));
         modes.Children.Add(search);
 
         var readerWell = new Border { Margin = new Thickness(6, 0, 0, 0) };
@@ -115,11 +117,11 @@ public partial class NewsView : UserControl
         readerToggle.Content = readerIcons;
 
         var hideReaderIcon = new PathIcon { Width = 14, Height = 14, Data = Resource("NewsHideReaderIcon") as Geometry };
-        hideReaderIcon.Bind(IsVisibleProperty, new Binding("IsReaderVisible"));
+        hideReaderIcon.Bind(IsVisibleProperty, new Binding("IsReaderOpen"));
         readerIcons.Children.Add(hideReaderIcon);
 
         var showReaderIcon = new PathIcon { Width = 14, Height = 14, Data = Resource("NewsShowReaderIcon") as Geometry };
-        showReaderIcon.Bind(IsVisibleProperty, new Binding("!IsReaderVisible"));
+        showReaderIcon.Bind(IsVisibleProperty, new Binding("!IsReaderOpen"));
         readerIcons.Children.Add(showReaderIcon);
 
         var live = new StackPanel
@@ -159,12 +161,12 @@ public partial class NewsView : UserControl
             FontSize = 10,
             Content = "A",
         };
-        smallerFont.Bind(ToolTip.TipProperty, new Binding("DecreaseFontTip"));
+        smallerFont.Bind(ToolTip.TipProperty, new Binding("DecreaseFontSizeTip"));
         // When the size limit disables the command, the button is disabled too, and a tooltip
         // would normally not show. This keeps the bound tip visible, so it can explain why the
         // button cannot be used.
         ToolTip.SetShowOnDisabled(smallerFont, true);
-        smallerFont.Bind(Button.CommandProperty, new Binding("DecreaseFontCommand"));
+        smallerFont.Bind(Button.CommandProperty, new Binding("DecreaseFontSizeCommand"));
         fontButtons.Children.Add(smallerFont);
 
         var largerFont = new Button
@@ -174,9 +176,9 @@ public partial class NewsView : UserControl
             FontSize = 14,
             Content = "A",
         };
-        largerFont.Bind(ToolTip.TipProperty, new Binding("IncreaseFontTip"));
+        largerFont.Bind(ToolTip.TipProperty, new Binding("IncreaseFontSizeTip"));
         ToolTip.SetShowOnDisabled(largerFont, true);
-        largerFont.Bind(Button.CommandProperty, new Binding("IncreaseFontCommand"));
+        largerFont.Bind(Button.CommandProperty, new Binding("IncreaseFontSizeCommand"));
         fontButtons.Children.Add(largerFont);
 
         var matchesWell = new Border { Margin = new Thickness(6, 0, 0, 0) };
@@ -186,7 +188,7 @@ public partial class NewsView : UserControl
 
         var matches = new ToggleButton { Theme = Resource("NewsSegment") as ControlTheme, Content = "Matches" };
         ToolTip.SetTip(matches, "Only headlines matching the news alerts (keywords, watchlist symbols; Settings › Widgets › News)");
-        matches.Bind(ToggleButton.IsCheckedProperty, new Binding("MatchesOnly"));
+        matches.Bind(ToggleButton.IsCheckedProperty, new Binding("OnlyMatches"));
         matchesWell.Child = matches;
 
         var filter = new TextBox
@@ -204,20 +206,20 @@ public partial class NewsView : UserControl
         var chips = new ItemsControl
         {
             Margin = new Thickness(0, 0, 0, 2),
-            ItemsPanel = new FuncTemplate<Panel?>(CreateProviderChipsPanel),
+            ItemsPanel = new FuncTemplate<Panel?>(CreateFeedChipsPanel),
             ItemTemplate = new FuncDataTemplate<NewsProviderChip>(CreateProviderChipView),
         };
         DockPanel.SetDock(chips, Dock.Top);
-        chips.Bind(ItemsControl.ItemsSourceProperty, new Binding("ProviderChips"));
+        chips.Bind(ItemsControl.ItemsSourceProperty, new Binding("Providers"));
         // Provider chips are hidden in search mode, because search covers all sources in the
         // archive.
-        chips.Bind(IsVisibleProperty, new Binding("!IsSearchScope"));
+        chips.Bind(IsVisibleProperty, new Binding("!IsSearchMode"));
         root.Children.Add(chips);
 
         // Notice line with its action.
         var notice = new DockPanel { Margin = new Thickness(2, 0, 0, 4) };
         DockPanel.SetDock(notice, Dock.Top);
-        notice.Bind(IsVisibleProperty, new Binding("HasNotice"));
+        notice.Bind(IsVisibleProperty, new Binding("HasXStatus"));
         root.Children.Add(notice);
 
         var noticeAction = new Button
@@ -233,16 +235,16 @@ public partial class NewsView : UserControl
         // left.
         DockPanel.SetDock(noticeAction, Dock.Right);
         noticeAction.Bind(TemplatedControl.BorderBrushProperty, new DynamicResourceExtension("PanelStroke"));
-        noticeAction.Bind(ContentControl.ContentProperty, new Binding("NoticeActionText"));
-        noticeAction.Bind(Button.CommandProperty, new Binding("NoticeActionCommand"));
+        noticeAction.Bind(ContentControl.ContentProperty, new Binding("XSettingsText"));
+        noticeAction.Bind(Button.CommandProperty, new Binding("OpenXSettingsCommand"));
         notice.Children.Add(noticeAction);
 
         var noticeText = new TextBlock { VerticalAlignment = VerticalAlignment.Center, TextWrapping = TextWrapping.Wrap };
         // Both classes are bound to the same flag with opposite values, so the notice is always
         // either "secondary" or "negative", never both.
-        noticeText.BindClass("secondary", new Binding("!IsNoticeError"), null);
-        noticeText.BindClass("negative", new Binding("IsNoticeError"), null);
-        noticeText.Bind(TextBlock.TextProperty, new Binding("NoticeText"));
+        noticeText.BindClass("secondary", new Binding("!IsXStatusProblem"), null);
+        noticeText.BindClass("negative", new Binding("IsXStatusProblem"), null);
+        noticeText.Bind(TextBlock.TextProperty, new Binding("XStatusText"));
         notice.Children.Add(noticeText);
 
         // Status lines.
@@ -257,15 +259,15 @@ public partial class NewsView : UserControl
 
         var statusText = new TextBlock { TextWrapping = TextWrapping.Wrap };
         statusText.Classes.Add("secondary");
-        statusText.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        statusText.Bind(TextBlock.TextProperty, new Binding("InfoText"));
         // The line collapses when the text is null or empty, so an empty status takes no height.
-        statusText.Bind(IsVisibleProperty, new Binding("StatusText") { Converter = StringConverters.IsNotNullOrEmpty });
+        statusText.Bind(IsVisibleProperty, new Binding("InfoText") { Converter = StringConverters.IsNotNullOrEmpty });
         status.Children.Add(statusText);
 
         var errorText = new TextBlock { TextWrapping = TextWrapping.Wrap };
         errorText.Classes.Add("negative");
-        errorText.Bind(TextBlock.TextProperty, new Binding("ErrorText"));
-        errorText.Bind(IsVisibleProperty, new Binding("ErrorText") { Converter = StringConverters.IsNotNullOrEmpty });
+        errorText.Bind(TextBlock.TextProperty, new Binding("ErrorMessage"));
+        errorText.Bind(IsVisibleProperty, new Binding("ErrorMessage") { Converter = StringConverters.IsNotNullOrEmpty });
         status.Children.Add(errorText);
 
         // Body: headline list, splitter, reader.
@@ -280,6 +282,7 @@ public partial class NewsView : UserControl
             new ColumnDefinition(new GridLength(2, GridUnitType.Star)),
         };
         root.Children.Add(bodyGrid);
+        BodyGrid = bodyGrid;
 
         var listPanel = new DockPanel();
         bodyGrid.Children.Add(listPanel);
@@ -307,7 +310,7 @@ public partial class NewsView : UserControl
         var rows = new ListBox
         {
             Background = ClearBrush,
-            ItemTemplate = new FuncDataTemplate<NewsRowViewModel>(CreateRowView),
+            ItemTemplate = new FuncDataTemplate<NewsRowViewModel>((_, _) => BuildNewsRow()),
         };
         rows.Bind(ItemsControl.ItemsSourceProperty, new Binding("Rows"));
         // Selection is two-way through SelectedRow, and the reader pane shows whatever row this
@@ -320,7 +323,7 @@ public partial class NewsView : UserControl
 
         var splitter = new GridSplitter { ResizeDirection = GridResizeDirection.Columns, Background = ClearBrush };
         Grid.SetColumn(splitter, 1);
-        splitter.Bind(IsVisibleProperty, new Binding("IsReaderVisible"));
+        splitter.Bind(IsVisibleProperty, new Binding("IsReaderOpen"));
         bodyGrid.Children.Add(splitter);
 
         var reader = new Border
@@ -330,7 +333,7 @@ public partial class NewsView : UserControl
         };
         Grid.SetColumn(reader, 2);
         reader.Bind(Border.BorderBrushProperty, new DynamicResourceExtension("PanelStroke"));
-        reader.Bind(IsVisibleProperty, new Binding("IsReaderVisible"));
+        reader.Bind(IsVisibleProperty, new Binding("IsReaderOpen"));
         bodyGrid.Children.Add(reader);
 
         var readerPanel = new Panel();
@@ -338,11 +341,11 @@ public partial class NewsView : UserControl
 
         var selectHint = new TextBlock { Text = "Select a headline to read it." };
         selectHint.Classes.Add("secondary");
-        selectHint.Bind(IsVisibleProperty, new Binding("!HasSelectedRow"));
+        selectHint.Bind(IsVisibleProperty, new Binding("!HasArticle"));
         readerPanel.Children.Add(selectHint);
 
         var story = new DockPanel();
-        story.Bind(IsVisibleProperty, new Binding("HasSelectedRow"));
+        story.Bind(IsVisibleProperty, new Binding("HasArticle"));
         readerPanel.Children.Add(story);
 
         var storyHeader = new StackPanel { Spacing = 4, Margin = new Thickness(0, 0, 0, 8) };
@@ -350,34 +353,34 @@ public partial class NewsView : UserControl
         story.Children.Add(storyHeader);
 
         var headline = new SelectableTextBlock { FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap };
-        headline.Bind(TextBlock.FontSizeProperty, new Binding("ReaderHeadlineFontSize"));
-        headline.Bind(TextBlock.TextProperty, new Binding("ReaderHeadline"));
+        headline.Bind(TextBlock.FontSizeProperty, new Binding("ArticleTitleFontSize"));
+        headline.Bind(TextBlock.TextProperty, new Binding("ArticleTitle"));
         storyHeader.Children.Add(headline);
 
         var meta = new TextBlock { TextWrapping = TextWrapping.Wrap };
         meta.Classes.Add("secondary");
-        meta.Bind(TextBlock.TextProperty, new Binding("ReaderMeta"));
+        meta.Bind(TextBlock.TextProperty, new Binding("ArticleMeta"));
         storyHeader.Children.Add(meta);
 
         // Tickers are drawn from one NewsTickerStrip through a template. A null ReaderTickers
         // leaves the control empty.
         var tickers = new ContentControl
         {
-            ContentTemplate = new FuncDataTemplate<NewsTickerStrip>(CreateTickerStripView),
+            ContentTemplate = new FuncDataTemplate<NewsTickerStrip>((strip, _) => BuildTickerStrip(strip)),
         };
-        tickers.Bind(ContentControl.ContentProperty, new Binding("ReaderTickers"));
+        tickers.Bind(ContentControl.ContentProperty, new Binding("ArticleTickers"));
         storyHeader.Children.Add(tickers);
 
         var readerLoading = new TextBlock { Text = "Loading…" };
         readerLoading.Classes.Add("secondary");
-        readerLoading.Bind(IsVisibleProperty, new Binding("IsReaderLoading"));
+        readerLoading.Bind(IsVisibleProperty, new Binding("IsArticleLoading"));
         storyHeader.Children.Add(readerLoading);
 
         var readerError = new TextBlock { TextWrapping = TextWrapping.Wrap };
         readerError.Classes.Add("negative");
-        readerError.Bind(TextBlock.TextProperty, new Binding("ReaderError"));
+        readerError.Bind(TextBlock.TextProperty, new Binding("ArticleError"));
         // Like the status lines, the reader error takes no height when it is null or empty.
-        readerError.Bind(IsVisibleProperty, new Binding("ReaderError") { Converter = StringConverters.IsNotNullOrEmpty });
+        readerError.Bind(IsVisibleProperty, new Binding("ArticleError") { Converter = StringConverters.IsNotNullOrEmpty });
         storyHeader.Children.Add(readerError);
 
         var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
@@ -385,13 +388,13 @@ public partial class NewsView : UserControl
 
         var openDocument = new Button { Content = "Open document" };
         openDocument.Click += OnOpenDocumentClick;
-        openDocument.Bind(IsVisibleProperty, new Binding("HasDocument"));
+        openDocument.Bind(IsVisibleProperty, new Binding("IsArticleDocument"));
         actions.Children.Add(openDocument);
 
         var openInBrowser = new Button { Content = "Open in browser" };
-        openInBrowser.Bind(ToolTip.TipProperty, new Binding("ReaderLink"));
+        openInBrowser.Bind(ToolTip.TipProperty, new Binding("ArticleUrl"));
         openInBrowser.Click += OnOpenInBrowserClick;
-        openInBrowser.Bind(IsVisibleProperty, new Binding("HasReaderLink"));
+        openInBrowser.Bind(IsVisibleProperty, new Binding("HasArticleUrl"));
         actions.Children.Add(openInBrowser);
 
         // The horizontal scrollbar is disabled so the body is measured at the pane's width and
@@ -400,9 +403,9 @@ public partial class NewsView : UserControl
         story.Children.Add(bodyScroll);
 
         var body = new SelectableTextBlock { TextWrapping = TextWrapping.Wrap };
-        body.Bind(TextBlock.FontSizeProperty, new Binding("ReaderFontSize"));
-        body.Bind(TextBlock.LineHeightProperty, new Binding("ReaderLineHeight"));
-        body.Bind(TextBlock.TextProperty, new Binding("ReaderBody"));
+        body.Bind(TextBlock.FontSizeProperty, new Binding("FontSize"));
+        body.Bind(TextBlock.LineHeightProperty, new Binding("ArticleLineHeight"));
+        body.Bind(TextBlock.TextProperty, new Binding("ArticleText"));
         bodyScroll.Content = body;
 
         // Name on a control built in code is not entered into any name scope by itself.

@@ -17,13 +17,6 @@ namespace CYRINO.App.Widgets.News;
 
 public partial class NewsView : UserControl
 {
-	public NewsView()
-	{
-		// Loads the compiled markup paired with this class. Named elements from it exist only
-		// after this call.
-		AvaloniaXamlLoader.Load(this);
-	}
-
 	/// <summary>
 	/// Each factory returns a new mutable brush, so a caller changing its colour affects no other
 	/// control. Colours are ARGB, with alpha in the top byte.

@@ -180,4 +180,24 @@ public partial class NewsView : UserControl
     {
         return new WrapPanel();
     }
+
+    private static Control CreateProviderChipView(NewsProviderChip chip, INameScope scope)
+    {
+        var panel = new StackPanel { Orientation = Orientation.Horizontal };
+        panel.Bind(Visual.IsVisibleProperty, new Binding("IsSourceOn"));
+        var divider = new Border();
+        divider.Classes.Add("chipDivider");
+        divider.Bind(Visual.IsVisibleProperty, new Binding("StartsGroup"));
+        panel.Children.Add(divider);
+        var toggle = new ToggleButton();
+        toggle.Bind(StyledElement.ThemeProperty, new DynamicResourceExtension("NewsChip"));
+        toggle.Bind(ContentControl.ContentProperty, new Binding("Label"));
+        toggle.Bind(ToggleButton.IsCheckedProperty, new Binding("IsSelected"));
+        toggle.Bind(ToolTip.TipProperty, new Binding("Tip"));
+        toggle.BindClass("ibkr", new Binding("IsIbkr"), null);
+        toggle.BindClass("dimmed", new Binding("IsDimmed"), null);
+        toggle.BindClass("problem", new Binding("HasProblem"), null);
+        panel.Children.Add(toggle);
+        return panel;
+    }
 }

@@ -4,7 +4,6 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
-using CYRINO.App.Widgets.Sport;
 
 namespace CYRINO.App.Widgets.News;
 
@@ -14,8 +13,6 @@ namespace CYRINO.App.Widgets.News;
 /// </summary>
 public partial class NewsView : UserControl
 {
-    public NewsView() => InitializeComponent();
-
     private static Control BuildNewsRow()
     {
         var row = new Border();
@@ -51,16 +48,16 @@ public partial class NewsView : UserControl
         age.Classes.Add("secondary");
         age.Classes.Add("time");
         age.Bind(TextBlock.FontSizeProperty, FromList("TimeFontSize"));
-        age.Bind(TextBlock.TextProperty, new Binding("Age"));
+        age.Bind(TextBlock.TextProperty, new Binding("TimeText"));
         grid.Children.Add(age);
 
         var badgeText = new TextBlock();
-        badgeText.Bind(TextBlock.TextProperty, new Binding("Badge"));
+        badgeText.Bind(TextBlock.TextProperty, new Binding("Provider"));
         var badge = new Border { Child = badgeText };
         Grid.SetColumn(badge, 2);
         badge.Classes.Add("badge");
-        badge.Bind(Border.BackgroundProperty, new Binding("BadgeBrush"));
-        badge.Bind(ToolTip.TipProperty, new Binding("BadgeTooltip"));
+        badge.Bind(Border.BackgroundProperty, new Binding("SourceBrush"));
+        badge.Bind(ToolTip.TipProperty, new Binding("SourceTip"));
         grid.Children.Add(badge);
 
         var ticker = new ContentControl
@@ -69,7 +66,7 @@ public partial class NewsView : UserControl
             ContentTemplate = new FuncDataTemplate<NewsTickerStrip>((strip, _) => BuildTickerStrip(strip)),
         };
         Grid.SetColumn(ticker, 3);
-        ticker.Bind(ContentControl.ContentProperty, new Binding("Ticker"));
+        ticker.Bind(ContentControl.ContentProperty, new Binding("Tickers"));
         grid.Children.Add(ticker);
 
         var headline = new TextBlock
@@ -78,12 +75,12 @@ public partial class NewsView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
         };
         Grid.SetColumn(headline, 4);
-        headline.Bind(TextBlock.FontSizeProperty, FromList("HeadlineFontSize"));
+        headline.Bind(TextBlock.FontSizeProperty, FromList("FontSize"));
         headline.BindClass("match", new Binding("IsMatch"), null);
-        headline.Bind(TextBlock.TextProperty, new Binding("Title"));
+        headline.Bind(TextBlock.TextProperty, new Binding("Text"));
         // The tooltip repeats the title so that text cut off by the ellipsis can still be read in
         // full.
-        headline.Bind(ToolTip.TipProperty, new Binding("Title"));
+        headline.Bind(ToolTip.TipProperty, new Binding("Text"));
         grid.Children.Add(headline);
 
         var change = new TextBlock
@@ -96,10 +93,10 @@ public partial class NewsView : UserControl
         change.Classes.Add("secondary");
         change.BindClass("positive", new Binding("IsPositive"), null);
         change.BindClass("negative", new Binding("IsNegative"), null);
-        change.Bind(TextBlock.TextProperty, new Binding("ChangeText"));
-        change.Bind(ToolTip.TipProperty, new Binding("ChangeTooltip"));
+        change.Bind(TextBlock.TextProperty, new Binding("SentimentMarker"));
+        change.Bind(ToolTip.TipProperty, new Binding("SentimentTip"));
         // When there is no change figure the column collapses to zero width.
-        change.Bind(Visual.IsVisibleProperty, new Binding("HasChange"));
+        change.Bind(Visual.IsVisibleProperty, new Binding("HasSentiment"));
         grid.Children.Add(change);
 
         return row;

@@ -17,7 +17,7 @@ public partial class NewsView : UserControl
     /// </summary>
     private GridLength? _readerWidth;
 
-    public NewsView() => InitializeComponent();
+    public NewsView() => BuildLayout();
 
     protected override void OnDataContextChanged(EventArgs e)
     {

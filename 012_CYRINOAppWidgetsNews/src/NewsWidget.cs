@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using CYRINO.App.Controls;
-using CYRINO.App.Widgets.Core;
 using CYRINO.App.Widgets.News;
 using CYRINO.App.Workspace;
 using CYRINO.Contracts.Enums;
