@@ -192,6 +192,8 @@ public sealed partial class CalendarEventRowViewModel : CalendarItemViewModel
         ? Event.EpsSurprisePercent
         : EarningsResultHelpers.GetSurprisePercent(Event.EpsEstimate, Result);
 
+    public bool IsReported => EpsActual is not null;
+
     public string? FilingUrl => Result?.FilingUrl;
 
     /// <summary>

@@ -50,6 +50,7 @@ public partial class CalendarView : UserControl
         root.Resources["EventEconomicIcon"] = CreateEventEconomicIcon();
         root.Resources["EventOtherIcon"] = CreateEventOtherIcon();
 
+        AddIcons(Resources);
         AddStyles(root.Styles);
 
         var header = new StackPanel { Spacing = 2, Margin = new Thickness(0, 0, 0, 6) };
@@ -118,8 +119,8 @@ public partial class CalendarView : UserControl
             Classes = { "negative" },
             TextWrapping = TextWrapping.Wrap
         };
-        error.Bind(TextBlock.TextProperty, new Binding("ErrorText"));
-        error.Bind(IsVisibleProperty, new Binding("ErrorText") { Converter = StringConverters.IsNotNullOrEmpty });
+        error.Bind(TextBlock.TextProperty, new Binding("ErrorMessage"));
+        error.Bind(IsVisibleProperty, new Binding("ErrorMessage") { Converter = StringConverters.IsNotNullOrEmpty });
         header.Children.Add(error);
 
         Notice = new Border { Name = "Notice" };
@@ -176,7 +177,7 @@ public partial class CalendarView : UserControl
         EventList.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedRow"));
         EventList.Bind(IsVisibleProperty, new Binding("!IsBoardVisible"));
         EventList.DataTemplates.Add(new FuncDataTemplate<CalendarDayHeaderViewModel>((day, scope) => BuildDayHeader()));
-        EventList.DataTemplates.Add(new FuncDataTemplate<CalendarNowMarkerViewModel>((marker, scope) => BuildNowMarker()));
+        EventList.DataTemplates.Add(new FuncDataTemplate<CalendarNowMarkerViewModel>((marker, scope) => BuildNowIndicator()));
         EventList.DataTemplates.Add(new FuncDataTemplate<CalendarEventRowViewModel>((row, scope) => BuildEventRow()));
         content.Children.Add(EventList);
 
@@ -371,7 +372,7 @@ public partial class CalendarView : UserControl
             {
                 Set(TemplatedControl.PaddingProperty, new Thickness(6, 3, 6, 3)),
                 Set(MinHeightProperty, 0d),
-                Set(IsHitTestVisibleProperty, new Binding("IsInteractive"))
+                Set(IsHitTestVisibleProperty, new Binding("IsSelectable"))
             }
         });
         // Only descendants that also carry the dim class fade inside a past event. Other parts

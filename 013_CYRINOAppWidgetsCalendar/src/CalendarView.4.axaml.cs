@@ -25,13 +25,13 @@ public partial class CalendarView
             dayBorder.BindClass("past", new Binding("IsPast"), null);
             // The "!" negates IsInMonth in the binding, so the outside style applies to every day
             // not in the month.
-            dayBorder.BindClass("outside", new Binding("!IsInMonth"), null);
+            dayBorder.BindClass("outside", new Binding("!IsInRange"), null);
 
             var content = new StackPanel();
             content.Spacing = 4;
             // Out-of-month days hide all content, so only the border and its day styles show for
             // them.
-            content.Bind(Visual.IsVisibleProperty, new Binding("IsInMonth"));
+            content.Bind(Visual.IsVisibleProperty, new Binding("IsInRange"));
             dayBorder.Child = content;
 
             var header = new StackPanel();
@@ -53,7 +53,7 @@ public partial class CalendarView
             dateLabel.Classes.Add("secondary");
             dateLabel.FontSize = 11;
             dateLabel.VerticalAlignment = VerticalAlignment.Bottom;
-            dateLabel.Bind(TextBlock.TextProperty, new Binding("DateLabel"));
+            dateLabel.Bind(TextBlock.TextProperty, new Binding("DayText"));
             titleRow.Children.Add(dateLabel);
 
             var todayPill = new Border();
@@ -72,14 +72,14 @@ public partial class CalendarView
             var summary = new TextBlock();
             summary.Classes.Add("secondary");
             summary.FontSize = 10;
-            summary.Bind(TextBlock.TextProperty, new Binding("SummaryText"));
+            summary.Bind(TextBlock.TextProperty, new Binding("CountText"));
             header.Children.Add(summary);
 
             var warning = new TextBlock();
             warning.Classes.Add("warning");
             warning.FontSize = 10;
             warning.TextWrapping = TextWrapping.Wrap;
-            warning.Bind(TextBlock.TextProperty, new Binding("WarningText"));
+            warning.Bind(TextBlock.TextProperty, new Binding("Warning"));
             warning.Bind(Visual.IsVisibleProperty, new Binding("HasWarning"));
             content.Children.Add(warning);
 
@@ -90,7 +90,7 @@ public partial class CalendarView
             noReports.Text = "No reports";
             // HasNoReports and the Sessions list are bound separately, so the view model must keep
             // HasNoReports true only when Sessions is empty, or both could show at once.
-            noReports.Bind(Visual.IsVisibleProperty, new Binding("HasNoReports"));
+            noReports.Bind(Visual.IsVisibleProperty, new Binding("IsEmpty"));
             content.Children.Add(noReports);
 
             var sessions = new ItemsControl();
@@ -102,5 +102,7 @@ public partial class CalendarView
 
             return dayBorder;
         }
+
+        private static object Build_14(IServiceProvider d) => ((CalendarView)d).BuildSessionGroup();
     }
 }

@@ -54,7 +54,7 @@ public partial class CalendarView : UserControl
             Data = this.FindResource("OutsideHoursIcon") as Geometry
         };
         outsideHoursIcon.Bind(TemplatedControl.ForegroundProperty, outsideHoursIcon.GetResourceObservable("CurrentFrameBrush"));
-        outsideHoursIcon.Bind(Visual.IsVisibleProperty, new Binding("IsOutsideHours"));
+        outsideHoursIcon.Bind(Visual.IsVisibleProperty, new Binding("IsAfterClose"));
         header.Children.Add(outsideHoursIcon);
 
         var title = new TextBlock
@@ -75,21 +75,21 @@ public partial class CalendarView : UserControl
         };
         Grid.SetColumn(time, 2);
         time.Classes.Add("sessionTitle");
-        time.Bind(TextBlock.TextProperty, new Binding("TimeRange"));
+        time.Bind(TextBlock.TextProperty, new Binding("CountText"));
         header.Children.Add(time);
 
         var events = new ItemsControl
         {
             ItemsPanel = new FuncTemplate<Panel?>(() => new StackPanel { Spacing = 3 }),
-            ItemTemplate = new FuncDataTemplate<CalendarEventRowViewModel>((row, _) => BuildEventRow(row))
+            ItemTemplate = new FuncDataTemplate<CalendarEventRowViewModel>((_, _) => BuildCard())
         };
-        events.Bind(ItemsControl.ItemsSourceProperty, new Binding("Events"));
+        events.Bind(ItemsControl.ItemsSourceProperty, new Binding("Shown"));
         root.Children.Add(events);
 
         var more = new Button();
         more.Classes.Add("more");
-        more.Bind(ContentControl.ContentProperty, new Binding("MoreLabel"));
-        more.Bind(Button.CommandProperty, new Binding("ShowMoreCommand"));
+        more.Bind(ContentControl.ContentProperty, new Binding("MoreText"));
+        more.Bind(Button.CommandProperty, new Binding("ToggleExpandedCommand"));
         // The button stays hidden unless HasMore is true.
         more.Bind(Visual.IsVisibleProperty, new Binding("HasMore"));
         root.Children.Add(more);

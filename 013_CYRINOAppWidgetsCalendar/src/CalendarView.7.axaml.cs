@@ -5,46 +5,11 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using Avalonia.Threading;
-using System.ComponentModel;
-using CYRINO.Widgets.Core.Models;
-using CYRINO.Widgets.Core.ViewModels;
 
 namespace CYRINO.App.Widgets.Calendar;
 
-public class CalendarView : UserControl
+public partial class CalendarView : UserControl
 {
-    public void SetViewModel(IWidgetViewModel viewModel)
-    {
-        ((WidgetBase)viewModel).PropertyChanged += OnViewModelPropertyChanged;
-        Refresh();
-    }
-
-    private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
-    {
-        // Only a change to Data triggers a redraw. Other property notifications are ignored.
-        if (e.PropertyName == nameof(WidgetBase.Data))
-        {
-            // The change may be raised off the UI thread. Posting moves Refresh onto the UI
-            // thread, behind higher-priority work.
-            Dispatcher.UIThread.Post(Refresh, DispatcherPriority.Background);
-        }
-    }
-
-    private void OnLoaded(object? sender, RoutedEventArgs e)
-    {
-        Refresh();
-    }
-
-    private void OnConnectivityChanged(object? sender, EventArgs e)
-    {
-        Dispatcher.UIThread.Post(Refresh, DispatcherPriority.Background);
-    }
-
-    private void Refresh()
-    {
-    }
-
     private static Control BuildDayHeader()
     {
         var day = new StackPanel
@@ -77,7 +42,7 @@ public class CalendarView : UserControl
         };
         Grid.SetColumn(subtitle, 1);
         subtitle.Classes.Add("secondary");
-        subtitle.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+        subtitle.Bind(TextBlock.TextProperty, new Binding("CountText"));
         header.Children.Add(subtitle);
 
         day.Children.Add(header);

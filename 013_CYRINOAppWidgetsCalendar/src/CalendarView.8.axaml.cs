@@ -33,7 +33,7 @@ public partial class CalendarView : UserControl
         var panel = new StackPanel { Background = Brushes.Transparent };
         panel.Classes.Add("event");
         panel.BindClass("past", new Binding("IsPast"), null);
-        panel.Bind(ToolTip.TipProperty, new Binding("RowToolTip"));
+        panel.Bind(ToolTip.TipProperty, new Binding("ToolTipText"));
         row.Child = panel;
 
         // Column widths in order: chart toggle 20, flag 24, badge or impact 92, time 64, title
@@ -44,8 +44,8 @@ public partial class CalendarView : UserControl
         var chartToggle = new Button { HorizontalAlignment = HorizontalAlignment.Left };
         Grid.SetColumn(chartToggle, 0);
         chartToggle.Classes.Add("chartToggle");
-        chartToggle.BindClass("on", new Binding("IsChartShown"), null);
-        chartToggle.Bind(IsVisibleProperty, new Binding("CanShowChart"));
+        chartToggle.BindClass("on", new Binding("IsOnChart"), null);
+        chartToggle.Bind(IsVisibleProperty, new Binding("HasChartToggle"));
         chartToggle.Bind(ToolTip.TipProperty, new Binding("ChartToggleToolTip"));
         chartToggle.Click += OnChartToggleClick;
         chartToggle.Content = new PathIcon
@@ -63,9 +63,9 @@ public partial class CalendarView : UserControl
         };
         Grid.SetColumn(flag, 1);
         flag.Classes.Add("dim");
-        flag.Bind(CountryFlag.CodeProperty, new Binding("CountryCode"));
-        flag.Bind(IsVisibleProperty, new Binding("ShowFlag"));
-        flag.Bind(ToolTip.TipProperty, new Binding("Event.Currency"));
+        flag.Bind(CountryFlag.CodeProperty, new Binding("FlagCode"));
+        flag.Bind(IsVisibleProperty, new Binding("HasFlag"));
+        flag.Bind(ToolTip.TipProperty, new Binding("Event.TypeName"));
         grid.Children.Add(flag);
 
         // The badge and the impact marker share column 2 and overlap, so HasBadge and ShowImpact
@@ -74,9 +74,9 @@ public partial class CalendarView : UserControl
         Grid.SetColumn(badge, 2);
         badge.Classes.Add("badge");
         badge.Classes.Add("dim");
-        badge.Bind(IsVisibleProperty, new Binding("HasBadge"));
+        badge.Bind(IsVisibleProperty, new Binding("ShowsFigures"));
         var badgeText = new TextBlock();
-        badgeText.Bind(TextBlock.TextProperty, new Binding("BadgeText"));
+        badgeText.Bind(TextBlock.TextProperty, new Binding("Event.Symbol"));
         badge.Child = badgeText;
         grid.Children.Add(badge);
 
@@ -89,8 +89,8 @@ public partial class CalendarView : UserControl
         impact.BindClass("high", new Binding("IsHighImpact"), null);
         impact.BindClass("medium", new Binding("IsMediumImpact"), null);
         impact.BindClass("low", new Binding("IsLowImpact"), null);
-        impact.Bind(IsVisibleProperty, new Binding("ShowImpact"));
-        impact.Bind(ToolTip.TipProperty, new Binding("ImpactToolTip"));
+        impact.Bind(IsVisibleProperty, new Binding("HasImpact"));
+        impact.Bind(ToolTip.TipProperty, new Binding("ImpactText"));
         grid.Children.Add(impact);
 
         var time = new TextBlock
@@ -100,7 +100,7 @@ public partial class CalendarView : UserControl
         };
         Grid.SetColumn(time, 3);
         time.Classes.Add("dim");
-        time.Bind(TextBlock.TextProperty, new Binding("Event.TimeText"));
+        time.Bind(TextBlock.TextProperty, new Binding("TimeText"));
         grid.Children.Add(time);
 
         var title = new TextBlock
@@ -110,7 +110,7 @@ public partial class CalendarView : UserControl
         };
         Grid.SetColumn(title, 4);
         title.Classes.Add("dim");
-        title.Bind(TextBlock.TextProperty, new Binding("Event.Title"));
+        title.Bind(TextBlock.TextProperty, new Binding("Event.Company"));
         grid.Children.Add(title);
 
         var details = new StackPanel
@@ -121,17 +121,17 @@ public partial class CalendarView : UserControl
         };
         Grid.SetColumn(details, 5);
         details.Classes.Add("dim");
-        details.Bind(IsVisibleProperty, new Binding("ShowDetails"));
+        details.Bind(IsVisibleProperty, new Binding("HasDetail"));
 
         var country = new TextBlock { FontSize = 11, VerticalAlignment = VerticalAlignment.Center };
-        country.Bind(TextBlock.TextProperty, new Binding("Event.Country"));
-        country.Bind(IsVisibleProperty, new Binding("ShowCountry"));
+        country.Bind(TextBlock.TextProperty, new Binding("Event.Detail"));
+        country.Bind(IsVisibleProperty, new Binding("HasDetail"));
         details.Children.Add(country);
 
         var currency = new TextBlock { FontSize = 11, VerticalAlignment = VerticalAlignment.Center };
         currency.Classes.Add("secondary");
-        currency.Bind(TextBlock.TextProperty, new Binding("Event.Currency"));
-        currency.Bind(IsVisibleProperty, new Binding("ShowCurrency"));
+        currency.Bind(TextBlock.TextProperty, new Binding("Event.TypeName"));
+        currency.Bind(IsVisibleProperty, new Binding("ShowsTypeName"));
         details.Children.Add(currency);
         grid.Children.Add(details);
 
@@ -143,9 +143,9 @@ public partial class CalendarView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(moves, 6);
-        moves.Bind(IsVisibleProperty, new Binding("ShowMoves"));
-        moves.Children.Add(BuildMoveGroup("15m", "Move15ToolTip", "Move15Up", "Move15Down"));
-        moves.Children.Add(BuildMoveGroup("30m", "Move30ToolTip", "Move30Up", "Move30Down"));
+        moves.Bind(IsVisibleProperty, new Binding("ShowsMoveAverages"));
+        moves.Children.Add(BuildMoveGroup("15m", "Move15ToolTip", "Up15", "Down15"));
+        moves.Children.Add(BuildMoveGroup("30m", "Move30ToolTip", "Up30", "Down30"));
         grid.Children.Add(moves);
 
         // The moves group, this warning and the outside-hours marker all sit in column 6; the
@@ -157,8 +157,8 @@ public partial class CalendarView : UserControl
         };
         Grid.SetColumn(moveWarning, 6);
         moveWarning.Classes.Add("moveWarning");
-        moveWarning.Bind(IsVisibleProperty, new Binding("HasMoveWarning"));
-        moveWarning.Bind(ToolTip.TipProperty, new Binding("MoveWarningToolTip"));
+        moveWarning.Bind(IsVisibleProperty, new Binding("ShowsMoveWarning"));
+        moveWarning.Bind(ToolTip.TipProperty, new Binding("MoveWarningText"));
         // The warning reuses the history handler, so clicking it opens the same history as the
         // context menu item.
         moveWarning.Click += OnHistoryClick;
@@ -183,8 +183,8 @@ public partial class CalendarView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(outsideHours, 6);
-        outsideHours.Bind(IsVisibleProperty, new Binding("IsOutsideHours"));
-        outsideHours.Bind(ToolTip.TipProperty, new Binding("OutsideHoursToolTip"));
+        outsideHours.Bind(IsVisibleProperty, new Binding("ShowsOutsideHours"));
+        outsideHours.Bind(ToolTip.TipProperty, new Binding("OutsideHoursText"));
         var outsideHoursIcon = new PathIcon
         {
             Width = 12,
@@ -224,13 +224,13 @@ public partial class CalendarView : UserControl
         up.Classes.Add("move");
         // Only the up value gets the positive class and only the down value the negative class, so
         // each line is coloured by its own direction.
-        up.BindClass("positive", new Binding(upPath + ".IsPositive"), null);
+        up.BindClass("positive", new Binding(upPath + ".IsUp"), null);
         up.Bind(TextBlock.TextProperty, new Binding(upPath + ".Text"));
         values.Children.Add(up);
 
         var down = new TextBlock();
         down.Classes.Add("move");
-        down.BindClass("negative", new Binding(downPath + ".IsNegative"), null);
+        down.BindClass("negative", new Binding(downPath + ".IsDown"), null);
         down.Bind(TextBlock.TextProperty, new Binding(downPath + ".Text"));
         values.Children.Add(down);
 

@@ -152,31 +152,4 @@ public partial class CalendarView : UserControl
 
         _viewModel?.ToggleOnChart(item);
     }
-
-    private async void OnFilingClick(object? sender, RoutedEventArgs e)
-    {
-        if (sender is not Control { DataContext: CalendarEventRowViewModel item }
-            || _viewModel is null)
-        {
-            return;
-        }
-
-        var result = await _viewModel.LoadFilingResultAsync(item);
-        // A null result means there is nothing to show, so no dialog opens.
-        if (result is null)
-        {
-            return;
-        }
-
-        // The assessment view model is built for the row's own calendar and shares the calendar
-        // view model's AppContext.
-        var vm = new AssessmentViewModel(item.Calendar, _viewModel.AppContext)
-        {
-            Result = result,
-        };
-
-        // Modal over the calendar window; the returned bool? is not used.
-        await new CalendarFilingWindow(vm)
-            .ShowDialog<bool?>(TopLevel.GetTopLevel(this) as Window);
-    }
 }

@@ -7,7 +7,7 @@ namespace CYRINO.App.Widgets.Calendar;
 /// One cell of the averages line: its figure, its note, its sign.
 /// Record · it crosses the view-model boundary and is compared when the line rebuilds.
 /// </summary>
-public sealed record EconomicHistoryAverageCell(string Text, string ToolTip, bool IsUp, bool IsDown);
+public sealed record EconomicHistoryAverageCell(string Text, string? ToolTip = null, bool IsUp = false, bool IsDown = false);
 
 /// <summary>
 /// The six averaged cells of one profile side, each change arrowed with that side.

@@ -149,8 +149,8 @@ public sealed partial class EconomicHistoryViewModel : ViewModelBase, IDisposabl
 
     partial void OnAveragesChanged(CalendarStatsAveragesDto value)
     {
-        AverageUp = new(value.Up, increasing: true);
-        AverageDown = new(value.Down, increasing: false);
+        AverageUp = new(value.Up, isUp: true);
+        AverageDown = new(value.Down, isUp: false);
     }
 
     public bool HasAverages => Averages.ReleaseCount > 0;
@@ -160,12 +160,12 @@ public sealed partial class EconomicHistoryViewModel : ViewModelBase, IDisposabl
     /// <summary>
     /// The average of the ups among the moves of every release measured so far.
     /// </summary>
-    public EconomicHistoryAverageLine AverageUp { get; private set; } = new(new(), increasing: true);
+    public EconomicHistoryAverageLine AverageUp { get; private set; } = new(new(), isUp: true);
 
     /// <summary>
     /// The average of the downs among them, like <see cref="AverageUp"/>.
     /// </summary>
-    public EconomicHistoryAverageLine AverageDown { get; private set; } = new(new(), increasing: false);
+    public EconomicHistoryAverageLine AverageDown { get; private set; } = new(new(), isUp: false);
 
     public string AverageToolTip =>
         $"Averages of the {AverageCountText} measured so far on {Chart.Ticker}. Avg up: the mean " +

@@ -17,11 +17,6 @@ namespace CYRINO.App.Widgets.Calendar
     {
         private ListBox RowList;
 
-        public EconomicHistoryWindow()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the whole view in code. Bindings resolve against the window's DataContext, and
         /// the chart pane rebinds to its "Chart" property. The name scope is attached and completed
@@ -256,7 +251,7 @@ namespace CYRINO.App.Widgets.Calendar
                     new Setter(Layoutable.MinHeightProperty, 0d),
                 }
             });
-            RowList.ItemTemplate = new FuncDataTemplate<EconomicHistoryRowViewModel>((_, _) => BuildRowView());
+            RowList.ItemTemplate = new FuncDataTemplate<EconomicHistoryRowViewModel>((_, _) => (Control)HistoryRowTemplate.Build(null));
             listPanel.Children.Add(RowList);
 
             var splitter = new GridSplitter
@@ -291,7 +286,7 @@ namespace CYRINO.App.Widgets.Calendar
             ToolTip.SetTip(tickerBox, "Ticker to chart (Enter)");
             tickerBox.Bind(TextBox.TextProperty, new Binding("Ticker"));
             var enterBinding = new KeyBinding { Gesture = KeyGesture.Parse("Enter") };
-            enterBinding.Bind(KeyBinding.CommandProperty, new Binding("ApplyTickerCommand"), tickerBox);
+            enterBinding.Bind(KeyBinding.CommandProperty, new Binding("DataContext.ApplyTickerCommand") { Source = tickerBox });
             tickerBox.KeyBindings.Add(enterBinding);
             toolbar.Children.Add(tickerBox);
 
