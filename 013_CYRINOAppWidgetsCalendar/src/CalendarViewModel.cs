@@ -363,8 +363,8 @@ public partial class CalendarViewModel : ConnectedViewModelBase, IWidgetState, I
                 if (row.EconomicEvent is { } key)
                 {
                     row.IsOnChart = _chartEvents.IsShown(key);
-                    if (_releaseStatsManager.GetAll(null, key).Count > 0)
-                        row.MoveAverages = _releaseStatsManager.GetAverages(null, key);
+                    if (_releaseStatsManager.GetAll(row.MoveTicker, key).Count > 0)
+                        row.MoveAverages = _releaseStatsManager.GetAverages(row.MoveTicker, key);
                 }
 
                 Rows.Add(row);

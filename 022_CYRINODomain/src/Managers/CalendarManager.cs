@@ -270,7 +270,7 @@ public class CalendarManager : ICalendarManager
                 Days = CalendarHelpers.GroupByDay(
                     pairs.SelectMany(x => x.Result.Events),
                     pairs.SelectMany(x => x.Result.TruncatedDays).ToHashSet()),
-                FetchedAt = pairs.Min(x => x.Result.FetchedAt!.Value),
+                FetchedAt = pairs.Min(x => x.Result.FetchedAt ?? now),
                 Sources = new List<CalendarSource>(pairs.Select(x => x.Source.Id)),
                 IsCached = true,
             };

@@ -1,0 +1,50 @@
+using CYRINO.App.Stores;
+using CYRINO.App.Widgets.News;
+using CYRINO.Contracts.Dtos.Contracts;
+using CYRINO.Contracts.Enums;
+using CYRINO.Contracts.Interfaces.IApiClients;
+using CYRINO.Contracts.Interfaces.IManagers;
+using CYRINO.Domain.Managers;
+using CYRINO.Domain.NewsSources;
+using CYRINO.Feeds;
+using CYRINO.Repository.Repositories;
+using CYRINO.Sec;
+using CYRINO.Tests.Domain;
+using CYRINO.Tests.WebClients;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace CYRINO.Tests.NewsWidgets;
+
+[Collection(nameof(NewsWidgetsCollection))]
+public class NewsWidgetTests(WebServicesFixture services)
+{
+    [Fact]
+    public Task The_linked_symbols_feed_headlines_list_and_open_in_the_reader() => NewsDesk.OnUiThread(async () =>
+    {
+        Assert.NotNull(services.BaseUrl);
+        var desk = new NewsDesk();
+        var feeds = new FeedClient(FeedClient.CreateHttpClient(), TimeProvider.System);
+        var archive = new NewsArchiveManager(new NewsArchiveRepository(Directory.CreateTempSubdirectory().FullName), desk.Settings,
+            TimeProvider.System, NullLogger<NewsArchiveManager>.Instance);
+        var poller = new NewsFeedPoller(feeds, new SecApiClient(SecApiClient.CreateHttpClient(), TimeProvider.System), archive, desk.Messages,
+            desk.Settings, TimeProvider.System, NullLogger<NewsFeedPoller>.Instance);
+        var news = new NewsManager([new FeedNewsSource(poller, feeds, desk.Settings, NullLogger<FeedNewsSource>.Instance)], archive,
+            TimeProvider.System, NullLogger<NewsManager>.Instance);
+        desk.Links.Set(LinkGroup.Red, new ContractDto { Symbol = "AAPL", SecurityType = "STK", ConId = 265598, Exchange = "SMART", Currency = "USD" });
+        var vm = new NewsViewModel(news, Fake<IContractManager>.Create().Object, Fake<INewsTickerManager>.Create().Object, desk.Connection,
+            Fake<INewsAlertManager>.Create().Object, desk.Settings,
+            new XAccountManager(desk.Repository, Fake<IXApiClient>.Create().Object, TimeProvider.System, NullLogger<XAccountManager>.Instance),
+            desk.Links, desk.DisplayTime, TimeProvider.System, new SettingsNavigator(), NullLogger<NewsViewModel>.Instance);
+
+        await NewsDesk.Until(() => vm.Rows.Count > 0);
+        Assert.True(vm.IsLinkedMode);
+        Assert.Contains(vm.Providers, x => x.Label == "SEC" && x.IsSelected);
+        Assert.All(vm.Rows, x => Assert.Equal("lt", x.Headline.SourceId));
+
+        vm.OpenRow(vm.Rows[0]);
+        Assert.True(vm.HasArticle);
+        await NewsDesk.Until(() => !vm.IsArticleLoading);
+        Assert.Equal(vm.Rows[0].Text, vm.ArticleTitle);
+        vm.Dispose();
+    });
+}
