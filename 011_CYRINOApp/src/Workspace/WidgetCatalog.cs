@@ -18,7 +18,6 @@ using CYRINO.App.Widgets.OrderTicket;
 using CYRINO.App.Widgets.Orders;
 using CYRINO.App.Widgets.Overview;
 using CYRINO.App.Widgets.Positions;
-using CYRINO.App.Widgets.Products;
 using CYRINO.App.Widgets.PropRules;
 using CYRINO.App.Widgets.Watchlist;
 using CYRINO.Contracts.Dtos.Settings;

@@ -336,7 +336,7 @@ public class WorkspaceWindows : IWorkspaceHost
                     executions.Refresh();
                     break;
                 case CYRINO.App.Widgets.Calendar.CalendarViewModel calendar:
-                    calendar.Refresh();
+                    calendar.RefreshCommand.Execute(null);
                     break;
                 case CYRINO.App.Widgets.DayTradePerformance.DayTradePerformanceViewModel dayTrade:
                     // Started without being awaited, so a fault in it is not seen here.
