@@ -1,4 +1,5 @@
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using CYRINO.App.Shell;
@@ -17,21 +18,29 @@ public partial class App : Application
     public override void OnFrameworkInitializationCompleted()
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop && Program.Services is { } services)
-        {
-            var guard = AppExitGuard.For(desktop, services.GetRequiredService<ILogger<AppExitGuard>>());
-            services.GetService<IHostApplicationLifetime>()?.ApplicationStopping.Register(guard.OnHostStopping);
-
-            if (services.GetRequiredService<ILicenseManager>().IsRequired)
-                ShowLicenseGate(desktop, services, guard);
-            else
-                ShowMainWindow(desktop, services, guard);
-        }
+            Start(desktop, services);
 
         base.OnFrameworkInitializationCompleted();
     }
 
+    /// <summary>The first window: the licence gate when a licence is required, else the main window.</summary>
+    public static void Start(IClassicDesktopStyleApplicationLifetime desktop, IServiceProvider services)
+    {
+        var guard = AppExitGuard.For(desktop, services.GetRequiredService<ILogger<AppExitGuard>>());
+        services.GetService<IHostApplicationLifetime>()?.ApplicationStopping.Register(guard.OnHostStopping);
+        Start(services, guard, window => desktop.MainWindow = window, () => desktop.Shutdown());
+    }
+
+    internal static void Start(IServiceProvider services, AppExitGuard guard, Action<Window> setMainWindow, Action shutdown)
+    {
+        if (services.GetRequiredService<ILicenseManager>().IsRequired)
+            ShowLicenseGate(services, guard, setMainWindow, shutdown);
+        else
+            ShowMainWindow(services, guard, setMainWindow);
+    }
+
     /// <summary>The gate comes first; the main window opens once it reports a licence, and closing it without one ends the app.</summary>
-    private static void ShowLicenseGate(IClassicDesktopStyleApplicationLifetime desktop, IServiceProvider services, AppExitGuard guard)
+    private static void ShowLicenseGate(IServiceProvider services, AppExitGuard guard, Action<Window> setMainWindow, Action shutdown)
     {
         var licensed = false;
         var viewModel = services.GetRequiredService<LicenseGateViewModel>();
@@ -39,20 +48,20 @@ public partial class App : Application
         viewModel.Licensed += () =>
         {
             licensed = true;
-            ShowMainWindow(desktop, services, guard);
+            ShowMainWindow(services, guard, setMainWindow);
             gate.Close();
         };
         gate.Closed += (_, _) =>
         {
-            if (!licensed) desktop.Shutdown();
+            if (!licensed) shutdown();
         };
-        desktop.MainWindow = gate;
+        setMainWindow(gate);
     }
 
-    private static void ShowMainWindow(IClassicDesktopStyleApplicationLifetime desktop, IServiceProvider services, AppExitGuard guard)
+    private static void ShowMainWindow(IServiceProvider services, AppExitGuard guard, Action<Window> setMainWindow)
     {
         var main = new MainWindow { DataContext = services.GetRequiredService<MainWindowViewModel>() };
-        desktop.MainWindow = main;
+        setMainWindow(main);
         guard.Watch(main);
         main.Show();
     }

@@ -209,7 +209,7 @@ public class Program
             .UsePlatformDetect()
             .WithInterFont());
 
-    private static IHost BuildHost(string[] args)
+    internal static IHost BuildHost(string[] args)
     {
         // The application builder also reads configuration and environment from the command-line
         // arguments.
