@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Headless;
-using CYRINO.Tests.Repository;
+using DrabeTia.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
 namespace CYRINO.Tests.App;
@@ -10,6 +10,7 @@ public sealed class AppHost : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("cyrino-app-").FullName;
     private readonly string? _previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+    private readonly IServiceProvider? _previousContainer = Container.ServiceProvider;
 
     public AppHost()
     {
@@ -21,6 +22,8 @@ public sealed class AppHost : IDisposable
 
     public void Dispose()
     {
+        // BuildHost points the validators' static container at this host; other tests get theirs back.
+        if (Container.ServiceProvider == Host.Services) Container.ServiceProvider = _previousContainer;
         Host.Dispose();
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previous);
         Directory.Delete(_dir, true);
