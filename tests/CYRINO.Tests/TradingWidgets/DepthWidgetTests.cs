@@ -10,14 +10,15 @@ namespace CYRINO.Tests.TradingWidgets;
 public class DepthWidgetTests(IbGatewayFixture gateway) : IClassFixture<IbGatewayFixture>
 {
     [Fact]
-    public Task A_linked_symbol_fills_the_ladder_with_asks_above_bids() => TradingHost.RunAsync(gateway.Port, async host =>
+    public Task A_linked_symbol_fills_the_ladder_with_asks_above_bids() => TradingDesk.OnUiThread(async () =>
     {
-        using var vm = new DepthViewModel(new MarketDepthManager(host.Broker, NullLogger<MarketDepthManager>.Instance),
-            host.Contracts, host.Charts, host.Connection, host.Links, NullLogger<DepthViewModel>.Instance);
-        await TradingHost.WaitForAsync(() => vm.IsConnected);
-        new ContractLink(host.Links, () => null).Publish((await host.Contracts.ResolveTickerAsync("MSFT"))!);
+        var desk = await TradingDesk.ConnectAsync(gateway.Port, 73);
+        using var vm = new DepthViewModel(new MarketDepthManager(desk.Broker, NullLogger<MarketDepthManager>.Instance),
+            desk.Contracts, desk.Charts, desk.Connection, desk.Links, NullLogger<DepthViewModel>.Instance);
+        await TradingDesk.Until(() => vm.IsConnected);
+        new ContractLink(desk.Links, () => null).Publish((await desk.Contracts.ResolveTickerAsync("MSFT"))!);
 
-        await TradingHost.WaitForAsync(() => vm.Asks.Any(x => x.IsBest) && vm.Bids.Any(x => x.IsBest));
+        await TradingDesk.Until(() => vm.Asks.Any(x => x.IsBest) && vm.Bids.Any(x => x.IsBest));
         static double Best(IEnumerable<DepthLevelViewModel> side) => double.Parse(side.First(x => x.IsBest).PriceText!, NumberStyles.Any, CultureInfo.CurrentCulture);
         Assert.True(Best(vm.Asks) > Best(vm.Bids));
     });

@@ -9,15 +9,15 @@ namespace CYRINO.Tests.TradingWidgets;
 public class OrderTicketWidgetTests(IbGatewayFixture gateway) : IClassFixture<IbGatewayFixture>
 {
     [Fact]
-    public Task A_market_buy_is_refused_at_zero_quantity_then_fills_into_the_position_and_executions() => TradingHost.RunAsync(gateway.Port, async host =>
+    public Task A_market_buy_is_refused_at_zero_quantity_then_fills_into_the_position_and_executions() => TradingDesk.OnUiThread(async () =>
     {
-        var orders = new OrderManager(host.Broker, host.Cache, NullLogger<OrderManager>.Instance);
-        var positions = new PositionManager(host.Broker, new SnapshotCacheManager(host.Cache, TimeProvider.System, NullLogger<SnapshotCacheManager>.Instance));
-        using var vm = new OrderTicketViewModel(orders, host.Contracts, host.MarketData, host.Connection, host.Messages,
-            host.SettingsManager, host.Accounts, host.Links, NullLogger<OrderTicketViewModel>.Instance);
-        await TradingHost.WaitForAsync(() => vm.IsConnected);
-        new ContractLink(host.Links, () => null).Publish((await host.Contracts.ResolveTickerAsync("AMZN"))!);
-        await TradingHost.WaitForAsync(() => vm.HasContract && vm.AskText != "—");
+        var desk = await TradingDesk.ConnectAsync(gateway.Port, 72);
+        var positions = new PositionManager(desk.Broker, desk.Snapshots);
+        using var vm = new OrderTicketViewModel(desk.Orders, desk.Contracts, desk.MarketData, desk.Connection, desk.Messages,
+            desk.SettingsManager, desk.Accounts, desk.Links, NullLogger<OrderTicketViewModel>.Instance);
+        await TradingDesk.Until(() => vm.IsConnected);
+        new ContractLink(desk.Links, () => null).Publish((await desk.Contracts.ResolveTickerAsync("AMZN"))!);
+        await TradingDesk.Until(() => vm.HasContract && vm.AskText != "—");
         var before = (await positions.GetPositionsAsync()).Where(x => x.Symbol == "AMZN").Sum(x => x.Quantity);
 
         vm.SizeText = "0";
@@ -30,10 +30,10 @@ public class OrderTicketWidgetTests(IbGatewayFixture gateway) : IClassFixture<Ib
         Assert.True(vm.IsReviewing);
         await vm.SendCommand.ExecuteAsync(null);
         var order = Assert.Single(vm.Orders);
-        await TradingHost.WaitForAsync(() => order.IsFilled);
+        await TradingDesk.Until(() => order.IsFilled);
 
         Assert.Equal(before + 7, (await positions.GetPositionsAsync()).Where(x => x.Symbol == "AMZN").Sum(x => x.Quantity));
-        var executions = await new ExecutionManager(host.Broker, host.Cache, TimeProvider.System).GetExecutionsAsync(vm.SelectedAccount!);
+        var executions = await new ExecutionManager(desk.Broker, desk.Cache, TimeProvider.System).GetExecutionsAsync(vm.SelectedAccount!);
         Assert.Contains(executions.Value, x => x.Symbol == "AMZN");
     });
 }

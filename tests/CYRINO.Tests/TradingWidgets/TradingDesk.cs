@@ -26,6 +26,12 @@ public sealed class TradingDesk
     public required MessageLogManager Messages { get; init; }
     public required AccountStore Accounts { get; init; }
     public required DisplayTimeStore DisplayTime { get; init; }
+    public required IbkrApiClient Ib { get; init; }
+    public required MemorySettingsRepository Settings { get; init; }
+    public required SettingsManager SettingsManager { get; init; }
+    public required ContractManager Contracts { get; init; }
+    public required MarketDataManager MarketData { get; init; }
+    public required ChartManager Charts { get; init; }
     public LinkGroupStore Links { get; } = new(NullLogger<LinkGroupStore>.Instance);
     public OrderTicketNavigator Navigator { get; } = new();
 
@@ -41,8 +47,15 @@ public sealed class TradingDesk
         await connection.ConnectAsync(new ConnectRequest { Host = "127.0.0.1", Port = port, ClientId = clientId });
         var settings = new SettingsManager(repository, ib, NullLogger<SettingsManager>.Instance);
         var cache = new CacheManager(Fake<ICacheRepository>.Create().Object, settings, TimeProvider.System, NullLogger<CacheManager>.Instance);
+        var marketData = new MarketDataManager(broker, TimeProvider.System, NullLogger<MarketDataManager>.Instance);
         return new TradingDesk
         {
+            Ib = ib,
+            Settings = repository,
+            SettingsManager = settings,
+            Contracts = new ContractManager(broker, repository, cache, NullLogger<ContractManager>.Instance),
+            MarketData = marketData,
+            Charts = new ChartManager(broker, cache, marketData, TimeProvider.System, NullLogger<ChartManager>.Instance),
             Connection = connection,
             Broker = broker,
             Cache = cache,

@@ -11,16 +11,17 @@ namespace CYRINO.Tests.TradingWidgets;
 public class WatchlistWidgetTests(IbGatewayFixture gateway) : IClassFixture<IbGatewayFixture>
 {
     [Fact]
-    public Task A_symbol_added_by_ticker_streams_quotes_sorts_in_and_leaves_on_remove() => TradingHost.RunAsync(gateway.Port, async host =>
+    public Task A_symbol_added_by_ticker_streams_quotes_sorts_in_and_leaves_on_remove() => TradingDesk.OnUiThread(async () =>
     {
-        using var vm = new WatchlistViewModel(new WatchlistManager(host.Settings, host.Contracts, NullLogger<WatchlistManager>.Instance),
-            host.Contracts, host.MarketData, host.Connection, host.Messages, host.SettingsManager,
-            Fake<ISharesOutstandingManager>.Create().Object, host.Charts, host.Links, TimeProvider.System, NullLogger<WatchlistViewModel>.Instance);
-        await TradingHost.WaitForAsync(() => vm.IsConnected);
+        var desk = await TradingDesk.ConnectAsync(gateway.Port, 71);
+        using var vm = new WatchlistViewModel(new WatchlistManager(desk.Settings, desk.Contracts, NullLogger<WatchlistManager>.Instance),
+            desk.Contracts, desk.MarketData, desk.Connection, desk.Messages, desk.SettingsManager,
+            Fake<ISharesOutstandingManager>.Create().Object, desk.Charts, desk.Links, TimeProvider.System, NullLogger<WatchlistViewModel>.Instance);
+        await TradingDesk.Until(() => vm.IsConnected);
 
         await vm.AddTickerAsync("AAPL");
         var row = Assert.Single(vm.Rows, x => x.Symbol == "AAPL");
-        await TradingHost.WaitForAsync(() => vm.Rows.All(x => x.LastValue > 0));
+        await TradingDesk.Until(() => vm.Rows.All(x => x.LastValue > 0));
 
         vm.SortBy(WatchlistSortColumn.Last);
         Assert.Equal(vm.Rows.Select(x => x.LastValue).Order(), vm.Rows.Select(x => x.LastValue));
