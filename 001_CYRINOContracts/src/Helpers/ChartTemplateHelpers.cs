@@ -223,7 +223,7 @@ public static class ChartTemplateHelpers
     {
         return System.Text.Json.JsonSerializer.Serialize(new ChartTemplateFileEntity
         {
-            Format = "LimitlessTrading.ChartTemplates",
+            Format = "SeltaRa.ChartTemplates",
             Version = 3,
             Templates = templates.ToList(),
         }, FileJsonOptions);

@@ -16,7 +16,7 @@ public class ImportChartTemplatesRequestValidator : DrabeTiaValidatorBase<Import
             {
                 // Checks run in order and only the first failure is reported: format, then empty
                 // list, then more than 200, then per-template name and settings.
-                var firstError = request.Format != "LimitlessTrading.ChartTemplates"
+                var firstError = request.Format != "SeltaRa.ChartTemplates"
                     ? ChartTemplateValidationCodes.ChartTemplateFormatIsInvalid.GetValidationMessage()
                     : request.Templates.Count == 0
                         ? ChartTemplateValidationCodes.ChartTemplatesAreRequired.GetValidationMessage()
