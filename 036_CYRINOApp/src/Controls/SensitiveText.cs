@@ -34,6 +34,8 @@ public class SensitiveTextColumn : DataGridTextColumn
     protected override Control GenerateElement(DataGridCell cell, object dataItem)
     {
         var text = new SensitiveTextBlock { Name = "CellTextBlock" };
+        // The cell theme (margin, centring) that DataGridTextColumn gives its own text blocks.
+        text.Bind(StyledElement.ThemeProperty, text.GetResourceObservable("DataGridCellTextBlockTheme"));
         if (IsSet(FontFamilyProperty))
             text.FontFamily = FontFamily;
         if (IsSet(FontSizeProperty))
