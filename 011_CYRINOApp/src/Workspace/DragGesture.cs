@@ -35,8 +35,8 @@ public sealed class DragGesture
 		handle.AddHandler(InputElement.PointerPressedEvent, OnPressed, pressRouting);
 		// Move and release are heard even when already handled, since a child control may mark
 		// them handled while capture stays on the handle.
-		handle.AddHandler(InputElement.PointerMovedEvent, OnMoved, RoutingStrategies.Direct, handledEventsToo: true);
-		handle.AddHandler(InputElement.PointerReleasedEvent, OnReleased, RoutingStrategies.Direct, handledEventsToo: true);
+		handle.AddHandler(InputElement.PointerMovedEvent, OnMoved, RoutingStrategies.Direct | RoutingStrategies.Bubble, handledEventsToo: true);
+		handle.AddHandler(InputElement.PointerReleasedEvent, OnReleased, RoutingStrategies.Direct | RoutingStrategies.Bubble, handledEventsToo: true);
 		handle.PointerCaptureLost += OnCaptureLost;
 	}
 
