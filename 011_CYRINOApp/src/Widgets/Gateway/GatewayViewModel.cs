@@ -111,7 +111,7 @@ public partial class GatewayViewModel : ViewModelBase
         try
         {
             var install = await Task.Run(() => TryResolve(_gatewayManager.LocateInstall));
-            if (install is not null)
+            if (install?.GatewayPath is not null)
                 SetGatewayFound(install.GatewayPath, install.GatewayVersions);
             else
                 SetGatewayMissing();
