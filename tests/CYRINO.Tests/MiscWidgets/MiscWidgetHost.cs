@@ -47,6 +47,7 @@ public sealed class MiscWidgetHost : IDisposable
     private readonly string? _previousData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
     private readonly ServiceProvider _services;
     private readonly CancellationTokenSource _stop = new();
+    private readonly IServiceProvider? _previousContainer = Container.ServiceProvider;
 
     public MiscWidgetHost(string? dataDirectory = null, TimeProvider? clock = null)
     {
@@ -104,6 +105,7 @@ public sealed class MiscWidgetHost : IDisposable
         if (Get<IConnectionManager>().Status.State == ConnectionState.Connected)
             Task.Run(Get<IConnectionManager>().DisconnectAsync).GetAwaiter().GetResult();
         _services.Dispose();
+        Container.ServiceProvider = _previousContainer;
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousData);
     }
 }
