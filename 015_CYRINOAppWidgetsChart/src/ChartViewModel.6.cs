@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using CYRINO.App.Componentization.Integrations;
 using CYRINO.App.Helpers;
 using CYRINO.App.Stores;
 using CYRINO.App.ViewModels;
