@@ -35,8 +35,8 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
     private readonly ICtraderStreamFactory _streams;
     private readonly TimeProvider _time;
     private readonly ILogger<CtraderApiClient> _logger;
-    private readonly CtraderThrottle _general;
-    private readonly CtraderThrottle _historical;
+    private readonly RequestThrottle _general;
+    private readonly RequestThrottle _historical;
     private readonly SemaphoreSlim _connect = new(1, 1);
     private CtraderSession? _session;
 
@@ -57,9 +57,9 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         _logger = logger;
         // Two separate budgets: 45 general requests and 4 historical requests per second, each on
         // the given clock so tests can drive time.
-        _general = new CtraderThrottle(45,
+        _general = new RequestThrottle(45,
             TimeSpan.FromSeconds(1), time, logger, "cTrader requests");
-        _historical = new CtraderThrottle(4,
+        _historical = new RequestThrottle(4,
             TimeSpan.FromSeconds(1), time, logger, "cTrader historical");
     }
 

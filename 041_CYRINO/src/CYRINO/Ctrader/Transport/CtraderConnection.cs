@@ -6,6 +6,7 @@ using Google.Protobuf;
 using CYRINO.Contracts.Constants;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Telemetry;
+using CYRINO.Contracts.Helpers;
 
 using Microsoft.Extensions.Logging;
 
@@ -19,8 +20,8 @@ namespace CYRINO.Ctrader.Transport;
 internal sealed class CtraderConnection(
     Stream stream,
     TimeProvider time,
-    CtraderThrottle general,
-    CtraderThrottle historical,
+    RequestThrottle general,
+    RequestThrottle historical,
     ILogger logger,
     TimeSpan? requestTimeout = null) : IAsyncDisposable
 {
@@ -46,8 +47,8 @@ internal sealed class CtraderConnection(
     private int _closed;
 
     private readonly TimeProvider _time = time;
-    private readonly CtraderThrottle _general = general;
-    private readonly CtraderThrottle _historical = historical;
+    private readonly RequestThrottle _general = general;
+    private readonly RequestThrottle _historical = historical;
     private readonly ILogger _logger = logger;
     private readonly CancellationTokenSource _closing = new();
     /// <summary>
