@@ -738,6 +738,7 @@ public partial class OrderTicketViewModel : ConnectedViewModelBase, ILinkable
         StopQuotes();
         _detailsLoad?.Cancel();
         _detailsLoad?.Dispose();
+        _detailsLoad = null;
         base.Dispose();
     }
 

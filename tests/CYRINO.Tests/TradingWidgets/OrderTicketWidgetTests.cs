@@ -35,5 +35,6 @@ public class OrderTicketWidgetTests(IbGatewayFixture gateway) : IClassFixture<Ib
         Assert.Equal(before + 7, (await positions.GetPositionsAsync()).Where(x => x.Symbol == "AMZN").Sum(x => x.Quantity));
         var executions = await new ExecutionManager(desk.Broker, desk.Cache, TimeProvider.System).GetExecutionsAsync(vm.SelectedAccount!);
         Assert.Contains(executions.Value, x => x.Symbol == "AMZN");
+        vm.Dispose(); // the ticket window disposes it on close, then the host's container again
     });
 }
