@@ -3,6 +3,7 @@ using Avalonia.Headless;
 using Avalonia.Media.Imaging;
 using CYRINO.App.Widgets.Chart;
 using CYRINO.Contracts.Dtos.Charts;
+using CYRINO.Contracts.Dtos.Indicators;
 using CYRINO.Contracts.Dtos.PriceAlerts;
 using CYRINO.Contracts.Enums;
 
@@ -42,6 +43,35 @@ public class CandlestickChartTests
             var line = Enumerable.Range(0, 400).First(y => chart.GetPriceAt(new Point(400, y)) is <= 105);
             Assert.Equal("a1", chart.GetAlertAt(new Point(400, line + 2))?.Id);
             Assert.Null(chart.GetAlertAt(new Point(400, line + 12)));
+        }, CancellationToken.None);
+    }
+
+    [Fact]
+    public async Task Each_separate_pane_indicator_takes_its_own_pane_below_price()
+    {
+        var session = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(CandlestickChartTests).Assembly);
+        await session.Dispatch(() =>
+        {
+            double PriceBottom(int separate)
+            {
+                var start = new DateTimeOffset(2026, 3, 2, 14, 30, 0, TimeSpan.Zero);
+                var chart = new CandlestickChart
+                {
+                    IsIntraday = true, Timeframe = ChartTimeframe.OneMinute, TimeZone = TimeZoneInfo.Utc,
+                    Bars = [.. Enumerable.Range(0, 60).Select(i => new BarDto
+                        { Time = start.AddMinutes(i), Open = 100, Close = 101, High = 102, Low = 99, Volume = 1000 })],
+                    Indicators = [.. Enumerable.Range(0, separate).Select(i => new IndicatorResultDto
+                        { InstanceId = $"s{i}", Pane = IndicatorPane.Separate,
+                          Plots = [new IndicatorPlotDto { Kind = IndicatorPlotKind.Line, Values = [.. Enumerable.Repeat(50d, 60)] }] })],
+                };
+                chart.Measure(new Size(800, 600));
+                chart.Arrange(new Rect(0, 0, 800, 600));
+                using (var frame = new RenderTargetBitmap(new PixelSize(800, 600)))
+                    frame.Render(chart);
+                return Enumerable.Range(0, 600).Last(y => chart.GetPriceAt(new Point(400, y)) is not null);
+            }
+
+            Assert.True(PriceBottom(2) < PriceBottom(1));
         }, CancellationToken.None);
     }
 }

@@ -57,8 +57,8 @@ public partial class CandlestickChart : Control
         
         var indicators = Indicators ?? [];
         var onPrice = indicators.Where(x => x.Pane == IndicatorPane.Chart).ToList();
-        var belowPrice = indicators.Where(x => x.Pane == IndicatorPane.Separate).ToList();
-        var belowVolume = indicators.Where(x => x.Pane == IndicatorPane.Volume).ToList();
+        var belowPrice = indicators.Where(x => x.Pane == IndicatorPane.Volume).ToList();
+        var belowVolume = indicators.Where(x => x.Pane == IndicatorPane.Separate).ToList();
 
         // The layout depends on the price axis width, and the labels that set that width depend on
         // the layout's price range, so the width is settled over at most two passes.
