@@ -1,6 +1,3 @@
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using CYRINO.Contracts.Dtos.Ctrader;
 using CYRINO.Contracts.Requests.Connection;
 using CYRINO.Ctrader;
@@ -17,45 +14,9 @@ public sealed class CtraderStubFixture : IDisposable
     public const string AccessToken = "local-access-token-1";
     public const long AccountId = 40001;
 
-    private readonly Process _process;
+    private readonly StubProcess _stub = new("Ctrader");
 
-    public CtraderStubFixture()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
-        // The test output sits in tests/CYRINO.Tests/bin/<Configuration>/<tfm>/.
-        var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-        var root = output.Parent!.Parent!.Parent!.Parent!.Parent!.FullName;
-        var stub = Path.Combine(root, "stubs", "Ctrader", "bin", output.Parent.Name, output.Name, "Ctrader.dll");
-        _process = Process.Start(new ProcessStartInfo("dotnet", [stub, Port.ToString()])
-        {
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-        })!;
-        _process.OutputDataReceived += (_, _) => { };
-        _process.ErrorDataReceived += (_, _) => { };
-        _process.BeginOutputReadLine();
-        _process.BeginErrorReadLine();
-
-        for (var attempt = 0; ; attempt++)
-        {
-            try
-            {
-                using var probe = new TcpClient();
-                probe.Connect(IPAddress.Loopback, Port);
-                return;
-            }
-            catch (SocketException) when (attempt < 100 && !_process.HasExited)
-            {
-                Thread.Sleep(100);
-            }
-        }
-    }
-
-    public int Port { get; }
+    public int Port => _stub.Port;
 
     /// <summary>The client as Program.cs builds it, with LT_CTRADER_ENDPOINT pointing at the stand-in.</summary>
     public CtraderApiClient CreateClient() => new(
@@ -71,9 +32,5 @@ public sealed class CtraderStubFixture : IDisposable
         return request;
     }
 
-    public void Dispose()
-    {
-        _process.Kill(true);
-        _process.Dispose();
-    }
+    public void Dispose() => _stub.Dispose();
 }
