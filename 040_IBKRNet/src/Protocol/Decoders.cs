@@ -105,21 +105,24 @@ public static partial class Decoders
             [.. Enumerable.Range(strikesAt + 1, Int(F(f, strikesAt))).Select(i => Dbl(F(f, i)))]);
     }
 
+    /// <summary>The 11 contract fields (conId .. tradingClass, no primary exchange) from position <paramref name="at"/>.</summary>
+    private static Contract ContractAt(string[] f, int at) => new()
+    {
+        ConId = Int(F(f, at)),
+        Symbol = F(f, at + 1),
+        SecurityType = F(f, at + 2),
+        LastTradeDateOrContractMonth = F(f, at + 3),
+        Strike = DblOpt(F(f, at + 4)),
+        Right = F(f, at + 5),
+        Multiplier = F(f, at + 6),
+        Exchange = F(f, at + 7),
+        Currency = F(f, at + 8),
+        LocalSymbol = F(f, at + 9),
+        TradingClass = F(f, at + 10),
+    };
+
     public static Position Position(string[] f) =>
-        new(F(f, 2), new Contract
-        {
-            ConId = Int(F(f, 3)),
-            Symbol = F(f, 4),
-            SecurityType = F(f, 5),
-            LastTradeDateOrContractMonth = F(f, 6),
-            Strike = DblOpt(F(f, 7)),
-            Right = F(f, 8),
-            Multiplier = F(f, 9),
-            Exchange = F(f, 10),
-            Currency = F(f, 11),
-            LocalSymbol = F(f, 12),
-            TradingClass = F(f, 13),
-        }, Dec(F(f, 14)), Dbl(F(f, 15)));
+        new(F(f, 2), ContractAt(f, 3), Dec(F(f, 14)), Dbl(F(f, 15)));
 
     public static AccountValue? AccountSummary(string[] f) => new(F(f, 3), F(f, 4), F(f, 5), F(f, 6));
 
@@ -205,20 +208,7 @@ public static partial class Decoders
             Dbl(F(f, 8)), Int(F(f, 9)), F(f, 10), DblOpt(F(f, 11)));
 
     public static Execution ExecutionDetails(string[] f) =>
-        new(F(f, 14), Int(F(f, 2)), Int(F(f, 22)), Long(F(f, 21)), new Contract
-        {
-            ConId = Int(F(f, 3)),
-            Symbol = F(f, 4),
-            SecurityType = F(f, 5),
-            LastTradeDateOrContractMonth = F(f, 6),
-            Strike = DblOpt(F(f, 7)),
-            Right = F(f, 8),
-            Multiplier = F(f, 9),
-            Exchange = F(f, 10),
-            Currency = F(f, 11),
-            LocalSymbol = F(f, 12),
-            TradingClass = F(f, 13),
-        }, F(f, 16), F(f, 17), F(f, 18), Dec(F(f, 19)), Dbl(F(f, 20)), Dec(F(f, 24)), Dbl(F(f, 25)), F(f, 26))
+        new(F(f, 14), Int(F(f, 2)), Int(F(f, 22)), Long(F(f, 21)), ContractAt(f, 3), F(f, 16), F(f, 17), F(f, 18), Dec(F(f, 19)), Dbl(F(f, 20)), Dec(F(f, 24)), Dbl(F(f, 25)), F(f, 26))
         {
             TimeText = F(f, 15),
             Time = ExecutionTime(F(f, 15)),
@@ -233,20 +223,7 @@ public static partial class Decoders
     /// </summary>
     public static OpenOrder OpenOrder(string[] f)
     {
-        var contract = new Contract
-        {
-            ConId = Int(F(f, 2)),
-            Symbol = F(f, 3),
-            SecurityType = F(f, 4),
-            LastTradeDateOrContractMonth = F(f, 5),
-            Strike = DblOpt(F(f, 6)),
-            Right = F(f, 7),
-            Multiplier = F(f, 8),
-            Exchange = F(f, 9),
-            Currency = F(f, 10),
-            LocalSymbol = F(f, 11),
-            TradingClass = F(f, 12),
-        };
+        var contract = ContractAt(f, 2);
         var orderType = F(f, 15);
         // [59] volatility, volatilityType, deltaNeutralOrderType, deltaNeutralAuxPrice
         var at = 63;
