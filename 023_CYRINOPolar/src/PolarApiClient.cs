@@ -55,8 +55,9 @@ public sealed class PolarApiClient : ILicenseApiClient
 	/// </summary>
 	public static HttpClient CreateHttpClient(HttpMessageHandler? handler = null, ILogger? logger = null)
 	{
-		// Logging wraps the supplied handler, so a test handler still sees logged traffic.
-		HttpClient http = new(LoggingHttpHandler.Wrap(handler ?? new SocketsHttpHandler(), logger))
+		// Logging wraps the supplied handler, so a test handler still sees logged traffic. Never sent
+		// on to LT_SERVICES_URL: no setting may answer the licence check.
+		HttpClient http = new(LoggingHttpHandler.Wrap(handler ?? new SocketsHttpHandler(), logger, false))
 		{
 			// The trailing slash matters: relative paths like "activate" are appended to it,
 			// whereas without it the last segment "license-keys" would be replaced.

@@ -6,7 +6,7 @@ using System.Text.Json.Nodes;
 
 namespace WebServices;
 
-/// <summary>The site's accounts API, support tickets, app releases, the licence server and the cTrader token endpoint.</summary>
+/// <summary>The site's accounts API, support tickets, app releases and the cTrader token endpoint.</summary>
 public static class Accounts
 {
     static readonly TimeSpan AccessLifetime = TimeSpan.FromMinutes(15), RefreshLifetime = TimeSpan.FromDays(30);
@@ -109,13 +109,6 @@ public static class Accounts
         }
 
         MapReleases(app);
-
-        app.MapPost("/api.polar.sh/v1/customer-portal/license-keys/{action}", (string action, JsonObject body) =>
-            Str(body, "key").Length == 0 || Str(body, "organization_id").Length == 0
-                ? Results.Json(new { detail = new[] { new { loc = new[] { "body", Str(body, "key").Length == 0 ? "key" : "organization_id" }, msg = "Field required", type = "missing" } } }, statusCode: 422)
-                : action is "activate" or "validate" or "deactivate"
-                    ? Results.Json(new { error = "ResourceNotFound", detail = "License key does not exist." }, statusCode: 404)
-                    : Results.NotFound());
 
         MapCtrader(app, site);
     }

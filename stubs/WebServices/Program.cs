@@ -1,6 +1,6 @@
 // Stand-in for every web service the program calls (SEC EDGAR, news feeds, Yahoo, Nasdaq,
 // ForexFactory, CNN, X, the accounts/support/community site, app releases, IBKR Flex, the cTrader
-// token endpoint and the licence server). Listens on 127.0.0.1 only; the program reaches it through
+// token endpoint). Listens on 127.0.0.1 only; the program reaches it through
 // LT_SERVICES_URL, the first path segment being the original host. Start: dotnet run -- [port]
 using WebServices;
 

@@ -21,11 +21,11 @@ public sealed class LoggingHttpHandler : DelegatingHandler
     /// <summary>
     /// A null logger returns the inner handler unwrapped, so nothing is logged or measured. With
     /// LT_SERVICES_URL set, every request is first sent on to that base (<see cref="MapServiceUrl"/>),
-    /// with or without a logger.
+    /// with or without a logger, unless <paramref name="toServices"/> is false.
     /// </summary>
-    public static HttpMessageHandler Wrap(HttpMessageHandler inner, ILogger logger)
+    public static HttpMessageHandler Wrap(HttpMessageHandler inner, ILogger logger, bool toServices = true)
     {
-        if (Environment.GetEnvironmentVariable("LT_SERVICES_URL") is { Length: > 0 })
+        if (toServices && Environment.GetEnvironmentVariable("LT_SERVICES_URL") is { Length: > 0 })
             inner = new ServicesUrlHandler { InnerHandler = inner };
         return logger == null ? inner : new LoggingHttpHandler(logger) { InnerHandler = inner };
     }

@@ -15,13 +15,12 @@ namespace CYRINO.Tests.Domain;
 public class LicenseServerCollection;
 
 [Collection("LicenseServer")]
-public class LicenseManagerTests(WebServicesFixture services) : IClassFixture<WebServicesFixture>
+public class LicenseManagerTests : IClassFixture<WebServicesFixture>
 {
     [Fact]
-    public async Task The_licence_stays_closed_when_the_licence_server_refuses_the_key()
+    public async Task The_licence_asks_only_the_licence_server_whatever_LT_SERVICES_URL_says_and_stays_closed_offline()
     {
         DomainHost.UseValidators();
-        Assert.StartsWith("http://127.0.0.1:", services.BaseUrl);
         var (updater, updaterFake) = Fake<IAppUpdater>.Create();
         updaterFake.Answers["get_CurrentVersion"] = _ => "1.4.0";
         var (account, accountFake) = Fake<IAppAccountManager>.Create();
@@ -33,12 +32,16 @@ public class LicenseManagerTests(WebServicesFixture services) : IClassFixture<We
         // As the program builds it, the client has no organization and the gate stops at once.
         Assert.Equal(LicenseStartStep.Failed, (await Create(new PolarApiClient(PolarApiClient.CreateHttpClient())).StartAsync()).Step);
 
-        var licence = Create(new PolarApiClient(PolarApiClient.CreateHttpClient(), Guid.NewGuid().ToString()));
+        // Offline: the connection is refused wherever the request was sent.
+        Uri? asked = null;
+        var offline = new SocketsHttpHandler { ConnectCallback = (context, _) => { asked = context.InitialRequestMessage.RequestUri; throw new HttpRequestException("offline"); } };
+        var licence = Create(new PolarApiClient(PolarApiClient.CreateHttpClient(offline), Guid.NewGuid().ToString()));
         var result = await licence.ActivateAsync(new ActivateLicenseRequest { Key = "WS-1234-5678" });
 
+        Assert.Equal("api.polar.sh", asked?.Host);
         Assert.True(licence.IsRequired);
         Assert.False(result.IsActivated);
-        Assert.False(result.IsUnreachable);
+        Assert.True(result.IsUnreachable);
         Assert.False(licence.Status.IsLicensed);
         Assert.Null(repository.License);
     }

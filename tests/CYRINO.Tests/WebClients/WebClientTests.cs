@@ -3,7 +3,6 @@ using CYRINO.Cnn;
 using CYRINO.Community;
 using CYRINO.Contracts.Constants;
 using CYRINO.Contracts.Dtos.Community;
-using CYRINO.Contracts.Dtos.License;
 using CYRINO.Contracts.Dtos.X;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Exceptions;
@@ -11,7 +10,6 @@ using CYRINO.Contracts.Helpers;
 using CYRINO.Feeds;
 using CYRINO.ForexFactory;
 using CYRINO.Nasdaq;
-using CYRINO.Polar;
 using CYRINO.Sec;
 using CYRINO.X;
 using CYRINO.Yahoo;
@@ -134,13 +132,5 @@ public sealed class WebClientTests(WebServicesFixture services) : IClassFixture<
         await community.SendMessageAsync(created.Value.Id, "long the open", token);
         Assert.Equal("long the open", (await received.Task.WaitAsync(TimeSpan.FromSeconds(10))).Text);
         Assert.Single((await community.GetMessagesAsync(created.Value.Id, null, 50, token)).Value!);
-    }
-
-    [Fact]
-    public async Task Polar_licence_is_refused()
-    {
-        var polar = new PolarApiClient(PolarApiClient.CreateHttpClient());
-        var answer = await polar.ActivateAsync(new LicenseKeyRequestDto { Key = "WS-0000-0000" });
-        Assert.Equal(LicenseCheckOutcome.NotFound, LicenseHelpers.ParseActivation(answer).Outcome);
     }
 }
