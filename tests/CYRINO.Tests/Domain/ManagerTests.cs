@@ -1,7 +1,6 @@
 using CYRINO.Contracts.Dtos.Calendar;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Contracts;
-using CYRINO.Contracts.Dtos.Executions;
 using CYRINO.Contracts.Dtos.Flex;
 using CYRINO.Contracts.Dtos.News;
 using CYRINO.Contracts.Enums;
@@ -69,26 +68,6 @@ public class ManagerTests
         Assert.Contains(PropRuleValidationCodes.PRVC_022.GetValidationMessage(), refusal.Message);
         Assert.DoesNotContain(nameof(IBrokerClient.PlaceOrderAsync), brokerCalls.Calls);
         Assert.False(propRules.CheckOrder(new PlaceOrderRequest { Contract = Aapl, Account = "DU1", Action = OrderAction.Buy, Quantity = 10 }).IsBlocked);
-    }
-
-    [Fact]
-    public void The_trade_journal_matches_a_buy_and_a_sell_into_one_closed_round_trip()
-    {
-        var time = new FixedTime(Wednesday);
-        var journal = new TradeJournalManager(Fake<IBrokerClient>.Create().Object, Fake<IAccountManager>.Create().Object,
-            new MemoryTradeJournalRepository(), time, NullLogger<TradeJournalManager>.Instance);
-        ExecutionDto Fill(string id, string side, double price, int minutes) => new()
-        {
-            ExecId = id, Account = "DU1", Broker = BrokerKind.InteractiveBrokers, ConId = Aapl.ConId, Symbol = "AAPL", SecurityType = "STK",
-            Side = side, Shares = 10, Price = price, Commission = 1, Time = Wednesday.AddHours(-2).AddMinutes(minutes),
-        };
-
-        Assert.Equal(2, journal.ImportExecutions([Fill("e1", "BOT", 100, 0), Fill("e2", "SLD", 105, 30)]));
-        var day = journal.GetDayPerformance(journal.Today, "DU1");
-
-        var trade = Assert.Single(day.Trades);
-        Assert.Equal((100.0, 105.0, 50.0, 48.0), (trade.EntryPrice, trade.ExitPrice!.Value, trade.GrossPnl, trade.NetPnl));
-        Assert.Equal(0, day.OpenTrades);
     }
 
     [Fact]

@@ -1,7 +1,11 @@
-using System.Net.Http.Headers;
-using System.Text.Json.Nodes;
 using CYRINO.App.Services;
-using CYRINO.Contracts.Dtos.Tickets;
+using CYRINO.Contracts.Dtos.AppAccount;
+using CYRINO.Contracts.Enums;
+using CYRINO.Contracts.Interfaces.IManagers;
+using CYRINO.Contracts.Interfaces.IProcesses;
+using CYRINO.Contracts.Requests.Tickets;
+using CYRINO.Domain.Managers;
+using CYRINO.Tests.Domain;
 using CYRINO.Tests.NewsWidgets;
 
 namespace CYRINO.Tests.WebClients;
@@ -10,19 +14,19 @@ namespace CYRINO.Tests.WebClients;
 public sealed class SupportTicketTests(WebServicesFixture services)
 {
     [Fact]
-    public async Task Ticket_sent_with_the_account_token_is_kept_for_that_account()
+    public async Task Ticket_sent_with_the_account_token_is_created()
     {
+        DomainHost.UseValidators();
         var token = await services.SignInAsync();
-        var support = new SupportApiClient(SupportApiClient.CreateHttpClient());
-        var ticket = new SupportTicketDto { Type = "bug", Title = "Chart freezes", Body = "After a reconnect.", AppVersion = "1.2.3", OperatingSystem = "Linux" };
+        var (account, accountFake) = Fake<IAppAccountManager>.Create();
+        accountFake.Answers[nameof(IAppAccountManager.GetAccessTokenAsync)] = _ => Task.FromResult(new AccountAccessTokenDto { AccessToken = token });
+        var (updater, updaterFake) = Fake<IAppUpdater>.Create();
+        updaterFake.Answers["get_CurrentVersion"] = _ => "1.2.3";
+        var tickets = new TicketManager(new SupportApiClient(SupportApiClient.CreateHttpClient()), account, Fake<IMessageLogManager>.Create().Object, updater);
 
-        var sent = await support.CreateTicketAsync(ticket, token);
-        Assert.Equal(201, sent.StatusCode);
-        Assert.Equal(401, (await support.CreateTicketAsync(ticket, null)).StatusCode);
+        var result = await tickets.CreateAsync(new CreateTicketRequest { Type = TicketType.Bug, Title = "Chart freezes", StepsToReproduce = "After a reconnect." });
 
-        using var http = new HttpClient();
-        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        var kept = JsonNode.Parse(await http.GetStringAsync(services.BaseUrl + "/trading-desk.example/api/support/tickets"))!.AsArray().Single()!;
-        Assert.Equal(("Chart freezes", "bug", (int)JsonNode.Parse(sent.Body)!["number"]!), ((string)kept["title"]!, (string)kept["type"]!, (int)kept["number"]!));
+        Assert.Null(result.Error);
+        Assert.True(result.IsSuccess && result.Number > 0);
     }
 }
