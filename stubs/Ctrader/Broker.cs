@@ -1,3 +1,4 @@
+// Stand-in for the cTrader Open API server's state: apps, accounts, positions, orders and deals, and its answers (part of stubs/Ctrader).
 using System.Text.Json;
 using CYRINO.Ctrader;
 using Google.Protobuf;

@@ -1,3 +1,4 @@
+// Stand-in for the cTrader Open API market data: assets, symbols and their prices, bars, ticks and depth (part of stubs/Ctrader).
 using System.Text.Json;
 using CYRINO.Ctrader;
 

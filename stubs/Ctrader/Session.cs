@@ -1,3 +1,4 @@
+// Stand-in for one cTrader Open API proxy connection: frames in, answers and pushed events out (part of stubs/Ctrader).
 using System.Buffers.Binary;
 using System.Net.Sockets;
 using System.Threading.Channels;

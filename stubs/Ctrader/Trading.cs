@@ -1,3 +1,4 @@
+// Stand-in for the cTrader Open API order handling: fills, positions, stop-loss/take-profit, balance and history (part of stubs/Ctrader).
 using CYRINO.Ctrader;
 using Google.Protobuf;
 

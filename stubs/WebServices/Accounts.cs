@@ -1,3 +1,4 @@
+// Stand-in for the site's accounts API, support tickets, app releases and the cTrader token endpoint (part of stubs/WebServices).
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;

@@ -1,3 +1,4 @@
+// Stand-in for the Yahoo earnings, Nasdaq, ForexFactory calendar and CNN fear & greed endpoints (part of stubs/WebServices).
 using System.Globalization;
 using System.Net;
 using System.Text;

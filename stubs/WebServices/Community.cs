@@ -1,3 +1,4 @@
+// Stand-in for the community REST API and its SignalR hub (part of stubs/WebServices).
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.SignalR;
 

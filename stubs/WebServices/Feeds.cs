@@ -1,3 +1,4 @@
+// Stand-in for the RSS/Atom news feeds (part of stubs/WebServices).
 using System.Globalization;
 using System.Net;
 using System.Xml.Linq;

@@ -1,3 +1,4 @@
+// Stand-in for the IBKR Flex Web Service (part of stubs/WebServices).
 using System.Globalization;
 using System.Xml.Linq;
 

@@ -1,3 +1,4 @@
+// Stand-in for the data behind the web services: randomness seeded by what was asked, and the listed companies (part of stubs/WebServices).
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;

@@ -1,3 +1,4 @@
+// Stand-in for the site's stored state: members, registrations, sessions, tickets, communities (part of stubs/WebServices).
 using System.Security.Cryptography;
 
 namespace WebServices;

@@ -1,3 +1,4 @@
+// Stand-in for X: home page, script bundle, GraphQL profile/timeline/viewer and account settings (part of stubs/WebServices).
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
