@@ -1,4 +1,3 @@
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
 namespace DrabeTia.DependencyInjection;
@@ -14,9 +13,4 @@ public static class Container
 public static class HostExtensions
 {
     public static void UseDrabeTiaDependencyInjection(this IHost host) => Container.ServiceProvider = host.Services;
-}
-
-public static class LS
-{
-    public static T Require<T>() where T : notnull => Container.ServiceProvider!.GetRequiredService<T>();
 }

@@ -8,18 +8,15 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
-using LSE.LimitlessWorkstation.Core;
 using CYRINO.App.Controls;
 using CYRINO.Ibkr;
 using CYRINO.Repository;
-using CYRINO.Repository.Entities;
-using LT.Widgets.Settings;
 
 namespace CYRINO.App.Widgets.Settings
 {
     public partial class SettingsWindow : AppWindow
     {
-        private class SettingsWindowBuilders
+        private partial class SettingsWindowBuilders
         {
             /// <summary>
             /// The row's DataContext must expose Label and Value.
