@@ -51,7 +51,7 @@ public static class AppPathHelpers
 
     static string GetUserAppDataRoot()
     {
-        return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
     }
 
     /// <summary>
