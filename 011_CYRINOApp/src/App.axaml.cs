@@ -28,6 +28,8 @@ public partial class App : Application
     {
         var guard = AppExitGuard.For(desktop, services.GetRequiredService<ILogger<AppExitGuard>>());
         services.GetService<IHostApplicationLifetime>()?.ApplicationStopping.Register(guard.OnHostStopping);
+        // The probe posts to Dispatcher.UIThread, so it starts only now that Avalonia owns that thread.
+        services.GetRequiredService<Services.UiLatencyProbe>().Start();
         Start(services, guard, window => desktop.MainWindow = window, () => desktop.Shutdown());
     }
 

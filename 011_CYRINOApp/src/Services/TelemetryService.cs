@@ -5,7 +5,7 @@ using Microsoft.Extensions.Hosting;
 namespace CYRINO.App.Services;
 
 /// <summary>
-/// Runs telemetry as the settings say, follows setting changes, and probes the UI thread's latency.
+/// Runs telemetry as the settings say, follows setting changes, and stops the UI latency probe that App starts once the UI is up.
 /// </summary>
 public class TelemetryService : IHostedService
 {
@@ -24,7 +24,6 @@ public class TelemetryService : IHostedService
     {
         Configure(_settingsManager.GetAppSettings());
         _settingsManager.AppSettingsChanged += Configure;
-        _probe.Start();
         return Task.CompletedTask;
     }
 
