@@ -113,7 +113,7 @@ public partial class WorkspaceView : UserControl
 
          // Wait for the source window to finish closing before re-adding, or the widget is lost.
          previous.Closed += (_, _) => Dispatcher.UIThread.Post(() =>
-            host._viewModel.Drop(widget, target.Dock, target.Index, target.TargetId, target.Edge, target.View?.Id),
+            _viewModel.MoveWidgetTo(widget, host._viewModel, target.Dock, target.Index, target.TargetId, target.Edge, target.View?.Id),
             DispatcherPriority.Background);
 
          // Closing with the content still set raises Avalonia's "content already has a parent" error.
@@ -122,7 +122,7 @@ public partial class WorkspaceView : UserControl
       }
       else
       {
-         Dispatcher.UIThread.Post(() => host._viewModel.Drop(widget, target.Dock, target.Index, target.TargetId, target.Edge, target.View?.Id));
+         Dispatcher.UIThread.Post(() => _viewModel.MoveWidgetTo(widget, host._viewModel, target.Dock, target.Index, target.TargetId, target.Edge, target.View?.Id));
       }
    }
 

@@ -1,3 +1,8 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
+using Avalonia.VisualTree;
 using CYRINO.App.Workspace;
 using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Enums;
@@ -27,6 +32,32 @@ public sealed class WorkspaceTests
         Assert.DoesNotContain(orders, workspace.Widgets);
         Assert.False(orders.IsOpen);
         return Task.CompletedTask;
+    });
+
+    [Fact]
+    public Task WidgetDraggedIntoAnotherWindowMovesThere() => AppHost.RunAsync(async () =>
+    {
+        using var app = new AppHost();
+        var windows = app.Host.Services.GetRequiredService<WorkspaceWindows>();
+        var second = windows.Open().Workspace;
+        var notes = windows.Main.Spawn(WorkspaceTool.Notes);
+        Window from = new() { Width = 500, Height = 400, Content = new WorkspaceView { DataContext = windows.Main } };
+        Window to = new() { Width = 1200, Height = 800, Content = new WorkspaceView { DataContext = second } };
+        from.Show();
+        to.Show();
+        await AppHost.WaitForAsync(() => from.GetVisualDescendants().OfType<WidgetFrame>().Any());
+        var header = from.GetVisualDescendants().OfType<WidgetFrame>().First().TranslatePoint(new Point(40, 10), from)!.Value;
+
+        // Pressed on the header, released over the second window, outside the first.
+        from.MouseDown(header, MouseButton.Left);
+        from.MouseMove(new Point(800, 400));
+        from.MouseUp(new Point(800, 400), MouseButton.Left);
+
+        await AppHost.WaitForAsync(() => second.Widgets.Contains(notes));
+        Assert.DoesNotContain(notes, windows.Main.Widgets);
+        Assert.Contains(notes.Id, CenterLayoutHelpers.GetWidgetIds(second.SelectedView.Root));
+        from.Close();
+        to.Close();
     });
 
     [Fact]
