@@ -455,6 +455,7 @@ namespace CYRINO.App.Workspace
     public void Close(WidgetItem widget)
     {
       if (widget.Dock != null) Remove(widget);
+      SetDock(widget, null);
       (widget.Content as IWidgetOpenState)?.SetOpen(false);
       Widgets.Remove(widget);
       (widget.Content as IDisposable)?.Dispose();

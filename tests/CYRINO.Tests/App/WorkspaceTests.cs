@@ -35,6 +35,20 @@ public sealed class WorkspaceTests
     });
 
     [Fact]
+    public Task ClosingTheFullscreenWidgetLeavesTheWorkspaceUsable() => AppHost.RunAsync(() =>
+    {
+        var workspace = Create(new LayoutDto());
+        var orders = workspace.Spawn(WorkspaceTool.Orders);
+        workspace.ToggleFullscreen(orders);
+
+        workspace.Close(orders);
+
+        Assert.Null(workspace.FullscreenWidget);
+        Assert.Null(workspace.CurrentWidget);
+        return Task.CompletedTask;
+    });
+
+    [Fact]
     public Task WidgetDraggedIntoAnotherWindowMovesThere() => AppHost.RunAsync(async () =>
     {
         using var app = new AppHost();
