@@ -65,7 +65,7 @@ namespace CYRINO.Domain.Managers
             }
         }
 
-        public BrokerKind ActiveBroker => Status.State == ConnectionState.Disconnected ? BrokerKind.None : _selector.ActiveBroker;
+        public BrokerKind ActiveBroker => _selector.ActiveBroker;
 
         public BrokerCapabilities Capabilities => Status.State == ConnectionState.Connected ? _selector.Active.Capabilities : BrokerCapabilities.None;
         #endregion

@@ -84,6 +84,6 @@ public class ConnectionManagerTests(IbGatewayFixture gateway) : IClassFixture<Ib
         await manager.DisconnectAsync();
         clock.Now += TimeSpan.FromHours(1);
         await manager.CheckHealthAsync();
-        Assert.Equal((ConnectionState.Disconnected, BrokerKind.None), (manager.Status.State, manager.ActiveBroker));
+        Assert.Equal((ConnectionState.Disconnected, BrokerKind.InteractiveBrokers), (manager.Status.State, manager.ActiveBroker));
     }
 }

@@ -18,8 +18,7 @@ public interface IConnectionManager
     event Action<ConnectionStatusDto> StatusChanged;
 
     /// <summary>
-    /// The adapter behind the live session, or <see cref="BrokerKind.None"/> while disconnected —
-    /// the page that prompts the login flow can broker by logging in.
+    /// The chosen broker, connected or not — the page that prompts the login flow logs in to it.
     /// </summary>
     BrokerKind ActiveBroker { get; }
 
