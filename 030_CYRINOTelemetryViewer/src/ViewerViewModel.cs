@@ -29,6 +29,7 @@ public partial class ViewerViewModel : ObservableObject, IDisposable
     private string? directory; // a directory being followed: the newest file in it
     private int episodeCount;
     private bool updatingSelection;
+    private string? readError; // the last read's failure, kept over the refresh's status
 
     public ViewerViewModel()
     {
@@ -150,9 +151,9 @@ public partial class ViewerViewModel : ObservableObject, IDisposable
             FollowEnd();
         }
 
-        StatusText = samples.Count == 0
+        StatusText = readError ?? (samples.Count == 0
             ? "No samples yet. Telemetry is on in Settings → General → Logs."
-            : $"{samples.Count} samples, {episodes.Count} spikes · last {Format(samples[^1].Time)}";
+            : $"{samples.Count} samples, {episodes.Count} spikes · last {Format(samples[^1].Time)}");
 
         // New lines can extend a selection that runs to the end of the data.
         if (SelectionStart.HasValue && added.Any(x => x.Time <= SelectionEnd))
@@ -269,6 +270,7 @@ public partial class ViewerViewModel : ObservableObject, IDisposable
 
     private List<TelemetryRecordDto> ReadNew()
     {
+        readError = null;
         try
         {
             if (directory is not null)
@@ -301,7 +303,7 @@ public partial class ViewerViewModel : ObservableObject, IDisposable
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
-            StatusText = "Can't read: " + exception.Message;
+            StatusText = readError = "Can't read: " + exception.Message;
             return [];
         }
     }

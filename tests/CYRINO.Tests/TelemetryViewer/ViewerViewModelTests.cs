@@ -36,4 +36,13 @@ public sealed class ViewerViewModelTests : IDisposable
         Assert.Equal("chart.render", Assert.Single(viewer.Sources).Name);
         Assert.Contains("cpu 3 cores ≥ 1.5", viewer.ReportText);
     }
+
+    [Fact]
+    public void A_missing_file_says_it_cannot_be_read()
+    {
+        using ViewerViewModel viewer = new();
+        viewer.Open(Path.Combine(_dir, "missing.jsonl"));
+
+        Assert.StartsWith("Can't read: ", viewer.StatusText);
+    }
 }
