@@ -2,7 +2,12 @@ using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Orders;
 using CYRINO.Contracts.Enums;
+using CYRINO.Contracts.Interfaces.IManagers;
+using CYRINO.Contracts.Requests.Orders;
 using CYRINO.Ctrader;
+using CYRINO.Domain.Managers;
+using CYRINO.Tests.Domain;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace CYRINO.Tests.Ctrader;
 
@@ -139,6 +144,34 @@ public sealed class CtraderClientTests(CtraderStubFixture stub) : IClassFixture<
         Assert.Contains(history.CashMovements, x => x.Kind == CashMovementKind.Deposit && x.Amount == 10000);
         Assert.Contains(history.Balances, x => x.Time >= from);
         Assert.Equal(2, (await client.GetPastExecutionsAsync(from, DateTimeOffset.UtcNow.AddSeconds(1))).Count(x => x.Symbol == "GBPUSD"));
+        await client.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task The_order_manager_protects_a_short_and_edits_a_working_limit_order()
+    {
+        DomainHost.UseValidators();
+        var client = await ConnectAsync();
+        var orders = new OrderManager(client, Fake<ICacheManager>.Create().Object, NullLogger<OrderManager>.Instance);
+        var contract = await FindAsync(client, "USDJPY");
+        var sold = await client.PlaceOrderAsync(contract, new OrderDto
+        {
+            Action = OrderAction.Sell, OrderType = OrderType.Market, Quantity = 1000, TimeInForce = TimeInForce.Ioc,
+        });
+        await sold.Statuses.LastAsync().AsTask().WaitAsync(Wait);
+        var position = (await client.GetPositionsAsync()).Last(x => x.Symbol == "USDJPY");
+
+        await orders.ModifyPositionProtectionAsync(new ModifyPositionProtectionRequest { Position = position, StopLoss = 200m, TakeProfit = 100m });
+        Assert.Equal(200, (await client.GetPositionsAsync()).Single(x => x.PositionId == position.PositionId).StopLoss);
+
+        var placed = await client.PlaceOrderAsync(contract, new OrderDto
+        {
+            Action = OrderAction.Buy, OrderType = OrderType.Limit, Quantity = 1000, LimitPrice = 100m, TimeInForce = TimeInForce.Gtc,
+        });
+        var order = Assert.Single(await client.GetOpenOrdersAsync(), x => x.OrderId == placed.OrderId);
+        await orders.ModifyOrderAsync(new ModifyOrderRequest { Order = order, LimitPrice = 110m });
+        Assert.Equal(110, Assert.Single(await client.GetOpenOrdersAsync(), x => x.OrderId == placed.OrderId).LimitPrice);
+        await client.CancelOrderAsync(placed.OrderId);
         await client.DisconnectAsync();
     }
 

@@ -20,14 +20,19 @@ public static class CtraderBroker
 
     /// <summary>Everything a hedged account offers.</summary>
     public const BrokerCapabilities Capabilities =
-        BrokerCapabilities.MarketData | BrokerCapabilities.MarketData | BrokerCapabilities.MarketDepth |
+        BrokerCapabilities.MarketData | BrokerCapabilities.LiveBars | BrokerCapabilities.MarketDepth |
         BrokerCapabilities.Orders | BrokerCapabilities.HedgedPositions | BrokerCapabilities.Charts |
         BrokerCapabilities.Account | BrokerCapabilities.GuaranteedStops |
-        BrokerCapabilities.HedgedPositionProtection | BrokerCapabilities.PartialClose;
+        BrokerCapabilities.HedgedPositionProtection | BrokerCapabilities.PartialClose |
+        BrokerCapabilities.Positions | BrokerCapabilities.PositionId | BrokerCapabilities.StopLossTakeProfit |
+        BrokerCapabilities.ModifyOrders | BrokerCapabilities.StopOrders | BrokerCapabilities.GoodTillDate |
+        BrokerCapabilities.FillOrKill | BrokerCapabilities.ContractDetails | BrokerCapabilities.Lots |
+        BrokerCapabilities.AccountHistory | BrokerCapabilities.ExecutionsHistory | BrokerCapabilities.UnifiedAccount |
+        BrokerCapabilities.CanSellShortOpen;
 
     /// <summary>
     /// Netting accounts aggregate positions by symbol, so they can't hedge; everything else is the same.
     /// </summary>
     public static BrokerCapabilities GetCapabilities(bool isNetting) =>
-        isNetting ? Capabilities & ~BrokerCapabilities.HedgedPositions : Capabilities;
+        isNetting ? Capabilities & ~(BrokerCapabilities.HedgedPositions | BrokerCapabilities.CanSellShortOpen) : Capabilities;
 }
