@@ -176,6 +176,30 @@ public sealed class CtraderClientTests(CtraderStubFixture stub) : IClassFixture<
     }
 
     [Fact]
+    public async Task A_closed_position_comes_down_the_positions_stream_with_quantity_zero()
+    {
+        var client = await ConnectAsync();
+        var placed = await client.PlaceOrderAsync(await FindAsync(client, "XAUUSD"), new OrderDto
+        {
+            Action = OrderAction.Buy, OrderType = OrderType.Market, Quantity = 1, TimeInForce = TimeInForce.Ioc,
+        });
+        await placed.Statuses.LastAsync().AsTask().WaitAsync(Wait);
+        var position = (await client.GetPositionsAsync()).Last(x => x.Symbol == "XAUUSD");
+
+        using var cancel = new CancellationTokenSource(Wait);
+        await using var stream = client.SubscribePositionsAsync(cancel.Token).Where(x => x.PositionId == position.PositionId).GetAsyncEnumerator();
+        Assert.True(await stream.MoveNextAsync());
+        Assert.Equal(1, stream.Current.Quantity);
+        await (await client.ClosePositionAsync(position)).Statuses.LastAsync().AsTask().WaitAsync(Wait);
+        while (await stream.MoveNextAsync() && stream.Current.Quantity != 0)
+        {
+        }
+
+        Assert.Equal(0, stream.Current.Quantity);
+        await client.DisconnectAsync();
+    }
+
+    [Fact]
     public async Task A_refused_token_is_an_auth_error()
     {
         var error = await Assert.ThrowsAsync<CtraderRequestException>(() =>

@@ -278,10 +278,19 @@ public sealed partial class CtraderApiClient
     public IAsyncEnumerable<PositionDto> SubscribePositionsAsync(CancellationToken cancellationToken = default)
     {
         var session = GetSession();
+        var open = new List<ProtoOAPosition>();
 
+        // The answer lists open positions only, so one open in the last answer and missing from this one has closed:
+        // it goes out again as closed, with quantity 0
         return CtraderEvents.Subscribe(
             session.AccountChanged, cancellationToken, () => ReconcileAsync(session, cancellationToken),
-            response => response.Position.Where(x => x.PositionStatus == ProtoOAPositionStatus.PositionStatusOpen).Select(x => ToPosition(session, x)));
+            response =>
+            {
+                var last = open;
+                open = response.Position.Where(x => x.PositionStatus == ProtoOAPositionStatus.PositionStatusOpen).ToList();
+                var closed = last.Where(x => open.All(y => y.PositionId != x.PositionId)).Select(x => new ProtoOAPosition(x) { PositionStatus = ProtoOAPositionStatus.PositionStatusClosed });
+                return open.Concat(closed).Select(x => ToPosition(session, x));
+            });
     }
 
     private static PositionDto ToPosition(CtraderSession session, ProtoOAPosition position)
