@@ -20,7 +20,7 @@ public static class Feeds
 
     public static void Map(WebApplication app)
     {
-        app.MapGet("/{host}/news/{id}", (string host, string id) => Find(host, id) is { } item
+        app.MapGet("/{host}/news/{key}-{slot:long}", (string host, string key, long slot) => Find(host, $"{key}-{slot}") is { } item
             ? Results.Content($"<html><head><title>{WebUtility.HtmlEncode(item.Title)}</title></head><body><article><h1>{WebUtility.HtmlEncode(item.Title)}</h1><p>{WebUtility.HtmlEncode(item.Summary)}</p></article></body></html>", "text/html; charset=utf-8")
             : Results.NotFound());
         app.MapGet("/{host}/{**path}", Feed);
