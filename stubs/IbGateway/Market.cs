@@ -15,8 +15,9 @@ internal sealed class Instrument
     public double Strike;
     public string Right = "";
     public Instrument? Underlying;
-    public double Open, High, Low, Close;
+    public double Open, High, Low, Close, Base;
     public decimal Volume;
+    public int Seed;
     public Random Rng = new(0);
 
     public double Mult => double.TryParse(Multiplier, CultureInfo.InvariantCulture, out var m) && m > 0 ? m : 1;
@@ -34,7 +35,8 @@ internal sealed record Query(int ConId, string Symbol, string SecType, string La
 
 internal sealed class Market
 {
-    private const double StepSeconds = 0.25, Year = 365 * 86400.0, LiveSpeedUp = 8;
+    private const double Year = 365 * 86400.0;
+    private static readonly double[] Scales = [1, 10, 60, 600, 3600, 6 * 3600, 86400, 7 * 86400, 30 * 86400, 120 * 86400, Year];
     private readonly object _lock = new();
     private readonly Dictionary<int, Instrument> _byConId = [];
     public IReadOnlyList<Instrument> Listed { get; }
@@ -45,8 +47,10 @@ internal sealed class Market
         Listed = JsonSerializer.Deserialize<List<Instrument>>(File.ReadAllText(file), options) ?? [];
         foreach (var i in Listed)
         {
-            i.Rng = new Random(seed ^ Hash(i.Symbol + i.SecType + i.Currency));
-            i.Close = i.Price;
+            i.Rng = new Random(i.Seed = seed ^ Hash(i.Symbol + i.SecType + i.Currency));
+            i.Base = i.Price;
+            i.Close = PriceAt(i, DateTime.UtcNow.Date);
+            i.Price = PriceAt(i, DateTime.UtcNow);
             i.Open = Round(i, i.Price * (1 + 0.004 * Gauss(i.Rng)));
             i.High = Math.Max(i.Open, i.Price);
             i.Low = Math.Min(i.Open, i.Price);
@@ -70,14 +74,22 @@ internal sealed class Market
 
     public static double Round(Instrument i, double price) => Math.Round(Math.Round(price / i.MinTick) * i.MinTick, 8);
 
+    /// <summary>The price at a time, the same on every call: the listed price moved by seeded swings from a second to a
+    /// year long (those under an hour three times a real market's); an option's is its value on its underlying's price then.</summary>
+    public static double PriceAt(Instrument i, DateTime time) => i.Underlying is { } u ? Greeks(i, PriceAt(u, time), time).Price
+        : Math.Max(i.MinTick, Round(i, i.Base * Math.Exp(Scales.Sum(s => i.Vol * Math.Sqrt(s / Year / 2) * (s < 3600 ? 3 : 1) * Swing(i.Seed, s, (time - DateTime.UnixEpoch).TotalSeconds / s)))));
+
+    /// <summary>Seeded noise at each whole step of <paramref name="x"/>, joined by straight lines.</summary>
+    private static double Swing(int seed, double scale, double x) =>
+        double.Lerp(Gauss(new Random(Hash($"{seed}|{scale}|{Math.Floor(x)}"))), Gauss(new Random(Hash($"{seed}|{scale}|{Math.Floor(x) + 1}"))), x - Math.Floor(x));
+
     public void Step()
     {
         lock (_lock)
         {
             foreach (var i in Listed)
             {
-                var sigma = i.Vol * Math.Sqrt(StepSeconds / Year) * LiveSpeedUp;
-                i.Price = Math.Max(i.MinTick, Round(i, i.Price * Math.Exp(sigma * Gauss(i.Rng))));
+                i.Price = PriceAt(i, DateTime.UtcNow);
                 i.High = Math.Max(i.High, i.Price);
                 i.Low = Math.Min(i.Low, i.Price);
                 if (i.SecType != "IND" && i.Rng.NextDouble() < 0.3) i.Volume += i.Rng.Next(1, 20) * 100;
@@ -182,12 +194,12 @@ internal sealed class Market
     public readonly record struct Greek(double ImpliedVol, double Delta, double Price, double Gamma, double Vega, double Theta, double UnderPrice);
 
     /// <summary>Black-Scholes values, with a small volatility smile.</summary>
-    public static Greek Greeks(Instrument o, double? under = null)
+    public static Greek Greeks(Instrument o, double? under = null, DateTime? at = null)
     {
         var u = o.Underlying!;
         var s = under ?? u.Price;
         var expiry = DateTime.ParseExact(o.LastTradeDate, "yyyyMMdd", CultureInfo.InvariantCulture).AddHours(21);
-        var t = Math.Max((expiry - DateTime.UtcNow).TotalSeconds / Year, 1 / 365.0 / 24);
+        var t = Math.Max((expiry - (at ?? DateTime.UtcNow)).TotalSeconds / Year, 1 / 365.0 / 24);
         var vol = u.Vol * (1 + 0.8 * Math.Abs(Math.Log(o.Strike / s)));
         const double r = 0.04;
         var d1 = (Math.Log(s / o.Strike) + (r + vol * vol / 2) * t) / (vol * Math.Sqrt(t));
@@ -238,25 +250,24 @@ internal sealed class Market
 
     public readonly record struct Bar(DateTime Time, double Open, double High, double Low, double Close, decimal Volume, double Wap, int Count);
 
-    /// <summary>Bars ending at <paramref name="end"/>, walked back from the current price; weekends skipped for daily bars.</summary>
+    /// <summary>Bars ending at <paramref name="end"/>, from the prices at their start and end (the bar still open closing at the
+    /// current price); weekends skipped for daily bars.</summary>
     public List<Bar> Bars(Instrument i, DateTime end, double durationSeconds, double barSeconds, bool daily)
     {
         var snap = Look(i);
-        var rng = new Random(Hash($"{i.ConId}|{barSeconds}|{(long)(end - DateTime.UnixEpoch).TotalSeconds / (long)barSeconds}"));
         var sigma = i.Vol * Math.Sqrt(barSeconds / Year) * (daily ? 1 : 3);
         var bucket = daily ? end.Date : DateTime.UnixEpoch.AddSeconds(Math.Floor((end - DateTime.UnixEpoch).TotalSeconds / barSeconds) * barSeconds);
         var start = end.AddSeconds(-durationSeconds);
-        var close = snap.Last;
         var bars = new List<Bar>();
         for (var t = bucket; t >= start && bars.Count < 20000; t = t.AddSeconds(-barSeconds))
         {
             if (daily && barSeconds < 7 * 86400 && t.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday) continue;
-            var open = Round(i, close * Math.Exp(-sigma * Gauss(rng)));
+            var rng = new Random(Hash($"{i.ConId}|{barSeconds}|{t.Ticks}"));
+            var (open, close) = (PriceAt(i, t), t.AddSeconds(barSeconds) > DateTime.UtcNow ? snap.Last : PriceAt(i, t.AddSeconds(barSeconds)));
             var high = Round(i, Math.Max(open, close) * (1 + Math.Abs(Gauss(rng)) * sigma / 2));
             var low = Round(i, Math.Min(open, close) * (1 - Math.Abs(Gauss(rng)) * sigma / 2));
-            var volume = i.SecType is "IND" or "CASH" ? 0 : (decimal)Math.Round(snap.DayVolume * (decimal)barSeconds / 23400m * (decimal)(0.5 + rng.NextDouble()));
+            var volume = i.SecType is "IND" or "CASH" ? 0 : (decimal)Math.Round((Hash(i.Symbol) % 1_900_000 + 100_000) * barSeconds / 23400 * (0.5 + rng.NextDouble()));
             bars.Add(new Bar(t, open, high, low, close, volume, Round(i, (open + high + low + close) / 4), (int)(volume / 100) + 1));
-            close = open;
         }
         bars.Reverse();
         return bars;

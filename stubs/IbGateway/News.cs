@@ -50,7 +50,7 @@ internal sealed class News(Market market)
 
     private static string Extra(double changePct) => $"{{L:en:K:{Math.Clamp(changePct / 5, -1, 1):0.00}:C:0.9}}";
 
-    /// <summary>Hourly headlines between start and end (newest first), from the hourly bars' moves.</summary>
+    /// <summary>Hourly headlines between start and end (newest first), from the finished hourly bars' moves.</summary>
     public void SendHeadlines(Session s, int reqId, int conId, string providers, string start, string end, int max)
     {
         var i = market.ByConId(conId);
@@ -67,6 +67,7 @@ internal sealed class News(Market market)
         for (var n = bars.Count - 1; n >= 0; n--)
         {
             var bar = bars[n];
+            if (bar.Time.AddHours(1) > DateTime.UtcNow) continue;
             var change = (bar.Close - bar.Open) / bar.Open * 100;
             foreach (var code in codes.Where(c => Market.Hash($"{c}{conId}{bar.Time.Ticks}") % 4 == 0 || Math.Abs(change) > 1))
             {
