@@ -37,6 +37,8 @@ public class OverviewWidgetTests(WebServicesFixture services)
         Assert.Contains(financials.Sections, x => x.Title == "Income statement");
         Assert.NotEmpty(financials.Columns);
         Assert.All(financials.Sections.SelectMany(x => x.Rows), x => Assert.Equal(financials.Columns.Count, x.Cells.Count));
+        // The last four quarters need the fourth, worked out from the 10-K's year less the 10-Q's nine months.
+        Assert.NotEqual("—", financials.Valuation.Single(x => x.Label == "Revenue (TTM)").Value);
         vm.Dispose();
     });
 }
