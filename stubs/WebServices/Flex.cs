@@ -100,7 +100,7 @@ public static class Flex
 
     static XElement Statement(Pending p)
     {
-        var account = "U" + (Seed.Hash(p.Token) % 9_000_000 + 1_000_000);
+        var account = "DU1234567"; // the paper account the IB Gateway stand-in simulates
         var isActivity = p.From is not null;
         var from = p.From ?? Seed.Today;
         var to = p.To ?? Seed.Today;
