@@ -1,5 +1,5 @@
-// Stand-in for the IB Gateway: the simulated market. Symbols come from symbols.json, prices follow a
-// seeded random walk per symbol, options are made around the underlying's price (Black-Scholes).
+// Stand-in for the IB Gateway: the simulated market. Symbols come from symbols.json, prices are a
+// seeded function of symbol and time (past bars the same on every request), options are made around the underlying's price (Black-Scholes).
 using System.Globalization;
 using System.Text.Json;
 
