@@ -1,3 +1,4 @@
+using CYRINO.App.Services;
 using CYRINO.App.Stores;
 using CYRINO.App.Widgets.AccountPerformance;
 using CYRINO.App.Widgets.Browser;
@@ -68,6 +69,19 @@ public class MiscWidgetTests(IbGatewayFixture gateway)
             await day.RefreshAsync();
         }
         Assert.Equal("3", day.Trades.First(x => x.Symbol == "MSFT").Quantity);
+    });
+
+    [Fact]
+    public Task Day_trade_performance_draws_the_pnl_curve_of_a_session_that_connects_after_start() => OnUiAsync(async () =>
+    {
+        using var host = new MiscWidgetHost();
+        var day = host.Get<DayTradePerformanceViewModel>();
+        var recorder = new TradeJournalRecorder(host.Get<ITradeJournalManager>(), host.Get<IConnectionManager>());
+        await recorder.StartAsync(CancellationToken.None);
+        await host.ConnectAsync(gateway);
+
+        await Until(() => day.Curve.Count > 0 && day.CurvePnl != "—");
+        await recorder.StopAsync(CancellationToken.None);
     });
 
     [Fact]
