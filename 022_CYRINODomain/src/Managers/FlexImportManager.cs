@@ -158,6 +158,17 @@ public class FlexImportManager : IFlexImportManager
 				}
 
 				await RunActivityAsync(settings, force, cancellationToken);
+
+				bool tradeConfirmDue;
+				lock (_lock)
+				{
+					tradeConfirmDue = FlexImportHelpers.IsTradeConfirmDue(GetState(), _timeProvider.GetUtcNow());
+				}
+
+				if (settings.TradeConfirmQueryId.Length > 0 && (force || tradeConfirmDue))
+				{
+					await RunTradeConfirmAsync(settings, cancellationToken);
+				}
 			}
 			catch (OperationCanceledException)
 			{

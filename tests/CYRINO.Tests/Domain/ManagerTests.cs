@@ -4,13 +4,16 @@ using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Executions;
 using CYRINO.Contracts.Dtos.Flex;
 using CYRINO.Contracts.Dtos.News;
+using CYRINO.Contracts.Entities;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Enums.ValidationCodes;
 using CYRINO.Contracts.Helpers;
 using CYRINO.Contracts.Interfaces.IApiClients;
 using CYRINO.Contracts.Interfaces.IManagers;
 using CYRINO.Contracts.Interfaces.IProcesses;
+using CYRINO.Contracts.Interfaces.IRepositories;
 using CYRINO.Contracts.Requests.Calendar;
+using CYRINO.Contracts.Requests.Flex;
 using CYRINO.Contracts.Requests.Orders;
 using CYRINO.Contracts.Requests.PriceAlerts;
 using CYRINO.Contracts.Requests.PropRules;
@@ -170,5 +173,29 @@ public class ManagerTests
 
         Assert.Equal(105.2, fired.TriggerPrice);
         Assert.Equal(Wednesday, repository.Saved.Single().TriggeredAt);
+    }
+
+    [Fact]
+    public async Task A_flex_import_also_brings_in_todays_trades_from_the_trade_confirmation_query()
+    {
+        var settings = new SettingsManager(new MemorySettingsRepository(), Fake<IIbkrApiClient>.Create().Object, NullLogger<SettingsManager>.Instance);
+        settings.SaveFlexSettings(new SaveFlexSettingsRequest { Token = "123456789012345678901234", ActivityQueryId = "111111", TradeConfirmQueryId = "222222" });
+        var (flex, flexFake) = Fake<IFlexApiClient>.Create();
+        flexFake.Answers[nameof(IFlexApiClient.GetStatementAsync)] = args => Task.FromResult(((FlexStatementRequest)args[0]!).QueryId == "222222"
+            ? new FlexStatementDto { HasTradesSection = true, Trades = [new FlexTradeDto { Account = "U1", TradeId = "t1", ExecId = "x1", ConId = Aapl.ConId,
+                Symbol = "AAPL", AssetCategory = "STK", Side = "BUY", Quantity = 10, Price = 100, Time = Wednesday.AddHours(-1) }] }
+            : new FlexStatementDto { HasNavSection = true });
+        var (state, stateFake) = Fake<IFlexImportStateRepository>.Create();
+        stateFake.Answers[nameof(IFlexImportStateRepository.Get)] = _ => new FlexImportStateEntity();
+        var time = new FixedTime(Wednesday);
+        var journal = new TradeJournalManager(Fake<IBrokerClient>.Create().Object, Fake<IAccountManager>.Create().Object,
+            new MemoryTradeJournalRepository(), time, NullLogger<TradeJournalManager>.Instance);
+        var imports = new FlexImportManager(flex, settings, state, Fake<IAccountPerformanceManager>.Create().Object, journal,
+            new MessageLogManager(NullLogger<MessageLogManager>.Instance), time, NullLogger<FlexImportManager>.Instance);
+
+        await imports.ImportNowAsync();
+
+        Assert.Equal(1, journal.GetDayPerformance(journal.Today, "U1").FillCount);
+        Assert.Equal(Wednesday, imports.GetStatus().LastTradeConfirmImport);
     }
 }
