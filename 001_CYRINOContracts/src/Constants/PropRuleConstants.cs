@@ -9,7 +9,7 @@ public static class PropRuleConstants
     public static readonly TimeSpan RestrictedEventWindow = TimeSpan.FromMinutes(2);
     public static readonly TimeSpan EventLookahead = TimeSpan.FromDays(1);
     public static readonly TimeSpan EventsRefreshInterval = TimeSpan.FromHours(1);
-    public static readonly TimeSpan BreakWarnBefore = TimeSpan.FromMinutes(15);
+    public static readonly TimeSpan BreakWarnBefore = TimeSpan.FromHours(2);
     public static readonly TimeSpan LongBreak = TimeSpan.FromHours(2);
     public static readonly TimeSpan MidnightWarnBefore = TimeSpan.FromMinutes(15);
     public static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(30);

@@ -1,9 +1,11 @@
+using CYRINO.Contracts.Constants;
 using CYRINO.Contracts.Dtos.Calendar;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Executions;
 using CYRINO.Contracts.Dtos.Flex;
 using CYRINO.Contracts.Dtos.News;
+using CYRINO.Contracts.Dtos.PropRules;
 using CYRINO.Contracts.Entities;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Enums.ValidationCodes;
@@ -13,11 +15,13 @@ using CYRINO.Contracts.Interfaces.IManagers;
 using CYRINO.Contracts.Interfaces.IProcesses;
 using CYRINO.Contracts.Interfaces.IRepositories;
 using CYRINO.Contracts.Requests.Calendar;
+using CYRINO.Contracts.Requests.Contracts;
 using CYRINO.Contracts.Requests.Flex;
 using CYRINO.Contracts.Requests.Orders;
 using CYRINO.Contracts.Requests.PriceAlerts;
 using CYRINO.Contracts.Requests.PropRules;
 using CYRINO.Domain.Managers;
+using CYRINO.Repository.Repositories;
 using DrabeTia.Exceptions;
 using DrabeTia.Validation.Contracts;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -197,5 +201,36 @@ public class ManagerTests
 
         Assert.Equal(1, journal.GetDayPerformance(journal.Today, "U1").FillCount);
         Assert.Equal(Wednesday, imports.GetStatus().LastTradeConfirmImport);
+    }
+
+    [Fact]
+    public async Task Fills_contract_lookups_option_chains_flex_and_break_warnings_keep_the_times_the_apps_texts_state()
+    {
+        var time = new FixedTime(Wednesday);
+        var settings = new SettingsManager(new MemorySettingsRepository(), Fake<IIbkrApiClient>.Create().Object, NullLogger<SettingsManager>.Instance);
+        var cache = new CacheManager(new FileCacheRepository(Directory.CreateTempSubdirectory("cache").FullName), settings, time, NullLogger<CacheManager>.Instance);
+        var (broker, brokerFake) = Fake<IBrokerClient>.Create();
+        List<ExecutionDto> fills = [new() { ExecId = "e1", Account = "DU1" }];
+        brokerFake.Answers["get_IsConnected"] = _ => true;
+        brokerFake.Answers[nameof(IBrokerClient.GetExecutionsAsync)] = _ => Task.FromResult<IReadOnlyList<ExecutionDto>>([.. fills]);
+        brokerFake.Answers[nameof(IBrokerClient.SearchContractsAsync)] = _ => Task.FromResult<IReadOnlyList<ContractDetailsDto>>([new() { Contract = Aapl }]);
+        var executions = new ExecutionManager(broker, cache, time);
+        var contracts = new ContractManager(broker, new MemorySettingsRepository(), cache, NullLogger<ContractManager>.Instance);
+        Task Search() => contracts.SearchAsync(new ContractSearchRequest { Symbol = "AAPL", SecurityType = "STK" });
+
+        await executions.GetExecutionsAsync("DU1");
+        await Search();
+        fills.Add(new() { ExecId = "e2", Account = "DU1" });
+        time.Now += TimeSpan.FromSeconds(10);
+        Assert.Equal(2, (await executions.GetExecutionsAsync("DU1")).Value.Count);
+        time.Now += TimeSpan.FromDays(2);
+        await Search();
+        Assert.Single(brokerFake.Calls, nameof(IBrokerClient.SearchContractsAsync));
+
+        // Option chain structure for a day: at 00:30 in New York it keeps until midnight.
+        Assert.Equal(TimeSpan.FromHours(23.5), OptionChainHelpers.GetCacheTtl(new DateTimeOffset(2026, 3, 18, 4, 30, 0, TimeSpan.Zero)));
+        Assert.True(FlexImportHelpers.IsTradeConfirmDue(new FlexImportStateEntity { LastTradeConfirmAttempt = Wednesday.AddMinutes(-5) }, Wednesday));
+        Assert.False(FlexImportHelpers.IsActivityDue(new FlexImportStateEntity { LastActivityAttempt = Wednesday.AddHours(-2) }, Wednesday, FlexHelpers.GetStatementTimeZone()));
+        Assert.True(PropWindowHelpers.IsBreakNear(new PropBreakDto { Start = Wednesday.AddHours(1.5), End = Wednesday.AddHours(4) }, Wednesday, PropRuleConstants.BreakWarnBefore));
     }
 }
