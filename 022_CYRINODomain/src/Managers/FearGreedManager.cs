@@ -75,16 +75,16 @@ public class FearGreedManager(
                         CacheType.ChartBars,
                         BarHelpers.GetCacheKey(
                             ContractHelpers.GetInstrumentId(contract),
-                            ChartTimeframe.FiveMinutes,
+                            ChartTimeframe.OneDay,
                             useRth: false,
                             FearGreedConstants.HistoryDuration
                         ),
-                        ChartTimeframeHelpers.GetCacheTtl(ChartTimeframe.FiveMinutes),
+                        ChartTimeframeHelpers.GetCacheTtl(ChartTimeframe.OneDay),
                         async ct =>
                             (
                                 await brokerClient.GetBarsAsync(
                                     contract,
-                                    ChartTimeframe.FiveMinutes,
+                                    ChartTimeframe.OneDay,
                                     FearGreedConstants.HistoryDuration,
                                     BarSource.Trades,
                                     useRegularTradingHours: false,

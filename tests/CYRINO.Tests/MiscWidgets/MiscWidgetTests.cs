@@ -111,6 +111,17 @@ public class MiscWidgetTests(IbGatewayFixture gateway)
     });
 
     [Fact]
+    public Task Fear_and_greed_on_ib_reads_its_components_from_daily_bars() => OnUiAsync(async () =>
+    {
+        using var host = new MiscWidgetHost();
+        await host.ConnectAsync(gateway);
+        var fearGreed = host.Get<FearGreedViewModel>();
+
+        await Until(() => fearGreed.Score is not null, 60);
+        Assert.False(fearGreed.IsCnn);
+    });
+
+    [Fact]
     public void Browser_opens_a_typed_address_in_its_own_profile()
     {
         using var host = new MiscWidgetHost();
