@@ -104,7 +104,7 @@ public partial class EconomicHistoryWindow : AppWindow
             var forecast = new TextBlock();
             Grid.SetColumn(forecast, 3);
             forecast.Classes.Add("figure");
-            forecast.Bind(TextBlock.TextProperty, new Binding("ForecastText"));
+            forecast.Bind(TextBlock.TextProperty, new Binding("ConsensusText"));
             row.Children.Add(forecast);
 
             var previous = new TextBlock();
@@ -120,14 +120,14 @@ public partial class EconomicHistoryWindow : AppWindow
                 Orientation = Orientation.Horizontal
             };
             Grid.SetColumn(stats, 5);
-            // The order of these stats sets their left-to-right display order. FirstRange sits
-            // after the third move and SecondRange after the fourth.
-            stats.Children.Add(CreateMoveStat("FirstMoveText", "IsFirstMovePositive", "IsFirstMoveNegative"));
-            stats.Children.Add(CreateMoveStat("SecondMoveText", "IsSecondMovePositive", "IsSecondMoveNegative"));
-            stats.Children.Add(CreateMoveStat("ThirdMoveText", "IsThirdMovePositive", "IsThirdMoveNegative"));
-            stats.Children.Add(CreateRangeStat("FirstRangeText"));
-            stats.Children.Add(CreateMoveStat("FourthMoveText", "IsFourthMovePositive", "IsFourthMoveNegative"));
-            stats.Children.Add(CreateRangeStat("SecondRangeText"));
+            // The order of these stats sets their left-to-right display order. Range15 sits
+            // after the 15-minute change and Range30 after the 30-minute one.
+            stats.Children.Add(CreateMoveStat("PriorDayText", "IsPriorDayUp", "IsPriorDayDown"));
+            stats.Children.Add(CreateMoveStat("DayText", "IsDayUp", "IsDayDown"));
+            stats.Children.Add(CreateMoveStat("Change15Text", "IsChange15Up", "IsChange15Down"));
+            stats.Children.Add(CreateRangeStat("Range15Text"));
+            stats.Children.Add(CreateMoveStat("Change30Text", "IsChange30Up", "IsChange30Down"));
+            stats.Children.Add(CreateRangeStat("Range30Text"));
             row.Children.Add(stats);
 
             return row;

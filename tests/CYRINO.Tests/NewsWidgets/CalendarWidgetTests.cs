@@ -1,5 +1,7 @@
+using Avalonia.Controls;
 using CYRINO.App.Stores;
 using CYRINO.App.Widgets.Calendar;
+using CYRINO.Contracts.Dtos.Calendar;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Interfaces.IApiClients;
 using CYRINO.Contracts.Interfaces.ICalendarSources;
@@ -54,5 +56,26 @@ public class CalendarWidgetTests(WebServicesFixture services)
         Assert.NotEmpty(days);
         Assert.All(days, d => Assert.Equal(vm.Rows.OfType<CalendarEventRowViewModel>().Count(r => r.Event.Date == d.Date), d.Count));
         vm.Dispose();
+    });
+
+    [Fact]
+    public Task An_economic_history_row_shows_the_consensus_and_the_price_moves_in_caption_order() => NewsDesk.OnUiThread(() =>
+    {
+        var row = new EconomicHistoryRowViewModel(new EconomicReleaseDto
+        {
+            Date = new DateOnly(2026, 3, 11), TimeText = "08:30", Country = "United States", Name = "CPI", Actual = "3.1%", Consensus = "3.0%", Previous = "2.9%",
+        }, TimeZoneInfo.Utc)
+        {
+            Stats = new CalendarEventStatsDto { PriorDayChangePercent = 0.5, DayChangePercent = -0.4, Change15Percent = 0.2, Range15Percent = 0.3, Change30Percent = -0.1, Range30Percent = 0.6, IsFinal = true },
+        };
+        var cells = (Grid)new EconomicHistoryWindow().FindControl<ListBox>("RowList")!.ItemTemplate!.Build(row)!;
+        cells.DataContext = row;
+
+        Assert.Contains(cells.Children.OfType<TextBlock>(), x => Grid.GetColumn(x) == 3 && x.Text == "3.0%");
+        var moves = cells.Children.OfType<StackPanel>().Single(x => Grid.GetColumn(x) == 5).Children.OfType<TextBlock>().ToList();
+        Assert.Equal([row.PriorDayText, row.DayText, row.Change15Text, row.Range15Text, row.Change30Text, row.Range30Text], moves.Select(x => x.Text));
+        Assert.All(moves, x => Assert.NotEmpty(x.Text!));
+        Assert.True(moves[0].Classes.Contains("positive") && moves[1].Classes.Contains("negative"));
+        return Task.CompletedTask;
     });
 }
