@@ -1,3 +1,4 @@
+using CYRINO.App.Services;
 using CYRINO.App.Stores;
 using CYRINO.App.Widgets.AccountPerformance;
 using CYRINO.App.Widgets.Browser;
@@ -71,6 +72,19 @@ public class MiscWidgetTests(IbGatewayFixture gateway)
     });
 
     [Fact]
+    public Task Day_trade_performance_draws_the_pnl_curve_of_a_session_that_connects_after_start() => OnUiAsync(async () =>
+    {
+        using var host = new MiscWidgetHost();
+        var day = host.Get<DayTradePerformanceViewModel>();
+        var recorder = new TradeJournalRecorder(host.Get<ITradeJournalManager>(), host.Get<IConnectionManager>());
+        await recorder.StartAsync(CancellationToken.None);
+        await host.ConnectAsync(gateway);
+
+        await Until(() => day.Curve.Count > 0 && day.CurvePnl != "—");
+        await recorder.StopAsync(CancellationToken.None);
+    });
+
+    [Fact]
     public Task Gamma_exposure_reads_the_chain_of_the_first_expiration() => OnUiAsync(async () =>
     {
         using var host = new MiscWidgetHost();
@@ -94,6 +108,17 @@ public class MiscWidgetTests(IbGatewayFixture gateway)
         await Until(() => fearGreed.Score is not null);
         Assert.True(fearGreed.IsCnn);
         Assert.Contains(fearGreed.Components, x => x.HasScore);
+    });
+
+    [Fact]
+    public Task Fear_and_greed_on_ib_reads_its_components_from_daily_bars() => OnUiAsync(async () =>
+    {
+        using var host = new MiscWidgetHost();
+        await host.ConnectAsync(gateway);
+        var fearGreed = host.Get<FearGreedViewModel>();
+
+        await Until(() => fearGreed.Score is not null, 60);
+        Assert.False(fearGreed.IsCnn);
     });
 
     [Fact]
