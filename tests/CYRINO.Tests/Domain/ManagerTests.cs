@@ -2,6 +2,7 @@ using CYRINO.Contracts.Constants;
 using CYRINO.Contracts.Dtos.Calendar;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Contracts;
+using CYRINO.Contracts.Dtos.Executions;
 using CYRINO.Contracts.Dtos.Flex;
 using CYRINO.Contracts.Dtos.News;
 using CYRINO.Contracts.Dtos.PropRules;
