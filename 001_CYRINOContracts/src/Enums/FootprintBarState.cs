@@ -3,11 +3,11 @@ namespace CYRINO.Contracts.Enums;
 public enum FootprintBarState
 {
     Loading,
-    Ready,
-    Partial,
     Complete,
-    Live,
     Unclassified,
-    Unavailable,
     Failed,
+    Ready = Complete,
+    Partial = Unclassified,
+    Live = Unclassified,
+    Unavailable = Failed,
 }

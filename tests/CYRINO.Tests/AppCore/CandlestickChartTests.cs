@@ -1,9 +1,11 @@
 using Avalonia;
 using Avalonia.Headless;
+using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using CYRINO.App.Widgets.Chart;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Indicators;
+using CYRINO.Contracts.Dtos.MarketData;
 using CYRINO.Contracts.Dtos.PriceAlerts;
 using CYRINO.Contracts.Enums;
 
@@ -72,6 +74,36 @@ public class CandlestickChartTests
             }
 
             Assert.True(PriceBottom(2) < PriceBottom(1));
+        }, CancellationToken.None);
+    }
+
+    [Fact]
+    public async Task Footprint_style_draws_the_bid_and_ask_cells_of_loaded_trades()
+    {
+        var session = HeadlessUnitTestSession.GetOrStartForAssembly(typeof(CandlestickChartTests).Assembly);
+        await session.Dispatch(() =>
+        {
+            var start = new DateTimeOffset(2026, 3, 2, 14, 30, 0, TimeSpan.Zero);
+            IReadOnlyList<BarDto> bars = [.. Enumerable.Range(0, 10).Select(i => new BarDto
+                { Time = start.AddMinutes(i), Open = 100, Close = 101, High = 101, Low = 100, Volume = 1000 })];
+            var footprint = new ChartFootprint(ChartTimeframe.OneMinute, 0.5, start.AddHours(1), start, () => bars, TimeProvider.System, () => { });
+            // One page of trades from just before the first bar to the end of the last covers every bar.
+            footprint.AddPage([.. Enumerable.Range(0, 600).Select(s => new TickByTickDto
+                { Time = start.AddSeconds(s - 1), Price = 100 + s % 3 * 0.5, Size = 100 })], start.AddMinutes(10));
+            var chart = new CandlestickChart
+            {
+                IsIntraday = true, Timeframe = ChartTimeframe.OneMinute, TimeZone = TimeZoneInfo.Utc,
+                Bars = bars, Footprint = footprint, BarStyle = ChartBarStyle.Footprint,
+            };
+            chart.Measure(new Size(800, 400));
+            chart.Arrange(new Rect(0, 0, 800, 400));
+            var drawing = new DrawingGroup();
+            using (var context = drawing.Open())
+                chart.Render(context);
+
+            static IEnumerable<Drawing> All(Drawing x) => x is DrawingGroup g ? g.Children.SelectMany(All) : [x];
+            // Cells are shaded in the cell colour below full opacity.
+            Assert.Contains(All(drawing), x => x is GeometryDrawing { Brush: ISolidColorBrush { Opacity: < 1 } brush } && brush.Color == Color.Parse("#8A93A3"));
         }, CancellationToken.None);
     }
 }

@@ -477,7 +477,9 @@ public partial class CandlestickChart : Control
             or ChartBarStyle.HollowCandles
             or ChartBarStyle.HeikinAshi
             or ChartBarStyle.Renko
-            or ChartBarStyle.VolumeCandles;
+            or ChartBarStyle.VolumeCandles
+            or ChartBarStyle.Footprint
+            or ChartBarStyle.VolumeProfile;
 
     private bool ShowsCloseOnly
         => BarStyle is ChartBarStyle.Line
