@@ -204,6 +204,11 @@ public partial class ChartView : UserControl
     if (file is null)
       return;
 
+    // Export closes the flyout's popup; reopen so the result sits in the
+    // status text rather than behind a vanished list. Opening clears that text,
+    // so it comes before the result.
+    ReopenTemplates();
+
     try
     {
       var json = viewModel.ExportTemplates(id);
@@ -234,10 +239,6 @@ public partial class ChartView : UserControl
       // returned a file.
       file.Dispose();
     }
-
-    // Export closes the flyout's popup; reopen so the result sits in the
-    // status text rather than behind a vanished list.
-    ReopenTemplates();
   }
 
   private async Task ImportTemplatesAsync()
@@ -259,6 +260,11 @@ public partial class ChartView : UserControl
     if (files is not [var file])
       return;
 
+    // Import closes the flyout's popup; reopen so the imported template
+    // shows its placement (selected at the top, or left unplaced). Opening
+    // clears the status text, so it comes before the result.
+    ReopenTemplates();
+
     try
     {
       // One read, sized from the size cap.
@@ -278,10 +284,6 @@ public partial class ChartView : UserControl
     {
       file.Dispose();
     }
-
-    // Import closes the flyout's popup; reopen so the imported template
-    // shows its placement (selected at the top, or left unplaced).
-    ReopenTemplates();
   }
 
   private void OnIndicatorsOpening()
