@@ -409,7 +409,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, IWid
         }
     }
 
-    [ObservableProperty] public partial bool ShowEconomicEvents { get; set; }
+    [ObservableProperty] public partial bool ShowEconomicEvents { get; set; } = true;
     public IReadOnlyList<WidgetSourceDto> Sources =>
     [
         WidgetSourceHelpers.CreateBroker(ActiveBroker, IsConnected, isRequired: true),

@@ -91,7 +91,7 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
     }
 
     [ObservableProperty]
-    public partial bool ShowPreviousClose { get; set; }
+    public partial bool ShowPreviousClose { get; set; } = true;
 
     [ObservableProperty]
     public partial double? PreviousClose { get; private set; }

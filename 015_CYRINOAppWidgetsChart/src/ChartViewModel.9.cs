@@ -23,7 +23,7 @@ public partial class ChartViewModel
     #region Annotations
 
     [ObservableProperty]
-    public partial bool ShowToolbox { get; set; }
+    public partial bool ShowToolbox { get; set; } = true;
 
     /// <summary>
     /// The list of tools themselves — the source to bind a toolbox to.

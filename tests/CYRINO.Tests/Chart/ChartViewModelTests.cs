@@ -158,4 +158,17 @@ public sealed class ChartViewModelTests : IClassFixture<IbGatewayFixture>, IDisp
         chart.Dispose();
         await host.DisposeAsync();
     });
+
+    [Fact]
+    public Task A_new_chart_shows_the_toolbar_a_layout_without_saved_values_gives() => RunAsync(async () =>
+    {
+        var host = await ChartHost.StartAsync(_gateway.Port, 47);
+        var (fresh, loaded) = (host.Get<ChartViewModel>(), host.Get<ChartViewModel>());
+        loaded.LoadState(new WidgetPlacementDto());
+
+        Assert.Equal((loaded.ShowToolbox, loaded.ShowEconomicEvents, loaded.ShowPreviousClose), (fresh.ShowToolbox, fresh.ShowEconomicEvents, fresh.ShowPreviousClose));
+        fresh.Dispose();
+        loaded.Dispose();
+        await host.DisposeAsync();
+    });
 }
