@@ -408,6 +408,13 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
 
         try
         {
+            // Without 5-second bars the live bars or prices started above move the chart until
+            // the run is cancelled.
+            if (live.AppliesPricesWithoutRealtimeBars)
+            {
+                await Task.Delay(Timeout.Infinite, cancellationToken);
+            }
+
             await foreach (var bar in _chartManager.SubscribeRealtimeBarsAsync(request, cancellationToken))
             {
                 live.AddRealtimeBar(bar);

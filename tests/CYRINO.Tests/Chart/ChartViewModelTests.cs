@@ -8,6 +8,7 @@ using CYRINO.Contracts.Interfaces.IApiClients;
 using CYRINO.Contracts.Interfaces.IManagers;
 using CYRINO.Contracts.Requests.Orders;
 using CYRINO.Repository.Repositories;
+using CYRINO.Tests.Ctrader;
 using CYRINO.Tests.IbkrNet;
 using CYRINO.Tests.Repository;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -15,17 +16,19 @@ using Microsoft.Extensions.Logging.Abstractions;
 namespace CYRINO.Tests.Chart;
 
 /// <summary>The chart widget's view model built with the real managers against the IB stand-in,
-/// its files in a temp app-data folder.</summary>
+/// its files in a temp app-data folder; one on the cTrader stand-in.</summary>
 [Collection(nameof(AppDataCollection))]
-public sealed class ChartViewModelTests : IClassFixture<IbGatewayFixture>, IDisposable
+public sealed class ChartViewModelTests : IClassFixture<IbGatewayFixture>, IClassFixture<CtraderStubFixture>, IDisposable
 {
     private readonly IbGatewayFixture _gateway;
+    private readonly CtraderStubFixture _ctrader;
     private readonly string _dir = Directory.CreateTempSubdirectory("cyrino-chart-").FullName;
     private readonly string? _previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
-    public ChartViewModelTests(IbGatewayFixture gateway)
+    public ChartViewModelTests(IbGatewayFixture gateway, CtraderStubFixture ctrader)
     {
         _gateway = gateway;
+        _ctrader = ctrader;
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);
     }
 
@@ -169,6 +172,20 @@ public sealed class ChartViewModelTests : IClassFixture<IbGatewayFixture>, IDisp
         Assert.Equal((loaded.ShowToolbox, loaded.ShowEconomicEvents, loaded.ShowPreviousClose), (fresh.ShowToolbox, fresh.ShowEconomicEvents, fresh.ShowPreviousClose));
         fresh.Dispose();
         loaded.Dispose();
+        await host.DisposeAsync();
+    });
+
+    [Fact]
+    public Task A_chart_on_a_broker_without_5_second_bars_keeps_listening() => RunAsync(async () =>
+    {
+        var host = await ChartHost.StartAsync(0, 0, _ctrader.CreateClient());
+        var chart = host.Get<ChartViewModel>();
+        await chart.OpenTickerAsync("EURUSD");
+        await UntilAsync(() => chart.Bars?.Count > 0);
+        await Task.Delay(2000);
+
+        Assert.DoesNotContain("real-time updates unavailable", chart.StatusText);
+        chart.Dispose();
         await host.DisposeAsync();
     });
 }
