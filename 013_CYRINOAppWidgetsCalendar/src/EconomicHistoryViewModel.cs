@@ -82,6 +82,7 @@ public sealed partial class EconomicHistoryViewModel : ViewModelBase, IDisposabl
     public string Country { get; }
     public string Name { get; }
     public string Title => Name + " — history";
+    public string Subtitle => Country;
     public string? FlagCode { get; }
     public bool HasFlag => FlagCode != null;
 
@@ -111,7 +112,10 @@ public sealed partial class EconomicHistoryViewModel : ViewModelBase, IDisposabl
     private bool _isLoading;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasError))]
     private bool _isFailed;
+
+    public bool HasError => IsFailed;
 
     /// <summary>
     /// The rows pulled so far. Kept as its own count because "nothing to show" may only be said
@@ -141,7 +145,9 @@ public sealed partial class EconomicHistoryViewModel : ViewModelBase, IDisposabl
     /// </summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasAverages))]
+    [NotifyPropertyChangedFor(nameof(HasStats))]
     [NotifyPropertyChangedFor(nameof(AverageCountText))]
+    [NotifyPropertyChangedFor(nameof(StatsSample))]
     [NotifyPropertyChangedFor(nameof(AverageToolTip))]
     [NotifyPropertyChangedFor(nameof(AverageUp))]
     [NotifyPropertyChangedFor(nameof(AverageDown))]
@@ -155,7 +161,11 @@ public sealed partial class EconomicHistoryViewModel : ViewModelBase, IDisposabl
 
     public bool HasAverages => Averages.ReleaseCount > 0;
 
+    public bool HasStats => HasAverages;
+
     public string AverageCountText => CalendarStatsHelpers.FormatAverageCount(Averages.ReleaseCount);
+
+    public string StatsSample => AverageCountText;
 
     /// <summary>
     /// The average of the ups among the moves of every release measured so far.

@@ -103,8 +103,8 @@ namespace CYRINO.App.Widgets.Calendar
             header.Children.Add(titleRow);
 
             var flag = new CountryFlag { VerticalAlignment = VerticalAlignment.Center };
-            flag.Bind(CountryFlag.CodeProperty, new Binding("CountryCode"));
-            flag.Bind(IsVisibleProperty, new Binding("HasCountryCode"));
+            flag.Bind(CountryFlag.CodeProperty, new Binding("FlagCode"));
+            flag.Bind(IsVisibleProperty, new Binding("HasFlag"));
             titleRow.Children.Add(flag);
 
             var eventName = new TextBlock
@@ -114,7 +114,7 @@ namespace CYRINO.App.Widgets.Calendar
                 VerticalAlignment = VerticalAlignment.Center,
                 TextTrimming = TextTrimming.CharacterEllipsis,
             };
-            eventName.Bind(TextBlock.TextProperty, new Binding("EventName"));
+            eventName.Bind(TextBlock.TextProperty, new Binding("Name"));
             titleRow.Children.Add(eventName);
 
             var subtitle = new TextBlock { FontSize = 12 };
@@ -186,7 +186,7 @@ namespace CYRINO.App.Widgets.Calendar
             };
             Grid.SetRowSpan(averageLabels, 2);
             Grid.SetColumnSpan(averageLabels, 5);
-            averageLabels.Bind(ToolTip.TipProperty, new Binding("StatsTooltip"));
+            averageLabels.Bind(ToolTip.TipProperty, new Binding("AverageToolTip"));
             stats.Children.Add(averageLabels);
 
             averageLabels.Children.Add(new TextBlock
@@ -219,8 +219,8 @@ namespace CYRINO.App.Widgets.Calendar
             sample.Bind(TextBlock.TextProperty, new Binding("StatsSample") { StringFormat = "over {0}" });
             averageLabels.Children.Add(sample);
 
-            stats.Children.Add(CreateStatRow("AverageUp", 0, "positive", "IsPositive"));
-            stats.Children.Add(CreateStatRow("AverageDown", 1, "negative", "IsNegative"));
+            stats.Children.Add(CreateStatRow("AverageUp", 0, "positive", "IsUp"));
+            stats.Children.Add(CreateStatRow("AverageDown", 1, "negative", "IsDown"));
 
             var separator = new Border { Height = 1, Margin = new Thickness(0, 0, 0, 2) };
             DockPanel.SetDock(separator, Dock.Top);
@@ -235,8 +235,8 @@ namespace CYRINO.App.Widgets.Calendar
             };
             DockPanel.SetDock(listMessage, Dock.Top);
             listMessage.Classes.Add("secondary");
-            listMessage.Bind(TextBlock.TextProperty, new Binding("ListMessage"));
-            listMessage.Bind(IsVisibleProperty, new Binding("HasListMessage"));
+            listMessage.Bind(TextBlock.TextProperty, new Binding("EmptyText"));
+            listMessage.Bind(IsVisibleProperty, new Binding("HasEmptyText"));
             listPanel.Children.Add(listMessage);
 
             RowList = new ListBox { Name = "RowList" };
@@ -284,7 +284,7 @@ namespace CYRINO.App.Widgets.Calendar
                 PlaceholderText = "Ticker",
             };
             ToolTip.SetTip(tickerBox, "Ticker to chart (Enter)");
-            tickerBox.Bind(TextBox.TextProperty, new Binding("Ticker"));
+            tickerBox.Bind(TextBox.TextProperty, new Binding("TickerText"));
             var enterBinding = new KeyBinding { Gesture = KeyGesture.Parse("Enter") };
             enterBinding.Bind(KeyBinding.CommandProperty, new Binding("DataContext.ApplyTickerCommand") { Source = tickerBox });
             tickerBox.KeyBindings.Add(enterBinding);
@@ -323,7 +323,7 @@ namespace CYRINO.App.Widgets.Calendar
             var chart = new CandlestickChart { IsIntraday = true };
             chart.Bind(CandlestickChart.BarsProperty, new Binding("Bars"));
             chart.Bind(CandlestickChart.TimeframeProperty, new Binding("Timeframe"));
-            chart.Bind(CandlestickChart.TimeZoneProperty, new Binding("Exchange.TimeZone"));
+            chart.Bind(CandlestickChart.TimeZoneProperty, new Binding("DisplayTime.Zone"));
             chart.Bind(CandlestickChart.RegularHoursProperty, new Binding("RegularHours"));
             chart.Bind(CandlestickChart.FitStartProperty, new Binding("FitStart"));
             chart.Bind(CandlestickChart.FitSlotTimesProperty, new Binding("FitSlotTimes"));
@@ -397,7 +397,7 @@ namespace CYRINO.App.Widgets.Calendar
             Grid.SetRow(panel, row);
             Grid.SetColumn(panel, 5);
 
-            panel.Children.Add(CreateStatCell(averagePath + ".PrevDay", signClass, signPath, false));
+            panel.Children.Add(CreateStatCell(averagePath + ".PriorDay", signClass, signPath, false));
             panel.Children.Add(CreateStatCell(averagePath + ".Day", signClass, signPath, false));
             panel.Children.Add(CreateStatCell(averagePath + ".Change15", signClass, signPath, false));
             panel.Children.Add(CreateStatCell(averagePath + ".Range15", signClass, signPath, true));
@@ -418,11 +418,11 @@ namespace CYRINO.App.Widgets.Calendar
             }
             else
             {
-                // For example, "AverageUp.Day.IsPositive" switches the "positive" class on.
+                // For example, "AverageUp.Day.IsUp" switches the "positive" class on.
                 cell.BindClass(signClass, new Binding(path + "." + signPath), null);
             }
             cell.Bind(TextBlock.TextProperty, new Binding(path + ".Text"));
-            cell.Bind(ToolTip.TipProperty, new Binding(path + ".Tooltip"));
+            cell.Bind(ToolTip.TipProperty, new Binding(path + ".ToolTip"));
             return cell;
         }
     }

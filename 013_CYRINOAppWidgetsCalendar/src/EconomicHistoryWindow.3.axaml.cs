@@ -92,7 +92,7 @@ public partial class EconomicHistoryWindow : AppWindow
             time.Bind(TextBlock.TextProperty, new Binding("TimeText"));
             // The time cell sets its own tip. While the pointer is over that cell, this tip shows
             // in place of the row's chart tooltip.
-            time.Bind(ToolTip.TipProperty, new Binding("TimeTooltip"));
+            time.Bind(ToolTip.TipProperty, new Binding("TimeToolTip"));
             row.Children.Add(time);
 
             var actual = new TextBlock { FontWeight = FontWeight.SemiBold };

@@ -104,7 +104,11 @@ public sealed partial class EconomicReleaseChartViewModel : ConnectedViewModelBa
 
     /// <summary>The caption: ticker, timeframe and release time.</summary>
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(InstrumentName))]
     public partial string Caption { get; private set; } = string.Empty;
+
+    /// <summary>The caption, shown beside the ticker and timeframe.</summary>
+    public string InstrumentName => Caption;
 
     /// <summary>The clock captions and labels are written in.</summary>
     public DisplayTimeStore DisplayTime { get; }
