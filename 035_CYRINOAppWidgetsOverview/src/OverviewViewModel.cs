@@ -570,7 +570,7 @@ public partial class OverviewViewModel : ConnectedViewModelBase, ILinkable, ITic
         {
             try
             {
-                await foreach (QuoteDto quote in _marketDataManager.SubscribeQuotesAsync(contract, token, QuoteExtras.OpenCloseRange, "Overview").ConfigureAwait(false))
+                await foreach (QuoteDto quote in _marketDataManager.SubscribeQuotesAsync(contract, token, QuoteExtras.AverageVolume, "Overview").ConfigureAwait(false))
                 {
                     pending.Set(quote);
                 }

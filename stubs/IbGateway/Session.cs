@@ -280,7 +280,13 @@ internal sealed partial class Session
                 Price(9, s.Close, 0);
                 Price(14, s.Open, 0);
                 Send(45, 6, id, 49, 0);
-                if (generic.Contains("165")) Send(2, 6, id, 21, Math.Round(s.DayVolume * 0.9m));
+                if (generic.Contains("165"))
+                {
+                    var year = Market.Bars(i, DateTime.UtcNow, 365 * 86400, 86400, true);
+                    Price(19, Math.Min(s.Low, year.Min(b => b.Low)), 0);
+                    Price(20, Math.Max(s.High, year.Max(b => b.High)), 0);
+                    Send(2, 6, id, 21, Math.Round(s.DayVolume * 0.9m));
+                }
                 if (generic.Contains("101"))
                 {
                     Send(2, 6, id, 27, Market.Hash(i.Symbol + "C") % 90000);

@@ -7,13 +7,15 @@ using CYRINO.Contracts.Interfaces.IRepositories;
 using CYRINO.Domain.Managers;
 using CYRINO.Sec;
 using CYRINO.Tests.Domain;
+using CYRINO.Tests.IbkrNet;
+using CYRINO.Tests.TradingWidgets;
 using CYRINO.Tests.WebClients;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace CYRINO.Tests.NewsWidgets;
 
 [Collection(nameof(NewsWidgetsCollection))]
-public class OverviewWidgetTests(WebServicesFixture services)
+public class OverviewWidgetTests(WebServicesFixture services, IbGatewayFixture gateway) : IClassFixture<IbGatewayFixture>
 {
     [Fact]
     public Task The_financials_tab_reads_the_linked_companys_statements_from_sec() => NewsDesk.OnUiThread(async () =>
@@ -40,5 +42,17 @@ public class OverviewWidgetTests(WebServicesFixture services)
         // The last four quarters need the fourth, worked out from the 10-K's year less the 10-Q's nine months.
         Assert.NotEqual("—", financials.Valuation.Single(x => x.Label == "Revenue (TTM)").Value);
         vm.Dispose();
+    });
+
+    [Fact]
+    public Task The_quote_shows_the_52_week_range_and_average_volume_from_ib() => TradingDesk.OnUiThread(async () =>
+    {
+        var desk = await TradingDesk.ConnectAsync(gateway.Port, 75);
+        desk.Links.Set(LinkGroup.Red, Assert.Single(await desk.Broker.SearchContractsAsync(new ContractDto { Symbol = "AAPL", SecurityType = "STK", Exchange = "SMART", Currency = "USD" })).Contract);
+        using var vm = new OverviewViewModel(desk.Contracts, desk.MarketData, Fake<ISharesOutstandingManager>.Create().Object, Fake<IFinancialsManager>.Create().Object,
+            Fake<INewsManager>.Create().Object, desk.SettingsManager, Fake<IXAccountManager>.Create().Object,
+            desk.Connection, desk.Links, desk.DisplayTime, TimeProvider.System, NullLogger<OverviewViewModel>.Instance);
+
+        await TradingDesk.Until(() => vm.QuoteStats.All(x => x.Value != "—"));
     });
 }
