@@ -73,7 +73,7 @@ public class IbkrApiClient : IIbkrApiClient
     public BrokerKind Broker => BrokerKind.InteractiveBrokers;
 
     public BrokerCapabilities Capabilities => BrokerCapabilities.Account | BrokerCapabilities.Charts
-        | BrokerCapabilities.MarketDepth | BrokerCapabilities.ExecutionsHistory | BrokerCapabilities.SymbolSearch | BrokerCapabilities.MarketData | BrokerCapabilities.News
+        | BrokerCapabilities.MarketDepth | BrokerCapabilities.SymbolSearch | BrokerCapabilities.MarketData | BrokerCapabilities.News
         | BrokerCapabilities.Options | BrokerCapabilities.Orders | BrokerCapabilities.Positions | BrokerCapabilities.RealtimeBars5s | BrokerCapabilities.TickByTick
         | BrokerCapabilities.Wsh | BrokerCapabilities.ModifyOrders | BrokerCapabilities.StopOrders | BrokerCapabilities.DayOrders | BrokerCapabilities.CashQuantity
         | BrokerCapabilities.OutsideRth | BrokerCapabilities.SmartDepth | BrokerCapabilities.Snapshots | BrokerCapabilities.ContractDetails | BrokerCapabilities.UsEquities

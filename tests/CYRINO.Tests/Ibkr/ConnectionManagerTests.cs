@@ -1,14 +1,18 @@
+using CYRINO.Contracts.Dtos.Account;
 using CYRINO.Contracts.Entities;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Helpers;
+using CYRINO.Contracts.Interfaces.IManagers;
 using CYRINO.Contracts.Interfaces.IRepositories;
 using CYRINO.Contracts.Requests.Connection;
 using CYRINO.Domain.Brokers;
 using CYRINO.Domain.Managers;
 using CYRINO.Ibkr;
+using CYRINO.Tests.Domain;
 using CYRINO.Tests.IbkrNet;
 using DrabeTia.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace CYRINO.Tests.Ibkr;
@@ -85,5 +89,30 @@ public class ConnectionManagerTests(IbGatewayFixture gateway) : IClassFixture<Ib
         clock.Now += TimeSpan.FromHours(1);
         await manager.CheckHealthAsync();
         Assert.Equal((ConnectionState.Disconnected, BrokerKind.InteractiveBrokers), (manager.Status.State, manager.ActiveBroker));
+    }
+
+    [Fact]
+    public async Task Recording_the_trade_journal_on_an_IB_connection_reads_todays_fills_without_a_warning()
+    {
+        var (manager, ib, settings, clock) = Create();
+        await manager.ConnectAsync(new ConnectRequest { Host = "127.0.0.1", Port = gateway.Port, ClientId = 33 });
+        List<string> warnings = [];
+        var (log, logFake) = Fake<ILogger<TradeJournalManager>>.Create();
+        logFake.Answers[nameof(ILogger.Log)] = args => { if ((LogLevel)args[0]! >= LogLevel.Warning) warnings.Add($"{args[2]}"); return null; };
+        var (accounts, accountsFake) = Fake<IAccountManager>.Create();
+        accountsFake.Answers[nameof(IAccountManager.SubscribePnlAsync)] = _ => AsyncEnumerable.Empty<AccountPnlDto>();
+        var journal = new TradeJournalManager(new ActiveBrokerClient(new BrokerClientSelector([ib], settings)), accounts,
+            new MemoryTradeJournalRepository(), clock, log);
+        var read = new TaskCompletionSource();
+        journal.ExecutionsReceived += _ => read.TrySetResult();
+        using var stop = new CancellationTokenSource();
+
+        var recording = journal.RecordAsync(stop.Token);
+        await read.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        await stop.CancelAsync();
+        await recording;
+        await manager.DisconnectAsync();
+
+        Assert.Empty(warnings);
     }
 }
