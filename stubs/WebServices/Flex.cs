@@ -86,16 +86,18 @@ public static class Flex
         {
             var c = Company.All[r.Next(Company.All.Count)];
             var at = Seed.At(day, 9 + r.Next(0, 6), r.Next(60)).AddSeconds(r.Next(60));
-            if (at > DateTimeOffset.UtcNow) continue;
             var qty = r.Next(1, 20) * 10 * (r.Next(2) == 0 ? 1 : -1);
+            var price = Math.Round(c.Price * (1 + r.Between(-0.02, 0.02)), 2).Inv("0.00");
+            var pnl = qty < 0 ? r.Between(-300, 500).Inv("0.00") : "0";
+            if (at > DateTimeOffset.UtcNow) continue;
             var id = Seed.Hash(account + day.Iso() + i).ToString(CultureInfo.InvariantCulture);
             yield return new XElement(element, new XAttribute("accountId", account), new XAttribute("currency", "USD"), new XAttribute("assetCategory", "STK"),
                 new XAttribute("symbol", c.Ticker), new XAttribute("description", c.Name.ToUpperInvariant()), new XAttribute("conid", 200_000 + Seed.Hash(c.Ticker) % 700_000),
                 new XAttribute("underlyingSymbol", ""), new XAttribute("multiplier", "1"), new XAttribute("exchange", c.Exchange == "NASDAQ" ? "NASDAQ" : "NYSE"),
                 new XAttribute("tradeID", id), new XAttribute("ibExecID", $"0000e0d5.{Seed.Hex(id, 8)}.01.01"), new XAttribute("dateTime", TimeZoneInfo.ConvertTime(at, Seed.NewYork).ToString("yyyyMMdd;HHmmss", CultureInfo.InvariantCulture)),
                 new XAttribute("tradeDate", D(day)), new XAttribute("buySell", qty > 0 ? "BUY" : "SELL"), new XAttribute("quantity", qty),
-                new XAttribute("tradePrice", Math.Round(c.Price * (1 + r.Between(-0.02, 0.02)), 2).Inv("0.00")), new XAttribute("ibCommission", (-Math.Max(1, Math.Abs(qty) * 0.005)).Inv("0.00")),
-                new XAttribute("ibCommissionCurrency", "USD"), new XAttribute("fifoPnlRealized", qty < 0 ? r.Between(-300, 500).Inv("0.00") : "0"), new XAttribute("levelOfDetail", "EXECUTION"));
+                new XAttribute("tradePrice", price), new XAttribute("ibCommission", (-Math.Max(1, Math.Abs(qty) * 0.005)).Inv("0.00")),
+                new XAttribute("ibCommissionCurrency", "USD"), new XAttribute("fifoPnlRealized", pnl), new XAttribute("levelOfDetail", "EXECUTION"));
         }
     }
 
