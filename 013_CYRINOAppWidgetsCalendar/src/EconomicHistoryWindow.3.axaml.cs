@@ -33,7 +33,7 @@ public partial class EconomicHistoryWindow : AppWindow
             ToolTip.SetTip(row, tip);
 
             var title = new TextBlock { FontWeight = FontWeight.SemiBold, FontSize = 12 };
-            title.Bind(TextBlock.TextProperty, new Binding("ChartTitle"));
+            title.Bind(TextBlock.TextProperty, new Binding("StatsTitle"));
             tip.Children.Add(title);
 
             var sparkline = new PriceMoveSparkline
@@ -42,12 +42,12 @@ public partial class EconomicHistoryWindow : AppWindow
                 Height = 70,
                 HorizontalAlignment = HorizontalAlignment.Left
             };
-            sparkline.Bind(PriceMoveSparkline.BarsProperty, new Binding("ChartBars"));
-            sparkline.Bind(PriceMoveSparkline.MomentProperty, new Binding("ReleaseMoment"));
+            sparkline.Bind(PriceMoveSparkline.BarsProperty, new Binding("Path"));
+            sparkline.Bind(PriceMoveSparkline.MomentProperty, new Binding("Moment"));
             sparkline.Bind(PriceMoveSparkline.ReferencePriceProperty, new Binding("ReferencePrice"));
-            // The chart and its axis are hidden together through the same HasChart binding, so the
+            // The chart and its axis are hidden together through the same HasPath binding, so the
             // axis labels never show without a chart.
-            sparkline.Bind(Visual.IsVisibleProperty, new Binding("HasChart"));
+            sparkline.Bind(Visual.IsVisibleProperty, new Binding("HasPath"));
             tip.Children.Add(sparkline);
 
             var axis = new Grid
@@ -56,7 +56,7 @@ public partial class EconomicHistoryWindow : AppWindow
                 Width = 300,
                 HorizontalAlignment = HorizontalAlignment.Left
             };
-            axis.Bind(Visual.IsVisibleProperty, new Binding("HasChart"));
+            axis.Bind(Visual.IsVisibleProperty, new Binding("HasPath"));
 
             // These labels are fixed text and do not follow the bound data. If the chart's window
             // around the release changes, they must be edited by hand.
@@ -73,13 +73,13 @@ public partial class EconomicHistoryWindow : AppWindow
 
             var summary = new TextBlock { FontSize = 11, TextWrapping = TextWrapping.Wrap };
             summary.Classes.Add("secondary");
-            summary.Bind(TextBlock.TextProperty, new Binding("ChartSummary"));
+            summary.Bind(TextBlock.TextProperty, new Binding("MomentText"));
             tip.Children.Add(summary);
 
             var warning = new TextBlock { FontSize = 11, TextWrapping = TextWrapping.Wrap };
             warning.Classes.Add("warning");
-            warning.Bind(TextBlock.TextProperty, new Binding("ChartWarning"));
-            warning.Bind(Visual.IsVisibleProperty, new Binding("HasChartWarning"));
+            warning.Bind(TextBlock.TextProperty, new Binding("StatsNote"));
+            warning.Bind(Visual.IsVisibleProperty, new Binding("HasStatsNote"));
             tip.Children.Add(warning);
 
             var date = new TextBlock { VerticalAlignment = VerticalAlignment.Center };

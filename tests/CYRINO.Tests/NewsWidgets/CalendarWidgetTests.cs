@@ -157,6 +157,37 @@ public class CalendarWidgetTests(WebServicesFixture services)
     });
 
     [Fact]
+    public Task Hovering_an_economic_history_row_shows_its_price_moves_or_its_note() => NewsDesk.OnUiThread(async () =>
+    {
+        var desk = new NewsDesk();
+        var stats = new ReleaseStatsManager(desk.Cache, TimeProvider.System);
+        var window = OpenClaimsHistory(desk, stats, new EconomicHistoryProgressDto { Releases = Claims, IsComplete = true });
+        var vm = (EconomicHistoryViewModel)window.DataContext!;
+        await NewsDesk.Until(() => vm.RowCount == 2);
+        var moment = new DateTimeOffset(2026, 12, 10, 13, 30, 0, TimeSpan.Zero);
+        stats.Save("SPY", new("United States", "Initial Jobless Claims"), Claims[0], new CalendarEventStatsDto
+        {
+            Symbol = "SPY", Moment = moment, ReferencePrice = 600, Change15Percent = 0.2, IsFinal = true,
+            Path = [new() { Time = moment, Open = 600, High = 601, Low = 599, Close = 600.5 }],
+        });
+        await NewsDesk.Until(() => vm.Rows[0].HasPath);
+
+        // Offline, the other row's tip carries the note on why it has no price moves.
+        foreach (var row in vm.Rows)
+        {
+            // Built by the window's row template; a tip once open takes the row as its data context.
+            var tip = (StackPanel)ToolTip.GetTip((Grid)window.FindControl<ListBox>("RowList")!.ItemTemplate!.Build(row)!)!;
+            tip.DataContext = row;
+            var chart = tip.Children.OfType<PriceMoveSparkline>().Single();
+            Assert.Equal((row.HasPath, row.Path, row.Moment, row.ReferencePrice), (chart.IsVisible, chart.Bars, chart.Moment, chart.ReferencePrice));
+            Assert.Equal([row.StatsTitle, row.MomentText, row.StatsNote ?? ""], tip.Children.OfType<TextBlock>().Select(x => x.IsVisible ? x.Text : ""));
+        }
+        Assert.Equal(("Price moves · SPY", EconomicHistoryViewModel.StatsNotConnectedText), (vm.Rows[0].StatsTitle, vm.Rows[1].StatsNote));
+        Assert.StartsWith("15m / 30m from ", vm.Rows[0].MomentText);
+        window.Close();
+    });
+
+    [Fact]
     public Task Typing_a_ticker_and_pressing_Enter_moves_the_economic_history_chart_to_it() => NewsDesk.OnUiThread(async () =>
     {
         var desk = new NewsDesk();
