@@ -65,6 +65,7 @@ public partial class CalendarViewModel : ConnectedViewModelBase, IWidgetState, I
         _settingsNavigator = settingsNavigator;
         _timeProvider = timeProvider;
         calendarManager.SourcesChanged += OnSourcesChanged;
+        calendarManager.EarningsDataSourcesChanged += OnEarningsDataSourcesChanged;
         chartEvents.Changed += OnChartEventsChanged;
         Dispatcher.UIThread.Post(() => _ = LoadAsync(false));
     }
@@ -256,6 +257,7 @@ public partial class CalendarViewModel : ConnectedViewModelBase, IWidgetState, I
     {
         _load?.Cancel();
         _calendarManager.SourcesChanged -= OnSourcesChanged;
+        _calendarManager.EarningsDataSourcesChanged -= OnEarningsDataSourcesChanged;
         _chartEvents.Changed -= OnChartEventsChanged;
         base.Dispose();
     }
@@ -334,6 +336,7 @@ public partial class CalendarViewModel : ConnectedViewModelBase, IWidgetState, I
         Rows.Clear();
         BoardWeeks.Clear();
         _actualUpdates.Clear();
+        var historyOn = _calendarManager.GetEarningsDataSources().Any(x => x.Source == EarningsDataSource.YahooHistory && x.IsEnabled);
         var days = _result?.Days ?? [];
         foreach (var day in days.OrderBy(x => x.Date))
         {
@@ -357,7 +360,7 @@ public partial class CalendarViewModel : ConnectedViewModelBase, IWidgetState, I
                     marker = true;
                 }
 
-                var row = new CalendarEventRowViewModel(item, item.Time.FormatTime(item.TimeText), passedAt, isPast);
+                var row = new CalendarEventRowViewModel(item, item.Time.FormatTime(item.TimeText), passedAt, isPast) { IsEarningsHistoryOn = historyOn };
                 if (known.TryGetValue(ResultKey(item), out var result))
                     row.Result = result;
                 if (row.EconomicEvent is { } key)
@@ -468,6 +471,8 @@ public partial class CalendarViewModel : ConnectedViewModelBase, IWidgetState, I
         SourcesChanged?.Invoke();
         _ = LoadAsync(false);
     });
+
+    private void OnEarningsDataSourcesChanged() => Dispatcher.UIThread.Post(Rebuild);
 
     private void OnChartEventsChanged() => Dispatcher.UIThread.Post(() =>
     {

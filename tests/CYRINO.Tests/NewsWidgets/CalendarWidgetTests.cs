@@ -65,6 +65,34 @@ public class CalendarWidgetTests(WebServicesFixture services)
     });
 
     [Fact]
+    public Task With_Yahoo_past_earnings_off_the_earnings_cards_offer_no_History_and_on_again_they_do() => NewsDesk.OnUiThread(async () =>
+    {
+        Assert.NotNull(services.BaseUrl);
+        var desk = new NewsDesk();
+        // A month into the quarter, when the stand-in's companies report the last one.
+        var clock = new FixedTime(new DateTimeOffset(DateTime.UtcNow.Year, (DateTime.UtcNow.Month - 1) / 3 * 3 + 1, 30, 15, 0, 0, TimeSpan.Zero));
+        var nasdaq = new NasdaqApiClient(NasdaqApiClient.CreateHttpClient(), TimeProvider.System);
+        var calendar = new CalendarManager([new NasdaqCalendarSource(nasdaq, desk.Cache, clock, NullLogger<NasdaqCalendarSource>.Instance)],
+            desk.Settings, clock, NullLogger<CalendarManager>.Instance);
+        calendar.SetEarningsDataSourceEnabled(EarningsDataSource.YahooHistory, false);
+        var vm = new CalendarViewModel(calendar, new EarningsResultManager([], desk.Messages, desk.Settings, NullLogger<EarningsResultManager>.Instance),
+            Fake<IEconomicHistoryManager>.Create().Object, Fake<ICalendarStatsManager>.Create().Object,
+            new ReleaseStatsManager(desk.Cache, clock), Fake<IEarningsHistoryManager>.Create().Object,
+            Fake<IChartManager>.Create().Object, Fake<IContractManager>.Create().Object, desk.Connection,
+            new ChartEconomicEventStore(desk.Settings), desk.DisplayTime, new SettingsNavigator(), clock,
+            NullLogger<CalendarViewModel>.Instance) { ShowEconomic = false, ShowOther = false };
+        // The board's cards are the earnings rows of the list.
+        List<CalendarEventRowViewModel> Cards() => [.. vm.BoardWeeks.SelectMany(x => x.Days).SelectMany(x => x.Sessions).SelectMany(x => x.Rows)];
+
+        await NewsDesk.Until(() => !vm.IsLoading && Cards().Count > 0);
+        Assert.All(Cards(), x => Assert.False(x.HasEarningsHistory));
+
+        calendar.SetEarningsDataSourceEnabled(EarningsDataSource.YahooHistory, true);
+        await NewsDesk.Until(() => Cards() is { Count: > 0 } cards && cards.All(x => x.HasEarningsHistory));
+        vm.Dispose();
+    });
+
+    [Fact]
     public Task An_economic_history_row_shows_the_consensus_and_the_price_moves_in_caption_order() => NewsDesk.OnUiThread(() =>
     {
         var row = new EconomicHistoryRowViewModel(new EconomicReleaseDto
