@@ -8,5 +8,4 @@ public enum QuoteExtras
     VolumeRate = 2,
     OptionImpliedVolatility = 4,
     OpenInterest = 8,
-    OpenCloseRange = 16,
 }

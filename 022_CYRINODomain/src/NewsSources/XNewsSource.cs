@@ -30,7 +30,7 @@ public class XNewsSource(
     public NewsSourceCapabilities Capabilities =>
         NewsSourceCapabilities.Live
         | NewsSourceCapabilities.History
-        | NewsSourceCapabilities.History
+        | NewsSourceCapabilities.Articles
         | NewsSourceCapabilities.BySymbol
         | NewsSourceCapabilities.BroadTape;
     /// <summary>

@@ -4,6 +4,8 @@ using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Interfaces.IApiClients;
 using CYRINO.Contracts.Interfaces.IManagers;
+using CYRINO.Contracts.Requests.News;
+using CYRINO.Contracts.Requests.X;
 using CYRINO.Domain.Managers;
 using CYRINO.Domain.NewsSources;
 using CYRINO.Feeds;
@@ -11,6 +13,7 @@ using CYRINO.Repository.Repositories;
 using CYRINO.Sec;
 using CYRINO.Tests.Domain;
 using CYRINO.Tests.WebClients;
+using CYRINO.X;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace CYRINO.Tests.NewsWidgets;
@@ -47,4 +50,26 @@ public class NewsWidgetTests(WebServicesFixture services)
         Assert.Equal(vm.Rows[0].Text, vm.ArticleTitle);
         vm.Dispose();
     });
+
+    [Fact]
+    public async Task An_X_post_opens_with_its_text()
+    {
+        Assert.NotNull(services.BaseUrl);
+        var desk = new NewsDesk();
+        var client = new XApiClient(XApiClient.CreateHttpClient(), TimeProvider.System);
+        var accounts = new XAccountManager(desk.Repository, client, TimeProvider.System, NullLogger<XAccountManager>.Instance);
+        await accounts.ConnectAsync(new ConnectXRequest { AuthToken = "0123456789abcdef0123456789abcdef01234567" });
+        await accounts.AddAccountAsync(new AddXAccountRequest { Handle = "chartguy" });
+        var archive = new NewsArchiveManager(new NewsArchiveRepository(Directory.CreateTempSubdirectory().FullName), desk.Settings,
+            TimeProvider.System, NullLogger<NewsArchiveManager>.Instance);
+        var poller = new XTimelinePoller(client, accounts, archive, desk.Messages, desk.Settings, TimeProvider.System, NullLogger<XTimelinePoller>.Instance);
+        var news = new NewsManager([new XNewsSource(accounts, poller, NullLogger<XNewsSource>.Instance)], archive,
+            TimeProvider.System, NullLogger<NewsManager>.Instance);
+
+        using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+        var post = await news.SubscribeHeadlinesAsync(new SubscribeNewsRequest { Providers = await news.GetProvidersAsync() }, stop.Token).FirstAsync();
+        await stop.CancelAsync();
+        var article = await news.GetArticleAsync(post);
+        Assert.Equal(post.Summary ?? post.Headline, article?.Body);
+    }
 }
