@@ -3,7 +3,6 @@ namespace CYRINO.Contracts.Enums;
 public enum XConnectionState
 {
     NotConnected,
-    NoSession,
     Connected,
     RateLimited,
     SessionExpired,

@@ -4,6 +4,8 @@ using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Interfaces.IApiClients;
 using CYRINO.Contracts.Interfaces.IManagers;
+using CYRINO.Contracts.Interfaces.INewsSources;
+using CYRINO.Contracts.Requests.X;
 using CYRINO.Domain.Managers;
 using CYRINO.Domain.NewsSources;
 using CYRINO.Feeds;
@@ -11,6 +13,7 @@ using CYRINO.Repository.Repositories;
 using CYRINO.Sec;
 using CYRINO.Tests.Domain;
 using CYRINO.Tests.WebClients;
+using CYRINO.X;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace CYRINO.Tests.NewsWidgets;
@@ -47,4 +50,19 @@ public class NewsWidgetTests(WebServicesFixture services)
         Assert.Equal(vm.Rows[0].Text, vm.ArticleTitle);
         vm.Dispose();
     });
+
+    [Fact]
+    public async Task X_source_is_unavailable_before_connecting_and_after_disconnect()
+    {
+        Assert.NotNull(services.BaseUrl);
+        var x = new XAccountManager(new NewsDesk().Repository, new XApiClient(XApiClient.CreateHttpClient(), TimeProvider.System),
+            TimeProvider.System, NullLogger<XAccountManager>.Instance);
+        var source = new XNewsSource(x, Fake<IXTimelinePoller>.Create().Object, NullLogger<XNewsSource>.Instance);
+        Assert.False(source.IsAvailable);
+
+        await x.ConnectAsync(new ConnectXRequest { AuthToken = "0123456789abcdef0123456789abcdef01234567" });
+        Assert.True(source.IsAvailable);
+        x.Disconnect();
+        Assert.False(source.IsAvailable);
+    }
 }

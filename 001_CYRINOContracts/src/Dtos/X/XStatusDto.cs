@@ -6,9 +6,9 @@ public class XStatusDto
 {
     public XConnectionState State { get; set; }
     /// <summary>
-    /// Any state other than NoSession counts as connected.
+    /// Any state other than NotConnected counts as connected.
     /// </summary>
-    public bool IsConnected => State != XConnectionState.NoSession;
+    public bool IsConnected => State != XConnectionState.NotConnected;
 
     public string? ScreenName { get; set; }
     public string? Message { get; set; }
