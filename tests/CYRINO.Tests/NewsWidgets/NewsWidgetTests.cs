@@ -4,6 +4,7 @@ using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Interfaces.IApiClients;
 using CYRINO.Contracts.Interfaces.IManagers;
+using CYRINO.Contracts.Interfaces.INewsSources;
 using CYRINO.Contracts.Requests.News;
 using CYRINO.Contracts.Requests.X;
 using CYRINO.Domain.Managers;
@@ -71,5 +72,20 @@ public class NewsWidgetTests(WebServicesFixture services)
         await stop.CancelAsync();
         var article = await news.GetArticleAsync(post);
         Assert.Equal(post.Summary ?? post.Headline, article?.Body);
+    }
+
+    [Fact]
+    public async Task X_source_is_unavailable_before_connecting_and_after_disconnect()
+    {
+        Assert.NotNull(services.BaseUrl);
+        var x = new XAccountManager(new NewsDesk().Repository, new XApiClient(XApiClient.CreateHttpClient(), TimeProvider.System),
+            TimeProvider.System, NullLogger<XAccountManager>.Instance);
+        var source = new XNewsSource(x, Fake<IXTimelinePoller>.Create().Object, NullLogger<XNewsSource>.Instance);
+        Assert.False(source.IsAvailable);
+
+        await x.ConnectAsync(new ConnectXRequest { AuthToken = "0123456789abcdef0123456789abcdef01234567" });
+        Assert.True(source.IsAvailable);
+        x.Disconnect();
+        Assert.False(source.IsAvailable);
     }
 }
