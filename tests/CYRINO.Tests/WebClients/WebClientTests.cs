@@ -1,7 +1,11 @@
+using CYRINO.Contracts.Dtos.Calendar;
 using CYRINO.Contracts.Dtos.X;
+using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Exceptions;
+using CYRINO.Contracts.Helpers;
 using CYRINO.Feeds;
 using CYRINO.ForexFactory;
+using CYRINO.Nasdaq;
 using CYRINO.X;
 using CYRINO.Yahoo;
 
@@ -30,6 +34,17 @@ public sealed class WebClientTests : IClassFixture<WebServicesFixture>
         var page = await yahoo.GetEarningsPageAsync(reported.Date, 0);
         Assert.Equal(reported.EpsActual, page.Rows.Single(x => x.Symbol == "AAPL").EpsActual);
         Assert.Equal(1, page.First);
+    }
+
+    [Fact]
+    public async Task Nasdaq_earnings_row_carries_estimate_eps_and_surprise_as_detail()
+    {
+        // The stand-in's report days follow the clock, so the latest day with a reported row is searched back from today.
+        var nasdaq = new NasdaqApiClient(NasdaqApiClient.CreateHttpClient(), TimeProvider.System);
+        CalendarEventDto? row = null;
+        for (var day = Today.AddDays(-1); row is null; day = day.AddDays(-1))
+            row = (await nasdaq.GetCalendarAsync(NasdaqCalendar.Earnings, day)).FirstOrDefault(x => x.EpsActual != null);
+        Assert.Equal(CalendarHelpers.FormatEarningsDetail(row.EpsEstimate, row.EpsActual, row.EpsSurprisePercent), row.Detail);
     }
 
     [Fact]
