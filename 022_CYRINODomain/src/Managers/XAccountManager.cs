@@ -48,7 +48,7 @@ namespace CYRINO.Domain.Managers
 
 
         /// <summary>
-        /// With no session the state always reads Disconnected and any stale message is hidden,
+        /// With no session the state always reads NotConnected and any stale message is hidden,
         /// whatever _state holds.
         /// </summary>
         public XStatusDto GetStatus()
