@@ -18,12 +18,12 @@ public static class ChartDrawingHistoryHelpers
             InstrumentKey = drawing.InstrumentKey,
             ConId = drawing.ConId,
             Kind = drawing.Kind,
-            Points = drawing.Points.Select(x => new ChartDrawingPointEntity { Time = x.Time, Price = x.Price }).ToList(),
+            Points = drawing.Points.Select(x => x is null ? null : new ChartDrawingPointEntity { Time = x.Time, Price = x.Price }).ToList(),
             Text = drawing.Text,
             Style = drawing.Style is null ? null : new ChartDrawingStyleEntity { Color = drawing.Style.Color, LineStyle = drawing.Style.LineStyle, LineWidth = drawing.Style.LineWidth },
             IsLocked = drawing.IsLocked,
             IsHidden = drawing.IsHidden,
-            FibLevels = drawing.FibLevels?.Select(x => new ChartDrawingFibLevelEntity { Value = x.Value, IsVisible = x.IsVisible, Color = x.Color }).ToList()
+            FibLevels = drawing.FibLevels?.Select(x => x is null ? null : new ChartDrawingFibLevelEntity { Value = x.Value, IsVisible = x.IsVisible, Color = x.Color }).ToList()
         };
     }
 
