@@ -10,24 +10,30 @@ public static class CollectionHelpers
     /// </summary>
     public static int ApplyOrder<T>(IList<T> list, IReadOnlyList<T> order)
     {
-        // Each item is keyed by value, so duplicates in the order share the last index and the
-        // list's duplicates all map to it.
+        // Each item is keyed by value, and the list's duplicates take the order's indexes for
+        // that value in turn.
         if (list.Count != order.Count)
         {
             throw new ArgumentException("The order must hold the list's items.", nameof(order));
         }
 
-        var positions = new Dictionary<T, int>(order.Count);
+        var positions = new Dictionary<T, Queue<int>>(order.Count);
         for (var i = 0; i < order.Count; i++)
         {
-            positions[order[i]] = i;
+            if (!positions.TryGetValue(order[i], out var slots))
+            {
+                slots = new Queue<int>();
+                positions[order[i]] = slots;
+            }
+
+            slots.Enqueue(i);
         }
 
         var ranks = new int[list.Count];
         for (var i = 0; i < list.Count; i++)
         {
-            ranks[i] = positions.TryGetValue(list[i], out var position)
-                ? position
+            ranks[i] = positions.TryGetValue(list[i], out var position) && position.Count > 0
+                ? position.Dequeue()
                 : throw new ArgumentException("The order must hold the list's items.", nameof(order));
         }
 
