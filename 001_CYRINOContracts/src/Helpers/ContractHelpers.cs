@@ -280,11 +280,12 @@ public static class ContractHelpers
         return GetInstrumentId(a) == GetInstrumentId(b);
     }
 
-    /// <summary>Exact listing — same exchange and instrument id.</summary>
+    /// <summary>Exact listing — same exchange and instrument id; unresolved contracts also need the same symbol, type and currency.</summary>
     public static bool IsSameListing(this ContractDto a, ContractDto b)
     {
         return a.Broker == b.Broker
             && GetInstrumentId(a) == GetInstrumentId(b)
+            && IsSameContract(a, b)
             && string.Equals(a.Exchange, b.Exchange, StringComparison.OrdinalIgnoreCase);
     }
 

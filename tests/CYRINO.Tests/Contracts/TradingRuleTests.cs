@@ -55,6 +55,18 @@ public class TradingRuleTests
     }
 
     [Fact]
+    public void Unresolved_contracts_with_different_symbols_are_not_the_same_listing()
+    {
+        var aapl = new ContractDto { Symbol = "AAPL", SecurityType = "STK", Exchange = "SMART", Currency = "USD" };
+        var msft = new ContractDto { Symbol = "MSFT", SecurityType = "STK", Exchange = "SMART", Currency = "USD" };
+        var resolved = new ContractDto { ConId = 265598, Symbol = "AAPL", SecurityType = "STK", Exchange = "SMART", Currency = "USD" };
+
+        Assert.False(ContractHelpers.IsSameListing(aapl, msft));
+        Assert.True(ContractHelpers.IsSameListing(aapl, new ContractDto { Symbol = "AAPL", SecurityType = "STK", Exchange = "SMART", Currency = "USD" }));
+        Assert.False(ContractHelpers.IsSameListing(aapl, resolved));
+    }
+
+    [Fact]
     public void Lot_quantities_convert_to_units_and_must_sit_on_the_step()
     {
         var details = new ContractDetailsDto { LotSize = 100_000m };
