@@ -166,6 +166,10 @@ public static class PropGuardHelpers
             NewLeg = check.NewLeg,
             Symbol = check.Symbol,
             Currencies = check.Currencies,
+            Events = check.Events,
+            NextBreak = check.NextBreak,
+            IsMarket = check.IsMarket,
+            HasProtection = check.HasProtection,
             IsScheduleKnown = true
         });
 

@@ -55,6 +55,22 @@ public class TradingRuleTests
     }
 
     [Fact]
+    public void Widening_a_stop_warns_about_a_restricted_event_ahead()
+    {
+        var now = new DateTimeOffset(2026, 3, 2, 13, 0, 0, TimeSpan.Zero);
+        var check = new PropOrderCheckDto
+        {
+            Symbol = "EURUSD", Now = now, Rules = new PropRulesDto { IsNewsRestricted = true },
+            Currencies = new HashSet<string> { "USD" },
+            Events = [new PropRestrictedEventDto { Time = now.AddMinutes(30), Currency = "USD", Name = "CPI" }],
+        };
+
+        var verdict = PropGuardHelpers.CheckProtection(check, isWidening: true);
+
+        Assert.Contains(verdict.Warnings, x => x.Contains("CPI"));
+    }
+
+    [Fact]
     public void Unresolved_contracts_with_different_symbols_are_not_the_same_listing()
     {
         var aapl = new ContractDto { Symbol = "AAPL", SecurityType = "STK", Exchange = "SMART", Currency = "USD" };
