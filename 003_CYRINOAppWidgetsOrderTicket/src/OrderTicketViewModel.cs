@@ -46,7 +46,7 @@ public partial class OrderTicketViewModel : ConnectedViewModelBase, ILinkable
     private readonly AccountStore _accountStore;
     private readonly IPropRuleManager? _propRuleManager;
     private readonly DispatcherTimer _flushTimer;
-    private readonly LatestValue<QuoteDto> _pendingQuote = new();
+    private LatestValue<QuoteDto> _pendingQuote = new();
 
     private CancellationTokenSource? _quotes;
     private ContractDto? _contract;
@@ -992,6 +992,9 @@ public partial class OrderTicketViewModel : ConnectedViewModelBase, ILinkable
     private void StartQuotes()
     {
         StopQuotes();
+        // This subscription's own buffer, so a quote of the previous contract, waiting or still
+        // arriving, is never flushed onto the new one.
+        LatestValue<QuoteDto> pending = _pendingQuote = new();
 
         if (_contract is not { } contract || !IsStreaming)
             return;
@@ -1009,7 +1012,7 @@ public partial class OrderTicketViewModel : ConnectedViewModelBase, ILinkable
                                    .SubscribeQuotesAsync(contract, token, QuoteExtras.None, "Order ticket").ConfigureAwait(false))
                 {
                     // Overwrites any quote not yet flushed; only the newest one matters.
-                    _pendingQuote.Set(quote);
+                    pending.Set(quote);
                 }
             }
             catch (OperationCanceledException ex)
