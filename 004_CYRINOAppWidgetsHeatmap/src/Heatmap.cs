@@ -156,10 +156,16 @@ public class HeatmapMap : Control
     private HeatmapLayoutDto? GetLayout(Size size)
     {
         var tiles = Tiles ?? Array.Empty<HeatmapTile>();
-        // Below 20 px, or with no tiles, only the background is painted, and hit-testing keeps
-        // whatever layout was built last.
+        // Below 20 px, or with no tiles, only the background is painted. Below 20 px hit-testing
+        // keeps whatever layout was built last; with no tiles that layout is dropped.
         if (tiles.Count == 0 || size.Width < 20 || size.Height < 20)
         {
+            if (tiles.Count == 0)
+            {
+                _layout = null;
+                _laidOut = tiles;
+            }
+
             return null;
         }
 
