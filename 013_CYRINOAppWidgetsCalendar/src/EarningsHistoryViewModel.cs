@@ -81,6 +81,7 @@ public sealed partial class EarningsHistoryViewModel : ConnectedViewModelBase
    private bool isLoading;
 
    [ObservableProperty]
+   [NotifyPropertyChangedFor(nameof(HasEmptyText))]
    private bool isFailed;
 
    [ObservableProperty]
