@@ -103,7 +103,7 @@ public class DailyPnlBarChart : Control
             if ((points.Count - 1 - i) % every == 0)
             {
                 var label = ChartDrawing.Text(ChartDrawing.Date(date), 11, ChartDrawing.TextBrush);
-                var x = Math.Clamp(Center(i) - label.Width / 2, plot.X, plot.Right - label.Width);
+                var x = Math.Max(plot.X, Math.Min(Center(i) - label.Width / 2, plot.Right - label.Width));
                 context.DrawText(label, new Point(x, plot.Bottom + 3));
             }
         }
