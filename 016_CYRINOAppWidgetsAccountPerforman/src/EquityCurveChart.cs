@@ -89,7 +89,7 @@ public class EquityCurveChart : Control
             // label goes on the latest point.
             var point = points[labelCount == 1 ? points.Count - 1 : i * (points.Count - 1) / (labelCount - 1)];
             var label = ChartDrawing.Text(ChartDrawing.Date(point.Date), 11, ChartDrawing.TextBrush);
-            var x = Math.Clamp(X(point.Date) - label.Width / 2, plot.X, plot.Right - label.Width);
+            var x = Math.Max(plot.X, Math.Min(X(point.Date) - label.Width / 2, plot.Right - label.Width));
             // Labels are clamped inside the plot, so neighbours can collide; any label that would
             // start within 8 pixels of the previous one is skipped.
             if (x < lastLabelEnd + 8)
