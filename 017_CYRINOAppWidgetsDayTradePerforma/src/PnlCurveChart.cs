@@ -137,7 +137,7 @@ public class PnlCurveChart : Control
 				// Keeps edge labels inside the plot instead of clipping them or running into the
 				// value axis.
 				var labelX = Math.Clamp(x - label.Width / 2, 0,
-					plot.Right - label.Width);
+					Math.Max(0, plot.Right - label.Width));
 				context.DrawText(label, new Point(labelX, plot.Bottom + 4));
 			}
 		}
