@@ -146,7 +146,7 @@ public class GammaExposureChart : Control
                 var label = Text(FormatStrike(strike.Strike), 11, TextBrush);
                 // The strike label is centred under its column but clamped so edge labels stay
                 // within the plot width.
-                var labelX = Math.Clamp(X(index) - (label.Width / 2), plot.X, plot.Right - label.Width);
+                var labelX = Math.Max(plot.X, Math.Min(X(index) - (label.Width / 2), plot.Right - label.Width));
                 context.DrawText(label, new Point(labelX, plot.Bottom + 3));
             }
         }
@@ -276,8 +276,9 @@ public class GammaExposureChart : Control
         foreach (var line in drawn)
         {
             var text = Text($"{line.Name} {FormatHelpers.Price(line.Value)}", 11, line.Brush);
-            // The label starts just right of its line but is clamped to stay inside the plot.
-            var left = Math.Clamp(line.X + 4, plot.X, plot.Right - text.Width);
+            // The label starts just right of its line but is clamped to stay inside the plot, and a
+            // label wider than the plot starts at its left edge.
+            var left = Math.Max(plot.X, Math.Min(line.X + 4, plot.Right - text.Width));
             var right = left + text.Width;
 
             var row = 0;

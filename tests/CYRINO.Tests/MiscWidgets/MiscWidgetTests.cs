@@ -1,3 +1,5 @@
+using Avalonia;
+using Avalonia.Media.Imaging;
 using CYRINO.App.Services;
 using CYRINO.App.Stores;
 using CYRINO.App.Widgets.AccountPerformance;
@@ -7,6 +9,7 @@ using CYRINO.App.Widgets.FearGreed;
 using CYRINO.App.Widgets.GammaExposure;
 using CYRINO.App.Widgets.Heatmap;
 using CYRINO.App.Widgets.Notes;
+using CYRINO.Contracts.Dtos.GammaExposure;
 using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Interfaces.IManagers;
@@ -97,6 +100,25 @@ public class MiscWidgetTests(IbGatewayFixture gateway)
         Assert.Equal(gex.Expirations[0], gex.SelectedExpiration);
         Assert.NotEmpty(gex.Exposure!.Strikes);
         Assert.NotNull(gex.NetText);
+    });
+
+    [Fact]
+    public Task Gamma_exposure_chart_renders_when_its_labels_are_wider_than_the_plot() => OnUiAsync(() =>
+    {
+        // 104 wide leaves a 32 pixel plot, narrower than the strike and the spot labels.
+        var chart = new GammaExposureChart
+        {
+            Exposure = new GammaExposureDto
+            {
+                SpotPrice = 4512.5,
+                Strikes = [new GammaExposureStrikeDto { Strike = 4512.5, CallExposure = 2, PutExposure = -1 }],
+            },
+        };
+        chart.Measure(new Size(104, 200));
+        chart.Arrange(new Rect(0, 0, 104, 200));
+        using (var frame = new RenderTargetBitmap(new PixelSize(104, 200)))
+            frame.Render(chart);
+        return Task.CompletedTask;
     });
 
     [Fact]
