@@ -435,9 +435,8 @@ public partial class PositionsViewModel : ConnectedViewModelBase, ILinkable, ITi
                 if (!status.IsDone) continue;
                 var text = $"Order {placed.OrderId} {status.Status}: {FormatHelpers.Quantity(status.Filled)} filled @ {FormatHelpers.Price(status.AverageFillPrice)}";
                 Log(MessageSeverity.Information, text);
-                // A Cancelled final status leaves IsExiting set, so the row's quick exit stays
-                // blocked; other final statuses re-enable it and show the result.
-                if (status.Kind != OrderStatusKind.Cancelled) Dispatcher.UIThread.Post(() => { row.IsExiting = false; ErrorMessage = $"{row.Symbol}: {text}"; });
+                // Any final status re-enables the row's quick exit and shows the result.
+                Dispatcher.UIThread.Post(() => { row.IsExiting = false; ErrorMessage = $"{row.Symbol}: {text}"; });
             }
         }
         catch (OperationCanceledException ex)
