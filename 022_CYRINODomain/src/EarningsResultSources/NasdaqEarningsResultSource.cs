@@ -49,7 +49,7 @@ namespace CYRINO.Domain.EarningsResultSources
                 IReadOnlyList<CalendarEventDto> events = await _nasdaqApiClient.GetCalendarAsync(NasdaqCalendar.Eps, query.Date, cancellationToken);
 
                 IReadOnlyList<EarningsResultDto> results = [.. events
-                    .Where(x => x.PriceChangePercent != null)
+                    .Where(x => x.EpsActual != null)
                     .Select(x => new EarningsResultDto
                     {
                         Symbol = x.Symbol,

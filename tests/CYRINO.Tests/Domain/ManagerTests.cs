@@ -20,6 +20,7 @@ using CYRINO.Contracts.Requests.Flex;
 using CYRINO.Contracts.Requests.Orders;
 using CYRINO.Contracts.Requests.PriceAlerts;
 using CYRINO.Contracts.Requests.PropRules;
+using CYRINO.Domain.EarningsResultSources;
 using CYRINO.Domain.Managers;
 using CYRINO.Repository.Repositories;
 using DrabeTia.Exceptions;
@@ -123,6 +124,19 @@ public class ManagerTests
     }
 
     private static BarDto Bar(DateTimeOffset time, double close) => new() { Time = time, Open = close, High = close, Low = close, Close = close, Volume = 100 };
+
+    [Fact]
+    public async Task Nasdaq_earnings_results_keep_a_reported_eps_without_a_price_change_and_skip_rows_without_eps()
+    {
+        var (nasdaq, nasdaqFake) = Fake<INasdaqApiClient>.Create();
+        nasdaqFake.Answers[nameof(INasdaqApiClient.GetCalendarAsync)] = _ => Task.FromResult<IReadOnlyList<CalendarEventDto>>(
+            [new() { Symbol = "AAPL", EpsActual = 1.5m }, new() { Symbol = "MSFT", PriceChangePercent = 2 }]);
+        var source = new NasdaqEarningsResultSource(nasdaq, new FixedTime(Wednesday));
+
+        var results = await source.GetResultsAsync(new EarningsResultQueryDto { Date = DateOnly.FromDateTime(Wednesday.UtcDateTime).AddDays(-1) });
+
+        Assert.Equal("AAPL", Assert.Single(results).Symbol);
+    }
 
     [Fact]
     public void A_news_alert_keyword_matches_a_fresh_headline_and_plays_the_news_sound_once()
