@@ -207,18 +207,23 @@ public class HeatmapManager : IHeatmapManager
 
         // The page's token ends this loop. The work tasks use the linked stop token, which is only
         // cancelled after the loop ends.
-        await foreach (var update in run.Updates.Reader.ReadAllAsync(cancellationToken).ConfigureAwait(false))
+        try
         {
-            yield return update;
+            await foreach (var update in run.Updates.Reader.ReadAllAsync(cancellationToken).ConfigureAwait(false))
+            {
+                yield return update;
+            }
         }
+        finally
+        {
+            // Leaving. Stop handing out lines, then wait for the passes to give back the 
+            // ones they hold.
+            await stop.CancelAsync().ConfigureAwait(false);
 
-        // Leaving. Stop handing out lines, then wait for the passes to give back the 
-        // ones they hold.
-        await stop.CancelAsync().ConfigureAwait(false);
-
-        // This waits for the passes and share lookups so that no read still holds a line after the
-        // enumeration returns.
-        await Task.WhenAll(tasks).ConfigureAwait(false);
+            // This waits for the passes and share lookups so that no read still holds a line after the
+            // enumeration returns.
+            await Task.WhenAll(tasks).ConfigureAwait(false);
+        }
     }
 
     /// <summary>

@@ -4,6 +4,8 @@ using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Executions;
 using CYRINO.Contracts.Dtos.Flex;
+using CYRINO.Contracts.Dtos.Heatmap;
+using CYRINO.Contracts.Dtos.MarketData;
 using CYRINO.Contracts.Dtos.News;
 using CYRINO.Contracts.Dtos.PropRules;
 using CYRINO.Contracts.Entities;
@@ -171,6 +173,40 @@ public class ManagerTests
 
         Assert.Equal(105.2, fired.TriggerPrice);
         Assert.Equal(Wednesday, repository.Saved.Single().TriggeredAt);
+    }
+
+    [Fact]
+    public async Task A_heatmap_watch_left_early_gives_back_the_line_its_price_read_holds()
+    {
+        var (market, marketFake) = Fake<IMarketDataManager>.Create();
+        marketFake.Answers["get_MaxLines"] = _ => 100;
+        var reading = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var held = 0;
+        async IAsyncEnumerable<QuoteDto> Hold(CancellationToken token)
+        {
+            Interlocked.Increment(ref held);
+            try
+            {
+                reading.TrySetResult();
+                await Task.Delay(Timeout.Infinite, token);
+                yield break;
+            }
+            finally
+            {
+                Interlocked.Decrement(ref held);
+            }
+        }
+        marketFake.Answers[nameof(IMarketDataManager.SubscribeQuotesAsync)] = args => Hold((CancellationToken)args[1]!);
+        var heatmap = new HeatmapManager(Fake<IContractManager>.Create().Object, market, Fake<ISharesOutstandingManager>.Create().Object,
+            TimeProvider.System, NullLogger<HeatmapManager>.Instance);
+
+        await foreach (var update in heatmap.WatchAsync([new HeatmapStockDto { Contract = Aapl }], false))
+        {
+            await reading.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            break;
+        }
+
+        Assert.Equal(0, held);
     }
 
     [Fact]
