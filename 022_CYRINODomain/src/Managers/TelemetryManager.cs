@@ -241,7 +241,7 @@ public class TelemetryManager : ITelemetryManager
         var (fileName, arguments) = TelemetryHelpers.GetViewerStartInfo(
             executable,
             System.Reflection.Assembly.GetEntryAssembly()?.Location,
-            null);
+            GetTelemetryDirectory());
         // Arguments go through ArgumentList so each one reaches the viewer as a single argument
         // whatever spaces it holds.
         var startInfo = new System.Diagnostics.ProcessStartInfo(fileName) { UseShellExecute = false };
