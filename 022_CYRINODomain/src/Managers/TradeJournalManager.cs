@@ -80,7 +80,7 @@ public class TradeJournalManager(
     {
         // Each account's PnL stream runs on its own task, outside of the refresh loop below.
         var pnlStreams = brokerClient
-            .Accounts.Take(10)
+            .Accounts
             .Select(account =>
                 Task.Run(
                     async () =>

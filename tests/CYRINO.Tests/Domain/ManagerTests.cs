@@ -1,4 +1,5 @@
 using CYRINO.Contracts.Constants;
+using CYRINO.Contracts.Dtos.Account;
 using CYRINO.Contracts.Dtos.Calendar;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Contracts;
@@ -231,6 +232,28 @@ public class ManagerTests
 
         Assert.Equal(1, journal.GetDayPerformance(journal.Today, "U1").FillCount);
         Assert.Equal(Wednesday, imports.GetStatus().LastTradeConfirmImport);
+    }
+
+    [Fact]
+    public async Task The_trade_journal_records_the_pnl_of_every_account_even_beyond_ten()
+    {
+        var accounts = Enumerable.Range(1, 11).Select(i => $"U{i}").ToList();
+        var (broker, brokerFake) = Fake<IBrokerClient>.Create();
+        brokerFake.Answers["get_Accounts"] = _ => accounts;
+        var (accountManager, accountFake) = Fake<IAccountManager>.Create();
+        static async IAsyncEnumerable<AccountPnlDto> OnePnl(CancellationToken token)
+        {
+            yield return new AccountPnlDto { DailyPnl = 5 };
+            await Task.Delay(Timeout.Infinite, token);
+        }
+        accountFake.Answers[nameof(IAccountManager.SubscribePnlAsync)] = args => OnePnl((CancellationToken)args[1]!);
+        var journal = new TradeJournalManager(broker, accountManager, new MemoryTradeJournalRepository(), new FixedTime(Wednesday),
+            NullLogger<TradeJournalManager>.Instance);
+
+        // Already stopped: each stream still hands over its first value before the recording ends.
+        await journal.RecordAsync(new CancellationToken(true));
+
+        Assert.All(accounts, x => Assert.Single(journal.GetPnlCurve(journal.Today, x)));
     }
 
     [Fact]
