@@ -178,9 +178,9 @@ public class IbkrNewsSource : INewsSource
             }
 
             // Completes the channel once every producer has ended, whether it finished, was
-            // cancelled or faulted, so the read loop below ends. With no producers, WhenAll is
-            // already complete and the enumeration yields nothing.
-            _ = Task.WhenAll(producers).ContinueWith(_ => headlines.Writer.TryComplete(), TaskScheduler.Default);
+            // cancelled or faulted, so the read loop below ends; a fault is rethrown there. With no
+            // producers, WhenAll is already complete and the enumeration yields nothing.
+            _ = Task.WhenAll(producers).ContinueWith(t => headlines.Writer.TryComplete(t.Exception?.InnerException), TaskScheduler.Default);
 
             // Reads with the caller's token. The producers use the linked feeds token, so
             // cancelling here also stops them.

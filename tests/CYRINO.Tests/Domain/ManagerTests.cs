@@ -20,11 +20,13 @@ using CYRINO.Contracts.Interfaces.IRepositories;
 using CYRINO.Contracts.Requests.Calendar;
 using CYRINO.Contracts.Requests.Contracts;
 using CYRINO.Contracts.Requests.Flex;
+using CYRINO.Contracts.Requests.News;
 using CYRINO.Contracts.Requests.Orders;
 using CYRINO.Contracts.Requests.PriceAlerts;
 using CYRINO.Contracts.Requests.PropRules;
 using CYRINO.Domain.EarningsResultSources;
 using CYRINO.Domain.Managers;
+using CYRINO.Domain.NewsSources;
 using CYRINO.Repository.Repositories;
 using DrabeTia.Exceptions;
 using DrabeTia.Validation.Contracts;
@@ -157,6 +159,22 @@ public class ManagerTests
 
         Assert.Equal(1, matches);
         Assert.Equal([nameof(ISoundPlayer.PlayNews)], soundCalls.Calls);
+    }
+
+    [Fact]
+    public async Task An_IB_news_stream_dropped_by_the_connection_ends_with_the_error_not_cleanly()
+    {
+        var (ib, ibFake) = Fake<IIbkrApiClient>.Create();
+        static async IAsyncEnumerable<NewsHeadlineDto> Dropped()
+        {
+            await Task.Yield();
+            yield return await Task.FromException<NewsHeadlineDto>(new IOException("The connection to TWS / IB Gateway closed."));
+        }
+        ibFake.Answers[nameof(IIbkrApiClient.SubscribeNewsAsync)] = _ => Dropped();
+        var source = new IbkrNewsSource(ib, Fake<IMarketDataManager>.Create().Object);
+        var request = new SubscribeNewsRequest { Contract = Aapl, Providers = [new NewsProviderDto { SourceId = "ibkr", Code = "BRFG" }] };
+
+        await Assert.ThrowsAsync<IOException>(async () => await source.SubscribeHeadlinesAsync(request).ToListAsync());
     }
 
     [Fact]
