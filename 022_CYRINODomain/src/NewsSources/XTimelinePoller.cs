@@ -219,6 +219,11 @@ public class XTimelinePoller : IXTimelinePoller
 
         // The last subscriber leaving removes the watch and stops its loop; a later Subscribe then
         // starts a new loop.
+        if (!_watches.TryGetValue(watch.ScreenName, out var current) || current != watch)
+        {
+            return;
+        }
+
         _watches.Remove(watch.ScreenName);
         watch.Stop.Cancel();
     }
@@ -244,6 +249,19 @@ public class XTimelinePoller : IXTimelinePoller
 
             if (account == null)
             {
+                using (var scope = _lock.EnterScope())
+                {
+                    if (_watches.TryGetValue(watch.ScreenName, out var current) && current == watch)
+                    {
+                        _watches.Remove(watch.ScreenName);
+                    }
+
+                    foreach (var channel in watch.Subscribers)
+                    {
+                        channel.Writer.TryComplete();
+                    }
+                }
+
                 break;
             }
 

@@ -75,6 +75,34 @@ public class NewsWidgetTests(WebServicesFixture services)
     }
 
     [Fact]
+    public async Task Removing_a_watched_X_account_ends_its_stream()
+    {
+        Assert.NotNull(services.BaseUrl);
+        var desk = new NewsDesk();
+        var client = new XApiClient(XApiClient.CreateHttpClient(), TimeProvider.System);
+        var accounts = new XAccountManager(desk.Repository, client, TimeProvider.System, NullLogger<XAccountManager>.Instance);
+        await accounts.ConnectAsync(new ConnectXRequest { AuthToken = "0123456789abcdef0123456789abcdef01234567" });
+        await accounts.AddAccountAsync(new AddXAccountRequest { Handle = "chartguy" });
+        var archive = new NewsArchiveManager(new NewsArchiveRepository(Directory.CreateTempSubdirectory().FullName), desk.Settings,
+            TimeProvider.System, NullLogger<NewsArchiveManager>.Instance);
+        var poller = new XTimelinePoller(client, accounts, archive, desk.Messages, desk.Settings, new QuickTime(), NullLogger<XTimelinePoller>.Instance);
+
+        // A stream left open after the removal runs into this token and throws.
+        using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+        await using var posts = poller.WatchAsync("chartguy", stop.Token).GetAsyncEnumerator();
+        Assert.True(await posts.MoveNextAsync());
+        accounts.RemoveAccount("chartguy");
+        while (await posts.MoveNextAsync()) { }
+    }
+
+    /// <summary>System time whose waits end after 50 ms, so a poll loop passes again at once.</summary>
+    private sealed class QuickTime : TimeProvider
+    {
+        public override ITimer CreateTimer(TimerCallback callback, object? state, TimeSpan dueTime, TimeSpan period) =>
+            System.CreateTimer(callback, state, dueTime == Timeout.InfiniteTimeSpan ? dueTime : TimeSpan.FromMilliseconds(50), period);
+    }
+
+    [Fact]
     public async Task X_source_is_unavailable_before_connecting_and_after_disconnect()
     {
         Assert.NotNull(services.BaseUrl);
