@@ -438,6 +438,8 @@ public class TimelineChart : Control
     protected override void OnPointerWheelChanged(PointerWheelEventArgs e)
     {
         base.OnPointerWheelChanged(e);
+        // An empty window, as before any data sets it, has no time under the cursor to zoom about.
+        if (ViewEnd == ViewStart) return;
         var plot = Plot;
         var at = Time(Math.Clamp(e.GetPosition(this).X, plot.X, plot.Right));
         // 0.8 and 1.25 are reciprocals, so one notch in followed by one notch out restores the
