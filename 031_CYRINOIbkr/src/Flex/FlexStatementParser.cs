@@ -32,6 +32,7 @@ public static class FlexStatementParser
 		List<FlexTradeDto> trades = [];
 		List<string> cancelled = [];
 		Dictionary<string, DateOnly> accountsOpened = new();
+		HashSet<string> seenExecIds = new();
 		bool hasNav = false, hasTrades = false, hasCash = false, hasTransfers = false;
 
 		// The Has flags are OR-ed across statements, so a section present in any one account sets
@@ -65,8 +66,8 @@ public static class FlexStatementParser
 				if (flow is not null) transfers.Add(flow);
 			}
 
-			// Trades and TradeConfirms are read together, so a report carrying both yields each
-			// execution twice.
+			// Trades and TradeConfirms are read together; an execution present in both is kept
+			// once, by its execution id.
 			hasTrades |= stmt.Descendants("Trades").Any() || stmt.Descendants("TradeConfirms").Any();
 			foreach (XElement row in stmt.Descendants("Trade").Concat(stmt.Descendants("TradeConfirm")))
 			{
@@ -82,7 +83,7 @@ public static class FlexStatementParser
 					continue;
 				}
 				FlexTradeDto? trade = ParseTrade(row, account, zone);
-				if (trade is not null) trades.Add(trade);
+				if (trade is not null && (string.IsNullOrEmpty(trade.ExecId) || seenExecIds.Add(trade.ExecId))) trades.Add(trade);
 			}
 
 			foreach (XElement info in stmt.Descendants("AccountInformation"))
