@@ -335,8 +335,9 @@ public class IbkrApiClient : IIbkrApiClient
             items.AddRange(ticks.Select(IbkrQuoteMapping.ToTick).OfType<MarketDataTickDto>());
             return items;
         }
-        catch (IbkrException ex) when (LogIbError(ex, "reqMktData snapshot", contract))
+        catch (IbkrException ex)
         {
+            LogIbError(ex, "reqMktData snapshot", contract);
             throw new IbkrRequestException(ex.Code, ex.Message, ex);
         }
     }
@@ -391,8 +392,9 @@ public class IbkrApiClient : IIbkrApiClient
             return (await RequireClient().GetHistoricalBarsAsync(contract.ToMapped<ApiContract>(), duration, barSize, whatToShow,
                 useRegularTradingHours, end?.UtcDateTime.ToString("yyyyMMdd-HH:mm:ss", CultureInfo.InvariantCulture) ?? string.Empty, cancellationToken)).ToMappedList<BarDto>();
         }
-        catch (IbkrException ex) when (LogIbError(ex, "reqHistoricalData", contract))
+        catch (IbkrException ex)
         {
+            LogIbError(ex, "reqHistoricalData", contract);
             throw new IbkrRequestException(ex.Code, ex.Message, ex);
         }
         finally
@@ -428,8 +430,9 @@ public class IbkrApiClient : IIbkrApiClient
             LogRequest("reqHistoricalTicks", contract, $"{tickType} x{count}");
             return (await RequireClient().GetHistoricalTicksAsync(contract.ToMapped<ApiContract>(), tickType, count, null, before, useRegularTradingHours, false, cancellationToken)).ToMappedList<TickByTickDto>();
         }
-        catch (IbkrException ex) when (LogIbError(ex, "reqHistoricalTicks", contract))
+        catch (IbkrException ex)
         {
+            LogIbError(ex, "reqHistoricalTicks", contract);
             throw new IbkrRequestException(ex.Code, ex.ErrorText, ex);
         }
         finally
@@ -645,8 +648,9 @@ public class IbkrApiClient : IIbkrApiClient
         {
             return await RequireClient().GetWshMetaDataAsync(cancellationToken);
         }
-        catch (IbkrException ex) when (LogIbError(ex, "reqWshMetaData"))
+        catch (IbkrException ex)
         {
+            LogIbError(ex, "reqWshMetaData");
             throw new IbkrRequestException(ex.Code, ex.ErrorText, ex);
         }
     }
@@ -660,8 +664,9 @@ public class IbkrApiClient : IIbkrApiClient
         {
             return await RequireClient().GetWshEventDataAsync(query.ToMapped<WshEventDataRequest>(), cancellationToken);
         }
-        catch (IbkrException ex) when (LogIbError(ex, "reqWshEventData"))
+        catch (IbkrException ex)
         {
+            LogIbError(ex, "reqWshEventData");
             throw new IbkrRequestException(ex.Code, ex.ErrorText, ex);
         }
     }
