@@ -7,7 +7,7 @@ namespace CYRINO.App.Widgets.Community;
 /// <summary>
 /// Code-behind for the card; its bindings target CommunityWidgetViewModel.
 /// </summary>
-public class CommunityView : UserControl
+public partial class CommunityView : UserControl
 {
     /// <summary>
     /// Loads the matching axaml; without it the card renders empty.
