@@ -49,7 +49,8 @@ public partial class CommunityView : UserControl
 		// busy community doesn't get interrupted.
 		if (e.Action != NotifyCollectionChangedAction.Add ||
 			sender is not IList<CommunityMessageRowViewModel> rows ||
-			e.NewStartingIndex + (e.NewItems?.Count ?? 1) < rows.Count)
+			e.NewStartingIndex + (e.NewItems?.Count ?? 1) < rows.Count ||
+			ChatScroll.Offset.Y < ChatScroll.Extent.Height - ChatScroll.Viewport.Height)
 		{
 			return;
 		}
