@@ -18,10 +18,11 @@ public partial class NewsTabView : UserControl
   /// <summary>Opens the selected article's link in the system browser.</summary>
   private async void OnOpenInBrowserClick(object? sender, RoutedEventArgs e)
   {
-    // Only absolute URIs are launched; a missing or relative ArticleUrl does nothing and shows no
-    // error.
+    // Only absolute http and https URIs are launched; a missing, relative or other-scheme ArticleUrl
+    // does nothing and shows no error.
     if (DataContext is not NewsTabViewModel viewModel ||
-        !Uri.TryCreate(viewModel.ArticleUrl, UriKind.Absolute, out var uri))
+        !Uri.TryCreate(viewModel.ArticleUrl, UriKind.Absolute, out var uri) ||
+        (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
     {
       return;
     }
