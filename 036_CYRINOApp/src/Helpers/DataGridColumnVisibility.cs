@@ -68,8 +68,8 @@ public static class DataGridColumnVisibility
         }
 
         grid.DataContextChanged += OnGridChanged;
-        // Applied once on attach, so columns start hidden until a matching DataContext arrives;
-        // the current DataContext is not subscribed until it changes.
-        Apply();
+        // Applied once on attach, so a matching DataContext already set is subscribed and shown;
+        // otherwise columns start hidden until a matching DataContext arrives.
+        OnGridChanged(grid, EventArgs.Empty);
     }
 }
