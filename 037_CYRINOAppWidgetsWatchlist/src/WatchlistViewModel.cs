@@ -1144,16 +1144,13 @@ public partial class WatchlistViewModel : ConnectedViewModelBase, ILinkable, ITi
             return;
 
         // Stops the row before removing it, so its stream releases its line even if the manager
-        // call throws. If the manager throws, the row stays listed.
+        // call throws. If the manager throws, the row stays listed and may stream again, and the
+        // widget shows the error.
         Stop(row);
-        _changing = true;
-        try
+        if (!Run(() => _watchlistManager.Remove(_watchlistId, row.Contract)))
         {
-            _watchlistManager.Remove(_watchlistId, row.Contract);
-        }
-        finally
-        {
-            _changing = false;
+            UpdateLiveRows();
+            return;
         }
 
         _savedOrder.Remove(row);
@@ -1410,7 +1407,15 @@ public partial class WatchlistViewModel : ConnectedViewModelBase, ILinkable, ITi
             {
                 LogHelpers.LogCaught(Logger, ex, LogLevel.Warning);
                 var message = ErrorMessageHelpers.ToUserMessage(ex);
-                Avalonia.Threading.Dispatcher.UIThread.Post(() => ShowError(row, message));
+                Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+                {
+                    if (row.Subscription == cts)
+                    {
+                        Stop(row);
+                        row.LiveRetryAt = _time.GetUtcNow() + MarketDataConstants.WatchlistSnapshotErrorRetry;
+                    }
+                    ShowError(row, message);
+                });
             }
         }, token);
     }
