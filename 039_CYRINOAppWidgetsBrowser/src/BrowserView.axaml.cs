@@ -161,7 +161,8 @@ namespace CYRINO.App.Widgets.Browser
 			viewModel.SetOnScreen(_isAttached && Bounds.Width > 0 && Bounds.Height > 0);
 			// _isCreating keeps repeated updates from queueing more than one creation before the
 			// posted call runs.
-			if (viewModel.IsActivated && !viewModel.IsDisposed && _isAttached && _webView is null && !_isCreating)
+			if (viewModel.IsActivated && !viewModel.IsDisposed && _isAttached && _webView is null && !_isCreating
+				&& (!Owners.TryGetValue(viewModel, out BrowserView? owner) || ReferenceEquals(owner, this)))
 			{
 				_isCreating = true;
 				Dispatcher.UIThread.Post(CreateWebView, DispatcherPriority.Background);
@@ -188,7 +189,8 @@ namespace CYRINO.App.Widgets.Browser
 			// running.
 			_isCreating = false;
 			BrowserViewModel? viewModel = _viewModel;
-			if (viewModel is null || !viewModel.IsActivated || viewModel.IsDisposed || viewModel.Profile is not int profile || _webView is not null || !_isAttached)
+			if (viewModel is null || !viewModel.IsActivated || viewModel.IsDisposed || viewModel.Profile is not int profile || _webView is not null || !_isAttached
+				|| (Owners.TryGetValue(viewModel, out BrowserView? owner) && !ReferenceEquals(owner, this)))
 				return;
 
 			BrowserWebEnvironment.Prepare();
