@@ -50,12 +50,20 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
             // Subscribing before the start call means a change raised while the account is
             // starting still wakes the loop instead of being lost.
             await StartAccountAsync(session, cancellationToken);
+            // The lock keeps a writer from changing the account state while it is being read.
+            var readAccounts = () =>
+            {
+                using (session.AccountLock.EnterScope())
+                {
+                    return session.AccountState.GetValues();
+                }
+            };
             // Signals that arrived during startup are already covered by the snapshot read next,
             // so they are dropped to avoid yielding the same state twice.
             while (channel.Reader.TryRead(out _))
             {
             }
-            foreach (var account in session.AccountState.GetValues())
+            foreach (var account in readAccounts())
             {
                 yield return account;
             }
@@ -68,7 +76,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                 while (channel.Reader.TryRead(out _))
                 {
                 }
-                foreach (var account in session.AccountState.GetValues())
+                foreach (var account in readAccounts())
                 {
                     yield return account;
                 }
