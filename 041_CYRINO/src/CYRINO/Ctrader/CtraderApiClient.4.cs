@@ -41,14 +41,19 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         await session.Depth.EnsureSubscribedAsync(brokerContractId, ct).ConfigureAwait(false);
         registration.Add(brokerContractId);
 
-        await foreach (var orderbook in session.Depth.ReadOrderBookAsync(brokerContractId, ct).ConfigureAwait(false))
+        try
         {
-            yield return ToDepthUpdate(session, orderbook, rows);
+            await foreach (var orderbook in session.Depth.ReadOrderBookAsync(brokerContractId, ct).ConfigureAwait(false))
+            {
+                yield return ToDepthUpdate(session, orderbook, rows);
+            }
         }
-
-        // The cancelled flag is read after the loop, so it tells whether the stream ended through
-        // the caller or session token rather than by the book stream completing on its own.
-        await session.Depth.CleanupAfterCancelAsync(registration, linked.IsCancellationRequested).ConfigureAwait(false);
+        finally
+        {
+            // The cancelled flag is read after the loop, so it tells whether the stream ended through
+            // the caller or session token rather than by the book stream completing on its own.
+            await session.Depth.CleanupAfterCancelAsync(registration, linked.IsCancellationRequested).ConfigureAwait(false);
+        }
     }
     public async IAsyncEnumerable<PositionDto> WatchPositionsAsync([EnumeratorCancellation] CancellationToken cancellationToken)
     {
