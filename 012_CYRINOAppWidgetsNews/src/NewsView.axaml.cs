@@ -94,9 +94,10 @@ public partial class NewsView : UserControl
 
     private async void OnOpenInBrowserClick(object? sender, RoutedEventArgs e)
     {
-        // A missing or relative link leaves the button doing nothing.
+        // A missing, relative or non-http(s) link leaves the button doing nothing.
         if (DataContext is not NewsViewModel { } viewModel
-            || !Uri.TryCreate(viewModel.ArticleUrl, UriKind.Absolute, out var uri))
+            || !Uri.TryCreate(viewModel.ArticleUrl, UriKind.Absolute, out var uri)
+            || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
             return;
 
         try
