@@ -11,7 +11,7 @@ public partial class CalendarView : UserControl
 {
     /// <summary>
     /// Ссылка на вынесение в строке события открывается системным обозревателем.
-    /// Невалидный URL тихо пропускается, без исключения.
+    /// Невалидный URL или ссылка не по http/https тихо пропускается, без исключения.
     /// </summary>
     private async void OnFilingLinkClick(object? sender, RoutedEventArgs e)
     {
@@ -20,7 +20,8 @@ public partial class CalendarView : UserControl
         e.Handled = true;
         if ((sender as Control)?.DataContext is CalendarEventRowViewModel row
             && row.FilingUrl is { } url
-            && Uri.TryCreate(url, UriKind.Absolute, out var uri))
+            && Uri.TryCreate(url, UriKind.Absolute, out var uri)
+            && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
         {
             // Launcher comes from the top-level window; a control not attached to a window has
             // none, and the click then does nothing.
