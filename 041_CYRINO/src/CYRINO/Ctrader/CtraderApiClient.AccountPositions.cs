@@ -85,8 +85,17 @@ public sealed partial class CtraderApiClient
 
         return CtraderEvents.Snapshot(
             session.AccountChanged, cancellationToken,
-            () => CtraderAccounts.ToValues(session.AccountState.Snapshot(), session.Account, _time.GetUtcNow()),
+            () => CtraderAccounts.ToValues(ReadAccountState(session), session.Account, _time.GetUtcNow()),
             () => StartAccountAsync(session, cancellationToken));
+    }
+
+    // The state is copied under the account lock, so a writer cannot change it while it is read.
+    private static CtraderAccountSnapshot ReadAccountState(CtraderSession session)
+    {
+        lock (session.AccountLock)
+        {
+            return session.AccountState.Snapshot();
+        }
     }
 
     public IAsyncEnumerable<AccountPnlDto> SubscribeAccountPnlAsync(string account, CancellationToken cancellationToken = default)
@@ -304,7 +313,7 @@ public sealed partial class CtraderApiClient
             session.AccountChanged, cancellationToken, () => GetPositionPnlAsync(session, cancellationToken),
             response => response.PositionUnrealizedPnL.Where(x => x.PositionId == long.Parse(position.PositionId)).Select(x => CtraderPrices.ToPositionPnl(
                 x, response.MoneyDigits,
-                session.AccountState.Snapshot().Positions.GetValueOrDefault(x.PositionId)?.UsedMargin,
+                ReadAccountState(session).Positions.GetValueOrDefault(x.PositionId)?.UsedMargin,
                 position.Contract, position.Currency, session.Account, _time.GetUtcNow())));
     }
 
