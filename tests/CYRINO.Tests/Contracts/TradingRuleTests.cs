@@ -55,6 +55,34 @@ public class TradingRuleTests
     }
 
     [Fact]
+    public void Widening_a_stop_warns_about_a_restricted_event_ahead()
+    {
+        var now = new DateTimeOffset(2026, 3, 2, 13, 0, 0, TimeSpan.Zero);
+        var check = new PropOrderCheckDto
+        {
+            Symbol = "EURUSD", Now = now, Rules = new PropRulesDto { IsNewsRestricted = true },
+            Currencies = new HashSet<string> { "USD" },
+            Events = [new PropRestrictedEventDto { Time = now.AddMinutes(30), Currency = "USD", Name = "CPI" }],
+        };
+
+        var verdict = PropGuardHelpers.CheckProtection(check, isWidening: true);
+
+        Assert.Contains(verdict.Warnings, x => x.Contains("CPI"));
+    }
+
+    [Fact]
+    public void Unresolved_contracts_with_different_symbols_are_not_the_same_listing()
+    {
+        var aapl = new ContractDto { Symbol = "AAPL", SecurityType = "STK", Exchange = "SMART", Currency = "USD" };
+        var msft = new ContractDto { Symbol = "MSFT", SecurityType = "STK", Exchange = "SMART", Currency = "USD" };
+        var resolved = new ContractDto { ConId = 265598, Symbol = "AAPL", SecurityType = "STK", Exchange = "SMART", Currency = "USD" };
+
+        Assert.False(ContractHelpers.IsSameListing(aapl, msft));
+        Assert.True(ContractHelpers.IsSameListing(aapl, new ContractDto { Symbol = "AAPL", SecurityType = "STK", Exchange = "SMART", Currency = "USD" }));
+        Assert.False(ContractHelpers.IsSameListing(aapl, resolved));
+    }
+
+    [Fact]
     public void Lot_quantities_convert_to_units_and_must_sit_on_the_step()
     {
         var details = new ContractDetailsDto { LotSize = 100_000m };

@@ -1,9 +1,12 @@
 using CYRINO.Contracts.Constants;
+using CYRINO.Contracts.Dtos.Account;
 using CYRINO.Contracts.Dtos.Calendar;
 using CYRINO.Contracts.Dtos.Charts;
 using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Executions;
 using CYRINO.Contracts.Dtos.Flex;
+using CYRINO.Contracts.Dtos.Heatmap;
+using CYRINO.Contracts.Dtos.MarketData;
 using CYRINO.Contracts.Dtos.News;
 using CYRINO.Contracts.Dtos.PropRules;
 using CYRINO.Contracts.Entities;
@@ -17,10 +20,13 @@ using CYRINO.Contracts.Interfaces.IRepositories;
 using CYRINO.Contracts.Requests.Calendar;
 using CYRINO.Contracts.Requests.Contracts;
 using CYRINO.Contracts.Requests.Flex;
+using CYRINO.Contracts.Requests.News;
 using CYRINO.Contracts.Requests.Orders;
 using CYRINO.Contracts.Requests.PriceAlerts;
 using CYRINO.Contracts.Requests.PropRules;
+using CYRINO.Domain.EarningsResultSources;
 using CYRINO.Domain.Managers;
+using CYRINO.Domain.NewsSources;
 using CYRINO.Repository.Repositories;
 using DrabeTia.Exceptions;
 using DrabeTia.Validation.Contracts;
@@ -125,6 +131,19 @@ public class ManagerTests
     private static BarDto Bar(DateTimeOffset time, double close) => new() { Time = time, Open = close, High = close, Low = close, Close = close, Volume = 100 };
 
     [Fact]
+    public async Task Nasdaq_earnings_results_keep_a_reported_eps_without_a_price_change_and_skip_rows_without_eps()
+    {
+        var (nasdaq, nasdaqFake) = Fake<INasdaqApiClient>.Create();
+        nasdaqFake.Answers[nameof(INasdaqApiClient.GetCalendarAsync)] = _ => Task.FromResult<IReadOnlyList<CalendarEventDto>>(
+            [new() { Symbol = "AAPL", EpsActual = 1.5m }, new() { Symbol = "MSFT", PriceChangePercent = 2 }]);
+        var source = new NasdaqEarningsResultSource(nasdaq, new FixedTime(Wednesday));
+
+        var results = await source.GetResultsAsync(new EarningsResultQueryDto { Date = DateOnly.FromDateTime(Wednesday.UtcDateTime).AddDays(-1) });
+
+        Assert.Equal("AAPL", Assert.Single(results).Symbol);
+    }
+
+    [Fact]
     public void A_news_alert_keyword_matches_a_fresh_headline_and_plays_the_news_sound_once()
     {
         var settings = new MemorySettingsRepository();
@@ -143,6 +162,22 @@ public class ManagerTests
     }
 
     [Fact]
+    public async Task An_IB_news_stream_dropped_by_the_connection_ends_with_the_error_not_cleanly()
+    {
+        var (ib, ibFake) = Fake<IIbkrApiClient>.Create();
+        static async IAsyncEnumerable<NewsHeadlineDto> Dropped()
+        {
+            await Task.Yield();
+            yield return await Task.FromException<NewsHeadlineDto>(new IOException("The connection to TWS / IB Gateway closed."));
+        }
+        ibFake.Answers[nameof(IIbkrApiClient.SubscribeNewsAsync)] = _ => Dropped();
+        var source = new IbkrNewsSource(ib, Fake<IMarketDataManager>.Create().Object);
+        var request = new SubscribeNewsRequest { Contract = Aapl, Providers = [new NewsProviderDto { SourceId = "ibkr", Code = "BRFG" }] };
+
+        await Assert.ThrowsAsync<IOException>(async () => await source.SubscribeHeadlinesAsync(request).ToListAsync());
+    }
+
+    [Fact]
     public void A_price_alert_fires_once_when_the_price_crosses_its_level()
     {
         var repository = new MemoryPriceAlertRepository();
@@ -157,6 +192,40 @@ public class ManagerTests
 
         Assert.Equal(105.2, fired.TriggerPrice);
         Assert.Equal(Wednesday, repository.Saved.Single().TriggeredAt);
+    }
+
+    [Fact]
+    public async Task A_heatmap_watch_left_early_gives_back_the_line_its_price_read_holds()
+    {
+        var (market, marketFake) = Fake<IMarketDataManager>.Create();
+        marketFake.Answers["get_MaxLines"] = _ => 100;
+        var reading = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var held = 0;
+        async IAsyncEnumerable<QuoteDto> Hold(CancellationToken token)
+        {
+            Interlocked.Increment(ref held);
+            try
+            {
+                reading.TrySetResult();
+                await Task.Delay(Timeout.Infinite, token);
+                yield break;
+            }
+            finally
+            {
+                Interlocked.Decrement(ref held);
+            }
+        }
+        marketFake.Answers[nameof(IMarketDataManager.SubscribeQuotesAsync)] = args => Hold((CancellationToken)args[1]!);
+        var heatmap = new HeatmapManager(Fake<IContractManager>.Create().Object, market, Fake<ISharesOutstandingManager>.Create().Object,
+            TimeProvider.System, NullLogger<HeatmapManager>.Instance);
+
+        await foreach (var update in heatmap.WatchAsync([new HeatmapStockDto { Contract = Aapl }], false))
+        {
+            await reading.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            break;
+        }
+
+        Assert.Equal(0, held);
     }
 
     [Fact]
@@ -181,6 +250,28 @@ public class ManagerTests
 
         Assert.Equal(1, journal.GetDayPerformance(journal.Today, "U1").FillCount);
         Assert.Equal(Wednesday, imports.GetStatus().LastTradeConfirmImport);
+    }
+
+    [Fact]
+    public async Task The_trade_journal_records_the_pnl_of_every_account_even_beyond_ten()
+    {
+        var accounts = Enumerable.Range(1, 11).Select(i => $"U{i}").ToList();
+        var (broker, brokerFake) = Fake<IBrokerClient>.Create();
+        brokerFake.Answers["get_Accounts"] = _ => accounts;
+        var (accountManager, accountFake) = Fake<IAccountManager>.Create();
+        static async IAsyncEnumerable<AccountPnlDto> OnePnl(CancellationToken token)
+        {
+            yield return new AccountPnlDto { DailyPnl = 5 };
+            await Task.Delay(Timeout.Infinite, token);
+        }
+        accountFake.Answers[nameof(IAccountManager.SubscribePnlAsync)] = args => OnePnl((CancellationToken)args[1]!);
+        var journal = new TradeJournalManager(broker, accountManager, new MemoryTradeJournalRepository(), new FixedTime(Wednesday),
+            NullLogger<TradeJournalManager>.Instance);
+
+        // Already stopped: each stream still hands over its first value before the recording ends.
+        await journal.RecordAsync(new CancellationToken(true));
+
+        Assert.All(accounts, x => Assert.Single(journal.GetPnlCurve(journal.Today, x)));
     }
 
     [Fact]
