@@ -31,7 +31,7 @@ namespace CYRINO.Contracts.Helpers
             DateTimeOffset toTime, double toPrice)
         {
             double change = toPrice - fromPrice;
-            var measure = new ChartRulerMeasureDto
+            return new ChartRulerMeasureDto
             {
                 Change = change,
                 Percent = fromPrice == 0
@@ -42,7 +42,6 @@ namespace CYRINO.Contracts.Helpers
                     - ChartDrawingHelpers.GetBarPosition(bars, fromTime, barLength)),
                 Elapsed = toTime - fromTime,
             };
-            return measure;
         }
 
         public static string GetLabel(

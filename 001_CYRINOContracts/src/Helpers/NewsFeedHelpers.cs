@@ -42,8 +42,7 @@ public static partial class NewsFeedHelpers
 	public static IReadOnlyList<NewsFeedDefinitionDto> GetBackgroundFeeds()
 	{
 		// The background loop only takes default-selected feeds that have at least one broad URL.
-		var feeds = new List<NewsFeedDefinitionDto>(FeedNewsConstants.Feeds.Where(x => x.SelectedByDefault && x.BroadUrls.Count > 0));
-		return feeds;
+		return new List<NewsFeedDefinitionDto>(FeedNewsConstants.Feeds.Where(x => x.SelectedByDefault && x.BroadUrls.Count > 0));
 	}
 
 	/// <summary>Normalizes symbol to feed form (upper case, dots and spaces as hyphens)</summary>

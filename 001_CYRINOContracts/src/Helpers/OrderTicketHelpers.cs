@@ -19,7 +19,7 @@ public static class OrderTicketHelpers
     {
         // Each value falls back to a fixed default rather than being clamped, so an out-of-range
         // 60% step becomes 0.5%, not 50%.
-        OrderTicketSettingsDto copy = new()
+        return new OrderTicketSettingsDto
         {
             DefaultSide = Enum.IsDefined(settings.DefaultSide) ? settings.DefaultSide : OrderAction.Buy,
             DefaultOrderType = IsDefaultOrderType(settings.DefaultOrderType) ? settings.DefaultOrderType : OrderType.Market,
@@ -32,8 +32,6 @@ public static class OrderTicketHelpers
             PointStepSmall = IsPointStep(settings.PointStepSmall) ? settings.PointStepSmall : 0.1m,
             PointStepLarge = IsPointStep(settings.PointStepLarge) ? settings.PointStepLarge : 1m
         };
-
-        return copy;
     }
 
     /// <summary>Whether <paramref name="type"/> can be used as a session default — market or limit.</summary>

@@ -13,8 +13,7 @@ public static class PropRuleHelpers
     {
         // With a 5% fraction on 100,000 capital and a day start of 102,000, the floor is 97,000;
         // the allowance scales with the capital, not with the day start balance.
-        var result = dayStartBalance - (rules.DailyLossFraction * capital);
-        return result;
+        return dayStartBalance - (rules.DailyLossFraction * capital);
     }
 
     /// <summary>
@@ -53,8 +52,7 @@ public static class PropRuleHelpers
     {
         // With a base of 105,000 and 10% of 100,000, the floor is 95,000, so the floor trails
         // upward with the base.
-        var result = maxLossBase - (rules.MaxLossFraction * capital);
-        return result;
+        return maxLossBase - (rules.MaxLossFraction * capital);
     }
 
     /// <summary>
@@ -242,7 +240,7 @@ public static class PropRuleHelpers
             .Where(x => phaseStart == null || x >= phaseStart)
             .ToList();
         var (best, total, share, required, bestMet) = GetBestDay(dailyPnl, rules.BestDayMode, rules.BestDayRatio);
-        var result = new PropProgressDto
+        return new PropProgressDto
         {
             ProfitTarget = target,
             Profit = profit,
@@ -257,8 +255,6 @@ public static class PropRuleHelpers
             IsBestDayMet = bestMet,
             LastTradeDay = days.Count == 0 ? null : days.Max(),
         };
-
-        return result;
     }
 
     /// The purchased capital across enabled accounts of a firm.

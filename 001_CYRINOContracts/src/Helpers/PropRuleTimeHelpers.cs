@@ -43,8 +43,7 @@ public static class PropRuleTimeHelpers
 
         // The offset is taken for the local time, so a day start in summer carries +2 hours and in
         // winter +1.
-        var result = new DateTimeOffset(local, zone.GetUtcOffset(local));
-        return result;
+        return new DateTimeOffset(local, zone.GetUtcOffset(local));
     }
 
     /// The start of the day following the moment's prop day.
@@ -64,13 +63,12 @@ public static class PropRuleTimeHelpers
             TimeSpan.FromHours(1),
             TimeZoneInfo.TransitionTime.CreateFloatingDateRule(new DateTime(1, 1, 1, 2, 0, 0), 3, 5, DayOfWeek.Sunday),
             TimeZoneInfo.TransitionTime.CreateFloatingDateRule(new DateTime(1, 1, 1, 3, 0, 0), 10, 5, DayOfWeek.Sunday));
-        var result = TimeZoneInfo.CreateCustomTimeZone(
+        return TimeZoneInfo.CreateCustomTimeZone(
             "Europe/Prague",
             TimeSpan.FromHours(1),
             "Central European Time",
             "Central European Standard Time",
             "Central European Summer Time",
             [summer]);
-        return result;
     }
 }

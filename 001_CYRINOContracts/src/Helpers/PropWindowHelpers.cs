@@ -17,7 +17,7 @@ public static class PropWindowHelpers
         // Releases without a resolvable time or a mapped currency are dropped. Duplicates on time,
         // country and name collapse to the first seen. Ordering by name breaks ties for a stable
         // result.
-        IReadOnlyList<PropRestrictedEventDto> events = [.. releases.Where(x => IsHighImpact(x.Country, x.Name))
+        return [.. releases.Where(x => IsHighImpact(x.Country, x.Name))
                 .Select(x => new
                 {
                     Release = x,
@@ -29,7 +29,6 @@ public static class PropWindowHelpers
                 .DistinctBy(x => (x.Time, x.Country, x.Name))
                 .OrderBy(x => x.Time)
                 .ThenBy(x => x.Name, StringComparer.Ordinal)];
-        return events;
     }
 
     /// <summary>Gets high impact membership; US releases follow the chart's default event set, others match the configured release name prefixes.</summary>
