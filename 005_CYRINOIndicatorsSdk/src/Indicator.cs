@@ -187,7 +187,7 @@ public abstract class Indicator
 
         // The default is clamped into range before being declared, so the inputs pane never shows
         // a default outside min and max.
-        var resolved = (int)Math.Clamp(defaultValue, min, max);
+        var resolved = Math.Clamp(defaultValue, min, max);
         // The int bounds are the "no limit" markers and are declared as null; the step is always
         // 1.
         Declare(new InputInfo(name, InputKind.Int, resolved, ToFloat(min), ToFloat(max), 1));
