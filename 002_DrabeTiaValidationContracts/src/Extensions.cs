@@ -10,9 +10,9 @@ namespace DrabeTia.Validation.Contracts
             // A combined or undefined value has no field of its own name, so lookup yields null
             // and the name is used.
             var fis = value.GetType().GetField(value.ToString());
-            var attribtue = fis?.GetCustomAttribute<DrabeTiaValidationMessageAttribute>();
+            var attribute = fis?.GetCustomAttribute<DrabeTiaValidationMessageAttribute>();
 
-            return attribtue?.Description ?? value.ToString();
+            return attribute?.Description ?? value.ToString();
         }
         public static string GetValidationMessage(this Enum value, params object[] args)
             =>  string.Format(GetValidationMessage(value), args);
