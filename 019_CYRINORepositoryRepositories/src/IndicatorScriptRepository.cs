@@ -161,7 +161,7 @@ namespace CYRINO.Repository.Repositories
 		public void Queue(string fileName)
 		{
 			if (fileName == null || IsScriptFile(Path.GetFileName(fileName)) == false) return;
-			using var ____ = _lock.EnterScope();
+			using var scope = _lock.EnterScope();
 			if (_disposed) return;
 			_pending.Add(Path.GetFileName(fileName));
 			// Created once and only re-armed afterwards; the period is infinite, so each arm fires

@@ -108,33 +108,33 @@ public class WshCalendarSource : ICalendarSource
             // The request filter is built from the tags of the selected event kinds
             // and is part of the in-memory key, so days fetched under a different
             // selection are never reused.
-            var clientIdFilter = CalendarHelpers.BuildEventFilter(query.Filter.GetRequestTags(types));
+            var wireFilter = CalendarHelpers.BuildEventFilter(query.Filter.GetRequestTags(types));
 
             // Held days older than the events TTL are dropped first.
-            foreach (var heldTime in _days.Keys.ToList())
+            foreach (var heldKey in _days.Keys.ToList())
             {
                 // A held day is dropped only once its age exceeds EventsTtl, so a day exactly
                 // EventsTtl old is still reused.
-                if (now - _days[heldTime].Item2 > CalendarConstants.EventsTtl)
+                if (now - _days[heldKey].Item2 > CalendarConstants.EventsTtl)
                 {
-                    _days.Remove(heldTime);
+                    _days.Remove(heldKey);
                 }
             }
 
-            var week = CalendarHelpers.GetToday(now);
+            var today = CalendarHelpers.GetToday(now);
 
             // Pruning runs at most once per value returned by GetToday, on the first request that
             // sees a new value; _prunedOn starts at default, so the first request always prunes.
-            if (_prunedOn != week)
+            if (_prunedOn != today)
             {
-                _prunedOn = week;
-                foreach (var evictedWeek in CalendarHelpers.GetCachePruneDays(week))
+                _prunedOn = today;
+                foreach (var evictedDay in CalendarHelpers.GetCachePruneDays(today))
                 {
                     // Keys are removed for every CalendarEventFilter value, because the cache key
                     // embeds the filter and any selection may have been saved on an evicted day.
                     foreach (var eventFilter in Enum.GetValues<CalendarEventFilter>())
                     {
-                        _cacheManager.Remove(CacheType.CalendarEvents, CalendarHelpers.GetCacheKey(Id, eventFilter.ToString(), evictedWeek));
+                        _cacheManager.Remove(CacheType.CalendarEvents, CalendarHelpers.GetCacheKey(Id, eventFilter.ToString(), evictedDay));
                     }
                 }
             }
@@ -146,11 +146,11 @@ public class WshCalendarSource : ICalendarSource
             {
                 // Refresh bypasses the in-memory days, but the refetched day still replaces the
                 // held entry and is saved again to the durable cache.
-                if (query.Refresh || !_days.TryGetValue((day, clientIdFilter), out var held))
+                if (query.Refresh || !_days.TryGetValue((day, wireFilter), out var held))
                 {
                     // Each day is requested alone with a limit of 100, so the limit applies per
                     // calendar day, not to the whole range.
-                    var json = await _ibkrApiClient.GetWshEventDataAsync(new WshEventQueryDto { Filter = clientIdFilter, StartDate = day, EndDate = day, TotalLimit = 100 }, cancellationToken);
+                    var json = await _ibkrApiClient.GetWshEventDataAsync(new WshEventQueryDto { Filter = wireFilter, StartDate = day, EndDate = day, TotalLimit = 100 }, cancellationToken);
 
                     var parsed = CalendarHelpers.ParseEvents(json, types, day);
 
@@ -166,7 +166,7 @@ public class WshCalendarSource : ICalendarSource
                     // The held key uses the wire filter, while the durable key below uses
                     // query.Filter.ToString(); GetCachedEvents reads by the latter, so both keys
                     // must stay in step with the same selection.
-                    _days[(day, clientIdFilter)] = held;
+                    _days[(day, wireFilter)] = held;
 
                     // A copy is saved as a List so GetCachedEvents can read it back as
                     // List<CalendarEventDto>.

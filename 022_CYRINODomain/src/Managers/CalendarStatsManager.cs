@@ -60,11 +60,11 @@ public class CalendarStatsManager : ICalendarStatsManager
             if (moment is { } t && t < _timeProvider.GetUtcNow() && !outside)
                 intraday = await _chartManager.GetBarsBetweenAsync(CalendarStatsHelpers.GetIntradayRequest(contract, t), cancellationToken);
 
-            var out0 = CalendarStatsHelpers.Build(contract.Symbol, release.Date, moment, daily, intraday, _timeProvider.GetUtcNow(), _zone);
+            var stats = CalendarStatsHelpers.Build(contract.Symbol, release.Date, moment, daily, intraday, _timeProvider.GetUtcNow(), _zone);
 
-            out0.IsOutsideHours = outside;
+            stats.IsOutsideHours = outside;
 
-            return out0;
+            return stats;
         }
         finally
         {

@@ -257,20 +257,20 @@ public class ChartDrawingManager : IChartDrawingManager
         {
             if (!_history.TryGetValue(instrumentId, out var h)) return false;
 
-            var to = undo
+            var stacks = undo
                 ? (from: h.Undo, to: h.Redo)
                 : (from: h.Redo, to: h.Undo);
 
             // An empty source stack leaves both stacks and the file untouched.
-            if (to.from.Count == 0) return false;
+            if (stacks.from.Count == 0) return false;
 
-            var step = to.from[^1];
+            var step = stacks.from[^1];
 
-            to.from.RemoveAt(to.from.Count - 1);
+            stacks.from.RemoveAt(stacks.from.Count - 1);
 
             ChartDrawingHistoryHelpers.Apply(Drawings, step, undo);
 
-            to.to.Add(step);
+            stacks.to.Add(step);
 
             _repository.Save(File);
         }

@@ -44,23 +44,23 @@ public class MarketDepthManager : IMarketDepthManager
         (ContractDto contract, bool smart) = request.Contract.GetDepthContract(request.PreferSmartDepth, _brokerClient.Capabilities);
         // The limit is read once so the refusal, the open and close log lines all report the same
         // maximum even if the broker limits change mid-stream.
-        int active = MaxSubscriptions;
+        int max = MaxSubscriptions;
         // The slot is claimed by incrementing first and checking after, so two concurrent callers
         // can never both take the last slot; a caller that overshoots gives its slot back before
         // refusing.
         int count = Interlocked.Increment(ref _active);
 
-        if (count > active)
+        if (count > max)
         {
             Interlocked.Decrement(ref _active);
 
             _logger.LogInformation(
                 "Depth of {Symbol} refused: all {Max} depth subscriptions in use",
                 contract.GetDisplayName(),
-                active);
+                max);
 
             throw new DrabeTiaBadRequestException(
-                ValidationCodes.MarketDepthValidationCodes.NoSubscriptionSlot.GetValidationMessage(active));
+                ValidationCodes.MarketDepthValidationCodes.NoSubscriptionSlot.GetValidationMessage(max));
         }
 
         _logger.LogInformation(
@@ -70,7 +70,7 @@ public class MarketDepthManager : IMarketDepthManager
             smart ? " (SMART depth)" : "",
             request.Rows,
             count,
-            active);
+            max);
 
         // Everything after the slot is claimed sits in this try, so the finally releases the slot
         // on normal end, cancellation, broker refusal or the consumer abandoning the enumeration.
@@ -90,7 +90,7 @@ public class MarketDepthManager : IMarketDepthManager
                     if (!await updates.MoveNextAsync())
                         break;
                 }
-                catch (BrokerRequestException ex) when (OrderBookHelpers.GetErrorMessage(ex, contract, active) is { } message)
+                catch (BrokerRequestException ex) when (OrderBookHelpers.GetErrorMessage(ex, contract, max) is { } message)
                 {
                     _logger.LogInformation(
                         "Depth of {Symbol} refused by the broker ({Kind}, {Code}): {Message}",
@@ -118,7 +118,7 @@ public class MarketDepthManager : IMarketDepthManager
                 "Depth closed: {Symbol}, depth subscriptions {Active}/{Max}",
                 contract.GetDisplayName(),
                 left,
-                active);
+                max);
         }
     }
 }

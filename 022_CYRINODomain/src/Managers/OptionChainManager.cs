@@ -59,7 +59,7 @@ public class OptionChainManager(IIbkrApiClient ibkrApiClient, IMarketDataManager
     {
         request.Validate();
         // Strikes are cached per request key; an empty result fails the predicate.
-        var stat = await cacheManager.GetOrFetchAsync(CacheType.OptionChains, OptionChainHelpers.GetStrikesCacheKey(request),
+        var cached = await cacheManager.GetOrFetchAsync(CacheType.OptionChains, OptionChainHelpers.GetStrikesCacheKey(request),
             OptionChainHelpers.GetCacheTtl(timeProvider.GetUtcNow()), async ct =>
             {
                 // The strikes come from searching option contracts for this expiry and trading
@@ -75,7 +75,7 @@ public class OptionChainManager(IIbkrApiClient ibkrApiClient, IMarketDataManager
                 }, ct);
                 return OptionChainHelpers.BuildStrikes(details.Select(x => x.Contract)).ToList();
             }, cancellationToken, x => x.Count > 0);
-        var strikes = stat.Value;
+        var strikes = cached.Value;
         if (strikes.Count == 0)
         {
             throw new DrabeTiaBadRequestException(OptionChainValidationCodes.NoStrikes.GetValidationMessage(request.Underlying.Symbol, request.Expiry));

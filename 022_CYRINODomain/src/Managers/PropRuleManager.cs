@@ -995,8 +995,8 @@ public class PropRuleManager : IPropRuleManager
         // The max-loss base draws on the highest recorded day start, the highest balance seen and
         // the configured highest known balance. A trailing floor therefore never falls because one
         // source is missing.
-        var snapshot = PropRuleHelpers.GetMaxLossBase(entity.InitialCapital, rules, PropRuleHelpers.GetHighestDayStart(state.DayStarts, today), state.MaxBalance, entity.HighestKnownBalance);
-        var floors = PropRuleHelpers.GetFloors(entity.InitialCapital, rules, baseline, snapshot, live?.IsLive == true ? live.Equity : null, entity.WarnLevels);
+        var maxLossBase = PropRuleHelpers.GetMaxLossBase(entity.InitialCapital, rules, PropRuleHelpers.GetHighestDayStart(state.DayStarts, today), state.MaxBalance, entity.HighestKnownBalance);
+        var floors = PropRuleHelpers.GetFloors(entity.InitialCapital, rules, baseline, maxLossBase, live?.IsLive == true ? live.Equity : null, entity.WarnLevels);
 
         return (floors, source);
     }

@@ -103,7 +103,7 @@ public class StartupTimingManager(TimeProvider timeProvider, ILogger<StartupTimi
     {
         List<StartupWidgetTimingDto> widgets;
         TimeSpan total;
-        TimeSpan? mainToProcess;
+        TimeSpan? processToMain;
 
         using (_lock.EnterScope())
         {
@@ -119,14 +119,14 @@ public class StartupTimingManager(TimeProvider timeProvider, ILogger<StartupTimi
             long now = timeProvider.GetTimestamp();
             // Without a Begin or Mark, total is zero.
             total = timeProvider.GetElapsedTime(_startedAt ?? now, now);
-            mainToProcess = _processToMain;
+            processToMain = _processToMain;
             widgets = [.. _widgets.Values];
         }
 
         logger.LogInformation("Startup widgets ({Count} built): {Widgets}",
             widgets.Sum(x => x.ViewModels), StartupTimingHelpers.FormatWidgets(widgets));
         logger.LogInformation("Startup finished in {TotalMs} ms ({MainMs} ms from Main)",
-            StartupTimingHelpers.Ms((total + (mainToProcess ?? TimeSpan.Zero)).TotalMilliseconds), StartupTimingHelpers.Ms(total.TotalMilliseconds));
+            StartupTimingHelpers.Ms((total + (processToMain ?? TimeSpan.Zero)).TotalMilliseconds), StartupTimingHelpers.Ms(total.TotalMilliseconds));
     }
 
     /// <summary>

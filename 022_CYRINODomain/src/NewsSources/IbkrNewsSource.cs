@@ -94,7 +94,7 @@ public class IbkrNewsSource : INewsSource
 
     public async IAsyncEnumerable<NewsHeadlineDto> SubscribeHeadlinesAsync(SubscribeNewsRequest request, [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
-        var marketData = Task.FromResult<ContractDto?>(request.Contract);
+        var contractTask = Task.FromResult<ContractDto?>(request.Contract);
 
         var providerSet = request.Providers.Select(x => x.Code).ToHashSet();
 
@@ -114,7 +114,7 @@ public class IbkrNewsSource : INewsSource
                 // dropped.
                 var startedAt = DateTime.UtcNow;
 
-                var contract = await marketData;
+                var contract = await contractTask;
                 if (contract is not null)
                 {
                     var stream = _ibkrApiClient.SubscribeNewsAsync(contract, null, feedsToken);
