@@ -11,7 +11,6 @@ using CYRINO.Contracts.Interfaces.IApiClients;
 using CYRINO.Contracts.Interfaces.IManagers;
 using CYRINO.Contracts.Interfaces.IRepositories;
 using Microsoft.Extensions.Logging;
-using R = CYRINO.Contracts.Constants.TradeJournalConstants;
 
 namespace CYRINO.Domain.Managers;
 
@@ -144,7 +143,7 @@ public class TradeJournalManager(
 
                 // A requested refresh still waits FillRefreshDelay before the next pull.
                 if (woken == refresh)
-                    await Task.Delay(R.FillRefreshDelay, timeProvider, cancellationToken);
+                    await Task.Delay(TradeJournalConstants.FillRefreshDelay, timeProvider, cancellationToken);
             }
         }
         catch (OperationCanceledException ex)
@@ -383,12 +382,12 @@ public class TradeJournalManager(
                 _pnlSavedAt = now;
             }
 
-            _pnlSamples.AddSample(account, now, value, R.PnlSampleInterval);
+            _pnlSamples.AddSample(account, now, value, TradeJournalConstants.PnlSampleInterval);
             _pnlDirty = true;
 
             // Saves happen at most once per PnlSaveInterval. Between saves, _pnlDirty marks
             // samples that only Flush or a rollover will persist.
-            if (now - _pnlSavedAt >= R.PnlSaveInterval)
+            if (now - _pnlSavedAt >= TradeJournalConstants.PnlSaveInterval)
             {
                 repository.SavePnlSamples(day, _pnlSamples);
                 _pnlSavedAt = now;
