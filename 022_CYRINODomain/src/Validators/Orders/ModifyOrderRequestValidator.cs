@@ -17,10 +17,10 @@ public class ModifyOrderRequestValidator : DrabeTiaValidatorBase<ModifyOrderRequ
 
 		// Every rule below dereferences Order, so they run only once Order is present and a null
 		// Order reports a single error.
-		When(x => x.Order != null, RuleSet);
+		When(x => x.Order != null, AddOrderRules);
 	}
 
-	private void RuleSet()
+	private void AddOrderRules()
 	{
 		RuleFor(x => x.Quantity)
 			.GreaterThan(0)
