@@ -68,7 +68,7 @@ namespace CYRINO.Repository.Repositories
 			// Only names in the top folder that pass IsScriptFile are read; files that vanish or
 			// fail to read between listing and reading drop out as null. Sorted case-insensitively
 			// by name.
-			scripts.AddRange(Directory.EnumerateFiles(_directory, "*.cs").Select(Path.GetFileName).Where(x => IsScriptFile(x)).Select(x => Get(x)).Where(x => x != null).Select(x => x).OrderBy(x => x.FileName, StringComparer.OrdinalIgnoreCase));
+			scripts.AddRange(Directory.EnumerateFiles(_directory, "*.cs").Select(Path.GetFileName).Where(x => IsScriptFile(x)).Select(x => Get(x)).Where(x => x != null).OrderBy(x => x.FileName, StringComparer.OrdinalIgnoreCase));
 			return scripts;
 		}
 

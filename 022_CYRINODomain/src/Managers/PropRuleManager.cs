@@ -1325,10 +1325,9 @@ public class PropRuleManager : IPropRuleManager
             {
                 // The contract stored with the details is the same one that was requested, so the
                 // instrument id matches the null placeholder.
-                var contractForCall = contract;
-                var details = await this.contractManager.GetDetailsAsync(contractForCall, cancellationToken).ConfigureAwait(false);
+                var details = await this.contractManager.GetDetailsAsync(contract, cancellationToken).ConfigureAwait(false);
 
-                this.ApplyDetails(contractForCall, details);
+                this.ApplyDetails(contract, details);
             }
             catch (Exception exception) when (exception is not OperationCanceledException)
             {
