@@ -22,41 +22,41 @@ public static class IbkrTradingHours
 		{
 			return null;
 		}
-		Dictionary<DateOnly, List<TradingSessionDto>> source = new Dictionary<DateOnly, List<TradingSessionDto>>();
+		Dictionary<DateOnly, List<TradingSessionDto>> days = new Dictionary<DateOnly, List<TradingSessionDto>>();
 		foreach (string item in hours.Split(';', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
 		{
-			int num = item.IndexOf(':');
-			if (num >= 0 && TryParseDate(item.Substring(0, num), out var date))
+			int colon = item.IndexOf(':');
+			if (colon >= 0 && TryParseDate(item.Substring(0, colon), out var date))
 			{
 				// The date gets an entry before the CLOSED check, so closed days stay in Days with
 				// an empty list.
-				if (!source.TryGetValue(date, out var value))
+				if (!days.TryGetValue(date, out var sessions))
 				{
-					source[date] = value = new List<TradingSessionDto>();
+					days[date] = sessions = new List<TradingSessionDto>();
 				}
-				string text = item.Substring(num + 1);
-				if (text.Equals("CLOSED", StringComparison.OrdinalIgnoreCase))
+				string times = item.Substring(colon + 1);
+				if (times.Equals("CLOSED", StringComparison.OrdinalIgnoreCase))
 				{
 					continue;
 				}
-				string[] array = text.Split(',', StringSplitOptions.TrimEntries);
-				foreach (string text2 in array)
+				string[] ranges = times.Split(',', StringSplitOptions.TrimEntries);
+				foreach (string range in ranges)
 				{
-					int num2 = text2.IndexOf('-');
+					int dash = range.IndexOf('-');
 					// A bound may carry its own date ("20240102:0930"); otherwise it takes the
 					// entry's date. Malformed ranges are skipped silently.
-					if (num2 >= 0 && TryParsePoint(text2.Substring(0, num2), date, out var result) && TryParsePoint(text2.Substring(num2 + 1), date, out var result2))
+					if (dash >= 0 && TryParsePoint(range.Substring(0, dash), date, out var start) && TryParsePoint(range.Substring(dash + 1), date, out var end))
 					{
 						// An end at or before the start is taken as the next day, e.g. 1700-0300
 						// becomes an 11-hour session and 0930-0930 a full 24 hours.
-						if (result2 <= result)
+						if (end <= start)
 						{
-							result2 = result2.AddDays(1.0);
+							end = end.AddDays(1.0);
 						}
-						value.Add(new TradingSessionDto
+						sessions.Add(new TradingSessionDto
 						{
-							Start = TimeOnly.FromDateTime(result),
-							Length = result2 - result
+							Start = TimeOnly.FromDateTime(start),
+							Length = end - start
 						});
 					}
 				}
@@ -64,30 +64,30 @@ public static class IbkrTradingHours
 		}
 		// Only dates with at least one session vote on the weekly pattern; if none remain there is
 		// no schedule.
-		List<KeyValuePair<DateOnly, List<TradingSessionDto>>> list = source.Where((KeyValuePair<DateOnly, List<TradingSessionDto>> x) => x.Value.Count > 0).ToList();
-		if (list.Count == 0)
+		List<KeyValuePair<DateOnly, List<TradingSessionDto>>> tradingDays = days.Where((KeyValuePair<DateOnly, List<TradingSessionDto>> x) => x.Value.Count > 0).ToList();
+		if (tradingDays.Count == 0)
 		{
 			return null;
 		}
 		// The most frequent session pattern wins; ties go to the pattern whose latest date is
 		// newest.
-		List<TradingSessionDto> value2 = list.GroupBy((KeyValuePair<DateOnly, List<TradingSessionDto>> x) => GetPatternKey(x.Value)).OrderByDescending((IGrouping<string, KeyValuePair<DateOnly, List<TradingSessionDto>>> x) => x.Count()).ThenByDescending((IGrouping<string, KeyValuePair<DateOnly, List<TradingSessionDto>>> x) => x.Max((KeyValuePair<DateOnly, List<TradingSessionDto>> y) => y.Key)).First().First()
+		List<TradingSessionDto> pattern = tradingDays.GroupBy((KeyValuePair<DateOnly, List<TradingSessionDto>> x) => GetPatternKey(x.Value)).OrderByDescending((IGrouping<string, KeyValuePair<DateOnly, List<TradingSessionDto>>> x) => x.Count()).ThenByDescending((IGrouping<string, KeyValuePair<DateOnly, List<TradingSessionDto>>> x) => x.Max((KeyValuePair<DateOnly, List<TradingSessionDto>> y) => y.Key)).First().First()
 			.Value;
-		Dictionary<DayOfWeek, IReadOnlyList<TradingSessionDto>> dictionary = new Dictionary<DayOfWeek, IReadOnlyList<TradingSessionDto>>();
+		Dictionary<DayOfWeek, IReadOnlyList<TradingSessionDto>> week = new Dictionary<DayOfWeek, IReadOnlyList<TradingSessionDto>>();
 		foreach (DayOfWeek day in Enum.GetValues<DayOfWeek>())
 		{
 			// Weekdays always get the pattern; Saturday and Sunday only when some trading date in
 			// the input falls on them.
-			if ((day != DayOfWeek.Sunday && day != DayOfWeek.Saturday) || list.Any((KeyValuePair<DateOnly, List<TradingSessionDto>> x) => x.Key.DayOfWeek == day))
+			if ((day != DayOfWeek.Sunday && day != DayOfWeek.Saturday) || tradingDays.Any((KeyValuePair<DateOnly, List<TradingSessionDto>> x) => x.Key.DayOfWeek == day))
 			{
-				dictionary[day] = value2;
+				week[day] = pattern;
 			}
 		}
 		return new TradingScheduleDto
 		{
 			Zone = zone,
-			Days = source.ToDictionary((KeyValuePair<DateOnly, List<TradingSessionDto>> x) => x.Key, (KeyValuePair<DateOnly, List<TradingSessionDto>> x) => (IReadOnlyList<TradingSessionDto>)x.Value),
-			Week = dictionary
+			Days = days.ToDictionary((KeyValuePair<DateOnly, List<TradingSessionDto>> x) => x.Key, (KeyValuePair<DateOnly, List<TradingSessionDto>> x) => (IReadOnlyList<TradingSessionDto>)x.Value),
+			Week = week
 		};
 	}
 
@@ -107,24 +107,24 @@ public static class IbkrTradingHours
 	private static bool TryParsePoint(string text, DateOnly entryDate, out DateTime point)
 	{
 		point = default(DateTime);
-		int num = text.IndexOf(':');
-		DateOnly result = entryDate;
-		if (num >= 0 && !TryParseDate(text.Substring(0, num), out result))
+		int colon = text.IndexOf(':');
+		DateOnly date = entryDate;
+		if (colon >= 0 && !TryParseDate(text.Substring(0, colon), out date))
 		{
 			return false;
 		}
-		string text2 = (num >= 0 ? text.Substring(num + 1) : text).Trim();
+		string clock = (colon >= 0 ? text.Substring(colon + 1) : text).Trim();
 		// "2400" is not valid for HHmm, so it is mapped to midnight of the next day.
-		if (text2 == "2400")
+		if (clock == "2400")
 		{
-			point = result.AddDays(1).ToDateTime(TimeOnly.MinValue);
+			point = date.AddDays(1).ToDateTime(TimeOnly.MinValue);
 			return true;
 		}
-		if (!TimeOnly.TryParseExact(text2, "HHmm", CultureInfo.InvariantCulture, DateTimeStyles.None, out var result2))
+		if (!TimeOnly.TryParseExact(clock, "HHmm", CultureInfo.InvariantCulture, DateTimeStyles.None, out var time))
 		{
 			return false;
 		}
-		point = result.ToDateTime(result2);
+		point = date.ToDateTime(time);
 		return true;
 	}
 }
