@@ -137,14 +137,14 @@ public sealed class FeedClient(
             while (length < buffer.Length && (read = await stream.ReadAsync(buffer.AsMemory(length), cancellationToken)) > 0)
                 length += read;
 
-            string? chartset = response.Content.Headers.ContentType?.CharSet;
+            string? charset = response.Content.Headers.ContentType?.CharSet;
             Encoding encoding = Encoding.UTF8;
             try {
-                if (!string.IsNullOrEmpty(chartset))
-                    encoding = Encoding.GetEncoding(chartset.Trim('"'));
+                if (!string.IsNullOrEmpty(charset))
+                    encoding = Encoding.GetEncoding(charset.Trim('"'));
             }
             catch (ArgumentException ex) {
-                logger?.LogDebug(ex, "{Url}: unknown charset {Charset}, read as UTF-8", url, chartset);
+                logger?.LogDebug(ex, "{Url}: unknown charset {Charset}, read as UTF-8", url, charset);
             }
 
             return encoding.GetString(buffer, 0, length);

@@ -102,7 +102,7 @@ public static class SecJsonParser
         using var document = JsonDocument.Parse(json);
         if (!document.RootElement.TryGetProperty("filings", out var filings)
             || !filings.TryGetProperty("recent", out var recent)
-            || !TryGetArray(recent, "form", out var forms_)
+            || !TryGetArray(recent, "form", out var recentForms)
             || !TryGetArray(recent, "accessionNumber", out var accessions)
             || !TryGetArray(recent, "filingDate", out var dates)
             || !TryGetArray(recent, "primaryDocument", out var documents)
@@ -114,10 +114,10 @@ public static class SecJsonParser
         SecFilingRef? latest = null;
         // Arrays are walked only up to the shortest length so a ragged index never indexes past
         // any array's end.
-        var count = new[] { forms_, accessions, dates, documents, inlineFlags }.Min(x => x.GetArrayLength());
+        var count = new[] { recentForms, accessions, dates, documents, inlineFlags }.Min(x => x.GetArrayLength());
         for (var i = 0; i < count; i++)
         {
-            var form = forms_[i].GetString() ?? string.Empty;
+            var form = recentForms[i].GetString() ?? string.Empty;
             // Only inline filings (flag exactly 1) with a parseable date and a non-empty .htm
             // primary document and accession are candidates.
             if (!forms.Contains(form) || !inlineFlags[i].TryGetInt32(out var flag) || flag != 1

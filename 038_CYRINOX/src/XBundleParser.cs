@@ -18,13 +18,13 @@ public static partial class XBundleParser
         var abs = new Uri(new Uri(fileUrl), ".");
         // Chunk paths starting with "assets/" are relative to the site root, so when the script
         // itself sits under /assets/ they resolve one level up to avoid a doubled assets segment.
-        var base1 = abs.AbsolutePath.EndsWith("/assets/", StringComparison.Ordinal) ? new Uri(abs, "..") : abs;
+        var adjustedBase = abs.AbsolutePath.EndsWith("/assets/", StringComparison.Ordinal) ? new Uri(abs, "..") : abs;
         var found = new List<string>();
         foreach (Match match in ChunkRegex().Matches(js))
         {
             var raw = match.Groups[1].Value;
             // "./" paths are relative to the script's own folder, so they skip the adjusted base.
-            var resolved = raw.StartsWith("./", StringComparison.Ordinal) ? new Uri(abs, raw[2..]) : new Uri(base1, raw);
+            var resolved = raw.StartsWith("./", StringComparison.Ordinal) ? new Uri(abs, raw[2..]) : new Uri(adjustedBase, raw);
             // First-seen order is kept while duplicates are skipped.
             if (!found.Contains(resolved.AbsoluteUri)) found.Add(resolved.AbsoluteUri);
         }

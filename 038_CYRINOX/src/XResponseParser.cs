@@ -389,10 +389,10 @@ public static partial class XResponseParser
 		var displayText = text;
 		if ( displayText is null )
 		{
-			var details_fullText = Text( details, "full_text" );
-			if ( details_fullText is not null )
+			var detailsFullText = Text( details, "full_text" );
+			if ( detailsFullText is not null )
 			{
-				displayText = CutToDisplayRange( details_fullText, Child( details, "display_text_range" ) );
+				displayText = CutToDisplayRange( detailsFullText, Child( details, "display_text_range" ) );
 			}
 		}
 		displayText ??= Text( result, "full_text" ) ?? string.Empty;
@@ -609,10 +609,10 @@ public static partial class XResponseParser
 			}
 			else
 			{
-				var extensions = Child( Child( error, "extensions" ), "code" );
-				if ( extensions.ValueKind == JsonValueKind.Number )
+				var extensionCode = Child( Child( error, "extensions" ), "code" );
+				if ( extensionCode.ValueKind == JsonValueKind.Number )
 				{
-					code = extensions.TryGetInt32( out var number ) ? number : null;
+					code = extensionCode.TryGetInt32( out var number ) ? number : null;
 				}
 			}
 			// A missing message becomes empty, so every error keeps its entry.

@@ -47,13 +47,13 @@ public sealed partial class CtraderApiClient
                 historical: true,
                 cancellationToken);
 
-            var page2 = CtraderHistory.DecodeTicks(response.TickData.Select(x => (x.Timestamp, x.Tick)));
+            var pageTicks = CtraderHistory.DecodeTicks(response.TickData.Select(x => (x.Timestamp, x.Tick)));
 
             // Each page is older than everything held so far, so it goes in front and the list
             // stays in time order.
-            ticks.InsertRange(0, page2);
+            ticks.InsertRange(0, pageTicks);
 
-            if (!response.HasMore || page2.Count == 0)
+            if (!response.HasMore || pageTicks.Count == 0)
             {
                 break;
             }
@@ -61,7 +61,7 @@ public sealed partial class CtraderApiClient
             // The next page ends one millisecond before the earliest tick held. If ticks fall at
             // 10:00:00.500 and later, the next request ends at 10:00:00.499. No tick is asked
             // twice, and any tick sharing that millisecond is never asked for.
-            to = page2[0].Time.AddMilliseconds(-1);
+            to = pageTicks[0].Time.AddMilliseconds(-1);
         }
 
         return ticks;

@@ -23,11 +23,11 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         // An empty normalized symbol skips the name check and the name search.
         string key = CtraderSymbols.Normalize(contract.Symbol);
 
-        long? code = CtraderSymbols.GetSymbolId(contract, session.ServerKey);
+        long? storedId = CtraderSymbols.GetSymbolId(contract, session.ServerKey);
         // A stored id is used only if this account has it and, when a symbol is given, its name
         // still matches, so an id kept for another server or account is not trusted on its own.
-        if (code is not null && session.Symbols.TryGetValue(code.Value, out ProtoOALightSymbol found) &&
-            (key.Length == 0 || CtraderSymbols.Normalize(found.SymbolName) == key)) return code;
+        if (storedId is not null && session.Symbols.TryGetValue(storedId.Value, out ProtoOALightSymbol found) &&
+            (key.Length == 0 || CtraderSymbols.Normalize(found.SymbolName) == key)) return storedId;
 
         if (key.Length == 0) return null;
 
