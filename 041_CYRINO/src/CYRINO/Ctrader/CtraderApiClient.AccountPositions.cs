@@ -183,7 +183,7 @@ public sealed partial class CtraderApiClient
             await session.Connection.RequestAsync<ProtoOAv1PnLChangeSubscribeRes>(
                     new ProtoOAv1PnLChangeSubscribeReq { CtidTraderAccountId = session.AccountId }, historical: false, cancellationToken);
         }
-        catch (CtraderRequestException e) when (e.Code == "ALREADY_SUBSCRIBED")
+        catch (CtraderRequestException e) when (e.Code == CtraderErrors.AlreadySubscribed)
         {
         }
         catch (Exception e) when (e is CtraderRequestException or TimeoutException)
@@ -232,7 +232,7 @@ public sealed partial class CtraderApiClient
                 {
                     answer = await GetPositionPnlAsync(session, cancellationToken);
                 }
-                catch (CtraderRequestException e) when (e.Code == "BLOCKED_PAYLOAD_TYPE")
+                catch (CtraderRequestException e) when (e.Code == CtraderErrors.BlockedPayloadType)
                 {
                     // A lasting refusal: the account P&L comes only from the P&L stream from here on
                     _logger.LogWarning("cTrader account P&L no longer read ({Refusal})", e.Message);

@@ -148,7 +148,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                     request.SymbolId.Add(symbolId);
                     await session.Connection.RequestAsync<ProtoOASubscribeSpotsRes>(request, historical: false, cancellationToken);
                 }
-                catch (CtraderRequestException ex) when (ex.Code == "ALREADY_SUBSCRIBED") { }
+                catch (CtraderRequestException ex) when (ex.Code == CtraderErrors.AlreadySubscribed) { }
                 catch
                 {
                     // Any other failure removes the line so the next caller retries the
@@ -269,7 +269,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                     request.SymbolId.Add(symbolId);
                     await session.Connection.RequestAsync<ProtoOASubscribeDepthQuotesRes>(request, historical: false, cancellationToken);
                 }
-                catch (CtraderRequestException ex) when (ex.Code == "ALREADY_SUBSCRIBED") { }
+                catch (CtraderRequestException ex) when (ex.Code == CtraderErrors.AlreadySubscribed) { }
                 catch
                 {
                     lock (session.Spots) session.Depths.Remove(symbolId);
@@ -466,7 +466,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                         Period = period
                     }, historical: false, cancellationToken);
                 }
-                catch (CtraderRequestException ex) when (ex.Code == "ALREADY_SUBSCRIBED") { }
+                catch (CtraderRequestException ex) when (ex.Code == CtraderErrors.AlreadySubscribed) { }
                 catch
                 {
                     lock (session.Spots) session.LiveBars.Remove((symbolId, period));

@@ -57,7 +57,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         _logger = logger;
         // Two separate budgets: 45 general requests and 4 historical requests per second, each on
         // the given clock so tests can drive time.
-        _general = new RequestThrottle(45,
+        _general = new RequestThrottle(CtraderBroker.Limits.MaxMessagesPerSecond,
             TimeSpan.FromSeconds(1), time, logger, "cTrader requests");
         _historical = new RequestThrottle(4,
             TimeSpan.FromSeconds(1), time, logger, "cTrader historical");
@@ -692,7 +692,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
                 Broker = BrokerKind.CTrader,
                 InstrumentKey = CtraderSymbols.GetInstrumentKey(session.ServerKey, symbolId),
                 Symbol = symbolId.ToString(CultureInfo.InvariantCulture),
-                SecurityType = "CFD",
+                SecurityType = CtraderSymbols.Cfd,
                 Exchange = session.BrokerName,
             };
         }
