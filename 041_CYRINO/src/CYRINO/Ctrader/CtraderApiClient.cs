@@ -220,7 +220,7 @@ public sealed partial class CtraderApiClient : ICtraderApiClient
         string account = request.AccountId.GetId();
         // Money values arrive as integers scaled by 10^MoneyDigits; with no digits given, 2 is
         // assumed, so a balance of 123456 reads as 1234.56.
-        uint moneyDigits = (uint)(trader.HasMoneyDigits ? trader.MoneyDigits : 2);
+        uint moneyDigits = trader.HasMoneyDigits ? trader.MoneyDigits : 2;
         string brokerName = trader.HasBrokerName ? trader.BrokerName : string.Empty;
 
         CtraderSession session = new()
