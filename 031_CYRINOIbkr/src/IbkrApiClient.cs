@@ -791,7 +791,7 @@ public class IbkrApiClient : IIbkrApiClient
                     Port = endpoint.Port,
                     ClientId = clientId,
                     ConnectTimeout = ConnectionConstants.ConnectTimeout,
-                    MaxServerVersion = 178
+                    MaxServerVersion = IbkrClient.OrderProtocolVersion
                 }, cancellationToken);
             }
             catch (Exception ex)
