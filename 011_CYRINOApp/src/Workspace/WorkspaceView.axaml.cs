@@ -396,7 +396,7 @@ public partial class WorkspaceView : UserControl
 
         // Staggers new windows. The first is offset 40, the second 80, and the fallback position
         // moves twice that from the owner.
-        var offset = (int)(40 * (cascade + 1));
+        var offset = 40 * (cascade + 1);
 
         window.Placement.Restore(new WindowPlacementDto
         {
