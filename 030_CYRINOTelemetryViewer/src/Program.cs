@@ -10,7 +10,7 @@ namespace CYRINO.TelemetryViewer
     /// <summary>
     /// Bootstraps the Avalonia desktop application.
     /// The viewer is a pure observer
-    /// polling telemetry .json files written by OTHER processes.
+    /// polling telemetry .jsonl files written by OTHER processes.
     /// </summary>
     public static class Program
     {
@@ -21,7 +21,7 @@ namespace CYRINO.TelemetryViewer
 
 
     /// <summary>
-    /// Incremental reader for one telemetry .json file.
+    /// Incremental reader for one telemetry .jsonl file.
     ///
     /// We remember the byte offset after the last complete line we consumed; a poll
     /// reads only the bytes between that offset and the end of the file.
