@@ -201,7 +201,7 @@ public class HeatmapMap : Control
         var change = tile.ChangePercent;
         context.DrawRectangle(tile.HasQuote ? GetChangeBrush(change.GetValueOrDefault()) : NoQuoteBrush, null, r);
 
-        // T-01: the ticker is the readout now — size it for width and height alike, never uniformly,
+        // The ticker is the readout now — size it for width and height alike, never uniformly,
         // so a long name on a wide-short tile (NVDA on half a retangle) stays small enough to show.
         var size = Math.Min(MaxSymbolSize, Math.Min(r.Width / (tile.Symbol.Length * 0.68 + 0.6), r.Height / 2.6));
         if (size < MinSymbolSize)
@@ -238,7 +238,7 @@ public class HeatmapMap : Control
             Text(string.IsNullOrEmpty(stock.LongName) ? tile.Symbol : tile.Symbol + " · " + stock.LongName,
                 13, TextBrush, true),
             Text(stock.Sector, 11, HeaderTextBrush, false),
-            // FE-07: a flat day says so, with the prior close it came from; never an invented percentage.
+            // A flat day says so, with the prior close it came from; never an invented percentage.
             Text(tile.HasQuote
                     ? tile.Last is not null
                         ? $"Last {tile.Last.Price()}   {tile.ChangePercent.SignedPercent()}   (close {tile.Close.Price()})"
@@ -373,7 +373,7 @@ public class HeatmapMap : Control
         return formatted;
     }
 
-    // ----- drag (T-03) and click (T-05) -----
+    // ----- drag and click -----
 
     protected override void OnPointerMoved(PointerEventArgs e)
     {
