@@ -955,10 +955,10 @@ public partial class NewsViewModel : ConnectedViewModelBase, ILinkable, IWidgetS
 
             // Only selected providers with a broad tape feed this mode; the rest are named in the
             // info text.
-            var tapes2 = providers.Where(x => withTape.Contains(NewsHelpers.GetProviderKey(x))).ToList();
-            var without = providers.Where(x => !tapes2.Contains(x)).Select(x => x.Code).ToList();
+            var selectedWithTape = providers.Where(x => withTape.Contains(NewsHelpers.GetProviderKey(x))).ToList();
+            var without = providers.Where(x => !selectedWithTape.Contains(x)).Select(x => x.Code).ToList();
             var with = Providers.Where(x => x.IsSourceOn && x.HasBroadTape == true).Select(x => x.Label).ToList();
-            if (tapes2.Count == 0)
+            if (selectedWithTape.Count == 0)
             {
                 InfoText = with.Count == 0
                     ? "No provider has a broad feed; use Linked mode."
@@ -966,14 +966,14 @@ public partial class NewsViewModel : ConnectedViewModelBase, ILinkable, IWidgetS
                 return;
             }
 
-            _feedProviders = tapes2;
+            _feedProviders = selectedWithTape;
             var info = without.Count > 0 ? "No broad feed: " + string.Join(", ", without) + "." : null;
-            if (await LoadHistoryAsync(new GetNewsHeadlinesRequest { Providers = tapes2 }, null, feed))
+            if (await LoadHistoryAsync(new GetNewsHeadlinesRequest { Providers = selectedWithTape }, null, feed))
             {
                 // ??= keeps a message set while loading history from being replaced by the
                 // missing-tape note.
                 InfoText ??= info;
-                StartLive(new SubscribeNewsRequest { Providers = tapes2 }, feed);
+                StartLive(new SubscribeNewsRequest { Providers = selectedWithTape }, feed);
             }
         }
         catch (OperationCanceledException operation)
