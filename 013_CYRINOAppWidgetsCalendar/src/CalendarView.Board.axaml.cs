@@ -11,13 +11,13 @@ namespace CYRINO.App.Widgets.Calendar;
 
 public partial class CalendarView
 {
-    private partial class XamlClosure_1
+    private partial class BoardDayTemplate
     {
         /// <summary>
         /// Builds one day cell on the board. Bindings resolve against the day's view model through
         /// the inherited DataContext, so this needs no direct reference to it.
         /// </summary>
-        public static object Build_13(IServiceProvider d)
+        public static object BuildBoardDay(IServiceProvider d)
         {
             var dayBorder = new Border();
             dayBorder.Classes.Add("boardDay");
@@ -95,14 +95,14 @@ public partial class CalendarView
 
             var sessions = new ItemsControl();
             sessions.Bind(ItemsControl.ItemsSourceProperty, new Binding("Sessions"));
-            // Each session is built by Build_14 with the same service provider; the template's own
+            // Each session is built by BuildBoardSession with the same service provider; the template's own
             // arguments are ignored.
-            sessions.ItemTemplate = new FuncDataTemplate<EarningsBoardSessionViewModel>((_, _) => (Control)Build_14(d));
+            sessions.ItemTemplate = new FuncDataTemplate<EarningsBoardSessionViewModel>((_, _) => (Control)BuildBoardSession(d));
             content.Children.Add(sessions);
 
             return dayBorder;
         }
 
-        private static object Build_14(IServiceProvider d) => ((CalendarView)d).BuildSessionGroup();
+        private static object BuildBoardSession(IServiceProvider d) => ((CalendarView)d).BuildSessionGroup();
     }
 }

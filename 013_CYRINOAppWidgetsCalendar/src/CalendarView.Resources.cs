@@ -55,7 +55,7 @@ public partial class CalendarView : IServiceProvider
         panel.Children.Add(title);
         var days = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<EarningsBoardDayViewModel>((_, _) => (Control)XamlClosure_1.Build_13(this)),
+            ItemTemplate = new FuncDataTemplate<EarningsBoardDayViewModel>((_, _) => (Control)BoardDayTemplate.BuildBoardDay(this)),
         };
         days.ItemsPanel = new FuncTemplate<Panel?>(() =>
         {
