@@ -23,7 +23,7 @@ public partial class CalendarView
             dayBorder.Classes.Add("boardDay");
             dayBorder.BindClass("today", new Binding("IsToday"), null);
             dayBorder.BindClass("past", new Binding("IsPast"), null);
-            // The "!" negates IsInMonth in the binding, so the outside style applies to every day
+            // The "!" negates IsInRange in the binding, so the outside style applies to every day
             // not in the month.
             dayBorder.BindClass("outside", new Binding("!IsInRange"), null);
 
@@ -88,8 +88,8 @@ public partial class CalendarView
             noReports.FontSize = 11;
             noReports.Margin = new Thickness(1.0, 4.0, 0.0, 0.0);
             noReports.Text = "No reports";
-            // HasNoReports and the Sessions list are bound separately, so the view model must keep
-            // HasNoReports true only when Sessions is empty, or both could show at once.
+            // IsEmpty and the Sessions list are bound separately, so the view model must keep
+            // IsEmpty true only when Sessions is empty, or both could show at once.
             noReports.Bind(Visual.IsVisibleProperty, new Binding("IsEmpty"));
             content.Children.Add(noReports);
 
