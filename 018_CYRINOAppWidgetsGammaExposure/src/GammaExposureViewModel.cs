@@ -15,8 +15,6 @@ using CYRINO.Contracts.Interfaces.IManagers;
 using CYRINO.Contracts.Requests.GammaExposure;
 using Microsoft.Extensions.Logging;
 
-using ViewReady = CYRINO.App.ViewModels.ConnectedViewModelBase;
-
 namespace CYRINO.App.Widgets.GammaExposure;
 
 //	ViewModel for the gamma exposure (GEX) widget.  Given the underlying — a stock or an index,
@@ -29,7 +27,7 @@ namespace CYRINO.App.Widgets.GammaExposure;
 ///	Connected vm.  Owns the underlying link, the expiration list the server gives for the
 ///	underlying, the refresh interval and the rolling exposure readout.
 /// </summary>
-public partial class GammaExposureViewModel : ViewReady, ILinkable, ITickerTitled, IWidgetState
+public partial class GammaExposureViewModel : ConnectedViewModelBase, ILinkable, ITickerTitled, IWidgetState
 {
 	private readonly IGammaExposureManager	_gammaExposureManager;
 	private readonly IOptionChainManager	_optionChainManager;
