@@ -443,9 +443,9 @@ public partial class NewsTabViewModel : OverviewTabViewModel
       row.RefreshTime();
     }
 
-    if (SelectedRow is { } row2)
+    if (SelectedRow is { } selected)
     {
-      ArticleMeta = FormatMeta(row2);
+      ArticleMeta = FormatMeta(selected);
     }
   }
 
