@@ -267,7 +267,7 @@ public partial class FinancialsTabViewModel : OverviewTabViewModel
 
 	private static string GetStatusText(FinancialsDto financials, ContractDto contract)
 	{
-		// The Read branch yields null so the status line is hidden when the statements show.
+		// The Available branch yields null so the status line is hidden when the statements show.
 		return financials.Status switch
 		{
 			FinancialsStatus.Available => null!,
