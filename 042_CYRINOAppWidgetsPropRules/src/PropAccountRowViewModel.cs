@@ -96,8 +96,7 @@ public partial class PropAccountRowViewModel : ObservableObject
         // The bar is capped at 100 once the loss allowance is exceeded: a UsedFraction of 1.3
         // still draws 100, while the text below shows the uncapped figure of 130%. No floors reads
         // as 0.
-        var used = (double)Math.Min(1m, floors?.UsedFraction ?? 0m) * 100d;
-        UsedPercent = used;
+        UsedPercent = (double)Math.Min(1m, floors?.UsedFraction ?? 0m) * 100d;
         // The text keys on Headroom rather than UsedFraction, so a missing headroom shows a dash
         // even though the bar above still takes whatever fraction is present.
         UsedText = floors?.Headroom is null
