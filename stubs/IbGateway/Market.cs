@@ -234,7 +234,7 @@ internal sealed class Market
     {
         var parts = text.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length != 2 || !int.TryParse(parts[0], CultureInfo.InvariantCulture, out var n) || n <= 0) return null;
-        double? unit = parts[1].ToUpperInvariant() switch { "S" => 1, "D" => 86400, "W" => 7 * 86400, "M" => 30 * 86400, "Y" => 365 * 86400, _ => null };
+        double? unit = parts[1].ToUpperInvariant() switch { "S" => 1, "D" => 86400, "W" => 7 * 86400, "M" => 30 * 86400, "Y" => Year, _ => null };
         return unit * n;
     }
 
