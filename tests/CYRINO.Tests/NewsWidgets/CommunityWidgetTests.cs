@@ -13,7 +13,7 @@ namespace CYRINO.Tests.NewsWidgets;
 [Collection(nameof(NewsWidgetsCollection))]
 public class CommunityWidgetTests(WebServicesFixture services)
 {
-    /// <summary>The app-account sign-in lives in the program (011); here it hands out a session the stand-in issued.</summary>
+    /// <summary>The app-account sign-in lives in the program; here it hands out a session the stand-in issued.</summary>
     [Fact]
     public Task A_signed_in_member_creates_a_community_and_chats_in_it() => NewsDesk.OnUiThread(async () =>
     {
