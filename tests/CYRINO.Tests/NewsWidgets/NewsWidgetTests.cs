@@ -56,14 +56,7 @@ public class NewsWidgetTests(WebServicesFixture services)
     public async Task An_X_post_opens_with_its_text()
     {
         Assert.NotNull(services.BaseUrl);
-        var desk = new NewsDesk();
-        var client = new XApiClient(XApiClient.CreateHttpClient(), TimeProvider.System);
-        var accounts = new XAccountManager(desk.Repository, client, TimeProvider.System, NullLogger<XAccountManager>.Instance);
-        await accounts.ConnectAsync(new ConnectXRequest { AuthToken = "0123456789abcdef0123456789abcdef01234567" });
-        await accounts.AddAccountAsync(new AddXAccountRequest { Handle = "chartguy" });
-        var archive = new NewsArchiveManager(new NewsArchiveRepository(Directory.CreateTempSubdirectory().FullName), desk.Settings,
-            TimeProvider.System, NullLogger<NewsArchiveManager>.Instance);
-        var poller = new XTimelinePoller(client, accounts, archive, desk.Messages, desk.Settings, TimeProvider.System, NullLogger<XTimelinePoller>.Instance);
+        var (accounts, poller, archive) = await FollowChartguyAsync(TimeProvider.System);
         var news = new NewsManager([new XNewsSource(accounts, poller, NullLogger<XNewsSource>.Instance)], archive,
             TimeProvider.System, NullLogger<NewsManager>.Instance);
 
@@ -78,14 +71,7 @@ public class NewsWidgetTests(WebServicesFixture services)
     public async Task Removing_a_watched_X_account_ends_its_stream()
     {
         Assert.NotNull(services.BaseUrl);
-        var desk = new NewsDesk();
-        var client = new XApiClient(XApiClient.CreateHttpClient(), TimeProvider.System);
-        var accounts = new XAccountManager(desk.Repository, client, TimeProvider.System, NullLogger<XAccountManager>.Instance);
-        await accounts.ConnectAsync(new ConnectXRequest { AuthToken = "0123456789abcdef0123456789abcdef01234567" });
-        await accounts.AddAccountAsync(new AddXAccountRequest { Handle = "chartguy" });
-        var archive = new NewsArchiveManager(new NewsArchiveRepository(Directory.CreateTempSubdirectory().FullName), desk.Settings,
-            TimeProvider.System, NullLogger<NewsArchiveManager>.Instance);
-        var poller = new XTimelinePoller(client, accounts, archive, desk.Messages, desk.Settings, new QuickTime(), NullLogger<XTimelinePoller>.Instance);
+        var (accounts, poller, _) = await FollowChartguyAsync(new QuickTime());
 
         // A stream left open after the removal runs into this token and throws.
         using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(20));
@@ -93,6 +79,19 @@ public class NewsWidgetTests(WebServicesFixture services)
         Assert.True(await posts.MoveNextAsync());
         accounts.RemoveAccount("chartguy");
         while (await posts.MoveNextAsync()) { }
+    }
+
+    /// <summary>X connected on the web stand-in, following @chartguy, with a poller on <paramref name="time"/>.</summary>
+    private static async Task<(XAccountManager, XTimelinePoller, NewsArchiveManager)> FollowChartguyAsync(TimeProvider time)
+    {
+        var desk = new NewsDesk();
+        var client = new XApiClient(XApiClient.CreateHttpClient(), TimeProvider.System);
+        var accounts = new XAccountManager(desk.Repository, client, TimeProvider.System, NullLogger<XAccountManager>.Instance);
+        await accounts.ConnectAsync(new ConnectXRequest { AuthToken = "0123456789abcdef0123456789abcdef01234567" });
+        await accounts.AddAccountAsync(new AddXAccountRequest { Handle = "chartguy" });
+        var archive = new NewsArchiveManager(new NewsArchiveRepository(Directory.CreateTempSubdirectory().FullName), desk.Settings,
+            TimeProvider.System, NullLogger<NewsArchiveManager>.Instance);
+        return (accounts, new XTimelinePoller(client, accounts, archive, desk.Messages, desk.Settings, time, NullLogger<XTimelinePoller>.Instance), archive);
     }
 
     /// <summary>System time whose waits end after 50 ms, so a poll loop passes again at once.</summary>
