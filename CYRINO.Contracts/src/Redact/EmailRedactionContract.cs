@@ -8,6 +8,7 @@ public partial class EmailRedactionContract<T> : IRedactionPhraseProfile<T>
 {
 	public static IRedactionPhraseProfile<T> GetCompiledRegex() => new EmailRedactionContract<T>();
 
-	[GeneratedRegex(@"(?<![A-Z0-9._%+\-])[A-Z0-9._%+\-]+@[A-Z0-9.-]+\.[A-Z]{2,}")]
+	[GeneratedRegex(@"(?<![A-Z0-9._%+\-])[A-Z0-9._%+\-]+@[A-Z0-9.-]+\.[A-Z]{2,}",
+		RegexOptions.IgnoreCase)]
 	public partial Regex CompiledRegex();
 }

@@ -9,6 +9,7 @@ public partial class FilepathRedactionContract<T> : IRedactionPhraseProfile<T>
 	public static IRedactionPhraseProfile<T> GetCompiledRegex() => new FilepathRedactionContract<T>();
 
 	[GeneratedRegex(
-		@"(?<![A-Z0-9._%+\-])(?:[A-Z0-9_-]+(?:\.[A-Z0-9_-]+)+(?:/[A-Z0-9_.-]+)+|\.{1,2}/[A-Z0-9_.-]+(?:/[A-Z0-9_.-]+)*)")]
+		@"(?<![A-Z0-9._%+\-])(?:[A-Z0-9_-]+(?:\.[A-Z0-9_-]+)+(?:/[A-Z0-9_.-]+)+|\.{1,2}/[A-Z0-9_.-]+(?:/[A-Z0-9_.-]+)*)",
+		RegexOptions.IgnoreCase)]
 	public partial Regex CompiledRegex();
 }

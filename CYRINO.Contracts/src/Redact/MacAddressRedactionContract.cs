@@ -8,6 +8,7 @@ public partial class MacAddressRedactionContract<T> : IRedactionPhraseProfile<T>
 {
 	public static IRedactionPhraseProfile<T> GetCompiledRegex() => new MacAddressRedactionContract<T>();
 
-	[GeneratedRegex(@"(?<![A-Z0-9:-])(?:[0-9A-F]{2}[:-]){5}[0-9A-F]{2}(?![A-F0-9:-])")]
+	[GeneratedRegex(@"(?<![A-Z0-9:-])(?:[0-9A-F]{2}[:-]){5}[0-9A-F]{2}(?![A-F0-9:-])",
+		RegexOptions.IgnoreCase)]
 	public partial Regex CompiledRegex();
 }

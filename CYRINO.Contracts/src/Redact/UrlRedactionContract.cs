@@ -9,6 +9,7 @@ public partial class UrlRedactionContract<T> : IRedactionPhraseProfile<T>
 	public static IRedactionPhraseProfile<T> GetCompiledRegex() => new UrlRedactionContract<T>();
 
 	[GeneratedRegex(
-		@"https?://[A-Z0-9](?:[A-Z0-9-]{0,61}[A-Z0-9])?(?:\.[A-Z0-9](?:[A-Z0-9-]{0,61}[A-Z0-9])?)*(?::\d{1,5})?(?:/[^\s<>""'\]\)]*)?")]
+		@"https?://[A-Z0-9](?:[A-Z0-9-]{0,61}[A-Z0-9])?(?:\.[A-Z0-9](?:[A-Z0-9-]{0,61}[A-Z0-9])?)*(?::\d{1,5})?(?:/[^\s<>""'\]\)]*)?",
+		RegexOptions.IgnoreCase)]
 	public partial Regex CompiledRegex();
 }

@@ -8,6 +8,7 @@ public partial class UuidRedactionContract<T> : IRedactionPhraseProfile<T>
 {
 	public static IRedactionPhraseProfile<T> GetCompiledRegex() => new UuidRedactionContract<T>();
 
-	[GeneratedRegex("[0-9A-F]{8}-[0-9A-F]{4}-[0-9A-F]{4}-[0-9A-F]{4}-[0-9A-F]{12}")]
+	[GeneratedRegex("[0-9A-F]{8}-[0-9A-F]{4}-[0-9A-F]{4}-[0-9A-F]{4}-[0-9A-F]{12}",
+		RegexOptions.IgnoreCase)]
 	public partial Regex CompiledRegex();
 }
