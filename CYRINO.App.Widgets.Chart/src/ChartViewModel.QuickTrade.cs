@@ -597,8 +597,10 @@ public partial class ChartViewModel : ConnectedViewModelBase, IWidgetState, ILin
         if (details == null)
         {
             // A failed lookup clears the instrument id so that a later update can try loading the
-            // details again.
+            // details again; this one only refreshes, or it would ask again at once.
             _quickDetailsInstrumentId = "";
+            RefreshQuickTrade();
+            return;
         }
 
         UpdateQuickTrade();

@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using CYRINO.App.Widgets.Chart;
 using CYRINO.Contracts.Dtos.ChartDrawings;
+using CYRINO.Contracts.Dtos.Contracts;
 using CYRINO.Contracts.Dtos.Settings;
 using CYRINO.Contracts.Enums;
 using CYRINO.Contracts.Interfaces.IApiClients;
@@ -11,6 +12,7 @@ using CYRINO.Repository.Repositories;
 using CYRINO.Tests.Ctrader;
 using CYRINO.Tests.IbkrNet;
 using CYRINO.Tests.Repository;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace CYRINO.Tests.Chart;
@@ -188,4 +190,47 @@ public sealed class ChartViewModelTests : IClassFixture<IbGatewayFixture>, IClas
         chart.Dispose();
         await host.DisposeAsync();
     });
+
+    [Fact]
+    public Task Quick_trade_asks_once_for_details_the_broker_cannot_give() => RunAsync(async () =>
+    {
+        var host = await ChartHost.StartAsync(_gateway.Port, 48);
+        var lookups = new DetailsLookupLog();
+        host.Get<ILoggerFactory>().AddProvider(lookups);
+        var chart = host.Get<ChartViewModel>();
+
+        chart.LoadState(new WidgetPlacementDto
+        {
+            ChartQuickTrade = true,
+            ChartContract = new ContractDto { ConId = 1, Symbol = "ZZZZ", SecurityType = "STK", Exchange = "SMART", Currency = "USD" },
+        });
+
+        await UntilAsync(() => lookups.Failures > 0);
+        await Task.Delay(1500);
+        Assert.Equal(1, lookups.Failures);
+        chart.Dispose();
+        await host.DisposeAsync();
+    });
+
+    /// <summary>Counts the chart's failed quick-trade details lookups, which it logs.</summary>
+    private sealed class DetailsLookupLog : ILoggerProvider, ILogger
+    {
+        public int Failures;
+
+        public ILogger CreateLogger(string categoryName) => this;
+
+        public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
+
+        public bool IsEnabled(LogLevel logLevel) => true;
+
+        public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter)
+        {
+            if (formatter(state, exception).StartsWith("LoadQuickDetailsAsync:"))
+                Interlocked.Increment(ref Failures);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
 }
