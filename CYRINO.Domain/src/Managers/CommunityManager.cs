@@ -490,10 +490,11 @@ public class CommunityManager : ICommunityManager, IDisposable
          try
          {
             // Another path may have connected the hub during the delay, and starting it again
-            // would be redundant.
+            // would be redundant. The start is not given this retry's token: a start that connects
+            // cancels the retry, and the subscribes that follow it must still run.
             if (!_apiClient.IsHubConnected)
             {
-               await StartHubLockedAsync(cancellationToken);
+               await StartHubLockedAsync(CancellationToken.None);
             }
          }
          finally

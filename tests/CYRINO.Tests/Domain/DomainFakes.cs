@@ -46,6 +46,13 @@ public class FixedTime(DateTimeOffset now) : TimeProvider
     public override DateTimeOffset GetUtcNow() => Now;
 }
 
+/// <summary>Timers that fire at once, so a delay read through this clock ends without waiting.</summary>
+public class ImmediateTimers : TimeProvider
+{
+    public override ITimer CreateTimer(TimerCallback callback, object? state, TimeSpan dueTime, TimeSpan period) =>
+        base.CreateTimer(callback, state, TimeSpan.Zero, period);
+}
+
 public class MemorySettingsRepository : ISettingsRepository
 {
     public SettingsEntity Settings { get; set; } = WatchlistHelpers.CreateFirstRunSettings();

@@ -304,4 +304,27 @@ public class ManagerTests
         Assert.False(FlexImportHelpers.IsActivityDue(new FlexImportStateEntity { LastActivityAttempt = Wednesday.AddHours(-2) }, Wednesday, FlexHelpers.GetStatementTimeZone()));
         Assert.True(PropWindowHelpers.IsBreakNear(new PropBreakDto { Start = Wednesday.AddHours(1.5), End = Wednesday.AddHours(4) }, Wednesday, PropRuleConstants.BreakWarnBefore));
     }
+
+    [Fact]
+    public async Task A_community_opened_while_the_hub_is_down_is_joined_once_the_retry_connects()
+    {
+        var (client, fake) = Fake<ICommunityApiClient>.Create();
+        var starts = 0;
+        var joined = new TaskCompletionSource<long>();
+        fake.Answers[nameof(ICommunityApiClient.StartHubAsync)] = _ => Task.FromResult(++starts > 1);
+        fake.Answers["get_" + nameof(ICommunityApiClient.IsHubConnected)] = _ => starts > 1;
+        fake.Answers[nameof(ICommunityApiClient.SubscribeAsync)] = args =>
+        {
+            ((CancellationToken)args[1]!).ThrowIfCancellationRequested();
+            joined.TrySetResult((long)args[0]!);
+            return Task.FromResult(true);
+        };
+        using var community = new CommunityManager(client, Fake<IAppAccountManager>.Create().Object, new ImmediateTimers(),
+            NullLogger<CommunityManager>.Instance);
+
+        await community.SubscribeAsync(7);
+
+        Assert.Equal(7, await joined.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+        Assert.Equal(2, starts);
+    }
 }
