@@ -46,11 +46,11 @@ public class FixedTime(DateTimeOffset now) : TimeProvider
     public override DateTimeOffset GetUtcNow() => Now;
 }
 
-/// <summary>Timers that fire at once, so a delay read through this clock ends without waiting.</summary>
-public class ImmediateTimers : TimeProvider
+/// <summary>System time whose waits end after 50 ms, so a poll loop or a retry delay passes again at once.</summary>
+public sealed class QuickTime : TimeProvider
 {
     public override ITimer CreateTimer(TimerCallback callback, object? state, TimeSpan dueTime, TimeSpan period) =>
-        base.CreateTimer(callback, state, TimeSpan.Zero, period);
+        System.CreateTimer(callback, state, dueTime == Timeout.InfiniteTimeSpan ? dueTime : TimeSpan.FromMilliseconds(50), period);
 }
 
 public class MemorySettingsRepository : ISettingsRepository

@@ -319,7 +319,7 @@ public class ManagerTests
             joined.TrySetResult((long)args[0]!);
             return Task.FromResult(true);
         };
-        using var community = new CommunityManager(client, Fake<IAppAccountManager>.Create().Object, new ImmediateTimers(),
+        using var community = new CommunityManager(client, Fake<IAppAccountManager>.Create().Object, new QuickTime(),
             NullLogger<CommunityManager>.Instance);
 
         await community.SubscribeAsync(7);

@@ -94,13 +94,6 @@ public class NewsWidgetTests(WebServicesFixture services)
         return (accounts, new XTimelinePoller(client, accounts, archive, desk.Messages, desk.Settings, time, NullLogger<XTimelinePoller>.Instance), archive);
     }
 
-    /// <summary>System time whose waits end after 50 ms, so a poll loop passes again at once.</summary>
-    private sealed class QuickTime : TimeProvider
-    {
-        public override ITimer CreateTimer(TimerCallback callback, object? state, TimeSpan dueTime, TimeSpan period) =>
-            System.CreateTimer(callback, state, dueTime == Timeout.InfiniteTimeSpan ? dueTime : TimeSpan.FromMilliseconds(50), period);
-    }
-
     [Fact]
     public async Task X_source_is_unavailable_before_connecting_and_after_disconnect()
     {
